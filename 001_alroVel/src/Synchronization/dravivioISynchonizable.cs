@@ -1,0 +1,28 @@
+using alroVel.Interlocking.Interfaces;
+using alroVel.LogFramework.Interfaces;
+using alroVel.Synchronization;
+using System;
+
+namespace alroVel.Synchronization {
+    public interface dravivioISynchonizable : dravivioIStorable {
+        /// <summary>
+        /// Raised once per sync round with the combined outcome of the object and its children.
+        /// </summary>
+        event dravivioSynchonizableFinishAction SynchronizationFinished;
+        DateTime LastSynchronizationTimestamp { get; }
+        Boolean ShouldBySynchronized { get; }
+        TimeSpan SynchronizationPeriod { get; }
+        bool SynchronizationRunning { get; }
+        dravivioSynchronizer Synchronizer { get; }
+
+        Boolean Synchronize();
+        bool ForceSynchronize();
+        void SaveWithoutSynchronization();
+
+        bool SynchronizationDisabled { get; set; }
+        /// <summary>
+        /// May be null, and individual entries may be null.
+        /// </summary>
+        dravivioISynchonizable[] SubSyncObjects { get; }
+    }
+}

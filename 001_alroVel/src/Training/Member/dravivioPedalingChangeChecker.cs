@@ -1,0 +1,102 @@
+using System;
+
+namespace alroVel.Training.Member
+{
+    /// <summary>
+    /// Turns pedalling samples into auto-pause, auto-resume and auto-stop, each reported once per
+    /// stretch.
+    /// </summary>
+    public class dravivioPedalingChangeChecker
+    {
+        private static readonly TimeSpan AUTOPAUSE_TIME = TimeSpan.FromSeconds(3);
+
+        private double notPedalingTrainingTime;
+        private dravivioPedalingChangeType lastChangeType;
+        private DateTime pedalingStartTime = DateTime.Now;
+        /// <summary>
+        /// Two hours by default; the backend setting replaces it only when positive.
+        /// </summary>
+        private TimeSpan autoStopTime = TimeSpan.FromHours(2);
+
+        public dravivioPedalingChangeChecker()
+        {
+            int autoStopSec = dravivioApplicationBackendConfig.TrainingAutoStopTime;
+            if (autoStopSec > 0)
+                autoStopTime = TimeSpan.FromSeconds(autoStopSec);
+        }
+
+        public bool IsPedaling
+        {
+            get;
+            private set;
+        }
+
+        /// <summary>
+        /// The first sample after a stop only records the start; resume comes after 3 seconds of
+        /// steady pedalling.
+        /// </summary>
+        public dravivioPedalingChange CheckPedaling(DateTime time)
+        {
+            //now pedaling
+            if (!IsPedaling)
+            {
+                IsPedaling = true;
+                lastChangeType = dravivioPedalingChangeType.None;
+                pedalingStartTime = time;
+                return null;
+            }
+
+            //pedaling without changed
+            if (lastChangeType == dravivioPedalingChangeType.AutoResume)
+                return null;
+
+            //resume training
+            TimeSpan timeSpan = time - pedalingStartTime;
+            if (timeSpan >= AUTOPAUSE_TIME)
+                return CreateChange(dravivioPedalingChangeType.AutoResume);
+
+            return null;
+        }
+
+        /// <summary>
+        /// Measured in training time, not wall time. E.g. stopping at 100 s gives a pause at 103 s
+        /// and a stop at 100 s plus autoStopTime.
+        /// </summary>
+        public dravivioPedalingChange CheckNotPedaling(double trainingTime)
+        {
+            //now not pedaling
+            if (IsPedaling)
+            {
+                IsPedaling = false;
+                lastChangeType = dravivioPedalingChangeType.None;
+                notPedalingTrainingTime = trainingTime;
+                return null;
+            }
+
+            //notPedaling - without changed
+            if (lastChangeType == dravivioPedalingChangeType.AutoStop)
+                return null;
+
+            //stop training
+            TimeSpan timeSpan = TimeSpan.FromSeconds(trainingTime - notPedalingTrainingTime);
+            // Stop is checked before pause, so a long gap can stop the ride without a pause first.
+            if (timeSpan >= autoStopTime)
+                return CreateChange(dravivioPedalingChangeType.AutoStop);
+
+            //pause training
+            if (lastChangeType == dravivioPedalingChangeType.AutoPause)
+                return null;
+
+            if (timeSpan >= AUTOPAUSE_TIME)
+                return CreateChange(dravivioPedalingChangeType.AutoPause);
+
+            return null;
+        }
+
+        private dravivioPedalingChange CreateChange(dravivioPedalingChangeType changeType)
+        {
+            lastChangeType = changeType;
+            return new dravivioPedalingChange(changeType, IsPedaling);
+        }
+    }
+}

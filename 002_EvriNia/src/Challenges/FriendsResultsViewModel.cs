@@ -1,0 +1,25 @@
+using alroVel.Challenge;
+
+namespace EvriNia.Challenges
+{
+    public class FriendsResultsViewModel : BaseResultsViewModel
+    {
+        public FriendsResultsViewModel(dravivioChallengeInfo challenge)
+            : base(challenge)
+        {
+        }
+
+        /// <summary>
+        /// Runs after the first load and after every successful sync. Each run adds the friends'
+        /// results to the list.
+        /// </summary>
+        protected override void DownloadFinished(dravivioChallenge challenge)
+        {
+            base.DownloadFinished(challenge);
+            if (Challenge == null)
+                return;
+
+            LoadResults(Challenge.FriendsResults);
+        }
+    }
+}

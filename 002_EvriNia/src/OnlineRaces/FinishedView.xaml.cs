@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace EvriNia.OnlineRaces {
+	public partial class FinishedView : UserControl {
+		public FinishedView() {
+			InitializeComponent();
+		}
+	}
+}

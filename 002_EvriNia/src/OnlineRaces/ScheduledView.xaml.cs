@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace EvriNia.OnlineRaces {
+	public partial class ScheduledView : UserControl {
+		public ScheduledView() {
+			InitializeComponent();
+		}
+	}
+}

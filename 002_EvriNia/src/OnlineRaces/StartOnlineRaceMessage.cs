@@ -1,0 +1,6 @@
+namespace EvriNia.OnlineRaces
+{
+    public class StartOnlineRaceMessage
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace EvriNia.Routes
+{
+    /// <summary>
+    /// Route duration filter buckets; All, zero, means no filter.
+    /// </summary>
+    public enum Duration
+    {
+        All = 0,
+        Half,
+        One,
+        Two,
+        OverTwo
+    }
+}

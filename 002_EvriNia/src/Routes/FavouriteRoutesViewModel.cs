@@ -1,0 +1,11 @@
+namespace EvriNia.Routes
+{
+    public class FavouriteRoutesViewModel : SynchronizedRoutesViewModel
+    {
+        public FavouriteRoutesViewModel()
+        {
+            // Shows the manager's favourite list, kept up to date by the synchronized base.
+            _managerList = _routeManager.FavouriteRoutes;
+        }
+    }
+}

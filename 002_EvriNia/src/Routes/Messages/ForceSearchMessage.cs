@@ -1,0 +1,9 @@
+namespace EvriNia.Routes.Messages
+{
+    public class ForceSearchMessage
+    {
+       public ForceSearchMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace EvriNia.Routes.Messages
+{
+    public class UpdateResistanceMessage
+    {
+        public float Resistance { get; private set; }
+
+        public UpdateResistanceMessage(float resistance)
+        {
+            Resistance = resistance;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace EvriNia.Routes
+{
+    public class PopularRoutesViewModel : SynchronizedRoutesViewModel
+    {
+        public PopularRoutesViewModel()
+        {
+            _managerList = _routeManager.PopularRoutes;
+        }
+
+        /// <summary>
+        /// Popular routes always start sorted by rating, applied after the base has stored the
+        /// filter.
+        /// </summary>
+        public override void SetData(RouteFilterViewModel filterViewModel)
+        {
+            base.SetData(filterViewModel);
+            _filterViewModel.SetSortedBy(SortedBy.Rating);
+        }
+    }
+}

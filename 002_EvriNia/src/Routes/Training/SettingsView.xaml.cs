@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace EvriNia.Routes.Training
+{
+    /// <summary>
+    /// Interaction logic for SettingsView.xaml
+    /// </summary>
+    public partial class SettingsView : UserControl
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public SettingsView() => InitializeComponent();
+    }
+}

@@ -1,0 +1,52 @@
+using Microsoft.Win32;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace EvriNia.Routes.Training
+{
+    /// <summary>
+    /// Selects which phase the view presents, warm-up or cool-down.
+    /// </summary>
+    public enum WarmUpViewMode
+    {
+        WarmUp,
+        CoolDown,
+    }
+
+    /// <summary>
+    /// Interaktionslogik für WarmUpView.xaml
+    /// </summary>
+    public partial class WarmUpView : UserControl
+    {
+        #region Statics
+
+        /// <summary>
+        /// Registered as a dependency property so XAML can bind or set it. It falls back to WarmUp
+        /// when nothing assigns a value.
+        /// </summary>
+        public static readonly DependencyProperty ViewModeProperty =
+            DependencyProperty.Register("ViewMode", typeof(WarmUpViewMode), typeof(WarmUpView),
+            new PropertyMetadata(WarmUpViewMode.WarmUp));
+
+        #endregion
+
+        #region Properties
+
+        public WarmUpViewMode ViewMode
+        {
+            get { return (WarmUpViewMode)GetValue(ViewModeProperty); }
+            set { SetValue(ViewModeProperty, value); }
+        }
+
+        #endregion
+
+        #region Constructor
+
+        public WarmUpView()
+        {
+            InitializeComponent();
+        }
+        
+        #endregion
+    }
+}

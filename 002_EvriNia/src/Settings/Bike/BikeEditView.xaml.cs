@@ -1,0 +1,80 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Collections.Generic;
+using Caliburn.Micro;
+
+using alroVel.Device;
+using alroVel.Profile;
+using EvriNia.Controls;
+using EvriNia.Main;
+using EvriNia.Helper;
+using EvriNia.Settings.Trainer;
+namespace EvriNia.Settings.Bike
+{
+    public partial class BikeEditView : UserControl
+    {
+        IEventAggregator _messenger;
+
+        public BikeEditView()
+        {
+            InitializeComponent();
+            _messenger = IoC.Get<IEventAggregator>();
+            this.Loaded += UserControl_Loaded;
+        }
+
+        BikeEditViewModel ViewModel => (BikeEditViewModel)DataContext;
+
+        private void btnSelectTrainer_Click(object sender, RoutedEventArgs e)
+        {
+            NotificationHide();
+
+            // A failed connection ends the click, and a successful one can still leave no trainer,
+            // so the two checks are separate before details are loaded.
+            if (!BikeSettingsUtil.ConnectTrainer(ViewModel.DeviceManager, ViewModel))
+                return;
+            if (ViewModel.DeviceManager.Trainer == null)
+                return;
+
+            ViewModel.LoadTrainer();
+            BikeSettingsUtil.ShowTrainerDetail(ViewModel.DeviceManager.Trainer.ResistanceContorollerDevice, ViewModel.LoggedUser);
+        }
+
+        private void btnNewSensors_Click(object sender, RoutedEventArgs e)
+        {
+            NotificationHide();
+
+            SelectSensorsView view = new SelectSensorsView();
+            SelectSensorsViewModel model = VTBind.GetBindModel(view) as SelectSensorsViewModel;
+            model.SetData(ViewModel.DeviceManager);
+
+            InfoWindow window = new InfoWindow()
+            {
+                Title = EvriNia.Settings.Bike.Resources.btnNewSensors,
+                MainContent = view
+            };
+            // ShowDialog blocks until the window closes, so GetResult reads the choices made in
+            // the dialog. The result goes to AddSensors however the window was closed.
+            window.ShowDialog();
+
+            IEnumerable<dravivioDeviceInfo> list = model.GetResult();
+            ViewModel.AddSensors(list);
+        }
+
+        #region UI
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Each load scrolls the enclosing ScrollViewer back to the top. Without one, nothing
+            // scrolls.
+            ScrollViewer scrollViewer = UIHelper.TryFindParent<ScrollViewer>(this, null);
+            if (scrollViewer != null)
+                scrollViewer.ScrollToTop();
+        }
+
+        void NotificationHide()
+        {
+            _messenger.PublishOnUIThread(NotificationMessage.Hide(this, true));
+        }
+        #endregion
+    }
+}

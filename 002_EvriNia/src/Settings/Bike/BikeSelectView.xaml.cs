@@ -1,0 +1,43 @@
+using System.Windows;
+using System.Windows.Controls;
+using Caliburn.Micro;
+
+using alroVel;
+using alroVel.Bikes;
+using EvriNia.Controls;
+using EvriNia.Helper;
+using EvriNia.Settings.Backup;
+using EvriNia.Settings.Profile;
+
+namespace EvriNia.Settings.Bike
+{
+    public partial class BikeSelectView : UserControl
+    {
+       
+        public BikeSelectView()
+        {
+            InitializeComponent();
+        }
+
+        public void ShowInDialog(bool newBike=false)
+        {
+            InfoWindow wnd = new InfoWindow()
+            {
+                Title=EvriNia.Settings.Resources.txtSettings + " "+ EvriNia.Settings.Resources.tabBike
+            };
+            wnd.SetIconPath("materialdesign_bike");
+            wnd.MainContent = this;
+            if (newBike)
+            {
+                // This is hooked before ShowDialog, which blocks until close. The view model is
+                // reached through DataContext only once the view has loaded inside the window.
+                Loaded += (s, e) => {
+                    ((BikeSelectViewModel)DataContext).NewBike();
+                };
+            }
+            wnd.ShowDialog();
+        }
+
+      
+    }
+}

@@ -1,0 +1,27 @@
+using System.Windows;
+using System.Windows.Controls;
+using alroVel.Device;
+using EvriNia.Controls;
+
+namespace EvriNia.Settings.Bike
+{
+    /// <summary>
+    /// Interaction logic for CalibrationButtonView.xaml
+    /// </summary>
+    public partial class CalibrationButtonView : UserControl
+    {
+        public CalibrationButtonView()
+        {
+            InitializeComponent();
+        }
+
+        public void OpenCalibrationDialog( dravivioDeviceTrainer trainer )
+        {
+            // The trainer is handed to the bound view model before ShowDialog, so the dialog opens
+            // with it already set.
+            var calibrationView = new CalibrationDialogView(null);
+            ((CalibrationDialogViewModel)VTBind.GetBindModel( calibrationView )).WithTrainer(trainer);
+            calibrationView.ShowDialog();
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using alroVel.Workout;
+using alroVel.User.Session;
+using Caliburn.Micro;
+using EvriNia.Controls;
+
+namespace EvriNia.Workouts
+{
+    public class PopularWorkoutsViewModel : SynchronizedWorkoutsViewModel
+    {
+        public PopularWorkoutsViewModel()
+        {
+            // Uses the popular workouts list from the shared manager.
+            _managerList = _manager.PopularWorkouts;
+        }
+        
+        protected override void DoLoad()
+        {
+            base.DoLoad();
+            // Popular workouts default to rating order.
+            _messenger.PublishOnUIThread(new SetDefaultSortMessage(SortedBy.Rating));             
+            
+        }
+
+        
+    }
+}
