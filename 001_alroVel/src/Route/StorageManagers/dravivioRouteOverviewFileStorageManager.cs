@@ -22,7 +22,7 @@ namespace alroVel.Route.StorageManagers
             saveCaller.onSave += saveCaller_onSave;
         }
 
-        void saveCaller_onSave(IO.dravivioIStorable storageObject)
+        void saveCaller_onSave(dravivioIStorable storageObject)
         {
             SaveListFile();
         }

@@ -1,14 +1,12 @@
-using alroVel.Interlocking.Interfaces;
-using alroVel.LogFramework.Interfaces;
 using alroVel.Synchronization;
 using System;
 
 namespace alroVel.Synchronization {
-    public interface dravivioISynchonizable : dravivioIStorable {
+    public interface dravivioISynchronizable : dravivioIStorable {
         /// <summary>
         /// Raised once per sync round with the combined outcome of the object and its children.
         /// </summary>
-        event dravivioSynchonizableFinishAction SynchronizationFinished;
+        event dravivioSynchronizableFinishAction SynchronizationFinished;
         DateTime LastSynchronizationTimestamp { get; }
         Boolean ShouldBySynchronized { get; }
         TimeSpan SynchronizationPeriod { get; }
@@ -23,6 +21,6 @@ namespace alroVel.Synchronization {
         /// <summary>
         /// May be null, and individual entries may be null.
         /// </summary>
-        dravivioISynchonizable[] SubSyncObjects { get; }
+        dravivioISynchronizable[] SubSyncObjects { get; }
     }
 }

@@ -1,6 +1,3 @@
-using alroVel.Interlocking.Interfaces;
-using alroVel.LogFramework.Interfaces;
-using alroVel.Optimizations;
 using alroVel.User;
 using System;
 using System.Collections.Generic;
@@ -9,10 +6,10 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 
 namespace alroVel.Synchronization {
-    public delegate void dravivioSynchonizableFinishAction(dravivioISynchonizable syncObject, bool success);
-    public class dravivioSynchonizableCollection<T> :
+    public delegate void dravivioSynchronizableFinishAction(dravivioISynchronizable syncObject, bool success);
+    public class dravivioSynchronizableCollection<T> :
         dravivioCollectionNotificator<T>,
-        dravivioISynchonizable
+        dravivioISynchronizable
     {
         /// <summary>
         /// A weak event so listeners are not kept alive by this collection.
@@ -27,9 +24,9 @@ namespace alroVel.Synchronization {
             }
         }
 
-        private dravivioWeakEvent<dravivioSynchonizableFinishAction> _SynchronizationFinished = new dravivioWeakEvent<dravivioSynchonizableFinishAction>();
+        private dravivioWeakEvent<dravivioSynchronizableFinishAction> _SynchronizationFinished = new dravivioWeakEvent<dravivioSynchronizableFinishAction>();
 
-        public event dravivioSynchonizableFinishAction SynchronizationFinished {
+        public event dravivioSynchronizableFinishAction SynchronizationFinished {
             add {
                 _SynchronizationFinished += value;
             }
@@ -49,8 +46,22 @@ namespace alroVel.Synchronization {
             }
         }
 
-        public dravivioSynchonizableCollection(dravivioUser listOwner) {
+        public dravivioSynchronizableCollection() : this(null) {
+        }
+
+        /// <summary>
+        /// The owner is set before CreateSynchronizer runs, so a descendant's synchronizer can use it.
+        /// </summary>
+        public dravivioSynchronizableCollection(dravivioUser listOwner) {
             this.listOwner = listOwner;
+            CreateSynchronizer();
+        }
+
+        /// <summary>
+        /// An empty collection in place of null.
+        /// </summary>
+        public static dravivioSynchronizableCollection<T> NullToEmpty(dravivioSynchronizableCollection<T> c) {
+            return c ?? new dravivioSynchronizableCollection<T>();
         }
 
         #region Storage Operations
@@ -120,7 +131,7 @@ namespace alroVel.Synchronization {
             get {
                 Boolean shouldBeSync = ShouldSynchroizedSelf();
                 if (SubSyncObjects != null) {
-                    foreach (dravivioISynchonizable subSyncObj in SubSyncObjects) {
+                    foreach (dravivioISynchronizable subSyncObj in SubSyncObjects) {
                         if (subSyncObj != null) {
                             // True if this object or any child is due; children are evaluated
                             // recursively through the same property.
@@ -167,7 +178,7 @@ namespace alroVel.Synchronization {
             bool synced = this.SynchronizeSelf();
             if (SubSyncObjects != null) {
                 lock (syncRunningItems) {
-                    foreach (dravivioISynchonizable subSyncObj in SubSyncObjects) {
+                    foreach (dravivioISynchronizable subSyncObj in SubSyncObjects) {
                         // Children already in the running list are skipped, so one child is never
                         // started twice in a round.
                         if (subSyncObj != null && !syncRunningItems.Contains(subSyncObj)) {
@@ -188,7 +199,7 @@ namespace alroVel.Synchronization {
             return synced;
         }
 
-        private List<dravivioISynchonizable> syncRunningItems = new List<dravivioISynchonizable>();
+        private List<dravivioISynchronizable> syncRunningItems = new List<dravivioISynchronizable>();
         public async Task<bool> Synchronize(bool force) {
             if (force) {
                 // A forced call that starts nothing reports failure, unlike the unforced case
@@ -223,7 +234,7 @@ namespace alroVel.Synchronization {
             }
             if (SubSyncObjects != null) {
                 lock (syncRunningItems) {
-                    foreach (dravivioISynchonizable subSyncObj in SubSyncObjects) {
+                    foreach (dravivioISynchronizable subSyncObj in SubSyncObjects) {
                         if (subSyncObj != null && !syncRunningItems.Contains(subSyncObj)) {
                             subSyncObj.SynchronizationFinished += subObj_SynchronizationFinished;
                             if (subSyncObj.Synchronize()) {
@@ -245,7 +256,7 @@ namespace alroVel.Synchronization {
         /// during the loop.
         /// </summary>
         private void CheckRunningSync() {
-            foreach (dravivioISynchonizable syncItem in  syncRunningItems.ToArray()) {
+            foreach (dravivioISynchronizable syncItem in  syncRunningItems.ToArray()) {
                 if (!syncItem.SynchronizationRunning) {
                     syncRunningItems.Remove(syncItem);
                     if (syncItem != this) {
@@ -262,7 +273,7 @@ namespace alroVel.Synchronization {
         /// removed from syncRunningItems, and SynchronizationFinished fires once only after the
         /// list is empty, reporting false if any item in the round failed.
         /// </summary>
-        private void subObj_SynchronizationFinished(dravivioISynchonizable syncObject,
+        private void subObj_SynchronizationFinished(dravivioISynchronizable syncObject,
             bool success) {
             if (!success) {
                 this.waitError = true;
@@ -345,6 +356,13 @@ namespace alroVel.Synchronization {
         #endregion Synchronization
 
         #region Storage
+        /// <summary>
+        /// MinValue makes the collection due at once; Now postpones the next sync by a full period.
+        /// </summary>
+        public void ClearLastSynchronizationTimestamp(bool toNow = false) {
+            _lastSynchronizationTimeStamp = toNow ? DateTime.Now : DateTime.MinValue;
+        }
+
         public void Save() {
             // Resetting the timestamp to MinValue makes the next Synchronize call treat this
             // collection as due.
@@ -361,7 +379,7 @@ namespace alroVel.Synchronization {
         }
 
         [XmlIgnore]
-        public virtual dravivioISynchonizable[] SubSyncObjects {
+        public virtual dravivioISynchronizable[] SubSyncObjects {
             get {
                 return null;
             }

@@ -1,0 +1,9 @@
+namespace alroVel
+{
+    public interface dravivioIStorable
+    {
+        event dravivioStorageAction onSave;
+
+        void Save();
+    }
+}

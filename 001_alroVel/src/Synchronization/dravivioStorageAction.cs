@@ -1,0 +1,4 @@
+namespace alroVel
+{
+    public delegate void dravivioStorageAction(dravivioIStorable storageObject);
+}
