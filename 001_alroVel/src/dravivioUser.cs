@@ -10,8 +10,6 @@ using alroVel.Device;
 using alroVel.User.Social;
 using alroVel.User.Friend;
 using alroVel.Api;
-using DevDefined.OAuth.Consumer;
-using DevDefined.OAuth.Storage.Basic;
 using alroVel.Device.Mock;
 using alroVel.User.Subscription;
 using alroVel.Reach;
