@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 
 namespace alroVel.Synchronization {
-    public delegate void dravivioSynchronizableFinishAction(dravivioISynchronizable syncObject, bool success);
     public class dravivioSynchronizableCollection<T> :
         dravivioCollectionNotificator<T>,
         dravivioISynchronizable

@@ -1,0 +1,4 @@
+namespace alroVel.Synchronization
+{
+    public delegate void dravivioSynchronizableFinishAction(dravivioISynchronizable syncObject, bool success);
+}

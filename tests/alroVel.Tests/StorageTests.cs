@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Linq;
+using alroVel.IO;
+using alroVel.Synchronization;
+using alroVel.User.Bike;
+using Xunit;
+
+namespace alroVel.Tests
+{
+    public class StorageTests : IDisposable
+    {
+        private readonly DirectoryInfo dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "alroVelStorage" + Guid.NewGuid().ToString("N")));
+
+        public void Dispose()
+        {
+            dir.Delete(true);
+        }
+
+        public class Note : dravivioSynchronizationIdObject
+        {
+            public string Text { get; set; }
+        }
+
+        public class NoteStorage : dravivioStorageManager<Note>
+        {
+            private readonly DirectoryInfo dir;
+            public NoteStorage(DirectoryInfo dir) { this.dir = dir; }
+            private FileInfo File(Note n) { return dir.CreateFileInfo("note_" + n.Id + ".xml"); }
+
+            public override void LoadPersistantStorage(dravivioCollectionNotificator<Note> items)
+            {
+                foreach (var n in dravivioFileLoader<Note>.LoadFromDirectory(dir.FullName))
+                    items.Add(n);
+                base.LoadPersistantStorage(items);
+            }
+            protected override void AddStoreItem(Note n) { dravivioFileLoader<Note>.SaveToFile(File(n), n); }
+            protected override void SaveStoreItem(Note n) { dravivioFileLoader<Note>.SaveToFile(File(n), n); }
+            protected override void RemoveStoreItem(Note n) { File(n).Delete(); }
+        }
+
+
+        public class ISaveCheckRecord : dravivioISaveCheck
+        {
+            public int UserId { get; set; }
+            public int RemainingDays { get; set; }
+            public string CheckHash { get; set; }
+        }
+
+        [Fact]
+        public void StorageManagerWritesAddsSavesRemovesButNotClears()
+        {
+            var notes = new dravivioCollectionNotificator<Note>();
+            var storage = new NoteStorage(dir);
+            storage.LoadPersistantStorage(notes);
+
+            var a = new Note { Id = 1, Text = "a" };
+            var b = new Note { Id = 2, Text = "b" };
+            notes.Add(a);
+            notes.Add(b);
+            a.Text = "a2";
+            a.Save();
+            notes.Remove(b);
+            notes.Clear();
+
+            var reloaded = new dravivioCollectionNotificator<Note>();
+            new NoteStorage(dir).LoadPersistantStorage(reloaded);
+            Assert.Equal(new[] { "a2" }, reloaded.Select(n => n.Text).ToArray());
+            Assert.Equal(1, reloaded[0].Id);
+        }
+
+        [Fact]
+        public void GearListRoundTripsThroughFile()
+        {
+            var gears = new dravivioGearList();
+            gears.Add(new dravivioGear(50, 11));
+            gears.Add(new dravivioGear(34, 28));
+            var file = dir.CreateFileInfo("gears.xml");
+            dravivioFileLoader<dravivioGearList>.SaveToFile(file, gears);
+
+            var loaded = dravivioFileLoader<dravivioGearList>.LoadFromFile(file);
+            Assert.Equal(new[] { 34, 50 }, loaded.Select(g => g.FrontCount).ToArray());
+            Assert.Equal(28, loaded[0].RearCount);
+            Assert.Null(dravivioFileLoader<dravivioGearList>.LoadFromFile(dir.CreateFileInfo("missing.xml")));
+        }
+
+        [Fact]
+        public void EditedCheckedFileIsRefused()
+        {
+            var file = dir.CreateFileInfo("Subscription.xml");
+            dravivioFileLoader<ISaveCheckRecord>.SaveToFile(file, new ISaveCheckRecord { UserId = 7, RemainingDays = 3 });
+            Assert.Equal(3, dravivioFileLoader<ISaveCheckRecord>.LoadFromFile(file).RemainingDays);
+
+            File.WriteAllText(file.FullName, File.ReadAllText(file.FullName).Replace(">3<", ">300<"));
+            Assert.Null(dravivioFileLoader<ISaveCheckRecord>.LoadFromFile(file));
+
+            var other = dir.CreateFileInfo("Copied.xml");
+            File.WriteAllText(other.FullName, File.ReadAllText(file.FullName).Replace(">300<", ">3<"));
+            Assert.Equal(7, dravivioFileLoader<ISaveCheckRecord>.LoadFromFile(other).UserId);
+        }
+    }
+}
