@@ -22,10 +22,8 @@ using alroVel.OnlineRace;
 using alroVel.Dashboard;
 using alroVel.Brarelio;
 using alroVel.Training;
-using alroVel.GoogleAnalytics;
 using alroVel.Cache;
 using alroVel.User.Subscription;
-using CSharpAnalytics.Controller;
 using System.Linq;
 
 namespace alroVel

@@ -5,7 +5,6 @@ using System.Text;
 using System.Net.Json;
 using alroVel.Logic;
 using alroVel.Api;
-using alroVel.Log;
 
 namespace alroVel.Workout
 {

@@ -10,7 +10,6 @@ using alroVel;
 using alroVel.Activity;
 using alroVel.Activity.Statistic;
 using alroVel.Device;
-using alroVel.Log;
 using alroVel.Training;
 using alroVel.Training.Member;
 using alroVel.Training.Workout;
