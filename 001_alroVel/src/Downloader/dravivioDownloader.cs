@@ -8,7 +8,7 @@ namespace alroVel.Downloader
     /// <summary>
     /// Downloads a URL in the background, continuing a partial download where the target already
     /// holds data. The download starts when the object is made; Resume starts it again after a
-    /// failure.
+    /// pause or a failure.
     /// </summary>
     public abstract class dravivioDownloader
     {
@@ -22,6 +22,7 @@ namespace alroVel.Downloader
         private readonly object sync = new object();
         private bool running;
         private volatile bool canceled;
+        private volatile bool paused;
 
         protected dravivioDownloader(string url, long expectedSize)
         {
@@ -35,8 +36,8 @@ namespace alroVel.Downloader
 
         public long TotalSize { get; protected set; }
 
-        /// <summary>True while no download runs (not started yet, failed, canceled or done).</summary>
-        public bool IsPaused { get { lock (sync) return !running; } }
+        /// <summary>True while no download runs (paused, failed, canceled or done).</summary>
+        public bool IsPaused { get { lock (sync) return !running || paused; } }
 
         /// <summary>Length of the data the target already holds.</summary>
         protected abstract long ExistingLength();
@@ -47,6 +48,7 @@ namespace alroVel.Downloader
         {
             lock (sync)
             {
+                paused = false;
                 if (running || canceled) return;
                 running = true;
             }
@@ -58,7 +60,13 @@ namespace alroVel.Downloader
             Start();
         }
 
-        /// <summary>Stops the download; no event is raised for it afterwards.</summary>
+        /// <summary>Stops the download quietly; Resume continues it.</summary>
+        public void Pause()
+        {
+            paused = true;
+        }
+
+        /// <summary>Stops the download for good; no event is raised for it afterwards.</summary>
         public void CancelDownload()
         {
             canceled = true;
@@ -67,6 +75,7 @@ namespace alroVel.Downloader
         private void Run()
         {
             bool success = false;
+            bool stopped = false;
             try
             {
                 long offset = ExistingLength();
@@ -98,7 +107,11 @@ namespace alroVel.Downloader
                         int read;
                         while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            if (canceled) return;
+                            if (canceled || paused)
+                            {
+                                stopped = true;
+                                return;
+                            }
                             output.Write(buffer, 0, read);
                             CurrectSize += read;
                             if ((DateTime.Now - lastReport).TotalMilliseconds >= 250)
@@ -109,7 +122,7 @@ namespace alroVel.Downloader
                         }
                     }
                 }
-                success = !canceled;
+                success = true;
             }
             catch (Exception ex)
             {
@@ -117,8 +130,13 @@ namespace alroVel.Downloader
             }
             finally
             {
-                lock (sync) running = false;
-                if (!canceled)
+                bool quiet;
+                lock (sync)
+                {
+                    running = false;
+                    quiet = canceled || stopped;
+                }
+                if (!quiet)
                 {
                     if (success)
                     {
