@@ -50,6 +50,11 @@ namespace alroVel.Route
                 parameters.Add(new QueryParameter("certification", "certified"));
             }
 
+            if ((request as dravivioRouteManagerFindRequest)?.Premium == true)
+            {
+                parameters.Add(new QueryParameter("certification", "premium"));
+            }
+
             // Numeric ranges are sent rounded to whole numbers, e.g. 12.6 becomes "13", and a
             // value of zero or less leaves that bound out.
             if (request.LengthFrom > 0)

@@ -131,7 +131,12 @@ namespace alroVel.Route
 		/// Favourites are kept as the category with id 3.
 		/// </summary>
 		[VisibleForTestOnly]
-		internal dravivioSynchronizableCollection<dravivioRouteOverview> FavouriteRoutes { get { return GetRouteOverviewsByCategoryId(3); } }
+		public dravivioSynchronizableCollection<dravivioRouteOverview> FavouriteRoutes { get { return GetRouteOverviewsByCategoryId(3); } }
+
+		/// <summary>
+		/// The popular routes are the category with id 1.
+		/// </summary>
+		public dravivioSynchronizableCollection<dravivioRouteOverview> PopularRoutes { get { return GetRouteOverviewsByCategoryId(1); } }
 
 		/// <summary>
 		/// Returns true at once, with no service call, when the route's flag already matches the
@@ -261,6 +266,17 @@ namespace alroVel.Route
 			remove { _FindFinished -= value; }
 		}
 		private dravivioWeakEvent<dravivioRouteManagerAction> _FindFinished;
+
+		public event dravivioRouteManagerAction RouteFindFinished
+		{
+			add { FindFinished += value; }
+			remove { FindFinished -= value; }
+		}
+
+		public bool BeginFindRoutes(dravivioRouteManagerFindRequest request)
+		{
+			return BeginFind(request);
+		}
 
 		private dravivioRouteOverview[] findResult;
 		private dravivioApiOperationRouteFind opFind;

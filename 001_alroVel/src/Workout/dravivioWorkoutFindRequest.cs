@@ -27,5 +27,6 @@ namespace alroVel.Workout
         public bool Video { get; set; }
         public int Rating { get; set; }
         public dravivioWorkoutVideoPartnerType VideoPartner { get; set; }
+        public bool Premium { get; set; }
     }
 }

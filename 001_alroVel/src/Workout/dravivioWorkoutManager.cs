@@ -113,6 +113,13 @@ namespace alroVel.Workout
             return arr;
         }
 
+        /// <summary>
+        /// The user's own (created and imported) workouts: category 2.
+        /// </summary>
+        public dravivioSynchronizableCollection<dravivioWorkout> MyWorkouts { get { return GetWorkoutsByCategoryId(2); } }
+
+        public dravivioSynchronizableCollection<dravivioWorkout> PopularWorkouts { get { return GetWorkoutsByCategoryId(1); } }
+
         #region Favourite
         /// <summary>
         /// Sets the favourite state on the server and mirrors it in favourites category 3. Returns
@@ -266,6 +273,13 @@ namespace alroVel.Workout
 
             CallEvent(_WorkoutFindFinished, this);
         }
+
+        public bool BeginFindRoutes(dravivioWorkoutFindRequest request)
+        {
+            return BeginFind(request);
+        }
+
+        public dravivioWorkout[] FindingRoutesResult { get { return findResult; } }
 
         public dravivioWorkout[] FindResult
         {
