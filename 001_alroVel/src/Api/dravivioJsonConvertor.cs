@@ -45,7 +45,7 @@ namespace alroVel.Api
         /// The Get helpers fall back to defVal only when the value is null; a present but
         /// unparsable value throws from Convert.
         /// </summary>
-        public static string GetString(JsonObjectCollection json, string key, string defVal = null)
+        public static string GetString(this JsonObjectCollection json, string key, string defVal = null)
         {
             object v = GetValue(json, key);
             if (v != null)
@@ -58,7 +58,7 @@ namespace alroVel.Api
 			return Convert.ToInt32(value, CultureInfo.InvariantCulture);
 		}
 
-        public static int GetInt(JsonObjectCollection json, string key, int defVal = 0)
+        public static int GetInt(this JsonObjectCollection json, string key, int defVal = 0)
         {
             object v = GetValue(json, key);
             if (v != null)
@@ -84,7 +84,7 @@ namespace alroVel.Api
 			return Convert.ToSingle(value, CultureInfo.InvariantCulture);
 		}
 
-		public static float GetFloat(JsonObjectCollection json, string key, float defVal = 0)
+		public static float GetFloat(this JsonObjectCollection json, string key, float defVal = 0)
         {
             object v = GetValue(json, key);
             if (v != null)
@@ -97,7 +97,7 @@ namespace alroVel.Api
 			return Convert.ToDouble(value, CultureInfo.InvariantCulture);
 		}
 
-		public static double GetDouble(JsonObjectCollection json, string key, double defVal = 0)
+		public static double GetDouble(this JsonObjectCollection json, string key, double defVal = 0)
         {
             object v = GetValue(json, key);
             if (v != null)
@@ -147,7 +147,7 @@ namespace alroVel.Api
         /// <summary>
         /// Missing key, missing "date" member or a null value all yield defVal.
         /// </summary>
-        public static DateTime GetDateTime(JsonObjectCollection json, string key, DateTime defVal = default(DateTime))
+        public static DateTime GetDateTime(this JsonObjectCollection json, string key, DateTime defVal = default(DateTime))
         {
             var jsonDt = GetJsonDateTime(json?[key]);
             if (jsonDt?.GetValue() == null)
