@@ -1,0 +1,11 @@
+namespace alroVel.Workout
+{
+    /// <summary>
+    /// A workout file to import: its text and its file name (the server reads the format from it).
+    /// </summary>
+    public class dravivioWorkoutImportRequest
+    {
+        public string Content { get; set; }
+        public string FileName { get; set; }
+    }
+}
