@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using alroVel.Synchronization;
 
-using alroVel.Activity.Export.Excel.SimpleExport;
 using alroVel.User.Bike;
 
 using alroVel.Device;
@@ -12,7 +11,6 @@ using alroVel.User.Friend;
 using alroVel.Api;
 using alroVel.Device.Mock;
 using alroVel.User.Subscription;
-using alroVel.Reach;
 using alroVel.Properties;
 using alroVel.User.Login;
 

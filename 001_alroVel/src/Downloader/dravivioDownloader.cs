@@ -22,6 +22,7 @@ namespace alroVel.Downloader
         private readonly object sync = new object();
         private bool running;
         private volatile bool canceled;
+        private volatile bool pausing;
 
         protected dravivioDownloader(string url, long expectedSize)
         {
@@ -49,6 +50,7 @@ namespace alroVel.Downloader
             {
                 if (running || canceled) return;
                 running = true;
+                pausing = false;
             }
             Task.Run(() => Run());
         }
@@ -56,6 +58,12 @@ namespace alroVel.Downloader
         public void Resume()
         {
             Start();
+        }
+
+        /// <summary>Stops the download where it is; Resume continues it from there.</summary>
+        public void Pause()
+        {
+            pausing = true;
         }
 
         /// <summary>Stops the download; no event is raised for it afterwards.</summary>
@@ -98,7 +106,7 @@ namespace alroVel.Downloader
                         int read;
                         while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            if (canceled) return;
+                            if (canceled || pausing) return;
                             output.Write(buffer, 0, read);
                             CurrectSize += read;
                             if ((DateTime.Now - lastReport).TotalMilliseconds >= 250)
@@ -109,7 +117,7 @@ namespace alroVel.Downloader
                         }
                     }
                 }
-                success = !canceled;
+                success = !canceled && !pausing;
             }
             catch (Exception ex)
             {
@@ -118,7 +126,9 @@ namespace alroVel.Downloader
             finally
             {
                 lock (sync) running = false;
-                if (!canceled)
+                if (pausing)
+                    DownloadStatusChanged?.Invoke(this);
+                else if (!canceled)
                 {
                     if (success)
                     {

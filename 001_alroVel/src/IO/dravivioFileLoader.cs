@@ -89,10 +89,10 @@ namespace alroVel
         }
 
         /// <summary>Every object that loads from the folder's XML files.</summary>
-        public static IEnumerable<T> LoadFromDirectory(string path)
+        public static List<T> LoadFromDirectory(string path)
         {
             if (!Directory.Exists(path))
-                return new T[0];
+                return new List<T>();
             return Directory.GetFiles(path, "*.xml").OrderBy(f => f).Select(LoadFromFile).Where(o => o != null).ToList();
         }
 

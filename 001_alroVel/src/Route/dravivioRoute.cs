@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using alroVel.Route.RoutePoint;
 using alroVel.Route.RouteRecords;
 using alroVel.Route.SplitResult;
-using alroVel.Services.Connectivity;
 using alroVel.Synchronization;
 using alroVel.User;
 using log4net;

@@ -1,7 +1,6 @@
 namespace alroVel.Route
 {
 	using alroVel.Api;
-	using alroVel.Content;
 	using alroVel.Synchronization;
 	using System;
 

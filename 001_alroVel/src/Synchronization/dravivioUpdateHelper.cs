@@ -10,7 +10,7 @@ namespace alroVel.Synchronization
         /// public setter and a fitting type, except target properties marked
         /// [dravivioSynchronizationMark(false)].
         /// </summary>
-        public static void UpdateFromObject(object target, object source)
+        public static void UpdateFromObject(this object target, object source)
         {
             if (target == null || source == null) return;
             foreach (PropertyInfo tp in target.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))

@@ -2,7 +2,6 @@ using System;
 
 using System.Xml.Serialization;
 
-using alroVel.Helpers;
 using alroVel.Synchronization;
 
 using log4net;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using alroVel.Synchronization;
 
-using alroVel.Activity.Export.Excel.SimpleExport;
 using alroVel.User.Bike;
 
 using alroVel.Device;
@@ -12,7 +11,6 @@ using alroVel.Api;
 using alroVel.Cache;
 using alroVel.Device.Mock;
 using alroVel.User.Subscription;
-using alroVel.Reach;
 using alroVel.Properties;
 using alroVel.User.Login;
 
@@ -167,16 +165,16 @@ namespace alroVel.User
                 // The cached avatar is invalidated so the server's picture is fetched again.
                 cache.InvalidateURL(user.AvatarURL);
 
-                dravivioApiOperationGetZonesProfile op = new dravivioApiOperationGetZonesProfile(user, dravivioUserZonesSettings.dravivioUserZonesSettingsType.Power);
-                op.onFinish += opZone_onFinish;
-                operationsZones.Add(op);
+                dravivioApiOperationGetZonesProfile opPower = new dravivioApiOperationGetZonesProfile(user, dravivioUserZonesSettings.dravivioUserZonesSettingsType.Power);
+                opPower.onFinish += opZone_onFinish;
+                operationsZones.Add(opPower);
 
                 dravivioApiOperationGetZonesProfile op2 = new dravivioApiOperationGetZonesProfile(user, dravivioUserZonesSettings.dravivioUserZonesSettingsType.HeartRate);
                 op2.onFinish += opZone_onFinish;
                 operationsZones.Add(op2);
 
                 // Only the first zone request starts here. opZone_onFinish starts the rest.
-                op.Start();
+                opPower.Start();
             } else {
                 user.UpdateFromObject(opGetProfile.Result);
                 user.SaveWithoutSynchronization();

@@ -6,7 +6,6 @@ using System.Net.Http;
 
 using alroVel.User;
 using alroVel.Api;
-using alroVel.Location;
 
 namespace alroVel.Workout
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Net.Json;
-using alroVel.Logic;
 using alroVel.Api;
-using alroVel.Log;
 
 namespace alroVel.Workout
 {
@@ -332,6 +330,36 @@ namespace alroVel.Workout
             // A workout is video-synchronized when any segment has a positive media time.
             workout.SynchronizeVideo = workout.Segments.Any(s => s.MediaTime > 0);
             return workout;
+        }
+
+        /// <summary>
+        /// The workout as the API's "interval" parameter, with the keys the parser reads; a workout
+        /// not yet on the server has no id.
+        /// </summary>
+        public static string CreateApiJSonFromWorkout(dravivioWorkout workout)
+        {
+            JsonObjectCollection json = new JsonObjectCollection();
+            if (!workout.CreatedLocaly)
+                json.Add(new JsonNumericValue("id", workout.Id));
+            json.Add(new JsonStringValue("name", workout.Name));
+            json.Add(new JsonStringValue("description", workout.Description));
+            json.Add(new JsonNumericValue("intervaltypeid", (int)workout.Type));
+            json.Add(new JsonNumericValue("intervalsharingid", (int)workout.Sharing));
+            JsonArrayCollection segments = new JsonArrayCollection("segments");
+            for (int i = 0; i < workout.Segments.Count; i++)
+            {
+                dravivioWorkoutSegment s = workout.Segments[i];
+                segments.Add(new JsonObjectCollection(new JsonObject[] {
+                    new JsonNumericValue("order", i), new JsonNumericValue("value", s.Value), new JsonNumericValue("duration", s.Duration),
+                    new JsonNumericValue("value2", s.SecondaryValue), new JsonStringValue("text", s.Text), new JsonNumericValue("mediatime", s.MediaTime) }));
+            }
+            json.Add(segments);
+            JsonArrayCollection instructions = new JsonArrayCollection("instructions");
+            foreach (dravivioWorkoutInstruction i in workout.Instructions)
+                instructions.Add(new JsonObjectCollection(new JsonObject[] {
+                    new JsonNumericValue("timefromstart", i.TimeFromStart), new JsonNumericValue("showtime", i.ShowTimeDuration), new JsonStringValue("text", i.Text) }));
+            json.Add(instructions);
+            return json.ToString();
         }
 
         private static dravivioWorkoutInstruction ParseInstruction(JsonObjectCollection json)

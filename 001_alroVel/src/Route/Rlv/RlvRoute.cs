@@ -1,6 +1,4 @@
 using alroVel.Route;
-using alroVel.Fit.Bean;
-using alroVel.TcxBean;
 using alroVel.Route.OldModel;
 
 namespace alroVel.Route.Rlv

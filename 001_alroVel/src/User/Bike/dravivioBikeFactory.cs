@@ -94,6 +94,26 @@ namespace alroVel.User.Bike
 		}
 
 		/// <summary>
+		/// The bike as the API's "data" parameter, with the keys CreateBikeFromApiResult reads; a
+		/// bike not yet on the server has no bikeid.
+		/// </summary>
+		public static string CreateApiJsonFromBike(dravivioBike bike)
+		{
+			JsonObjectCollection json = new JsonObjectCollection();
+			if (!bike.CreatedLocaly)
+				json.Add(new JsonNumericValue("bikeid", bike.Id));
+			json.Add(new JsonStringValue("name", bike.Name));
+			json.Add(new JsonNumericValue("weight", bike.Weight));
+			json.Add(new JsonNumericValue("perimeter", bike.Perimeter));
+			json.Add(new JsonBooleanValue("isdefault", bike.Default));
+			JsonArrayCollection gears = new JsonArrayCollection("gears");
+			foreach (dravivioGear g in bike.Gears)
+				gears.Add(new JsonObjectCollection(new JsonObject[] { new JsonNumericValue("front", g.FrontCount), new JsonNumericValue("rear", g.RearCount) }));
+			json.Add(gears);
+			return json.ToString();
+		}
+
+		/// <summary>
 		/// Creates the default bike. This method is activated when user does not have any bike.
 		/// </summary>
 		/// <returns>Return default bike</returns>

@@ -134,9 +134,9 @@ namespace alroVel.User.Bike
                     // queues a server delete, or new, which is added.
                     if (idsToDelete.Contains(bike.Id))
                     {
-                        var op = new dravivioApiOperationDeleteBike(bikeList.ListOwner, bike.Id);
-                        op.onFinish += opDelete_onFinish;
-                        operations.Add(op);
+                        var opDelete = new dravivioApiOperationDeleteBike(bikeList.ListOwner, bike.Id);
+                        opDelete.onFinish += opDelete_onFinish;
+                        operations.Add(opDelete);
                     }
                     else
                     {
@@ -157,9 +157,9 @@ namespace alroVel.User.Bike
                 }
                 else if (bike.UpdateTimestamp < localCopy.UpdateTimestamp)
                 {
-                    var op = new dravivioApiOperationSetBike(bikeList.ListOwner, localCopy);
-                    op.onFinish += opUpdate_onFinish;
-                    operations.Add(op);
+                    var opSet = new dravivioApiOperationSetBike(bikeList.ListOwner, localCopy);
+                    opSet.onFinish += opUpdate_onFinish;
+                    operations.Add(opSet);
                 }
             }
 
@@ -170,9 +170,9 @@ namespace alroVel.User.Bike
                 // was deleted elsewhere and is removed here.
                 if (localBike.CreatedLocaly)
                 {
-                    var op = new dravivioApiOperationCreateBike(bikeList.ListOwner, localBike);
-                    op.onFinish += opCreate_onFinish;
-                    operations.Add(op);
+                    var opCreate = new dravivioApiOperationCreateBike(bikeList.ListOwner, localBike);
+                    opCreate.onFinish += opCreate_onFinish;
+                    operations.Add(opCreate);
                 }
                 else if (opGetList.Result.GetBikeByID(localBike.Id) == null)
                 {

@@ -7,6 +7,10 @@ namespace alroVel.User.Subscription
     {
         Free = 0,
         Standard = 1,
-        Premium = 2
+        Premium = 2,
+        /// <summary>
+        /// Never expires.
+        /// </summary>
+        Unlimited = 3
     }
 }

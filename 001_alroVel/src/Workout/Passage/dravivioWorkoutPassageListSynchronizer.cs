@@ -79,7 +79,7 @@ namespace alroVel.Workout.Passage
             if (!base.Synchronize())
                 return false;
 
-            opPasses = new dravivioApiOperationWorkoutPasses(passList.ListOwner, passList.WorkoutID);
+            opPasses = new dravivioApiOperationWorkoutPasses(passList.ListOwner, passList.WorkoutID, 0);
             
             opPasses.onFinish += opPasses_onFinish;
             opPasses.Start();

@@ -1,0 +1,39 @@
+using System.Configuration;
+
+namespace alroVel.Properties
+{
+    /// <summary>
+    /// The backend's user settings: the folders of editor routes and route videos, and the key of
+    /// the firmware service.
+    /// </summary>
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = (Settings)Synchronized(new Settings());
+
+        public static Settings Default { get { return defaultInstance; } }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string EditorLoadDirectory
+        {
+            get { return (string)this["EditorLoadDirectory"]; }
+            set { this["EditorLoadDirectory"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string VideoSaveDirectory
+        {
+            get { return (string)this["VideoSaveDirectory"]; }
+            set { this["VideoSaveDirectory"] = value; }
+        }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string BrinedexFWServiceAppKey
+        {
+            get { return (string)this["BrinedexFWServiceAppKey"]; }
+            set { this["BrinedexFWServiceAppKey"] = value; }
+        }
+    }
+}
