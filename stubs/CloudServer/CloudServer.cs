@@ -39,6 +39,14 @@ namespace CloudServer
         public CloudRedirect(string location) { Location = location; }
     }
 
+    /// <summary>A handler's answer that is a file (sent as it is) instead of an envelope.</summary>
+    public class CloudFile
+    {
+        public byte[] Data { get; }
+        public string ContentType { get; }
+        public CloudFile(byte[] data, string contentType) { Data = data; ContentType = contentType; }
+    }
+
     public class CloudRequest
     {
         public string Method { get; internal set; }
@@ -151,6 +159,15 @@ namespace CloudServer
                 if (redirect != null)
                 {
                     ctx.Response.Redirect(redirect.Location);
+                    ctx.Response.Close();
+                    return;
+                }
+                var file = data as CloudFile;
+                if (file != null)
+                {
+                    ctx.Response.ContentType = file.ContentType;
+                    ctx.Response.ContentLength64 = file.Data.Length;
+                    ctx.Response.OutputStream.Write(file.Data, 0, file.Data.Length);
                     ctx.Response.Close();
                     return;
                 }
