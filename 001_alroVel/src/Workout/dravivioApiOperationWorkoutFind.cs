@@ -8,7 +8,7 @@ namespace alroVel.Workout
 {
     /// <summary>
     /// GET /interval/list: workouts matching the request (only the filters that are set are sent:
-    /// category, name, intervaltypeid, durationfrom/to, tssfrom/to, owner, video=1, rating, videopartner);
+    /// category, name, intervaltypeid, durationfrom/to, tssfrom/to, owner, video=1, rating, premium=1, videopartner);
     /// the reply is an array of workouts as /user/interval/list gives them.
     /// </summary>
     public class dravivioApiOperationWorkoutFind : dravivioApiOperation<dravivioWorkout[]>
@@ -32,6 +32,7 @@ namespace alroVel.Workout
             if (!string.IsNullOrEmpty(request.CreatorUserName)) parameters.Add(new QueryParameter("owner", request.CreatorUserName));
             if (request.Video) parameters.Add(new QueryParameter("video", "1"));
             if (request.Rating > 0) parameters.Add(new QueryParameter("rating", dravivioJsonConvertor.Format(request.Rating)));
+            if (request.Premium) parameters.Add(new QueryParameter("premium", "1"));
             if (request.VideoPartner != dravivioWorkoutVideoPartnerType.Unknown) parameters.Add(new QueryParameter("videopartner", request.VideoPartner.ToString()));
         }
 

@@ -158,7 +158,7 @@ namespace CloudServer
         {
             string service = r.Need("service");
             JObject grant = State.Find("socialgrants", "code", r.Need("token"));
-            if (grant == null || (string)grant["service"] != service || (service != "Facebook" && (string)grant["verifier"] != r["verifier"]))
+            if (grant == null || (string)grant["service"] != service || (service == "Twitter" && (string)grant["verifier"] != r["verifier"]))
                 throw new ApiError(4013, "invalid social token");
             grant.Remove();
             return grant;
