@@ -155,12 +155,12 @@ namespace EvriNia.Dashboard
             {
                 // With a valid trial, the offer shows only for subscriptions up to Trial in enum
                 // order.
-                ShowUpgrade = _subscription.Type <= dravivioSubscriptionType.Trial;
+                ShowUpgrade = _subscription.Type <= dravivioUserSubscriptionType.Trial;
             }
             else
             {
                 // Otherwise it shows for subscriptions up to Standard, so higher types hide it.
-                ShowUpgrade = _subscription.Type <= dravivioSubscriptionType.Standard;
+                ShowUpgrade = _subscription.Type <= dravivioUserSubscriptionType.Standard;
             }
         }
 

@@ -53,7 +53,7 @@ namespace EvriNia.Settings
 			{
 				// Relies on the enum order: only types above Trial that are also valid show an
 				// expiry.
-				return (_subscription.Type > dravivioUserSubscription.SubscriptionType.Trial) && _subscription.IsValid;
+				return (_subscription.Type > dravivioUserSubscriptionType.Trial) && _subscription.IsValid;
 			}
 		}
 		public String DaysToEnd
@@ -72,7 +72,7 @@ namespace EvriNia.Settings
 		{
             // && binds tighter than ||, so this is "type below Automatic, or expired on an allowed
             // device".
-            get { return _subscription.Type < dravivioUserSubscription.SubscriptionType.Automatic || _subscription.IsExpired && _subscription.DeviceAllowed; }
+            get { return _subscription.Type < dravivioUserSubscriptionType.Automatic || _subscription.IsExpired && _subscription.DeviceAllowed; }
 		}
 
 		public dravivioTrialInfo TrialInfo
@@ -104,7 +104,7 @@ namespace EvriNia.Settings
 
 		public Boolean ShowTrial
 		{
-			get { return _subscription.Type <= dravivioUserSubscription.SubscriptionType.Automatic || !_subscription.IsValid; }
+			get { return _subscription.Type <= dravivioUserSubscriptionType.Automatic || !_subscription.IsValid; }
 		}
 
 		public void Upgrade()

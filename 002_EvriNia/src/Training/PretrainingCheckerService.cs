@@ -80,7 +80,7 @@ namespace EvriNia.Training
 
 			dravivioUserSubscription subscription = GetSubscription();
 			if (premium) {
-				if (subscription == null || subscription.Type < dravivioUserSubscriptionType.PREMIUM) {
+				if (subscription == null || subscription.Type < dravivioUserSubscriptionType.Premium) {
 					NotifyError(Resources.SubscriptionPremiumRequired, warn);
 					return false;
 				}
@@ -88,7 +88,7 @@ namespace EvriNia.Training
 
 			// Runs after the premium check as well; it only adds its own message when premium is
 			// false or already met.
-			if (subscription == null || subscription.Type < dravivioUserSubscriptionType.STANDARD) {
+			if (subscription == null || subscription.Type < dravivioUserSubscriptionType.Standard) {
 				NotifyError(Resources.SubscriptionStandardRequired, warn);
 				return false;
 			}
@@ -116,14 +116,14 @@ namespace EvriNia.Training
 		{
 			dravivioUserSubscription subscription = GetSubscription();
 			// Free means no valid trial and no subscription, a FREE type or an expired one.
-			return !_trialInfo.IsValid && (subscription == null || subscription.Type == dravivioUserSubscriptionType.FREE || !subscription.IsValid);
+			return !_trialInfo.IsValid && (subscription == null || subscription.Type == dravivioUserSubscriptionType.Free || !subscription.IsValid);
 		}
 
 		public bool IsSubscriptionPremium()
 		{
 			dravivioUserSubscription subscription = GetSubscription();
 			// A valid trial counts as premium whatever the subscription.
-			return _trialInfo.IsValid || (subscription != null && subscription.Type >= dravivioUserSubscriptionType.PREMIUM && subscription.IsValid);
+			return _trialInfo.IsValid || (subscription != null && subscription.Type >= dravivioUserSubscriptionType.Premium && subscription.IsValid);
 		}
 
 		#region Privates

@@ -6,7 +6,10 @@ namespace alroVel.User.Subscription
     public enum dravivioUserSubscriptionType
     {
         Free = 0,
-        Standard = 1,
-        Premium = 2
+        Trial = 1,
+        Automatic = 2,
+        Standard = 3,
+        Premium = 4,
+        Unlimited = 5
     }
 }
