@@ -1,0 +1,36 @@
+namespace alroVel.Device.Command
+{
+    public enum dravivioDeviceCommandType
+    {
+        SetPower,
+        SetSlope,
+        GetResistanceControlType,
+        SetResistanceControlType,
+        SupportGearing,
+        SetDislaySpeed,
+        StartRollDownCalibration,
+        StopRollDownCalibration,
+        GetRollDownCalibrationStatus,
+        GetRollDownCalibrationType,
+        GetRollDownCalibrationSpeed,
+        GetRollDownCalibrationRequiredSpeed,
+        GetRollDownCalibrationRequiredTime,
+        GetRollDownCalibrationTimeToFinish,
+        GetRollDownCalibrationRollDownTime,
+        GetRollDownCalibrationFailInstruction,
+        GetBatteryStatus,
+        GetManufacturerName,
+        GetModelNumber,
+        GetSerialNumber,
+        GetHardwareRevision,
+        GetFirmwareRevision,
+        GetSoftwareRevision,
+        GetPnP_ID,
+        GetBDA,
+        GetSensorLocation,
+        GetCrankLength,
+        SetCrankLength,
+        SetManualZero,
+        SetManualZeroSupport
+    }
+}

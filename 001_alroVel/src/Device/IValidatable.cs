@@ -1,0 +1,7 @@
+namespace alroVel
+{
+    public interface IValidatable
+    {
+        bool IsValid { get; }
+    }
+}

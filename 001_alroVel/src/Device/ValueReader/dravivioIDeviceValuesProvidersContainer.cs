@@ -1,0 +1,8 @@
+namespace alroVel.Device.ValueReader
+{
+    public interface dravivioIDeviceValuesProvidersContainer
+    {
+        event dravivioDeviceAttributeValue.dravivioDeviceAttributeValueAction NewValue;
+        dravivioIDeviceValuesProvider[] ValuesProviders { get; }
+    }
+}

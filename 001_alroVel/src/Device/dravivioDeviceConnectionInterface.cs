@@ -1,0 +1,11 @@
+namespace alroVel.Device
+{
+    public enum dravivioDeviceConnectionInterface
+    {
+        Unspecified,
+        ANT,
+        WinBLE,
+        USB,
+        IP
+    }
+}

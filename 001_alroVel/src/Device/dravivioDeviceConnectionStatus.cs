@@ -1,0 +1,10 @@
+namespace alroVel.Device
+{
+    public enum dravivioDeviceConnectionStatus
+    {
+        Disconnected,
+        Connecting,
+        Connected,
+        ConnectionError
+    }
+}

@@ -1,0 +1,9 @@
+namespace alroVel.Device
+{
+    public enum dravivioDeviceTrainerMode
+    {
+        Controllable,
+        PowerToSpeed,
+        SpeedToPower
+    }
+}

@@ -1,0 +1,10 @@
+namespace alroVel.Device
+{
+    public enum dravivioDeviceTrainingReadyStatus
+    {
+        OK,
+        MissingPower,
+        MissingSpeed,
+        MissingSecondPedal
+    }
+}

@@ -1,0 +1,7 @@
+namespace alroVel.Device
+{
+    public interface dravivioIDeviceRemoteControl
+    {
+        event RemoteControlAction onRemoteControlAction;
+    }
+}
