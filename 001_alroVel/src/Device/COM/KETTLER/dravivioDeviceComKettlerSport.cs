@@ -1,0 +1,10 @@
+namespace alroVel.Device.COM.KETTLER
+{
+    public enum dravivioDeviceComKettlerSport
+    {
+        cycling,
+        running,
+        walking,
+        rowing
+    }
+}
