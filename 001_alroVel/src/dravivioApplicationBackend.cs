@@ -6,11 +6,11 @@ using System.Threading;
 using log4net;
 using log4net.Appender;
 using alroVel.User;
+using alroVel.Api;
 using alroVel.Synchronization;
 using alroVel.Device;
 using alroVel.Device.BlueGiga;
 using alroVel.Device.Trainer;
-using alroVel.Model;
 using alroVel.Route.RouteVideo;
 using alroVel.Trial;
 using alroVel.Route;
@@ -22,10 +22,8 @@ using alroVel.OnlineRace;
 using alroVel.Dashboard;
 using alroVel.Brarelio;
 using alroVel.Training;
-using alroVel.GoogleAnalytics;
 using alroVel.Cache;
 using alroVel.User.Subscription;
-using CSharpAnalytics.Controller;
 using System.Linq;
 
 namespace alroVel
@@ -155,6 +153,7 @@ namespace alroVel
 			trialInfoManager.LoadFromStorage();
 			users = new dravivioUserFileBasedManager();
 			users.LoggedUserChanged += users_LoggedUserChanged;
+			dravivioApiOperation.OAuthFailedForUser += dravivioApiOperation_OAuthFailedForUser;
 			syncManager = new dravivioSynchronizationManager();
 
 			// Sync is enabled or disabled before any manager is added, so no pass starts before
@@ -174,6 +173,7 @@ namespace alroVel
 
 		public void Dispose()
 		{
+			dravivioApiOperation.OAuthFailedForUser -= dravivioApiOperation_OAuthFailedForUser;
 			syncManager.Dispose();
 
 			if (dravivioBlueGigaHWController.HasInstance)
