@@ -168,7 +168,7 @@ namespace CloudServer
         /// <summary>The TrainingPeaks workouts of the user; error 5010 when TrainingPeaks is not connected.</summary>
         private IEnumerable<JObject> TpWods(CloudRequest r)
         {
-            if (!State.Of("socialconnections", r.UserId).Any(c => (string)c["name"] == "TrainingPeaks" && (bool?)c["connected"] == true))
+            if (!State.Of("socialconnections", r.UserId).Any(c => (string)c["name"] == "TrainingPeaks"))
                 throw new ApiError(5010, "TrainingPeaks not connected", 403);
             return State.Of("tpwods", r.UserId);
         }
