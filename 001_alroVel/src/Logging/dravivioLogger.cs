@@ -18,9 +18,27 @@ namespace alroVel
         public static string ConfigFileName { get; set; } =
             Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log4net.config");
 
-        /// <summary>Folder the file appenders write to.</summary>
-        public static string LogDir { get; set; } =
+        private static string logDir =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "alroVel", "Logs");
+
+        /// <summary>
+        /// Folder the file appenders write to (property LogDir of the configuration); setting it
+        /// after loggers were made reads the configuration again.
+        /// </summary>
+        public static string LogDir
+        {
+            get { return logDir; }
+            set
+            {
+                lock (initLock)
+                {
+                    logDir = value;
+                    if (!configured) return;
+                    configured = false;
+                }
+                Configure();
+            }
+        }
 
         private static void Configure()
         {
@@ -30,7 +48,7 @@ namespace alroVel
                 configured = true;
                 GlobalContext.Properties["LogDir"] = LogDir;
                 if (File.Exists(ConfigFileName))
-                    log4net.Config.XmlConfigurator.ConfigureAndWatch(new FileInfo(ConfigFileName));
+                    log4net.Config.XmlConfigurator.Configure(new FileInfo(ConfigFileName));
             }
         }
 
