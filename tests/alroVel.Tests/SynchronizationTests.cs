@@ -56,5 +56,28 @@ namespace alroVel.Tests
             Assert.True(record.UpdateTimestamp > stamp);
             Assert.True(record.ShouldBySynchronized);
         }
+
+        private class Manager : dravivioSynchronizationContainer
+        {
+            internal Record Child = new Record();
+            // Like the users manager with nobody logged in: an empty slot.
+            public override dravivioISynchronizable[] SubSyncObjects => new dravivioISynchronizable[] { null, Child };
+        }
+
+        [Fact]
+        public void ContainerSyncsChildrenPastEmptySlotsAndReportsOnce()
+        {
+            var manager = new Manager();
+            int reports = 0;
+            bool last = false;
+            dravivioSynchronizableFinishAction onFinish = (o, ok) => { reports++; last = ok; };
+            manager.SynchronizationFinished += onFinish;
+
+            Assert.True(manager.Synchronize());
+            Assert.True(manager.SynchronizationRunning == false && manager.Child.SynchronizationRunning);
+            manager.Child.Sync.Finish(true);
+            Assert.Equal(1, reports);
+            Assert.True(last);
+        }
     }
 }

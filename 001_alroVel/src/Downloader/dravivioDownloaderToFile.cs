@@ -3,8 +3,8 @@ using System.IO;
 namespace alroVel.Downloader
 {
     /// <summary>
-    /// Downloads into a file; an existing shorter file is taken as the start of the data.
-    /// expectedSize 0 means unknown.
+    /// Downloads into a file. With a known expectedSize an existing shorter file is taken as the
+    /// start of the data; with expectedSize 0 (unknown) the file is written anew.
     /// </summary>
     public class dravivioDownloaderToFile : dravivioDownloader
     {
@@ -20,7 +20,7 @@ namespace alroVel.Downloader
         protected override long ExistingLength()
         {
             LocalFile.Refresh();
-            return LocalFile.Exists ? LocalFile.Length : 0;
+            return LocalFile.Exists && TotalSize > 0 ? LocalFile.Length : 0;
         }
 
         protected override Stream OpenOutput(bool append)

@@ -174,7 +174,7 @@ namespace alroVel.Synchronization
                 {
                     foreach (dravivioISynchronizable subObj in SubSyncObjects)
                     {
-                        if (!syncRunningItems.Contains(subObj))
+                        if ((subObj != null) && (!syncRunningItems.Contains(subObj)))
                         {
                             // Subscribe before starting, so a sub-object that finishes
                             // synchronously is not missed; unsubscribe again if it started
