@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
+using alroVel.Device.Trainer;
 using alroVel.IO;
 using alroVel.Synchronization;
 using alroVel.User.Bike;
@@ -97,6 +99,25 @@ namespace alroVel.Tests
             var other = dir.CreateFileInfo("Copied.xml");
             File.WriteAllText(other.FullName, File.ReadAllText(file.FullName).Replace(">300<", ">3<"));
             Assert.Equal(7, dravivioFileLoader<ISaveCheckRecord>.LoadFromFile(other).UserId);
+        }
+
+        [Fact]
+        public void TrainerParametersAreStoredEncryptedAndReadBack()
+        {
+            var trainer = new dravivioTrainerType { Id = 22, Name = "T", PowerCurve = new[] { 1.5, 2.25 },
+                Parameters = new Dictionary<string, string> { { "wheel", "2096" } } };
+            var file = dir.CreateFileInfo("trainer.xml");
+            dravivioFileLoader<dravivioTrainerType>.SaveToFile(file, trainer);
+            string text = File.ReadAllText(file.FullName);
+            Assert.DoesNotContain("wheel", text);
+
+            var loaded = dravivioFileLoader<dravivioTrainerType>.LoadFromFile(file);
+            Assert.Equal(new[] { 1.5, 2.25 }, loaded.PowerCurve);
+            Assert.Equal("2096", loaded.GetParameter("wheel"));
+
+            int start = text.IndexOf("<Params>") + 8;
+            File.WriteAllText(file.FullName, text.Substring(0, start) + "AAAA" + text.Substring(start + 4));
+            Assert.Null(dravivioFileLoader<dravivioTrainerType>.LoadFromFile(file));
         }
     }
 }
