@@ -105,7 +105,7 @@ namespace alroVel.Activity
 
 			// The series come as a JSON string inside the JSON, so they are decoded a second time
 			// before parsing.
-			JsonArrayCollection timeseries = dravivioJsonConvertor.ParseEncodedJson (dravivioJsonConvertor.GetString (json, "timeseries"));
+			JsonArrayCollection timeseries = (JsonArrayCollection)dravivioJsonConvertor.ParseEncodedJson (dravivioJsonConvertor.GetString (json, "timeseries"));
 			foreach (JsonObjectCollection timeseriesJson in timeseries) {
 				var tm = ParseJsonTimeseries (timeseriesJson);
 				if (tm != null) {

@@ -181,7 +181,7 @@ namespace alroVel.Challenge
             res.UserName = dravivioJsonConvertor.GetString(jsonResult, "username");
             string gender = dravivioJsonConvertor.GetString(jsonResult, "gender").ToLower().Trim();
             // Any gender value other than "male" becomes female.
-            res.Gender = (gender == "male") ? dravivioUser.dravivioUserGender.male : dravivioUser.dravivioUserGender.female;
+            res.Gender = (gender == "male") ? dravivioUser.dravivioUserGender.Male : dravivioUser.dravivioUserGender.Female;
             res.AvatarURL = dravivioJsonConvertor.GetString(jsonResult, "avatarurl");
             res.CountryCode = dravivioJsonConvertor.GetString(jsonResult, "countrycode");
             res.Ranking = dravivioJsonConvertor.GetInt(jsonResult, "sum_rank");

@@ -1,16 +1,9 @@
-using alroVel.DocStorage;
 using log4net;
 
-using alroVel.Utils;
 
-using alroVel.Init;
 
 using alroVel.Dashboard;
 
-using alroVel.Update;
-using alroVel.Versioning;
-using static alroVel.DocStorage.DecoratedDoc;
-using alroVel.Dashboard.DashboardItems;
 using alroVel.User;
 using alroVel.Notification;
 

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using alroVel.Api;
 using alroVel.Synchronization;
 using alroVel.User;
-using librd;
 
 namespace alroVel.Notification
 {

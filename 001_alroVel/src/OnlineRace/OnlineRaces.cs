@@ -12,7 +12,6 @@ using alroVel.Device;
 using alroVel.Route;
 using alroVel.Synchronization;
 using alroVel.User;
-using librd;
 
 namespace alroVel.OnlineRace
 {

@@ -239,7 +239,7 @@ namespace alroVel.Training.Member
             warmUpActivity = CreateNewActivityWithStatistic();
             warmUpActivity.ActivityName = "warm-up";
             warmUpActivity.ActivityType = dravivioActivity.dravivioActivityType.warmUp;
-            warmUpActivity.SportId = (int)dravivioSportType.IndoorBike;
+            warmUpActivity.SportId = (int)dravivioSport.IndoorBike;
             warmUpActivity.DeviceType = trainer.TrainerType.GetFullName();
             // The warm-up start is set 2 seconds before now.
             warmUpActivity.StartTime = DateTime.Now.Subtract(TimeSpan.FromSeconds(2));
@@ -402,7 +402,7 @@ namespace alroVel.Training.Member
                         stream.AddValue(float.NaN);
                     }
                 }
-                activity.SportId = (int)dravivioSportType.IndoorBike;
+                activity.SportId = (int)dravivioSport.IndoorBike;
                 activity.DeviceType = trainer.TrainerType.GetFullName();
 
             }
@@ -494,7 +494,7 @@ namespace alroVel.Training.Member
                 this.mainActivity = CreateNewActivityWithStatistic();
             }
 
-            this.mainActivity.SportId = (int)dravivioSportType.IndoorBike;
+            this.mainActivity.SportId = (int)dravivioSport.IndoorBike;
             this.mainActivity.DeviceType = trainer.TrainerType.GetFullName();
             this.mainActivity.StartTime = DateTime.Now;
             this.CreateLap();
@@ -523,7 +523,7 @@ namespace alroVel.Training.Member
             this.coolDownActivity.ActivityName = "cool-down";
             this.coolDownActivity.ActivityType = dravivioActivity.dravivioActivityType.coolDown;
             this.coolDownActivity.TrainingType = dravivioTrainingType.FreeRide;
-            this.coolDownActivity.SportId = (int)dravivioSportType.IndoorBike;
+            this.coolDownActivity.SportId = (int)dravivioSport.IndoorBike;
             this.coolDownActivity.DeviceType = trainer.TrainerType.GetFullName();
             // The cool-down start is set 2 seconds after now, unlike the warm-up's 2 seconds
             // before.

@@ -1,0 +1,8 @@
+namespace alroVel.Activity.Sponsorship
+{
+	public enum dravivioContentType
+	{
+		Image,
+		Video
+	}
+}

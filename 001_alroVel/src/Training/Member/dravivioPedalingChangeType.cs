@@ -1,0 +1,10 @@
+namespace alroVel.Training.Member
+{
+	public enum dravivioPedalingChangeType
+	{
+		None,
+		AutoPause,
+		AutoResume,
+		AutoStop
+	}
+}
