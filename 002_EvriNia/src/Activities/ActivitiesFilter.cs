@@ -117,7 +117,7 @@ namespace EvriNia.Activities
                 throw new ArgumentNullException(nameof(activities));
             }
 
-            if (trainingType == dravivioTrainingType.All)
+            if (trainingType == dravivioTrainingType.Unspecify)
             {
                 return activities;
             }

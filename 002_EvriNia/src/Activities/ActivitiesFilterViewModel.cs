@@ -80,7 +80,7 @@ namespace EvriNia.Activities
             // choices made so far.
             SortedBy = SortedBy.Date;
             Distance = Distance.All;
-            ActivityType = dravivioTrainingType.All;
+            ActivityType = dravivioTrainingType.Unspecify;
             Duration = Duration.All;
         }
 

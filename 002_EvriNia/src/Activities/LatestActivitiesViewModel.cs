@@ -87,7 +87,7 @@ namespace EvriNia.Activities
 
             switch (activity.TrainingType)
             {
-                case alroVel.Training.dravivioTrainingType.VirtualRoute:
+                case alroVel.Training.dravivioTrainingType.Route:
                     // A route id of zero or less opens nothing.
                     if (activity.VirtualRouteId > 0)
                     {
@@ -97,7 +97,7 @@ namespace EvriNia.Activities
                 case alroVel.Training.dravivioTrainingType.FreeRide:
                     StartFreeRide();
                     break;
-                case alroVel.Training.dravivioTrainingType.StructuredWorkout:
+                case alroVel.Training.dravivioTrainingType.Workout:
                     StartWorkoutPretraining(activity.IntervalId);
                     break;
             }

@@ -148,14 +148,14 @@ namespace EvriNia.Activities {
             // Endurance types and unknown types share the same setup: a half-opaque heart fill and
             // the FTP as the default power ceiling.
             switch (activity.TrainingType) {
-            case dravivioTrainingType.IndoorEndurance:
-            case dravivioTrainingType.EnduranceSteps:
-            case dravivioTrainingType.EnduranceGpx:
+            case dravivioTrainingType.FreeRide:
+            case dravivioTrainingType.Route:
+            case dravivioTrainingType.OnlineRace:
                 _heartFillOpacity = 0.5;
                 _defaultMaxPower = _ftpPower;
                 break;
-            case dravivioTrainingType.IndoorInterval:
-            case dravivioTrainingType.IntervalsErg:
+            case dravivioTrainingType.Workout:
+            case dravivioTrainingType.FTPTest:
                 // Interval types draw the heart series without fill so the workout profile
                 // underneath stays visible.
                 _heartFillOpacity = 0;

@@ -422,7 +422,7 @@ namespace EvriNia.Challenges
 
         private async System.Threading.Tasks.Task<dravivioRouteOverview[]> LoadRouteRecommendations()
         {            
-            dravivioChallengeRecommendation[] recommendations = Challenge.Recommendations.Where(r => r.Type == dravivioChallengeRecommendationType.Strecke).ToArray();
+            dravivioChallengeRecommendation[] recommendations = Challenge.Recommendations.Where(r => r.Type == dravivioChallengeRecommendationType.Route).ToArray();
             // Slots stay in recommendation order. An id that is neither cached nor returned by the
             // download stays null.
             dravivioRouteOverview[] _routes = new dravivioRouteOverview[recommendations.Length];

@@ -660,9 +660,9 @@ namespace EvriNia.Training
 
 		protected override void OnPedalingChanged(dravivioPedalingChange change)
 		{
-			if (change.ChangeType == dravivioPedalingChangeType.PedalingStopped)
+			if (change.ChangeType == dravivioPedalingChangeType.AutoStop)
 				AutoStop();
-			else if (change.ChangeType == dravivioPedalingChangeType.PedalingStarted)
+			else if (change.ChangeType == dravivioPedalingChangeType.AutoResume)
 			{
 				if (Started)
 				{
@@ -674,7 +674,7 @@ namespace EvriNia.Training
 				else if (AllowAutoStart)
 					Start();
 			}
-			else if (change.ChangeType == dravivioPedalingChangeType.PedalingPaused)
+			else if (change.ChangeType == dravivioPedalingChangeType.AutoPause)
 			{
 				if (Started && !Paused && AllowAutoPause)
 				{

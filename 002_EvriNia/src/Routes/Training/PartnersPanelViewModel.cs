@@ -196,7 +196,7 @@ namespace EvriNia.Routes.Training
             {
                 if (p.Ancestor is dravivioINetRaceTraininMember)
                 {
-                    p.Finished = (p.Ancestor as dravivioINetRaceTraininMember).NetRider.Status == dravivioOnlineRiderStatus.DONE;
+                    p.Finished = (p.Ancestor as dravivioINetRaceTraininMember).NetRider.Status == dravivioOnlineRiderStatus.Finished;
                     if(p.Finished)
                         p.FinishTime = TimeSpan.FromSeconds((p.Ancestor as dravivioINetRaceTraininMember).NetRider.RideTime);
                 }

@@ -139,7 +139,7 @@ namespace EvriNia.Routes.Training
 
             ((SponsorshipViewModel)SponsorshipView
                 .GetBindModel())
-                .SetData(dravivioTrainingType.Profile, _training.Route.Id);
+                .SetData(dravivioTrainingType.Route, _training.Route.Id);
 
             // Handlers are attached last, so the first size change already finds the charts
             // created above.

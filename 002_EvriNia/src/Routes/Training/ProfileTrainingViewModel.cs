@@ -1272,12 +1272,12 @@ namespace EvriNia.Routes.Training
 			if (training.RaceMode)
 				return;
 
-			if (change.ChangeType == dravivioPedalingChangeType.Started)
+			if (change.ChangeType == dravivioPedalingChangeType.AutoResume)
 			{
 				if (training.IsPaused)
 					_messenger.PublishOnUIThread(TrainingMessage.ResumeTraining);
 			}
-			else if (change.ChangeType == dravivioPedalingChangeType.Stopped)
+			else if (change.ChangeType == dravivioPedalingChangeType.AutoPause)
 			{
 				if (!training.IsPaused)
 					Pause();
