@@ -18,7 +18,7 @@ namespace CloudServer
             Route("POST", "/user/profile", SignUp, false);
             Route("GET", "/user/profile", r => Profile(OwnAccount(r)));
             Route("PUT", "/user/profile", UpdateProfile);
-            Route("GET", "/utility/servertime", r => (DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds / 1000.0, false);
+            Route("GET", "/utility/servertime", r => (DateTime.UtcNow + ClockOffset - new DateTime(1970, 1, 1)).TotalMilliseconds / 1000.0, false);
             Route("GET", "/user/nickavailable", r => State.Find("accounts", "username", r.Need("username")) == null, false);
             Route("POST", "/user/socials/initlogin", r => ApiUrl + "socials/authorize?mode=login&service=" + HttpUtility.UrlEncode(r.Need("service")), false);
             Route("GET", "/socials/authorize", SocialAuthorize, false);
@@ -26,6 +26,9 @@ namespace CloudServer
             Route("POST", "/user/socials/finishlogin", SocialFinishLogin, false);
             Route("PUT", "/user/socials/activateaccount", r => { OwnAccount(r)["activated"] = true; return null; });
         }
+
+        /// <summary>Test setting: how far the server's clock runs ahead of this machine's.</summary>
+        public TimeSpan ClockOffset { get; set; }
 
         public static string Hash(string password)
         {

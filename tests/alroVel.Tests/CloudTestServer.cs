@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace alroVel.Tests
+{
+    /// <summary>
+    /// The CloudServer stand-in started for one test on a free 127.0.0.1 port, with the backend's
+    /// ApiUrl pointed at it and its DataDir at a fresh temp folder. Test classes using it belong to
+    /// the "cloud" collection, since the backend's settings are static.
+    /// </summary>
+    public sealed class CloudTestServer : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "alroVelTest_" + Guid.NewGuid().ToString("N"));
+
+        public CloudServer.CloudServer Server { get; }
+
+        public CloudTestServer()
+        {
+            Server = new CloudServer.CloudServer(CloudServer.CloudServer.FreePort(), Path.Combine(root, "server"));
+            Server.Start();
+            dravivioApplicationBackendConfig.ApiUrl = Server.ApiUrl;
+            dravivioApplicationBackendConfig.DataDir = new DirectoryInfo(Path.Combine(root, "client"));
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            try { Directory.Delete(root, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+
+        /// <summary>
+        /// Runs start, which hands a callback to the events it subscribes; returns the first value
+        /// passed to it, failing after the timeout.
+        /// </summary>
+        public static T Await<T>(Action<Action<T>> start, int timeoutMs = 15000)
+        {
+            var done = new TaskCompletionSource<T>();
+            start(v => done.TrySetResult(v));
+            Assert.True(done.Task.Wait(timeoutMs), "no answer within " + timeoutMs + " ms");
+            return done.Task.Result;
+        }
+    }
+
+    [CollectionDefinition("cloud", DisableParallelization = true)]
+    public class CloudCollection { }
+}
