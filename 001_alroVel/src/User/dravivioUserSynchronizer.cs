@@ -165,16 +165,16 @@ namespace alroVel.User
                 // The cached avatar is invalidated so the server's picture is fetched again.
                 cache.InvalidateURL(user.AvatarURL);
 
-                dravivioApiOperationGetZonesProfile op = new dravivioApiOperationGetZonesProfile(user, dravivioUserZonesSettings.dravivioUserZonesSettingsType.Power);
-                op.onFinish += opZone_onFinish;
-                operationsZones.Add(op);
+                dravivioApiOperationGetZonesProfile opPower = new dravivioApiOperationGetZonesProfile(user, dravivioUserZonesSettings.dravivioUserZonesSettingsType.Power);
+                opPower.onFinish += opZone_onFinish;
+                operationsZones.Add(opPower);
 
                 dravivioApiOperationGetZonesProfile op2 = new dravivioApiOperationGetZonesProfile(user, dravivioUserZonesSettings.dravivioUserZonesSettingsType.HeartRate);
                 op2.onFinish += opZone_onFinish;
                 operationsZones.Add(op2);
 
                 // Only the first zone request starts here. opZone_onFinish starts the rest.
-                op.Start();
+                opPower.Start();
             } else {
                 user.UpdateFromObject(opGetProfile.Result);
                 user.SaveWithoutSynchronization();
