@@ -1,0 +1,188 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using alroVel.Synchronization;
+using alroVel.User;
+using alroVel.User.Bike;
+using alroVel.User.Social;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace alroVel.Tests
+{
+    /// <summary>The logged user's data kept in step with the CloudServer stand-in.</summary>
+    [Collection("cloud")]
+    public class UserDataTests : IDisposable
+    {
+        private readonly CloudTestServer cloud = new CloudTestServer();
+        private readonly dravivioApplicationBackend backend;
+        private readonly dravivioUser user;
+
+        public UserDataTests()
+        {
+            backend = new dravivioApplicationBackend();
+            backend.AutoSynchronizationEnabled = false;
+            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
+            backend.LoggedUser = user;
+        }
+
+        public void Dispose()
+        {
+            backend.Dispose();
+            cloud.Dispose();
+        }
+
+        /// <summary>Forces a synchronization and waits for its end; true when it succeeded.</summary>
+        internal static bool Sync(dravivioISynchronizable item)
+        {
+            return CloudTestServer.Await<bool>(done =>
+            {
+                item.SynchronizationFinished += (o, ok) => done(ok);
+                if (!item.ForceSynchronize())
+                    done(true);
+            });
+        }
+
+        private JObject Account => cloud.Server.State.Find("accounts", "userid", user.Id);
+
+        [Fact]
+        public void ProfileEditsGoUpAndServerEditsComeDownWithZones()
+        {
+            Assert.Equal(6, user.GetPowerZones().Zones.Count);
+            Assert.Equal(55, user.GetPowerZones().Zones[0].ThresholdValue);
+
+            user.FTP = 260;
+            user.Save();
+            Assert.True(Sync(user));
+            Assert.Equal(260, (int)Account["ftp"]);
+
+            Account["weight"] = 68.5;
+            Account["lastupdate"] = (long)Account["lastupdate"] + 100;
+            Assert.True(Sync(user));
+            Assert.Equal(68.5f, user.Weight);
+        }
+
+        [Fact]
+        public void BikesAreAddedEditedDeletedAndSelected()
+        {
+            // The first sync made the default bike, on the server too.
+            dravivioBike first = Assert.Single(user.Bikes);
+            Assert.False(first.CreatedLocaly);
+
+            var road = dravivioBikeFactory.CreateDefaultBike();
+            road.Name = "Road";
+            user.Bikes.Add(road);
+            Assert.True(Sync(user.Bikes));
+            Assert.False(road.CreatedLocaly);
+
+            road.Weight = 7.5f;
+            road.Save();
+            user.Bikes.Remove(first);
+            Assert.True(Sync(user.Bikes));
+            JObject onServer = Assert.Single(cloud.Server.State.Of("bikes", user.Id));
+            Assert.Equal("Road", (string)onServer["name"]);
+            Assert.Equal(7.5, (double)onServer["weight"]);
+            Assert.Equal("", user.DeletedBikes);
+
+            user.Bikes.SelectedBike = road;
+            Assert.Same(road, user.Bikes.SelectedBike);
+        }
+
+        [Fact]
+        public void FriendsAndYearStatsComeFromTheServer()
+        {
+            cloud.Server.AddFriends(user.Id, 1000);
+            cloud.Server.State.Table("accounts").Add(new JObject { ["userid"] = 1000, ["username"] = "pal", ["countryid"] = "cz", ["careerlevel"] = new JObject { ["name"] = "Pro" } });
+            cloud.Server.State.Table("yearstats").Add(new JObject { ["userid"] = user.Id, ["year"] = DateTime.UtcNow.Year, ["work"] = 123456, ["distance"] = 80000, ["ascent"] = 900 });
+
+            Assert.True(Sync(user.Friends));
+            Assert.True(Sync(user.YearStats));
+
+            dravivioUserFriendInfo pal = Assert.Single(user.Friends);
+            Assert.Equal("pal", pal.UserName);
+            Assert.Equal("Pro", pal.CareerLevelName);
+            Assert.Equal(123456, user.YearStats.Work);
+            Assert.Equal(80f, user.YearStats.DistanceKm);
+        }
+
+        [Fact]
+        public void CloudConnectionsConnectAndDisconnect()
+        {
+            dravivioUserSocialConnectionManager social = backend.Users.LoggedUserSocialManager;
+            Assert.False(user.SocialConnections.GetSocialConnectyByType(dravivioUserSocialConnectionType.Strava).Connected);
+
+            Assert.True(Finish(social, () => social.BeginConnectUsingUserNameAndPassword(dravivioUserSocialConnectionType.Strava, "rider", "pw")));
+            Assert.True(Finish(social, () => social.BeginConnectUsingWeb(dravivioUserSocialConnectionType.Email)));
+
+            CloudTestServer.Await<bool>(done =>
+            {
+                social.SocialConnectionPhaseChanged += m => { if (m.SocialConnectionPhase == dravivioUserSocialConnectionPhase.WebPhase) done(true); };
+                social.BeginConnectUsingWeb(dravivioUserSocialConnectionType.TrainingPeaks);
+            });
+            using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            {
+                HttpResponseMessage page = browser.GetAsync(social.SocialConnectionWebURL).Result;
+                Assert.Equal(HttpStatusCode.Redirect, page.StatusCode);
+                Assert.True(Finish(social, () => social.SocialWebBrowserUrlChanged(page.Headers.Location)));
+            }
+
+            Assert.True(Finish(social, () => social.BeginDisconnect(dravivioUserSocialConnectionType.Strava), disconnect: true));
+
+            Assert.True(Sync(user.SocialConnections));
+            Assert.Equal(new[] { "Email", "TrainingPeaks" }, user.SocialConnections.Where(c => c.Connected)
+                .Select(c => dravivioUserSocialConnectionFactory.GetConnectionServiceName(c.ConnectionType)).OrderBy(n => n).ToArray());
+        }
+
+        private static bool Finish(dravivioUserSocialConnectionManager social, Action start, bool disconnect = false)
+        {
+            return CloudTestServer.Await<bool>(done =>
+            {
+                if (disconnect)
+                {
+                    social.SocialDisconnectionSucceeed += m => done(true);
+                    social.SocialDisconnectionFailed += m => done(false);
+                }
+                else
+                {
+                    social.SocialConnectionSucceeed += m => done(true);
+                    social.SocialConnectionFailed += m => done(false);
+                }
+                start();
+            });
+        }
+
+        [Fact]
+        public void SubscriptionIsFreeTrialIsEmptyAndOnlyARegisteredVoucherWorks()
+        {
+            Assert.Equal(alroVel.User.Subscription.dravivioUserSubscriptionType.Free, backend.Subscription.Type);
+            Assert.True(Sync(backend.Trial));
+            Assert.False(backend.Trial.IsValid);
+
+            var refused = Assert.Throws<AggregateException>(() => backend.Trial.ApplyVoucher(user, "FREEDAYS").Wait());
+            Assert.Equal(4050, Assert.IsAssignableFrom<alroVelException>(refused.InnerException).Error.Code);
+            Assert.False(backend.Trial.IsValid);
+
+            cloud.Server.RegisterVoucher("SPRING30", 30);
+            backend.Trial.ApplyVoucher(user, "SPRING30").Wait();
+            Assert.InRange(backend.Trial.RemainingDays, 29.9, 30);
+            Assert.True(Sync(backend.Trial));
+            Assert.True(backend.Trial.IsValid);
+            var reused = Assert.Throws<AggregateException>(() => backend.Trial.ApplyVoucher(user, "SPRING30").Wait());
+            Assert.Equal(5007, Assert.IsAssignableFrom<alroVelException>(reused.InnerException).Error.Code);
+        }
+
+        [Fact]
+        public void BrarelioLicenceKeysAreRefused()
+        {
+            var licences = backend.BrarelioLicencesManager;
+            Assert.True(Sync(licences));
+            Assert.False(licences.HasLicence("brarelio-alps"));
+
+            var result = licences.AddLicence("brarelio-alps", "AAAA-BBBB").Result;
+            Assert.False(result.IsSuccess);
+            Assert.Equal("keyInvalid", result.Code);
+            Assert.False(licences.HasLicence("brarelio-alps"));
+        }
+    }
+}
