@@ -41,6 +41,17 @@ namespace alroVel.Tests
             Assert.True(done.Task.Wait(timeoutMs), "no answer within " + timeoutMs + " ms");
             return done.Task.Result;
         }
+
+        /// <summary>Forces a synchronization and waits for its end; true when it succeeded.</summary>
+        public static bool Sync(alroVel.Synchronization.dravivioISynchronizable item)
+        {
+            return Await<bool>(done =>
+            {
+                item.SynchronizationFinished += (o, ok) => done(ok);
+                if (!item.ForceSynchronize())
+                    done(true);
+            });
+        }
     }
 
     [CollectionDefinition("cloud", DisableParallelization = true)]

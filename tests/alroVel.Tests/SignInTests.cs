@@ -32,63 +32,75 @@ namespace alroVel.Tests
         [Fact]
         public void LogInFetchesProfileAndSubscription()
         {
-            var users = new dravivioUserFileBasedManager();
-            var user = Assert.IsType<dravivioUser>(LogIn(users, "demo", "demo1234"));
-            Assert.Equal(230, user.FTP);
-            Assert.Equal("Rider", user.LastName);
-            Assert.False(string.IsNullOrEmpty(user.OAuthTokenKey));
-            Assert.Equal(dravivioUserSubscriptionType.Free, user.Subscription.Type);
-            Assert.Contains(user, users.Users);
+            using (var backend = new dravivioApplicationBackend())
+            {
+                var user = Assert.IsType<dravivioUser>(LogIn(backend.Users, "demo", "demo1234"));
+                Assert.Equal(230, user.FTP);
+                Assert.Equal("Rider", user.LastName);
+                Assert.False(string.IsNullOrEmpty(user.OAuthTokenKey));
+                Assert.Equal(dravivioUserSubscriptionType.Free, user.Subscription.Type);
+                Assert.Contains(user, backend.Users.Users);
+            }
         }
 
         [Fact]
         public void WrongPasswordIsRefusedWithItsError()
         {
-            var users = new dravivioUserFileBasedManager();
-            var args = Assert.IsType<dravivioErrorEventArgs>(LogIn(users, "demo", "guess"));
-            Assert.Equal(4012, args.Error.Code);
-            Assert.Empty(users.Users);
+            using (var backend = new dravivioApplicationBackend())
+            {
+                var args = Assert.IsType<dravivioErrorEventArgs>(LogIn(backend.Users, "demo", "guess"));
+                Assert.Equal(4012, args.Error.Code);
+                Assert.Empty(backend.Users.Users);
+            }
         }
 
-        [Fact]
-        public void SignUpMakesAnAccountThatLogsIn()
+        private static object SignUp(dravivioUsersManager users, string name)
         {
-            var users = new dravivioUserFileBasedManager();
-            object signUp(string name) => CloudTestServer.Await<object>(done =>
+            return CloudTestServer.Await<object>(done =>
             {
                 users.UserSignUpSuccess += u => done(u);
                 users.UserSignUpFailed += (s, e) => done(e);
                 users.BeginCreateAccount(name, "secret1", name + "@example.org");
             });
-            var created = Assert.IsType<dravivioUser>(signUp("newrider"));
-            Assert.Equal("newrider", created.UserName);
-            Assert.Equal(4010, Assert.IsType<dravivioErrorEventArgs>(signUp("newrider")).Error.Code);
+        }
 
-            var user = Assert.IsType<dravivioUser>(LogIn(new dravivioUserFileBasedManager(), "newrider", "secret1"));
-            Assert.Equal(created.Id, user.Id);
+        [Fact]
+        public void SignUpMakesAnAccountThatLogsIn()
+        {
+            using (var backend = new dravivioApplicationBackend())
+            {
+                var created = Assert.IsType<dravivioUser>(SignUp(backend.Users, "newrider"));
+                Assert.Equal("newrider", created.UserName);
+                Assert.Equal(4010, Assert.IsType<dravivioErrorEventArgs>(SignUp(backend.Users, "newrider")).Error.Code);
+                backend.Users.KeepUsers(new int[0]);
+
+                var user = Assert.IsType<dravivioUser>(LogIn(backend.Users, "newrider", "secret1"));
+                Assert.Equal(created.Id, user.Id);
+            }
         }
 
         [Fact]
         public void UsersSavedOnThisMachineArePickedAndKept()
         {
-            var users = new dravivioUserFileBasedManager();
-            var demo = Assert.IsType<dravivioUser>(LogIn(users, "demo", "demo1234"));
-            CloudTestServer.Await<object>(done =>
+            int demoId;
+            using (var backend = new dravivioApplicationBackend())
             {
-                users.UserSignUpSuccess += u => done(u);
-                users.BeginCreateAccount("second", "secret2", "second@example.org");
-            });
-            users.Save();
-
-            var onMachine = new dravivioUserFileBasedManager();
-            Assert.Equal(2, onMachine.Users.Length);
-            onMachine.KeepUsers(new[] { demo.Id });
-            dravivioUser changedTo = null;
-            onMachine.LoggedUserChanged += (oldUser, newUser) => changedTo = newUser;
-            onMachine.LoggedUser = onMachine.GetUserById(demo.Id);
-            Assert.Equal(demo.Id, changedTo.Id);
-
-            Assert.Equal(new[] { demo.Id }, new dravivioUserFileBasedManager().Users.Select(u => u.Id).ToArray());
+                demoId = Assert.IsType<dravivioUser>(LogIn(backend.Users, "demo", "demo1234")).Id;
+                Assert.IsType<dravivioUser>(SignUp(backend.Users, "second"));
+                backend.Users.Save();
+            }
+            using (var backend = new dravivioApplicationBackend())
+            {
+                Assert.Equal(2, backend.Users.Users.Length);
+                backend.Users.KeepUsers(new[] { demoId });
+                dravivioUser changedTo = null;
+                backend.Users.LoggedUserChanged += (oldUser, newUser) => changedTo = newUser;
+                backend.LoggedUser = backend.Users.GetUserById(demoId);
+                Assert.Equal(demoId, changedTo.Id);
+                Assert.NotNull(backend.Routes);
+            }
+            using (var backend = new dravivioApplicationBackend())
+                Assert.Equal(new[] { demoId }, backend.Users.Users.Select(u => u.Id).ToArray());
         }
 
         [Fact]
@@ -122,14 +134,11 @@ namespace alroVel.Tests
         {
             using (var backend = new dravivioApplicationBackend())
             {
+                backend.AutoSynchronizationEnabled = false;
                 dravivioUser user = LogInOnBackend(backend);
                 backend.LoggedUser = user;
                 user.OAuthTokenSecret = "not the secret";
-                CloudTestServer.Await<bool>(done =>
-                {
-                    user.SynchronizationFinished += (o, ok) => done(ok);
-                    user.ForceSynchronize();
-                });
+                Assert.False(CloudTestServer.Sync(user));
                 Assert.Null(backend.LoggedUser);
             }
         }

@@ -33,17 +33,6 @@ namespace alroVel.Tests
             cloud.Dispose();
         }
 
-        /// <summary>Forces a synchronization and waits for its end; true when it succeeded.</summary>
-        internal static bool Sync(dravivioISynchronizable item)
-        {
-            return CloudTestServer.Await<bool>(done =>
-            {
-                item.SynchronizationFinished += (o, ok) => done(ok);
-                if (!item.ForceSynchronize())
-                    done(true);
-            });
-        }
-
         private JObject Account => cloud.Server.State.Find("accounts", "userid", user.Id);
 
         [Fact]
@@ -54,12 +43,12 @@ namespace alroVel.Tests
 
             user.FTP = 260;
             user.Save();
-            Assert.True(Sync(user));
+            Assert.True(CloudTestServer.Sync(user));
             Assert.Equal(260, (int)Account["ftp"]);
 
             Account["weight"] = 68.5;
             Account["lastupdate"] = (long)Account["lastupdate"] + 100;
-            Assert.True(Sync(user));
+            Assert.True(CloudTestServer.Sync(user));
             Assert.Equal(68.5f, user.Weight);
         }
 
@@ -73,13 +62,13 @@ namespace alroVel.Tests
             var road = dravivioBikeFactory.CreateDefaultBike();
             road.Name = "Road";
             user.Bikes.Add(road);
-            Assert.True(Sync(user.Bikes));
+            Assert.True(CloudTestServer.Sync(user.Bikes));
             Assert.False(road.CreatedLocaly);
 
             road.Weight = 7.5f;
             road.Save();
             user.Bikes.Remove(first);
-            Assert.True(Sync(user.Bikes));
+            Assert.True(CloudTestServer.Sync(user.Bikes));
             JObject onServer = Assert.Single(cloud.Server.State.Of("bikes", user.Id));
             Assert.Equal("Road", (string)onServer["name"]);
             Assert.Equal(7.5, (double)onServer["weight"]);
@@ -96,8 +85,8 @@ namespace alroVel.Tests
             cloud.Server.State.Table("accounts").Add(new JObject { ["userid"] = 1000, ["username"] = "pal", ["countryid"] = "cz", ["careerlevel"] = new JObject { ["name"] = "Pro" } });
             cloud.Server.State.Table("yearstats").Add(new JObject { ["userid"] = user.Id, ["year"] = DateTime.UtcNow.Year, ["work"] = 123456, ["distance"] = 80000, ["ascent"] = 900 });
 
-            Assert.True(Sync(user.Friends));
-            Assert.True(Sync(user.YearStats));
+            Assert.True(CloudTestServer.Sync(user.Friends));
+            Assert.True(CloudTestServer.Sync(user.YearStats));
 
             dravivioUserFriendInfo pal = Assert.Single(user.Friends);
             Assert.Equal("pal", pal.UserName);
@@ -129,7 +118,7 @@ namespace alroVel.Tests
 
             Assert.True(Finish(social, () => social.BeginDisconnect(dravivioUserSocialConnectionType.Strava), disconnect: true));
 
-            Assert.True(Sync(user.SocialConnections));
+            Assert.True(CloudTestServer.Sync(user.SocialConnections));
             Assert.Equal(new[] { "Email", "TrainingPeaks" }, user.SocialConnections.Where(c => c.Connected)
                 .Select(c => dravivioUserSocialConnectionFactory.GetConnectionServiceName(c.ConnectionType)).OrderBy(n => n).ToArray());
         }
@@ -156,7 +145,7 @@ namespace alroVel.Tests
         public void SubscriptionIsFreeTrialIsEmptyAndOnlyARegisteredVoucherWorks()
         {
             Assert.Equal(alroVel.User.Subscription.dravivioUserSubscriptionType.Free, backend.Subscription.Type);
-            Assert.True(Sync(backend.Trial));
+            Assert.True(CloudTestServer.Sync(backend.Trial));
             Assert.False(backend.Trial.IsValid);
 
             var refused = Assert.Throws<AggregateException>(() => backend.Trial.ApplyVoucher(user, "FREEDAYS").Wait());
@@ -166,7 +155,7 @@ namespace alroVel.Tests
             cloud.Server.RegisterVoucher("SPRING30", 30);
             backend.Trial.ApplyVoucher(user, "SPRING30").Wait();
             Assert.InRange(backend.Trial.RemainingDays, 29.9, 30);
-            Assert.True(Sync(backend.Trial));
+            Assert.True(CloudTestServer.Sync(backend.Trial));
             Assert.True(backend.Trial.IsValid);
             var reused = Assert.Throws<AggregateException>(() => backend.Trial.ApplyVoucher(user, "SPRING30").Wait());
             Assert.Equal(5007, Assert.IsAssignableFrom<alroVelException>(reused.InnerException).Error.Code);
@@ -176,7 +165,7 @@ namespace alroVel.Tests
         public void BrarelioLicenceKeysAreRefused()
         {
             var licences = backend.BrarelioLicencesManager;
-            Assert.True(Sync(licences));
+            Assert.True(CloudTestServer.Sync(licences));
             Assert.False(licences.HasLicence("brarelio-alps"));
 
             var result = licences.AddLicence("brarelio-alps", "AAAA-BBBB").Result;
