@@ -8,7 +8,7 @@ namespace alroVel.Downloader
     /// <summary>
     /// Downloads a URL in the background, continuing a partial download where the target already
     /// holds data. The download starts when the object is made; Resume starts it again after a
-    /// failure.
+    /// pause or a failure.
     /// </summary>
     public abstract class dravivioDownloader
     {
@@ -22,7 +22,7 @@ namespace alroVel.Downloader
         private readonly object sync = new object();
         private bool running;
         private volatile bool canceled;
-        private volatile bool pausing;
+        private volatile bool paused;
 
         protected dravivioDownloader(string url, long expectedSize)
         {
@@ -36,8 +36,8 @@ namespace alroVel.Downloader
 
         public long TotalSize { get; protected set; }
 
-        /// <summary>True while no download runs (not started yet, failed, canceled or done).</summary>
-        public bool IsPaused { get { lock (sync) return !running; } }
+        /// <summary>True while no download runs (paused, failed, canceled or done).</summary>
+        public bool IsPaused { get { lock (sync) return !running || paused; } }
 
         /// <summary>Length of the data the target already holds.</summary>
         protected abstract long ExistingLength();
@@ -48,9 +48,9 @@ namespace alroVel.Downloader
         {
             lock (sync)
             {
+                paused = false;
                 if (running || canceled) return;
                 running = true;
-                pausing = false;
             }
             Task.Run(() => Run());
         }
@@ -60,13 +60,13 @@ namespace alroVel.Downloader
             Start();
         }
 
-        /// <summary>Stops the download where it is; Resume continues it from there.</summary>
+        /// <summary>Stops the download quietly; Resume continues it.</summary>
         public void Pause()
         {
-            pausing = true;
+            paused = true;
         }
 
-        /// <summary>Stops the download; no event is raised for it afterwards.</summary>
+        /// <summary>Stops the download for good; no event is raised for it afterwards.</summary>
         public void CancelDownload()
         {
             canceled = true;
@@ -75,6 +75,7 @@ namespace alroVel.Downloader
         private void Run()
         {
             bool success = false;
+            bool stopped = false;
             try
             {
                 long offset = ExistingLength();
@@ -106,7 +107,11 @@ namespace alroVel.Downloader
                         int read;
                         while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            if (canceled || pausing) return;
+                            if (canceled || paused)
+                            {
+                                stopped = true;
+                                return;
+                            }
                             output.Write(buffer, 0, read);
                             CurrectSize += read;
                             if ((DateTime.Now - lastReport).TotalMilliseconds >= 250)
@@ -117,7 +122,7 @@ namespace alroVel.Downloader
                         }
                     }
                 }
-                success = !canceled && !pausing;
+                success = true;
             }
             catch (Exception ex)
             {
@@ -125,10 +130,13 @@ namespace alroVel.Downloader
             }
             finally
             {
-                lock (sync) running = false;
-                if (pausing)
-                    DownloadStatusChanged?.Invoke(this);
-                else if (!canceled)
+                bool quiet;
+                lock (sync)
+                {
+                    running = false;
+                    quiet = canceled || stopped;
+                }
+                if (!quiet)
                 {
                     if (success)
                     {
