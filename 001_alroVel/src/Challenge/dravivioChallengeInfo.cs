@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using alroVel.Synchronization;
 using System.Xml.Serialization;
 
 namespace alroVel.Challenge

@@ -6,7 +6,6 @@ using alroVel.Route;
 using alroVel.Training.Member;
 using alroVel.User;
 using alroVel.User.Bike;
-using alroVel.User.Reading;
 
 namespace alroVel.Training.Freeride
 {

@@ -374,7 +374,7 @@ namespace alroVel.Training.Member
             if (trainer.ResistanceContorollerDevice != null)
             {
                 this.ResistanceControlDisconnected = trainer.ResistanceContorollerDevice.ConnectionStatus
-                    != dravivioDeviceConnectionStatus.connected;
+                    != dravivioDeviceConnectionStatus.Connected;
                 trainer.ResistanceContorollerDevice.ConnectionStatusChanged += ResistanceContorollerDevice_ConnectionStatusChanged;
             }
 
@@ -422,7 +422,7 @@ namespace alroVel.Training.Member
         {
             // The value is true when the controller is NOT connected, despite the variable name.
             var connected = trainer.ResistanceContorollerDevice.ConnectionStatus
-                != dravivioDeviceConnectionStatus.connected;
+                != dravivioDeviceConnectionStatus.Connected;
             if (connected && !ResistanceControlDisconnected)
             {
                 // doing the timer so it does not dissapear instantly and looks like bug.
@@ -433,7 +433,7 @@ namespace alroVel.Training.Member
                     resistanceDisconnectTimer = new System.Threading.Timer(x =>
                     {
                         this.ResistanceControlDisconnected = trainer.ResistanceContorollerDevice.ConnectionStatus
-                            != dravivioDeviceConnectionStatus.connected;
+                            != dravivioDeviceConnectionStatus.Connected;
                         resistanceDisconnectTimer = null;
                     }, null, 5000, -1);
                 }
@@ -447,7 +447,7 @@ namespace alroVel.Training.Member
                     resistanceDisconnectTimer = null;
                 }
                 this.ResistanceControlDisconnected = trainer.ResistanceContorollerDevice.ConnectionStatus
-                    != dravivioDeviceConnectionStatus.connected;
+                    != dravivioDeviceConnectionStatus.Connected;
             }
         }
 

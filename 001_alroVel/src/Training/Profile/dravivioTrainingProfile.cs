@@ -2,11 +2,7 @@ using System;
 using System.Linq;
 namespace alroVel.Training.Profile
 {
-  using alroVel.Database;
   using alroVel.Route;
-  using alroVel.Security.Encryption;
-  using alroVel.StorageItems;
-  using alroVel.Synchronization.Synchronization;
   using alroVel.Training.Member;
 
   /// <summary>

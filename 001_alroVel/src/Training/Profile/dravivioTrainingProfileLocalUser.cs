@@ -12,7 +12,6 @@ namespace alroVel.Training.Profile
   using alroVel.Training.Member;
   using alroVel.User;
   using alroVel.User.Bike;
-  using alroVel.Websocket.Command.Commands;
 
   public class dravivioTrainingProfileLocalUser : dravivioTrainingLocalUser, dravivioITrainingProfileLocalMember
   {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using alroVel.Training.Member;
 using alroVel.Route.RouteRecords;
-using Kinetic.Checks;
 using alroVel.Training.Profile;
 
 namespace alroVel.Training.VirtualPartner

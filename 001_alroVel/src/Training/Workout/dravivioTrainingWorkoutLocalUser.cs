@@ -1,7 +1,5 @@
 using alroVel.Activity;
 using alroVel.Device;
-using alroVel.Settings;
-using alroVel.Training.Controles;
 using alroVel.User;
 using alroVel.User.Bike;
 using alroVel.Workout;
