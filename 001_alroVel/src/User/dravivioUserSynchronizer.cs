@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using alroVel.Synchronization;
 
-using alroVel.Activity.Export.Excel.SimpleExport;
 using alroVel.User.Bike;
 
 using alroVel.Device;
@@ -12,7 +11,6 @@ using alroVel.Api;
 using alroVel.Cache;
 using alroVel.Device.Mock;
 using alroVel.User.Subscription;
-using alroVel.Reach;
 using alroVel.Properties;
 using alroVel.User.Login;
 
