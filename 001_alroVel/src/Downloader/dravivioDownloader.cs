@@ -22,11 +22,7 @@ namespace alroVel.Downloader
         private readonly object sync = new object();
         private bool running;
         private volatile bool canceled;
-<<<<<<< HEAD
         private volatile bool paused;
-=======
-        private volatile bool pausing;
->>>>>>> domain2
 
         protected dravivioDownloader(string url, long expectedSize)
         {
@@ -55,7 +51,6 @@ namespace alroVel.Downloader
                 paused = false;
                 if (running || canceled) return;
                 running = true;
-                pausing = false;
             }
             Task.Run(() => Run());
         }
@@ -65,7 +60,6 @@ namespace alroVel.Downloader
             Start();
         }
 
-<<<<<<< HEAD
         /// <summary>Stops the download quietly; Resume continues it.</summary>
         public void Pause()
         {
@@ -73,15 +67,6 @@ namespace alroVel.Downloader
         }
 
         /// <summary>Stops the download for good; no event is raised for it afterwards.</summary>
-=======
-        /// <summary>Stops the download where it is; Resume continues it from there.</summary>
-        public void Pause()
-        {
-            pausing = true;
-        }
-
-        /// <summary>Stops the download; no event is raised for it afterwards.</summary>
->>>>>>> domain2
         public void CancelDownload()
         {
             canceled = true;
@@ -122,15 +107,11 @@ namespace alroVel.Downloader
                         int read;
                         while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
-<<<<<<< HEAD
                             if (canceled || paused)
                             {
                                 stopped = true;
                                 return;
                             }
-=======
-                            if (canceled || pausing) return;
->>>>>>> domain2
                             output.Write(buffer, 0, read);
                             CurrectSize += read;
                             if ((DateTime.Now - lastReport).TotalMilliseconds >= 250)
@@ -141,11 +122,7 @@ namespace alroVel.Downloader
                         }
                     }
                 }
-<<<<<<< HEAD
                 success = true;
-=======
-                success = !canceled && !pausing;
->>>>>>> domain2
             }
             catch (Exception ex)
             {
@@ -153,7 +130,6 @@ namespace alroVel.Downloader
             }
             finally
             {
-<<<<<<< HEAD
                 bool quiet;
                 lock (sync)
                 {
@@ -161,12 +137,6 @@ namespace alroVel.Downloader
                     quiet = canceled || stopped;
                 }
                 if (!quiet)
-=======
-                lock (sync) running = false;
-                if (pausing)
-                    DownloadStatusChanged?.Invoke(this);
-                else if (!canceled)
->>>>>>> domain2
                 {
                     if (success)
                     {
