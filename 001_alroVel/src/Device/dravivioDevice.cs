@@ -1,5 +1,4 @@
 using alroVel.Device.Trainer;
-using alroVel.Log;
 
 using log4net;
 using System;

@@ -1,7 +1,5 @@
 using alroVel.Device.Command;
 using alroVel.Device.Contoller.DeviceInformation;
-using alroVel.Device.Contoller.Events;
-using alroVel.Device.Event;
 using alroVel.Device.PageReader;
 using log4net;
 using System;

@@ -2,7 +2,6 @@ using static Kinetic.InRide;
 using System;
 using alroVel.Device.Command;
 using alroVel.Device.Contoller;
-using alroVel.Device.Command.Converter;
 
 namespace alroVel.Device.BLE
 {
@@ -32,7 +31,7 @@ namespace alroVel.Device.BLE
                 // 10.
                 RecordData(new dravivioAttributeValue[] { new dravivioAttributeValue(dravivioAttribute.Power, pd.power),
                     new dravivioAttributeValue(dravivioAttribute.Speed, pd.speedKPH / 3.6f),
-                    new dravivioAttributeValue(dravivioAttribute.Cadence, pd.cadenceRPM) }, dravivioDevice.ReaderSource.KineticInRide);
+                    new dravivioAttributeValue(dravivioAttribute.Cadence, pd.cadenceRPM) }, ReaderSource.KineticInRide);
                 
                 // These fields are the only state the calibration commands read, so they change
                 // only when a power packet arrives.

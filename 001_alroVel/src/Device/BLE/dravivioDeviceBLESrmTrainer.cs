@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using alroVel.Device.Command;
 using alroVel.Device.Contoller;
-using alroVel.Device.Command.Converter;
 
 namespace alroVel.Device.BLE
 {
@@ -154,15 +153,15 @@ namespace alroVel.Device.BLE
             if (characteristic == BleApi.GUID_CHAR_SRM_POWER)
             {
                 // Power and cadence arrive as two bytes, big-endian: 0x01 0x2C is 300.
-                recordMethod(new dravivioAttributeValue(dravivioAttribute.Power, (data[0]) * 256 + (data[1] )), dravivioDevice.ReaderSource.SRM_trainer);
+                recordMethod(new dravivioAttributeValue(dravivioAttribute.Power, (data[0]) * 256 + (data[1] )), ReaderSource.SRM_trainer);
             }
             if (characteristic == BleApi.GUID_CHAR_SRM_CADENCE)
             {
-                recordMethod(new dravivioAttributeValue(dravivioAttribute.Cadence, (data[0]) * 256 + data[1]), dravivioDevice.ReaderSource.SRM_trainer);
+                recordMethod(new dravivioAttributeValue(dravivioAttribute.Cadence, (data[0]) * 256 + data[1]), ReaderSource.SRM_trainer);
             }
             if (characteristic == BleApi.GUID_CHAR_SRM_HRM)
             {
-                recordMethod(new dravivioAttributeValue(dravivioAttribute.HeartRate, data[0]), dravivioDevice.ReaderSource.SRM_trainer);
+                recordMethod(new dravivioAttributeValue(dravivioAttribute.HeartRate, data[0]), ReaderSource.SRM_trainer);
             }
 
             if (characteristic == BleApi.GUID_CHAR_SRM_WORKMODE)

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using alroVel.Controller;
-using alroVel.Device.Attributes;
 using alroVel.Device.Command;
 using alroVel.Device.Contoller;
-using alroVel.Tools.Extensions;
 
 namespace alroVel.Device.BLE
 {

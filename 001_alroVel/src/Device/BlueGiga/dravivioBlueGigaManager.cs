@@ -4,7 +4,6 @@ using alroVel.Device.BlueGiga.DeviceType;
 using log4net;
 using System.Reflection;
 using alroVel.Device.Trainer;
-using alroVel.GlobalOptions;
 using System.Collections.Generic;
 using System.Linq;
 

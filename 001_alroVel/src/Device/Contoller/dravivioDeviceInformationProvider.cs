@@ -50,7 +50,7 @@ namespace alroVel.Device.Contoller
                 return;
             }
 
-            if (this.Device.ConnectionStatus != dravivioDevice.dravivioDeviceConnectionStatus.Ready)
+            if (this.Device.ConnectionStatus != dravivioDeviceConnectionStatus.Connected)
             {
                 return;
             }

@@ -1,6 +1,5 @@
 using alroVel.Collections;
 using alroVel.Device;
-using alroVel.Device.Implementation;
 using alroVel.Device.Reader;
 using alroVel.Threading;
 using System;

@@ -1,5 +1,4 @@
 using alroVel.Device.BLE;
-using alroVel.Device.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using alroVel.Device.Command;
 using alroVel.Device.Trainer;
-using alroVel.Device.User;
 using alroVel;
 using System;
 using System.Collections.Generic;

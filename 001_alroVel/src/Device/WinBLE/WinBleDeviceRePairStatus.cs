@@ -1,0 +1,8 @@
+namespace alroVel.Device.WinBLE
+{
+    public enum WinBleDeviceRePairStatus
+    {
+        Normal,
+        Required
+    }
+}
