@@ -23,10 +23,14 @@ namespace alroVel.Downloader
         private bool running;
         private volatile bool canceled;
 <<<<<<< HEAD
+<<<<<<< HEAD
         private volatile bool paused;
 =======
         private volatile bool pausing;
 >>>>>>> api
+=======
+        private volatile bool paused;
+>>>>>>> domain
 
         protected dravivioDownloader(string url, long expectedSize)
         {
@@ -55,7 +59,6 @@ namespace alroVel.Downloader
                 paused = false;
                 if (running || canceled) return;
                 running = true;
-                pausing = false;
             }
             Task.Run(() => Run());
         }
@@ -66,6 +69,9 @@ namespace alroVel.Downloader
         }
 
 <<<<<<< HEAD
+<<<<<<< HEAD
+=======
+>>>>>>> domain
         /// <summary>Stops the download quietly; Resume continues it.</summary>
         public void Pause()
         {
@@ -73,6 +79,7 @@ namespace alroVel.Downloader
         }
 
         /// <summary>Stops the download for good; no event is raised for it afterwards.</summary>
+<<<<<<< HEAD
 =======
         /// <summary>Stops the download where it is; Resume continues it from there.</summary>
         public void Pause()
@@ -82,6 +89,8 @@ namespace alroVel.Downloader
 
         /// <summary>Stops the download; no event is raised for it afterwards.</summary>
 >>>>>>> api
+=======
+>>>>>>> domain
         public void CancelDownload()
         {
             canceled = true;
@@ -123,14 +132,20 @@ namespace alroVel.Downloader
                         while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
 <<<<<<< HEAD
+<<<<<<< HEAD
+=======
+>>>>>>> domain
                             if (canceled || paused)
                             {
                                 stopped = true;
                                 return;
                             }
+<<<<<<< HEAD
 =======
                             if (canceled || pausing) return;
 >>>>>>> api
+=======
+>>>>>>> domain
                             output.Write(buffer, 0, read);
                             CurrectSize += read;
                             if ((DateTime.Now - lastReport).TotalMilliseconds >= 250)
@@ -142,10 +157,14 @@ namespace alroVel.Downloader
                     }
                 }
 <<<<<<< HEAD
+<<<<<<< HEAD
                 success = true;
 =======
                 success = !canceled && !pausing;
 >>>>>>> api
+=======
+                success = true;
+>>>>>>> domain
             }
             catch (Exception ex)
             {
@@ -154,6 +173,9 @@ namespace alroVel.Downloader
             finally
             {
 <<<<<<< HEAD
+<<<<<<< HEAD
+=======
+>>>>>>> domain
                 bool quiet;
                 lock (sync)
                 {
@@ -161,12 +183,15 @@ namespace alroVel.Downloader
                     quiet = canceled || stopped;
                 }
                 if (!quiet)
+<<<<<<< HEAD
 =======
                 lock (sync) running = false;
                 if (pausing)
                     DownloadStatusChanged?.Invoke(this);
                 else if (!canceled)
 >>>>>>> api
+=======
+>>>>>>> domain
                 {
                     if (success)
                     {
