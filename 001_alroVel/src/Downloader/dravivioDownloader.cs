@@ -24,6 +24,7 @@ namespace alroVel.Downloader
         private volatile bool canceled;
 <<<<<<< HEAD
 <<<<<<< HEAD
+<<<<<<< HEAD
         private volatile bool paused;
 =======
         private volatile bool pausing;
@@ -31,6 +32,9 @@ namespace alroVel.Downloader
 =======
         private volatile bool paused;
 >>>>>>> domain
+=======
+        private volatile bool paused;
+>>>>>>> found
 
         protected dravivioDownloader(string url, long expectedSize)
         {
@@ -70,15 +74,20 @@ namespace alroVel.Downloader
 
 <<<<<<< HEAD
 <<<<<<< HEAD
+<<<<<<< HEAD
 =======
 >>>>>>> domain
         /// <summary>Stops the download quietly; Resume continues it.</summary>
+=======
+        /// <summary>Stops the download where it is, reporting the status; Resume continues it.</summary>
+>>>>>>> found
         public void Pause()
         {
             paused = true;
         }
 
         /// <summary>Stops the download for good; no event is raised for it afterwards.</summary>
+<<<<<<< HEAD
 <<<<<<< HEAD
 =======
         /// <summary>Stops the download where it is; Resume continues it from there.</summary>
@@ -91,6 +100,8 @@ namespace alroVel.Downloader
 >>>>>>> api
 =======
 >>>>>>> domain
+=======
+>>>>>>> found
         public void CancelDownload()
         {
             canceled = true;
@@ -133,19 +144,25 @@ namespace alroVel.Downloader
                         {
 <<<<<<< HEAD
 <<<<<<< HEAD
+<<<<<<< HEAD
 =======
 >>>>>>> domain
+=======
+>>>>>>> found
                             if (canceled || paused)
                             {
                                 stopped = true;
                                 return;
                             }
 <<<<<<< HEAD
+<<<<<<< HEAD
 =======
                             if (canceled || pausing) return;
 >>>>>>> api
 =======
 >>>>>>> domain
+=======
+>>>>>>> found
                             output.Write(buffer, 0, read);
                             CurrectSize += read;
                             if ((DateTime.Now - lastReport).TotalMilliseconds >= 250)
@@ -158,6 +175,7 @@ namespace alroVel.Downloader
                 }
 <<<<<<< HEAD
 <<<<<<< HEAD
+<<<<<<< HEAD
                 success = true;
 =======
                 success = !canceled && !pausing;
@@ -165,6 +183,9 @@ namespace alroVel.Downloader
 =======
                 success = true;
 >>>>>>> domain
+=======
+                success = true;
+>>>>>>> found
             }
             catch (Exception ex)
             {
@@ -174,14 +195,18 @@ namespace alroVel.Downloader
             {
 <<<<<<< HEAD
 <<<<<<< HEAD
+<<<<<<< HEAD
 =======
 >>>>>>> domain
+=======
+>>>>>>> found
                 bool quiet;
                 lock (sync)
                 {
                     running = false;
                     quiet = canceled || stopped;
                 }
+<<<<<<< HEAD
                 if (!quiet)
 <<<<<<< HEAD
 =======
@@ -192,6 +217,11 @@ namespace alroVel.Downloader
 >>>>>>> api
 =======
 >>>>>>> domain
+=======
+                if (stopped && !canceled)
+                    DownloadStatusChanged?.Invoke(this);
+                else if (!quiet)
+>>>>>>> found
                 {
                     if (success)
                     {
