@@ -22,19 +22,7 @@ namespace alroVel.Downloader
         private readonly object sync = new object();
         private bool running;
         private volatile bool canceled;
-<<<<<<< HEAD
-<<<<<<< HEAD
-<<<<<<< HEAD
         private volatile bool paused;
-=======
-        private volatile bool pausing;
->>>>>>> api
-=======
-        private volatile bool paused;
->>>>>>> domain
-=======
-        private volatile bool paused;
->>>>>>> found
 
         protected dravivioDownloader(string url, long expectedSize)
         {
@@ -72,36 +60,13 @@ namespace alroVel.Downloader
             Start();
         }
 
-<<<<<<< HEAD
-<<<<<<< HEAD
-<<<<<<< HEAD
-=======
->>>>>>> domain
-        /// <summary>Stops the download quietly; Resume continues it.</summary>
-=======
         /// <summary>Stops the download where it is, reporting the status; Resume continues it.</summary>
->>>>>>> found
         public void Pause()
         {
             paused = true;
         }
 
         /// <summary>Stops the download for good; no event is raised for it afterwards.</summary>
-<<<<<<< HEAD
-<<<<<<< HEAD
-=======
-        /// <summary>Stops the download where it is; Resume continues it from there.</summary>
-        public void Pause()
-        {
-            pausing = true;
-        }
-
-        /// <summary>Stops the download; no event is raised for it afterwards.</summary>
->>>>>>> api
-=======
->>>>>>> domain
-=======
->>>>>>> found
         public void CancelDownload()
         {
             canceled = true;
@@ -142,27 +107,11 @@ namespace alroVel.Downloader
                         int read;
                         while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
-<<<<<<< HEAD
-<<<<<<< HEAD
-<<<<<<< HEAD
-=======
->>>>>>> domain
-=======
->>>>>>> found
                             if (canceled || paused)
                             {
                                 stopped = true;
                                 return;
                             }
-<<<<<<< HEAD
-<<<<<<< HEAD
-=======
-                            if (canceled || pausing) return;
->>>>>>> api
-=======
->>>>>>> domain
-=======
->>>>>>> found
                             output.Write(buffer, 0, read);
                             CurrectSize += read;
                             if ((DateTime.Now - lastReport).TotalMilliseconds >= 250)
@@ -173,19 +122,7 @@ namespace alroVel.Downloader
                         }
                     }
                 }
-<<<<<<< HEAD
-<<<<<<< HEAD
-<<<<<<< HEAD
                 success = true;
-=======
-                success = !canceled && !pausing;
->>>>>>> api
-=======
-                success = true;
->>>>>>> domain
-=======
-                success = true;
->>>>>>> found
             }
             catch (Exception ex)
             {
@@ -193,35 +130,15 @@ namespace alroVel.Downloader
             }
             finally
             {
-<<<<<<< HEAD
-<<<<<<< HEAD
-<<<<<<< HEAD
-=======
->>>>>>> domain
-=======
->>>>>>> found
                 bool quiet;
                 lock (sync)
                 {
                     running = false;
                     quiet = canceled || stopped;
                 }
-<<<<<<< HEAD
-                if (!quiet)
-<<<<<<< HEAD
-=======
-                lock (sync) running = false;
-                if (pausing)
-                    DownloadStatusChanged?.Invoke(this);
-                else if (!canceled)
->>>>>>> api
-=======
->>>>>>> domain
-=======
                 if (stopped && !canceled)
                     DownloadStatusChanged?.Invoke(this);
                 else if (!quiet)
->>>>>>> found
                 {
                     if (success)
                     {
