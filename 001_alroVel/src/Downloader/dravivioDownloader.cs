@@ -60,7 +60,7 @@ namespace alroVel.Downloader
             Start();
         }
 
-        /// <summary>Stops the download where it is, reporting the status; Resume continues it.</summary>
+        /// <summary>Stops the download quietly; Resume continues it.</summary>
         public void Pause()
         {
             paused = true;
@@ -136,9 +136,7 @@ namespace alroVel.Downloader
                     running = false;
                     quiet = canceled || stopped;
                 }
-                if (stopped && !canceled)
-                    DownloadStatusChanged?.Invoke(this);
-                else if (!quiet)
+                if (!quiet)
                 {
                     if (success)
                     {
