@@ -1,4 +1,4 @@
-namespace EvriNia.Resources
+namespace EvriNia
 {
     /// <summary>
     /// Resource keys for theme brushes, colours and font sizes; each string must match a key in the

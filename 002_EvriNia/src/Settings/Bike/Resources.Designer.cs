@@ -884,5 +884,14 @@ namespace EvriNia.Settings.Bike {
                 return ResourceManager.GetString("txtYourSensors", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The image could not be loaded..
+        /// </summary>
+        internal static string OpenImageLoadError {
+            get {
+                return ResourceManager.GetString("OpenImageLoadError", resourceCulture);
+            }
+        }
     }
 }
