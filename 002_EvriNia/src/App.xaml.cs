@@ -1,4 +1,5 @@
 using System.Windows;
+using EvriNia.Container;
 
 namespace EvriNia
 {
@@ -7,5 +8,18 @@ namespace EvriNia
     /// </summary>
     public partial class App : Application
     {
+        private readonly AppBootstrapper _bootstrapper = new AppBootstrapper();
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            _bootstrapper.Start(this);
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            _bootstrapper.Stop();
+            base.OnExit(e);
+        }
     }
 }

@@ -1,0 +1,84 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Caliburn.Micro;
+
+namespace EvriNia.Controls
+{
+    /// <summary>
+    /// Attaches view models to views. In XAML, VTBind.Model names the view model type, which the
+    /// container creates; in code, BindModel attaches a given instance. A ViewModelBase is loaded
+    /// and unloaded with its view.
+    /// </summary>
+    public static class VTBind
+    {
+        public static readonly DependencyProperty ModelProperty = DependencyProperty.RegisterAttached(
+            "Model", typeof(Type), typeof(VTBind), new PropertyMetadata(null, OnModelChanged));
+
+        private static readonly DependencyProperty BindModelProperty = DependencyProperty.RegisterAttached(
+            "BindModel", typeof(object), typeof(VTBind));
+
+        /// <summary>URL of the image an element shows through the URL cache.</summary>
+        public static readonly DependencyProperty CachedSourceProperty = DependencyProperty.RegisterAttached(
+            "CachedSource", typeof(string), typeof(VTBind), new PropertyMetadata(null, OnCachedSourceChanged));
+
+        public static Type GetModel(DependencyObject element)
+        {
+            return (Type)element.GetValue(ModelProperty);
+        }
+
+        public static void SetModel(DependencyObject element, Type value)
+        {
+            element.SetValue(ModelProperty, value);
+        }
+
+        public static string GetCachedSource(DependencyObject element)
+        {
+            return (string)element.GetValue(CachedSourceProperty);
+        }
+
+        public static void SetCachedSource(DependencyObject element, string value)
+        {
+            element.SetValue(CachedSourceProperty, value);
+        }
+
+        private static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.NewValue != null && !System.ComponentModel.DesignerProperties.GetIsInDesignMode(d))
+                BindModel((FrameworkElement)d, IoC.GetInstance((Type)e.NewValue, null));
+        }
+
+        private static void OnCachedSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var element = d as FrameworkElement;
+            if (element != null && e.OldValue == null)
+                new ImageSourceCacheWatchDog(IoC.Get<alroVel.Cache.dravivioURLCache>(), element);
+        }
+
+        public static void BindModel(FrameworkElement view, object model)
+        {
+            view.SetValue(BindModelProperty, model);
+            ViewModelBinder.Bind(model, view, null);
+            var viewModel = model as ViewModelBase;
+            if (viewModel != null)
+                EnsureLoading(view, viewModel);
+        }
+
+        public static object GetBindModel(FrameworkElement view)
+        {
+            return view.GetValue(BindModelProperty) ?? view.DataContext;
+        }
+
+        /// <summary>
+        /// Loads the view model whenever the view is loaded and unloads it with the view; a view
+        /// already loaded loads it at once.
+        /// </summary>
+        public static void EnsureLoading(FrameworkElement view, ViewModelBase model)
+        {
+            view.Loaded += (s, e) => { if (!model.IsLoaded) model.Load(); };
+            view.Unloaded += (s, e) => model.Unload();
+            if (view.IsLoaded && !model.IsLoaded)
+                model.Load();
+        }
+    }
+}

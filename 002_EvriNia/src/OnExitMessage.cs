@@ -1,0 +1,9 @@
+namespace EvriNia
+{
+    /// <summary>
+    /// Published once when the program ends, before the backend is disposed.
+    /// </summary>
+    public class OnExitMessage
+    {
+    }
+}
