@@ -44,8 +44,16 @@ namespace EvriNia.Controls
 
         private static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (e.NewValue != null && !System.ComponentModel.DesignerProperties.GetIsInDesignMode(d))
-                BindModel((FrameworkElement)d, IoC.GetInstance((Type)e.NewValue, null));
+            var view = (FrameworkElement)d;
+            if (e.NewValue == null || System.ComponentModel.DesignerProperties.GetIsInDesignMode(d))
+                return;
+            var model = IoC.GetInstance((Type)e.NewValue, null);
+            // set on the root of a XAML file before its children are read: bound once they are
+            view.SetValue(BindModelProperty, model);
+            if (view.IsInitialized)
+                BindModel(view, model);
+            else
+                view.Initialized += (s, a) => BindModel(view, model);
         }
 
         private static void OnCachedSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

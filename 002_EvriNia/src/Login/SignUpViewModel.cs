@@ -7,7 +7,6 @@ using System.Net.Mail;
 using alroVel;
 using alroVel.User;
 using EvriNia.Main;
-using EvriNia.Main.SessionData;
 using EvriNia.Helper;
 using EvriNia.Main.BackendErrors;
 

@@ -9,7 +9,6 @@ using EvriNia.Settings;
 using EvriNia.Workouts;
 using alroVel;
 using alroVel.Logging.GA;
-using alroVel.Logging.GA.GHit;
 using alroVel.Synchronization;
 using alroVel.Trial;
 using alroVel.User;
@@ -197,7 +196,7 @@ namespace EvriNia.Main
                 // login screen without a side bar.
                 if (value == null && !Config.FullContent && _usersManager.LoggedUser != null)
                 {
-                    value = new RightBarView();
+                    value = new RightBar.RightBarView();
                 }
 
                 _rightBarContent = value;

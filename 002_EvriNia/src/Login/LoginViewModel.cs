@@ -1,0 +1,153 @@
+using System;
+using alroVel;
+using alroVel.User;
+using Caliburn.Micro;
+using EvriNia.Controls;
+using EvriNia.Main;
+using EvriNia.Main.BackendErrors;
+
+namespace EvriNia.Login
+{
+    /// <summary>
+    /// Sign-in form: name and password checked by the server, or a user saved on this machine.
+    /// The signed-in user goes to LoginAction, which by default makes it the logged user.
+    /// </summary>
+    public class LoginViewModel : ViewModelBase
+    {
+        private static readonly log4net.ILog log = dravivioLogger.GetLogger(System.Reflection.MethodBase.GetCurrentMethod());
+
+        private readonly dravivioUsersManager _usersManager;
+        private string _userName;
+        private string _password;
+        private bool _rememberMe = true;
+        private bool _useRememberMe = true;
+
+        public LoginViewModel(dravivioUsersManager usersManager)
+        {
+            _usersManager = usersManager;
+            LoginAction = user => _usersManager.LoggedUser = user;
+        }
+
+        public string UserName
+        {
+            get { return _userName; }
+            set
+            {
+                _userName = value;
+                NotifyOfPropertyChange(() => UserName);
+                NotifyOfPropertyChange(() => CanbtnLogin);
+            }
+        }
+
+        /// <summary>Set by the view from its password box.</summary>
+        public string Password
+        {
+            get { return _password; }
+            set
+            {
+                _password = value;
+                NotifyOfPropertyChange(() => CanbtnLogin);
+            }
+        }
+
+        public bool RememberMe
+        {
+            get { return _rememberMe; }
+            set
+            {
+                _rememberMe = value;
+                NotifyOfPropertyChange(() => RememberMe);
+            }
+        }
+
+        /// <summary>
+        /// False when signing in someone else (a partner): the remember-me choice is hidden and
+        /// the user's stored choice is left as it is.
+        /// </summary>
+        public bool UseRememberMe
+        {
+            get { return _useRememberMe; }
+            set
+            {
+                _useRememberMe = value;
+                NotifyOfPropertyChange(() => UseRememberMe);
+            }
+        }
+
+        public bool CanbtnLogin
+        {
+            get { return !string.IsNullOrWhiteSpace(UserName) && !string.IsNullOrEmpty(Password); }
+        }
+
+        /// <summary>When set, progress shows in this window instead of the main window.</summary>
+        public IInfoWindow InfoWindow { get; set; }
+
+        public Action<dravivioUser> LoginAction { get; set; }
+
+        /// <summary>Called when a social sign-in needs the sign-up form.</summary>
+        public System.Action SocialSignUpAction { get; set; }
+
+        public void btnLogin()
+        {
+            log.Info("btnLogin");
+            NotificationHide();
+            ShowProgress(true);
+            _usersManager.BeginUserAuthentication(UserName.Trim(), Password);
+        }
+
+        /// <summary>Signs in a user saved on this machine, with its stored tokens.</summary>
+        public void AutoLogin(dravivioUser user)
+        {
+            log.Info("AutoLogin " + user.Id);
+            LoginAction(user);
+        }
+
+        protected override void DoLoad()
+        {
+            _usersManager.UserAuthenticationSuccess += Users_UserAuthenticationSuccess;
+            _usersManager.UserAuthenticationFailed += Users_UserAuthenticationFailed;
+            _usersManager.UserSocialAuthenticationStatusChanged += Users_UserSocialAuthenticationStatusChanged;
+        }
+
+        protected override void DoUnload()
+        {
+            _usersManager.UserAuthenticationSuccess -= Users_UserAuthenticationSuccess;
+            _usersManager.UserAuthenticationFailed -= Users_UserAuthenticationFailed;
+            _usersManager.UserSocialAuthenticationStatusChanged -= Users_UserSocialAuthenticationStatusChanged;
+        }
+
+        private void ShowProgress(bool visible)
+        {
+            if (InfoWindow != null)
+                Execute.OnUIThread(() => InfoWindow.ProgressVisible = visible);
+            else
+                _messenger.PublishOnUIThread(visible ? MainProgressMessage.Show : MainProgressMessage.Hide);
+        }
+
+        /// <summary>
+        /// The backend reports on its own threads; the user is handed over on the UI thread,
+        /// where the screens change.
+        /// </summary>
+        private void Users_UserAuthenticationSuccess(dravivioUser user)
+        {
+            log.Info("UserAuthenticationSuccess " + user.Id);
+            ShowProgress(false);
+            if (UseRememberMe)
+                user.RememberMe = RememberMe;
+            Execute.OnUIThread(() => LoginAction(user));
+        }
+
+        private void Users_UserAuthenticationFailed(object sender, EventArgs e)
+        {
+            log.Info("UserAuthenticationFailed " + e);
+            ShowProgress(false);
+            NotificationError(BackendErrors.Translate(e, EvriNia.Resources.errLogin));
+        }
+
+        private void Users_UserSocialAuthenticationStatusChanged(object sender, EventArgs e)
+        {
+            if (_usersManager.SocialAuthenticationStatus == SocialAuthenticationStatusType.SignUpUpdate && SocialSignUpAction != null)
+                Execute.OnUIThread(SocialSignUpAction);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using alroVel;
+
+namespace EvriNia.Main.BackendErrors
+{
+    /// <summary>
+    /// Turns a backend error into the text shown to the user: the text kept under "api" plus the
+    /// error code when there is one, else the caller's general text.
+    /// </summary>
+    public static class BackendErrors
+    {
+        public static string Translate(EventArgs e, string defaultText)
+        {
+            var args = e as dravivioErrorEventArgs;
+            return Translate(args == null ? null : args.Error, defaultText);
+        }
+
+        public static string Translate(alroVelException e, string defaultText)
+        {
+            return Translate(e == null ? null : e.Error, defaultText);
+        }
+
+        private static string Translate(dravivioError error, string defaultText)
+        {
+            if (error == null || error.Code == 0)
+                return defaultText;
+            return Resources.ResourceManager.GetString("api" + error.Code, Resources.Culture) ?? defaultText;
+        }
+    }
+}
