@@ -251,6 +251,7 @@ namespace alroVel.OnlineRace
             : base(owner)
         {
             _routeCache = new dravivioRouteOverviewCache(owner);
+            CreateSynchronizer();
         }
 
         public dravivioRouteOverviewCache RouteCache
