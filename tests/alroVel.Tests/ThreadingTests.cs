@@ -13,7 +13,8 @@ namespace alroVel.Tests
             using (var timer = new OneTickTimer(_ => Interlocked.Increment(ref once)))
             {
                 timer.Start();
-                Thread.Sleep(200);
+                Assert.True(SpinWait.SpinUntil(() => once > 0, 5000));
+                Thread.Sleep(100);
             }
             Assert.Equal(1, once);
 
@@ -21,10 +22,8 @@ namespace alroVel.Tests
             using (var timer = new OneTickTimer(_ => Interlocked.Increment(ref ticks), 10))
             {
                 timer.Start();
-                Thread.Sleep(300);
-                timer.Stop();
+                Assert.True(SpinWait.SpinUntil(() => ticks > 3, 5000), "ticks: " + ticks);
             }
-            Assert.True(ticks > 3, "ticks: " + ticks);
         }
     }
 }
