@@ -7,6 +7,7 @@ namespace alroVel.Device
     public interface dravivioIDeviceTrainingController
     {
         string ResistanceText { get; set; }
+        string TrainingDisplayText { get; set; }
         void StartTraining();
         void PauseTraining();
         void ResumeTraining();
