@@ -32,6 +32,10 @@ namespace alroVel.Device.ANT
             remove { _ANTStickRemoved -= value; }
         }
 
+        public override dravivioDeviceInfo[] DiscoveredDevices => new dravivioDeviceInfo[0];
+
+        public override dravivioDeviceInfo[] DiscoveredTrainers => new dravivioDeviceInfo[0];
+
         [XmlIgnore]
         public int ANTSticksCount => hwSource.SticksCount;
 

@@ -87,7 +87,7 @@ namespace alroVel.Device.BLE
             {
                 switch (resistanceMode)
                 {
-                    case dravivioDeviceTrainerControlMode.ERG:
+                    case dravivioDeviceTrainerControlMode.PowerControl:
                         trainerSetErgMode();                        
                         break;
                     default:

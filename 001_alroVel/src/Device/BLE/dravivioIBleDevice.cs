@@ -14,5 +14,6 @@ namespace alroVel.Device.BLE
         bool WriteCharacteristicData(Guid characteristic, byte[] data, bool withResponse = false, bool wait = true);
         bool SupportCharacterictic(Guid characteristic);
         bool SupportService(Guid service);
+        dravivioDeviceAttributeValue GetCurrectValueByAttribute(dravivioAttribute AttributeType);
     }
 }

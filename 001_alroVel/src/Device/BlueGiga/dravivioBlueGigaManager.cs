@@ -430,7 +430,7 @@ namespace alroVel.Device.BlueGiga
             {
                 // All connected or connecting devices are dropped for a sensor scan, whereas a
                 // trainer scan drops only devices that are still connecting.
-                if (i.ConnectionStatus != dravivioDeviceConnectionStatus.NotConnected)
+                if (i.ConnectionStatus != dravivioDeviceConnectionStatus.Disconnected)
                     i.Disconnect();
             }
             // If BeginScan fails, the flag falls back to false and no finish event will follow.

@@ -27,6 +27,10 @@ namespace alroVel.Device.IP
                 dev.Connect();
         }
 
+        public override dravivioDeviceInfo[] DiscoveredDevices => new dravivioDeviceInfo[0];
+
+        public override dravivioDeviceInfo[] DiscoveredTrainers => new dravivioDeviceInfo[0];
+
         public override dravivioDevice CreateDevice(dravivioDeviceInfo DeviceInfo)
         {
             var info = DeviceInfo as dravivioDeviceInfoCyclus2;
