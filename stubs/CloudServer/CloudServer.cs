@@ -79,8 +79,11 @@ namespace CloudServer
     }
 
     /// <summary>
-    /// The server. Routes come from the area files: every private method named Area* of this partial
-    /// class runs at construction and calls Route(method, path, handler) for its endpoints.
+    /// The server. Routes come from the area files (Areas/*.cs): every private method named Area* of
+    /// this partial class runs at construction and calls Route(method, path, handler) for its endpoints.
+    /// A handler gets the request (parameters, signed-in account) and returns the reply's data (any
+    /// JSON-serializable value, a JToken, or a CloudRedirect); it throws ApiError for an error reply.
+    /// State lives in State's tables (seeded from data/NAME.json); it is saved after every non-GET call.
     /// Replies: {"code":0,"message":"ok","data":...}, errors {"code":N,"message":...} with an HTTP error status.
     /// Signed routes need "Authorization: dravivio token=KEY, timestamp=T, signature=SIG" (see Signature).
     /// </summary>

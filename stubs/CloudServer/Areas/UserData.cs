@@ -135,11 +135,17 @@ namespace CloudServer
                 }));
         }
 
-        /// <summary>This year's totals of the account from table "yearstats" (rows userid, year, work, distance, ascent).</summary>
+        /// <summary>
+        /// This year's totals of the account: its activities of this year (columns distance, work,
+        /// ascent where present) plus a row of table "yearstats" (userid, year, work, distance, ascent).
+        /// </summary>
         private object YearStats(CloudRequest r)
         {
-            JObject row = State.Of("yearstats", r.UserId).FirstOrDefault(y => (int?)y["year"] == DateTime.UtcNow.Year);
-            return new JObject { ["work"] = row?["work"] ?? 0, ["distance"] = row?["distance"] ?? 0, ["ascent"] = row?["ascent"] ?? 0 };
+            int year = DateTime.UtcNow.Year;
+            JObject row = State.Of("yearstats", r.UserId).FirstOrDefault(y => (int?)y["year"] == year);
+            JObject[] activities = State.Of("activities", r.UserId).Where(a => ((string)a["starttime"] ?? "").StartsWith(year + "-")).ToArray();
+            Func<string, double> total = key => activities.Sum(a => (double?)a[key] ?? 0) + ((double?)row?[key] ?? 0);
+            return new JObject { ["work"] = total("work"), ["distance"] = total("distance"), ["ascent"] = total("ascent") };
         }
 
         private string Service(CloudRequest r)
