@@ -265,6 +265,8 @@ namespace CloudServer
                 ["starttime"] = start.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 ["duration"] = Math.Round(duration),
                 ["distance"] = Math.Round(double.Parse(el("dist") ?? "0", CultureInfo.InvariantCulture)),
+                ["work"] = int.Parse(el("WorkKJ") ?? "0", CultureInfo.InvariantCulture),
+                ["ascent"] = Math.Round(double.Parse(el("ascent") ?? "0", CultureInfo.InvariantCulture)),
                 ["activitysourcetype"] = source < 0 ? 0 : source,
                 ["sportid"] = int.Parse(el("SportID") ?? "0", CultureInfo.InvariantCulture),
                 ["virtualrouteid"] = int.Parse(el("track") ?? "0", CultureInfo.InvariantCulture),
