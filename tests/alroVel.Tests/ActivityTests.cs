@@ -158,10 +158,10 @@ namespace alroVel.Tests
         [Fact]
         public void SponsorshipFollowsTheTrainingType()
         {
-            dravivioSponsorship route = backend.Activities.GetSponsorship(dravivioTrainingType.Route, null).Result;
+            dravivioSponsorship route = backend.Activities.GetSponsorship(dravivioTrainingType.Route, 1).Result;
             Assert.Equal(dravivioContentType.Video, route.ContentType);
             Assert.Equal(dravivioTrainingType.Route, route.Type);
-            dravivioSponsorship other = backend.Activities.GetSponsorship(dravivioTrainingType.Workout, null).Result;
+            dravivioSponsorship other = backend.Activities.GetSponsorship(dravivioTrainingType.Workout, 5).Result;
             Assert.Equal(dravivioTrainingType.Unspecify, other.Type);
             Assert.Equal(dravivioContentType.Image, other.ContentType);
         }

@@ -294,20 +294,23 @@ namespace CloudServer
             return new JObject { ["id"] = p["id"], ["state"] = p["state"], ["stateDetail"] = p["stateDetail"], ["result"] = p["result"], ["completed"] = true };
         }
 
-        /// <summary>The sponsorship of the activity's type (or of the given type), else the default one.</summary>
+        /// <summary>
+        /// The sponsorship of a training: the one for its type and object (route or workout id), else the
+        /// one for its type, else the default one.
+        /// </summary>
         private object Sponsorship(CloudRequest r)
         {
             string type = r["activitytype"];
-            if (!string.IsNullOrEmpty(r["activityid"]))
-            {
-                JObject a = OwnActivity(new CloudRequest { Params = new System.Collections.Specialized.NameValueCollection { { "workoutid", r["activityid"] } }, User = r.User });
-                type = SourceTypes[Math.Max(0, Math.Min(SourceTypes.Length - 1, (int)a["activitysourcetype"]))];
-            }
+            int id = r.Int("activityid");
             var all = State.Table("sponsorships").OfType<JObject>().ToArray();
-            JObject s = all.FirstOrDefault(x => (string)x["activitytype"] == type) ?? all.FirstOrDefault(x => (string)x["activitytype"] == "default");
+            JObject s = all.FirstOrDefault(x => (string)x["activitytype"] == type && (int?)x["activityid"] == id)
+                ?? all.FirstOrDefault(x => (string)x["activitytype"] == type && x["activityid"] == null)
+                ?? all.FirstOrDefault(x => (string)x["activitytype"] == "default");
             if (s == null)
                 throw new ApiError(404, "no sponsorship", 404);
-            return s;
+            var reply = (JObject)s.DeepClone();
+            reply.Remove("activityid");
+            return reply;
         }
     }
 }
