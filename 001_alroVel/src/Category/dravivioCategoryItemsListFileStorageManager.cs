@@ -27,6 +27,7 @@ namespace alroVel.Category
             public CategoryEntry[] Items { get; set; }
         }
 
+        private readonly object saveLock = new object();
         private FileInfo saveFile;
         private TList list;
 
@@ -60,14 +61,21 @@ namespace alroVel.Category
             }
         }
 
+        /// <summary>
+        /// Item lists finish their syncs on several threads at once; their saves are written one
+        /// after the other.
+        /// </summary>
         public void SaveToStorage()
         {
-            CategoryEntries entries = new CategoryEntries()
+            lock (saveLock)
             {
-                Items = list.ToArray().Select(c => new CategoryEntry() { Category = c.Category, Ids = GetIds(c) }).ToArray()
-            };
-            dravivioFileLoader<CategoryEntries>.SaveToFile(saveFile, entries);
-            list.Cache.Save();
+                CategoryEntries entries = new CategoryEntries()
+                {
+                    Items = list.ToArray().Select(c => new CategoryEntry() { Category = c.Category, Ids = GetIds(c) }).ToArray()
+                };
+                dravivioFileLoader<CategoryEntries>.SaveToFile(saveFile, entries);
+                list.Cache.Save();
+            }
         }
     }
 }

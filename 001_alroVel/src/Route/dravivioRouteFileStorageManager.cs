@@ -44,7 +44,7 @@ namespace alroVel.Route
         /// </summary>
         private String GetRouteFile(dravivioRoute route)
         {
-            string nameStub = string.Format("{0}\\route_{1}.xml", dirRoutes.FullName, route.OverView.ID);
+            string nameStub = Path.Combine(dirRoutes.FullName, string.Format("route_{0}.xml", route.OverView.ID));
             FileInfo fi = new FileInfo(nameStub);
             return fi.FullName;
         }

@@ -58,7 +58,7 @@ namespace alroVel.Route
         /// </summary>
         public void Update(IEnumerable<dravivioRouteOverview> downloaded)
         {
-            Update(downloaded, o => o.ID, (o, d) => o.Update(d));
+            Update(downloaded.Select(d => routeCache.AddOrUpdate(d)).ToArray(), o => o.ID, (o, d) => o.Update(d));
         }
     }
 

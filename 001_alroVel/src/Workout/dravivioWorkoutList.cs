@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using alroVel.Api;
 using alroVel.Synchronization;
 using alroVel.User;
@@ -37,7 +38,7 @@ namespace alroVel.Workout
 
         public void Update(IEnumerable<dravivioWorkout> downloaded)
         {
-            Update(downloaded, w => w.Id, (w, d) => w.UpdateFromObject(d));
+            Update(downloaded.Select(d => cache.AddOrUpdate(d)).ToArray(), w => w.Id, (w, d) => w.UpdateFromObject(d));
         }
     }
 
