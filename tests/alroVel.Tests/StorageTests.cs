@@ -5,11 +5,13 @@ using System.Collections.Generic;
 using alroVel.Device.Trainer;
 using alroVel.IO;
 using alroVel.Synchronization;
+using alroVel.Trial;
 using alroVel.User.Bike;
 using Xunit;
 
 namespace alroVel.Tests
 {
+    [Collection("cloud")]
     public class StorageTests : IDisposable
     {
         private readonly DirectoryInfo dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "alroVelStorage" + Guid.NewGuid().ToString("N")));
@@ -118,6 +120,39 @@ namespace alroVel.Tests
             int start = text.IndexOf("<Params>") + 8;
             File.WriteAllText(file.FullName, text.Substring(0, start) + "AAAA" + text.Substring(start + 4));
             Assert.Null(dravivioFileLoader<dravivioTrainerType>.LoadFromFile(file));
+        }
+
+        [Fact]
+        public void TrialFileEditedOrFromAnotherMachineIsNotLoaded()
+        {
+            DirectoryInfo before = dravivioApplicationBackendConfig.DataDir;
+            dravivioApplicationBackendConfig.DataDir = dir;
+            try
+            {
+                var storage = new dravivioTrialInfoFileStorageManager();
+                storage.Trial.UpdateNow(10);
+                storage.Trial.SaveWithoutSynchronization();
+                var file = dir.CreateFileInfo("Trial.xml");
+                string text = File.ReadAllText(file.FullName);
+
+                var again = new dravivioTrialInfoFileStorageManager();
+                again.LoadFromStorage();
+                Assert.Equal(10, again.Trial.RemainingDays, 3);
+
+                File.WriteAllText(file.FullName, text.Replace("<RemainingDays>10<", "<RemainingDays>100<"));
+                var edited = new dravivioTrialInfoFileStorageManager();
+                edited.LoadFromStorage();
+                Assert.Equal(0, edited.Trial.RemainingDays);
+
+                dravivioFileLoader<dravivioTrialInfo>.SaveToFile(file, new dravivioTrialInfo("another machine") { RemainingDays = 30 });
+                var copied = new dravivioTrialInfoFileStorageManager();
+                copied.LoadFromStorage();
+                Assert.Equal(0, copied.Trial.RemainingDays);
+            }
+            finally
+            {
+                dravivioApplicationBackendConfig.DataDir = before;
+            }
         }
     }
 }
