@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
+using alroVel.Device.Trainer;
 using alroVel.Synchronization;
 using alroVel.User.Bike;
 using Xunit;
@@ -75,6 +76,24 @@ namespace alroVel.Tests
 
             Assert.True(gears.GearUp());
             Assert.Equal(new[] { g2 }, selected);
+        }
+
+        [Fact]
+        public void TrainerListUpdateKeepsKnownTrainersAddsNewAndDropsGone()
+        {
+            var list = new dravivioTrainerTypeList();
+            var kept = new dravivioTrainerType { Id = 1, Name = "old" };
+            var gone = new dravivioTrainerType { Id = 2, Name = "gone" };
+            list.AddRange(new[] { kept, gone });
+            var removed = new List<object>();
+            EventHandler onRemove = (s, e) => removed.Add(s);
+            list.ItemRemoved += onRemove;
+
+            list.Update(new[] { new dravivioTrainerType { Id = 3, Name = "new" }, new dravivioTrainerType { Id = 1, Name = "renamed" } });
+            Assert.Equal(new[] { 3, 1 }, list.Select(t => t.Id).ToArray());
+            Assert.Same(kept, list[1]);
+            Assert.Equal("renamed", kept.Name);
+            Assert.Equal(new object[] { gone }, removed);
         }
     }
 }
