@@ -10,7 +10,7 @@ namespace CloudServer
         /// </summary>
         private void AreaTrainers()
         {
-            Route("GET", "/utility/trainers", r => State.Table("trainers"));
+            Route("GET", "/utility/trainers", r => State.Table("trainers"), false);
         }
     }
 }

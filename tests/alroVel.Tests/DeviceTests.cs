@@ -1,0 +1,207 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using alroVel.Device;
+using alroVel.Device.Contoller;
+using alroVel.Device.Mock;
+using alroVel.Device.PedalData;
+using alroVel.Device.Trainer;
+using alroVel.Device.ValueReader;
+using alroVel.User;
+using alroVel.User.Bike;
+using Xunit;
+
+namespace alroVel.Tests
+{
+    /// <summary>
+    /// Device jobs run through the project's own Mock trainer, with the device manager as
+    /// dravivioUser builds it for the selected bike.
+    /// </summary>
+    [Collection("cloud")]
+    public class DeviceTests : IDisposable
+    {
+        private readonly CloudTestServer cloud = new CloudTestServer();
+        private dravivioDeviceMainManager manager;
+
+        public void Dispose()
+        {
+            manager?.Dispose();
+            dravivioApplicationBackendConfig.MockDeviceAsReal = false;
+            cloud.Dispose();
+        }
+
+        private static void WaitFor(Func<bool> condition, int timeoutMs = 8000)
+        {
+            var until = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < until, "condition not met within " + timeoutMs + " ms");
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// A user with one selected bike and the device manager switched on; the Mock trainer
+        /// found by a trainer scan is made the trainer, and with sensors the sensor scan's finds
+        /// (pedal, heart rate, remote control) are added.
+        /// </summary>
+        private dravivioDeviceMainManager ConnectMock(bool sensors)
+        {
+            dravivioApplicationBackendConfig.MockDeviceAsReal = sensors;
+            var user = new dravivioUser();
+            var bike = new dravivioBike { Selected = true };
+            user.Bikes.Add(bike);
+            user.SetDeviceManagerEnable(true);
+            manager = user.DeviceManager;
+            Assert.IsType<dravivioDeviceMockMainManager>(manager);
+
+            var mockType = dravivioMockTrainerTypeFactory.CreateTrainerTypes().Single();
+            CloudTestServer.Await<object>(done =>
+            {
+                manager.TrainerDiscoverFinished += m => done(m);
+                Assert.True(manager.ScanForNewTrainers(mockType));
+            });
+            manager.CreateTrainer(manager.DiscoveredTrainers.Single());
+            Assert.Same(mockType, manager.Trainer.TrainerType);
+            if (sensors)
+            {
+                CloudTestServer.Await<object>(done =>
+                {
+                    manager.DeviceDiscoverFinished += m => done(m);
+                    Assert.True(manager.ScanForNewDevices());
+                });
+                foreach (var info in manager.DiscoveredDevices)
+                    manager.CreateDevice(info);
+            }
+            return manager;
+        }
+
+        [Fact]
+        public void TrainerListIsSyncedStoredAndPicked()
+        {
+            var trainers = new dravivioTrainerFileBasedManager();
+            Assert.DoesNotContain(trainers.GetBrands(), b => b.Name == "Kinetic");
+            Assert.Contains(trainers.GetBrands(), b => b.Name == dravivioMockTrainerTypeFactory.BRAND_MOCK);
+
+            var synced = CloudTestServer.Await<bool>(done =>
+            {
+                trainers.SynchronizationFinished += (o, ok) => done(ok);
+                Assert.True(trainers.ForceSynchronize());
+            });
+            Assert.True(synced);
+            Assert.Contains(trainers.GetBrands(), b => b.Name == "Kinetic" && b.Featured);
+            // A class this program has no driver for is not offered.
+            Assert.DoesNotContain(trainers.GetBrands(), b => b.Name == "Future");
+
+            // Stored: the curves travel encrypted, and a new manager reads them back.
+            string file = File.ReadAllText(Path.Combine(dravivioApplicationBackendConfig.DataDir.FullName, "Trainers.xml"));
+            Assert.Contains("Road Machine", file);
+            Assert.DoesNotContain("5.24482", file);
+            var picked = new dravivioTrainerFileBasedManager().GetTrainerTypesByBrand("Kinetic").Single();
+            Assert.Equal(dravivioTrainerTypeClass.CLASSIC_GENERAL, picked.TrainerClass);
+            // 10 m/s is 36 km/h: 5.24482*36 + 0.019168*36^2 + 0.00215*36^3.
+            Assert.Equal(313.966, new dravivioDeviceSpeedToPowerModel(picked).GetPowerForSpeed(10), 2);
+        }
+
+        [Fact]
+        public void MockTrainerAndSensorsConnectAndLiveValuesReachTheReader()
+        {
+            var m = ConnectMock(true);
+            Assert.Equal(4, m.Devices.Length);
+            Assert.All(m.Devices, d => Assert.Equal(dravivioDeviceConnectionStatus.Connected, d.ConnectionStatus));
+            Assert.False(m.Trainer.IsMock);
+            Assert.Equal(dravivioDeviceTrainerMode.Controllable, m.Trainer.ControlType);
+            Assert.Equal(dravivioDeviceTrainingReadyStatus.OK, m.Trainer.IsReadyForTraining());
+
+            using (var reader = new dravivioDeviceIndoorValuesReader(m, m.Trainer))
+            {
+                WaitFor(() => reader.CurrentValues.Select(v => v.Attribute).Distinct().Count() >= 5);
+                var power = reader.GetCurrectValueByAttribute(dravivioAttribute.Power);
+                // Power from the pedal sensor ranks above the trainer's.
+                Assert.Equal("Test Sensor 1", power.Device.Name);
+                Assert.InRange(reader.GetCurrectValueByAttribute(dravivioAttribute.HeartRate).Value, 70, 210);
+            }
+        }
+
+        [Fact]
+        public void ReadinessNamesWhatIsMissing()
+        {
+            var m = ConnectMock(false);
+            m.CreateTrainerWithoutDevice(new dravivioTrainerType { Id = 117, TrainerClass = dravivioTrainerTypeClass.POWERMETER_GENERAL });
+            Assert.Equal(dravivioDeviceTrainingReadyStatus.MissingPower, m.Trainer.IsReadyForTraining());
+            m.CreateTrainerWithoutDevice(new dravivioTrainerType { Id = 8, TrainerClass = dravivioTrainerTypeClass.CLASSIC_GENERAL });
+            Assert.Equal(dravivioDeviceTrainingReadyStatus.MissingSpeed, m.Trainer.IsReadyForTraining());
+            // Without a resistance device there is no one to send power to.
+            Assert.False(m.Trainer.SetPower(200));
+        }
+
+        [Fact]
+        public void PowerAndSlopeGoThroughTheCommandPath()
+        {
+            var trainer = ConnectMock(false).Trainer;
+            dravivioDeviceTrainerControlMode mode;
+            Assert.True(trainer.SetSelectedResistanceMode(dravivioDeviceTrainerControlMode.SlopeControl));
+            Assert.True(trainer.GetSelectedResistanceMode(out mode));
+            Assert.Equal(dravivioDeviceTrainerControlMode.SlopeControl, mode);
+            Assert.True(trainer.SupportSlopeControl);
+            Assert.True(trainer.SetSlope(4.5f, null, null));
+
+            Assert.True(trainer.SetSelectedResistanceMode(dravivioDeviceTrainerControlMode.PowerControl));
+            Assert.True(trainer.GetSelectedResistanceMode(out mode));
+            Assert.Equal(dravivioDeviceTrainerControlMode.PowerControl, mode);
+            Assert.True(trainer.SetPower(250));
+        }
+
+        [Fact]
+        public void RollDownCalibrationStartsAndStopsOnTheMockTrainer()
+        {
+            var device = ConnectMock(false).Trainer.ResistanceContorollerDevice;
+            var calibration = new dravivioDeviceRollDownCalibrationController(device);
+            try
+            {
+                Assert.True(calibration.ValidDevice);
+                Assert.Equal(30, calibration.RequiredSpeedMin * 3.6, 1);
+                Assert.True(calibration.BeginStartCalibration());
+                WaitFor(() => calibration.Status == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Init);
+                Assert.True(calibration.CalibrationInProgress);
+
+                Assert.True(calibration.BeginStopCalibration());
+                WaitFor(() => calibration.Status == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Failed);
+                Assert.False(calibration.CalibrationInProgress);
+                Assert.False(calibration.BeginStopCalibration());
+            }
+            finally
+            {
+                calibration.Dispose();
+            }
+        }
+
+        [Fact]
+        public void MockRemoteControlPressesButtons()
+        {
+            var remote = ConnectMock(true).Devices.OfType<dravivioIDeviceRemoteControl>().Single();
+            var action = CloudTestServer.Await<RemoteControlActionType>(done => remote.onRemoteControlAction += (r, a) => done(a), 4000);
+            Assert.StartsWith("Button_", action.ToString());
+        }
+
+        [Fact]
+        public void PedalDataPacketsAreParsed()
+        {
+            var m = ConnectMock(true);
+            using (var reader = new dravivioDeviceIndoorValuesReader(m, m.Trainer))
+            {
+                var packet = CloudTestServer.Await<dravivioPedalDataPacket>(done => reader.PedalController.OnAdvanceDataRecieved += (d, left, p) => done(p));
+                Assert.True(packet.IsValid);
+                Assert.Equal(0, packet.Info.CrankAngleStart % 40);
+                var tangential = packet.TangentialPower.TransformCoeffs(32);
+                Assert.Equal(32, tangential.Length);
+                Assert.True(tangential.Max() > 0);
+            }
+            Assert.Throws<dravivioPedalDataParseException>(() => dravivioPedalDataPacket.Parse(new byte[14]));
+            var wrongType = dravivioDeviceMockPedalData.GetData()[0];
+            wrongType[dravivioPedalDataPacket.INFO_LENGTH] = 0x7F;
+            Assert.Throws<dravivioPedalDataParseException>(() => dravivioPedalDataPacket.Parse(wrongType));
+        }
+    }
+}
