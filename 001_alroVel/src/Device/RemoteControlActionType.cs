@@ -24,6 +24,12 @@ namespace alroVel.Device
         CyclusGearUp,
         CyclusGearDown,
         CyclusOK,
-        CyclusESC
+        CyclusESC,
+        // Buttons of remotes that no device of this program raises; the training views handle them.
+        RightLeft,
+        DpadDown,
+        MountainModeId,
+        SlideOneUp,
+        SlideOneDown
     }
 }

@@ -134,7 +134,7 @@ namespace EvriNia.Activities {
         /// </summary>
         public IEnumerable<DataPoint> PedalBalanceData {
             get {
-                return ReadActivityData(dravivioAttribute.Balance);
+                return ReadActivityData(dravivioAttribute.PowerBalance);
             }
         }
 

@@ -26,16 +26,16 @@ namespace EvriNia.Controls
             // Interfaces without a case get no icon name, so ToPathGeometry returns null for them.
             switch (iface)
             {
-                case dravivioDeviceConnectionInterface.Bluetooth:
+                case dravivioDeviceConnectionInterface.WinBLE:
                     return "materialdesign_bluetooth";
 
-                case dravivioDeviceConnectionInterface.Ant:
+                case dravivioDeviceConnectionInterface.ANT:
                     return "vt_ant";
 
-                case dravivioDeviceConnectionInterface.Usb:
+                case dravivioDeviceConnectionInterface.USB:
                     return "materialdesign_usb";
 
-                case dravivioDeviceConnectionInterface.EmbeddedHttp:
+                case dravivioDeviceConnectionInterface.IP:
                     return "materialdesign_wifi";
             }
             return null;
@@ -47,7 +47,7 @@ namespace EvriNia.Controls
         {
             switch (iface)
             {
-                case dravivioDeviceConnectionInterface.Bluetooth:
+                case dravivioDeviceConnectionInterface.WinBLE:
                     return "VTBluetoothBrush";
             }
             return "VTFontBaseBrush";

@@ -88,7 +88,7 @@ namespace EvriNia.Training
 		/// </summary>
 		public IEnumerable<OxyPlot.DataPoint> HeartData
 		{
-			get { return ReadActivityData(dravivioAttribute.Heart); }
+			get { return ReadActivityData(dravivioAttribute.HeartRate); }
 		}
 
 		/// <summary>
@@ -133,7 +133,7 @@ namespace EvriNia.Training
 		private IEnumerable<OxyPlot.DataPoint> ReadPowerData()
 		{
 			var maxPower = DefaultMaxPower;
-			foreach (var point in ReadActivityData(dravivioAttribute.Output))
+			foreach (var point in ReadActivityData(dravivioAttribute.Power))
 			{
 				var value = point.Y;
 

@@ -299,14 +299,14 @@ namespace EvriNia.Training
 				case dravivioAttribute.Work:
 					_distanceWork.Work = value;
 					break;
-				case dravivioAttribute.Distance:
+				case dravivioAttribute.Dest:
 					// The value is divided by 1000 for display, so 5250 becomes 5.25.
 					_distanceWork.Distance = value / 1000;
 					break;
-				case dravivioAttribute.PowerTarget:
-				case dravivioAttribute.HRTarget:
-				case dravivioAttribute.CadenceTarget:
-				case dravivioAttribute.WorkoutTarget:
+				case dravivioAttribute.TargetPower:
+				case dravivioAttribute.TargetFTP:
+				case dravivioAttribute.TargetPowerPerKg:
+				case dravivioAttribute.TargetSlope:
 					// A workout's target comes from its current segment in OnTimeChanged, so
 					// target readings from the device only drive the display outside a workout.
 					if (isValidValue && GetWorkoutLocalTraining() == null)
@@ -697,8 +697,8 @@ namespace EvriNia.Training
 
 			switch (action)
 			{
-				case RemoteControlActionType.EnterPushed:
-				case RemoteControlActionType.Minimize:
+				case RemoteControlActionType.Button_Left_Click:
+				case RemoteControlActionType.CyclusGearDown:
 					// This gear-or-load test repeats across the remote control actions: gear
 					// changes apply only while the gear panel is shown and the load is speed
 					// based.
@@ -707,85 +707,85 @@ namespace EvriNia.Training
 					else
 						DecreaseLoad();
 					break;
-				case RemoteControlActionType.LeftPushed:
-				case RemoteControlActionType.ShutDown:
+				case RemoteControlActionType.Button_Kettler_Minus:
+				case RemoteControlActionType.KETTLER_S_Minus:
 					DecreaseLoad();
 					break;
-				case RemoteControlActionType.RightPushed:
-				case RemoteControlActionType.Channel:
+				case RemoteControlActionType.Button_Ketller_Plus:
+				case RemoteControlActionType.KETTLER_S_Plus:
 					IncreaseLoad();
 					break;
-				case RemoteControlActionType.Stop:
+				case RemoteControlActionType.CyclusESC:
 					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
 						DecreaseGear();
 					else
 						ChangeViewMode();
 					break;
-				case RemoteControlActionType.ChannelUp:
+				case RemoteControlActionType.Button_Right_LongClick:
 					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
 						IncreaseGear();
 					else
 						NextInterval();
 					break;
-				case RemoteControlActionType.VolumeDown:
+				case RemoteControlActionType.RightLeft:
 					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
 						DecreaseLoad();
 					break;
-				case RemoteControlActionType.VolumeMute:
+				case RemoteControlActionType.DpadDown:
 					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
 						DecreaseLoad();
 					break;
-				case RemoteControlActionType.AspectRatio:
-				case RemoteControlActionType.Record:
+				case RemoteControlActionType.Button_Middle_Click:
+				case RemoteControlActionType.KETTLER_S_OK:
 					if (!_localTraining.Training.IsStarted)
 						Start();
 					else
 						ChangeViewMode();
 					break;
-				case RemoteControlActionType.Replay:
+				case RemoteControlActionType.Button_Middle_LongClick:
 					if (!_localTraining.Training.IsStarted)
 						Start();
 					else
 						ChangeState();
 					break;
-				case RemoteControlActionType.DisplaySwap:
-				case RemoteControlActionType.Guide:
-				case RemoteControlActionType.PrerecordedZap:
-				case RemoteControlActionType.FullScreen:
+				case RemoteControlActionType.CyclusOK:
+				case RemoteControlActionType.MountainModeId:
+				case RemoteControlActionType.Button_Left_LongClick:
+				case RemoteControlActionType.KETTLER_S_LeftUp:
 					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
 						DecreaseGear();
 					else
 						ChangeViewMode();
 					break;
-				case RemoteControlActionType.ChannelDown:
+				case RemoteControlActionType.KETTLER_S_RightUp:
 					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
 						IncreaseGear();
 					else
 						NextInterval();
 					break;
-				case RemoteControlActionType.ThumbsDown:
+				case RemoteControlActionType.KETTLER_S_LeftDown:
 					DecreaseLoad();
 					break;
-				case RemoteControlActionType.ThumbsUp:
+				case RemoteControlActionType.KETTLER_S_RightDown:
 					IncreaseLoad();
 					break;
-				case RemoteControlActionType.IndexForward:
-				case RemoteControlActionType.VolumeUp:
+				case RemoteControlActionType.Button_Right_Click:
+				case RemoteControlActionType.CyclusGearUp:
 					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
 						IncreaseGear();
 					else
 						IncreaseLoad();
 					break;
-				case RemoteControlActionType.Iv:
+				case RemoteControlActionType.CyclusRight:
 					if (_loadControl.LoadType != dravivioWorkoutType.Speed)
 						IncreaseLoad();
 					break;
-				case RemoteControlActionType.RevealWhat:
+				case RemoteControlActionType.CyclusLeft:
 					if (_loadControl.LoadType != dravivioWorkoutType.Speed)
 						DecreaseLoad();
 					break;
-				case RemoteControlActionType.Forward:
-				case RemoteControlActionType.Star:
+				case RemoteControlActionType.SlideOneUp:
+				case RemoteControlActionType.SlideOneDown:
 					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
 						IncreaseLoad();
 					else

@@ -40,19 +40,19 @@ namespace EvriNia.Training
 			}
 
 			dravivioDeviceTrainingReadyStatus status = trainer.IsReadyForTraining();
-			if (status != dravivioDeviceTrainingReadyStatus.READY_FOR_TRAINING) {
+			if (status != dravivioDeviceTrainingReadyStatus.OK) {
 				// Status values with no case here still fail the check, with an empty message.
 				string error = string.Empty;
 				switch (status) {
-					case dravivioDeviceTrainingReadyStatus.MISSING_POWER: {
+					case dravivioDeviceTrainingReadyStatus.MissingPower: {
 						error = Resources.txtMissingPower;
 						break;
 					}
-					case dravivioDeviceTrainingReadyStatus.MISSING_SPEED: {
+					case dravivioDeviceTrainingReadyStatus.MissingSpeed: {
 						error = Resources.txtMissingSpeed;
 						break;
 					}
-					case dravivioDeviceTrainingReadyStatus.MISSING_SECOND_PEDAL: {
+					case dravivioDeviceTrainingReadyStatus.MissingSecondPedal: {
 						error = Resources.txtMissingSecondPedal;
 						break;
 					}

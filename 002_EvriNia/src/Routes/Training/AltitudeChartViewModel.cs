@@ -110,7 +110,7 @@ namespace EvriNia.Routes.Training
 
     private void Member_ValueChanged(dravivioITrainingMember member, dravivioAttributeValue attrVal)
     {
-      if(attrVal.Attribute != dravivioAttribute.Distance)
+      if(attrVal.Attribute != dravivioAttribute.Dest)
         return;
 
       // Only Distance changes are forwarded; other attribute updates are ignored.

@@ -161,7 +161,7 @@ namespace EvriNia.Routes.Training
             var p = _partners.Single(m => m.RaceNumber == (member as dravivioITrainingProfileMember).RaceNumber);
             switch (val.Attribute)
             {
-                case dravivioAttribute.Pace:
+                case dravivioAttribute.Speed:
                     p.Speed = val.Value * 3.6f;
                     break;
                 case dravivioAttribute.HeartRate:
@@ -170,7 +170,7 @@ namespace EvriNia.Routes.Training
                 case dravivioAttribute.Power:
                     p.Power = val.Value;
                     break;
-                case dravivioAttribute.Position:
+                case dravivioAttribute.RouteDest:
                     p.Distance = val.Value;
                     break;
             }
@@ -240,7 +240,7 @@ namespace EvriNia.Routes.Training
                         // s.
                         double distanceLead = partner.Distance - user.Distance;
                         partner.Lead = distanceLead;
-                        dravivioAttributeValue latestValue = (distanceLead > 0 ? user : partner).Ancestor.GetLastActivityValueByAttribute(dravivioAttribute.Pace);
+                        dravivioAttributeValue latestValue = (distanceLead > 0 ? user : partner).Ancestor.GetLastActivityValueByAttribute(dravivioAttribute.Speed);
                         if (latestValue != null)
                         {
                             double paceReference = latestValue.GetValidValue();

@@ -241,36 +241,36 @@ namespace EvriNia.Routes.Training
 			{
 				switch (action)
 				{
-					case RemoteControlActionType.GearLeft:
-					case RemoteControlActionType.TopLeft:
-					case RemoteControlActionType.TopDown:
-					case RemoteControlActionType.TopPlus:
+					case RemoteControlActionType.Button_Left_Click:
+					case RemoteControlActionType.Button_Left_LongClick:
+					case RemoteControlActionType.KETTLER_S_Minus:
+					case RemoteControlActionType.KETTLER_S_LeftUp:
 					case RemoteControlActionType.RightLeft:
-					case RemoteControlActionType.DpadLeft:
-					case RemoteControlActionType.Remote21:
-					case RemoteControlActionType.Remote23:
-					case RemoteControlActionType.Remote25:
+					case RemoteControlActionType.Button_Kettler_Minus:
+					case RemoteControlActionType.CyclusGearDown:
+					case RemoteControlActionType.CyclusLeft:
+					case RemoteControlActionType.KETTLER_S_LeftDown:
 						WarmUpOrCoolDownResistanceDown();
 						return;
 
-					case RemoteControlActionType.MenuKey:
-					case RemoteControlActionType.BrakeDown:
-					case RemoteControlActionType.RightDown:
+					case RemoteControlActionType.Button_Middle_Click:
+					case RemoteControlActionType.KETTLER_S_OK:
+					case RemoteControlActionType.Button_Middle_LongClick:
 					case RemoteControlActionType.MountainModeId:
-					case RemoteControlActionType.RacerModeId:
-					case RemoteControlActionType.Remote24:
+					case RemoteControlActionType.CyclusOK:
+					case RemoteControlActionType.CyclusESC:
 						_messenger.PublishOnUIThread(new WarmUpFinishedMessage(training.RaceMode));
 						return;
 
-					case RemoteControlActionType.GearRight:
-					case RemoteControlActionType.TopDown2:
-					case RemoteControlActionType.TopPlus2:
-					case RemoteControlActionType.RightLeft2:
-					case RemoteControlActionType.Remote21Push:
-					case RemoteControlActionType.Remote23Push:
-					case RemoteControlActionType.Remote25Push:
+					case RemoteControlActionType.KETTLER_S_RightDown:
+					case RemoteControlActionType.Button_Right_LongClick:
+					case RemoteControlActionType.Button_Ketller_Plus:
+					case RemoteControlActionType.KETTLER_S_Plus:
+					case RemoteControlActionType.KETTLER_S_RightUp:
+					case RemoteControlActionType.CyclusRight:
+					case RemoteControlActionType.Button_Right_Click:
 					case RemoteControlActionType.DpadDown:
-					case RemoteControlActionType.SlideOneId:
+					case RemoteControlActionType.CyclusGearUp:
 						WarmUpOrCoolDownResistanceUp();
 						break;
 				}
@@ -279,36 +279,36 @@ namespace EvriNia.Routes.Training
 			{
 				switch (action)
 				{
-					case RemoteControlActionType.GearLeft:
-					case RemoteControlActionType.TopLeft:
-					case RemoteControlActionType.TopDown:
-					case RemoteControlActionType.TopPlus:
+					case RemoteControlActionType.Button_Left_Click:
+					case RemoteControlActionType.Button_Left_LongClick:
+					case RemoteControlActionType.KETTLER_S_Minus:
+					case RemoteControlActionType.KETTLER_S_LeftUp:
 					case RemoteControlActionType.RightLeft:
-					case RemoteControlActionType.DpadLeft:
-					case RemoteControlActionType.Remote21:
-					case RemoteControlActionType.Remote23:
-					case RemoteControlActionType.Remote25:
+					case RemoteControlActionType.Button_Kettler_Minus:
+					case RemoteControlActionType.CyclusGearDown:
+					case RemoteControlActionType.CyclusLeft:
+					case RemoteControlActionType.KETTLER_S_LeftDown:
 						WarmUpOrCoolDownResistanceDown();
 						return;
 
-					case RemoteControlActionType.MenuKey:
-					case RemoteControlActionType.BrakeDown:
-					case RemoteControlActionType.RightDown:
+					case RemoteControlActionType.Button_Middle_Click:
+					case RemoteControlActionType.KETTLER_S_OK:
+					case RemoteControlActionType.Button_Middle_LongClick:
 					case RemoteControlActionType.MountainModeId:
-					case RemoteControlActionType.RacerModeId:
-					case RemoteControlActionType.Remote24:
+					case RemoteControlActionType.CyclusOK:
+					case RemoteControlActionType.CyclusESC:
 						_messenger.PublishOnUIThread(new CoolDownFinishedMessage(training.RaceMode));
 						return;
 
-					case RemoteControlActionType.GearRight:
-					case RemoteControlActionType.TopDown2:
-					case RemoteControlActionType.TopPlus2:
-					case RemoteControlActionType.RightLeft2:
-					case RemoteControlActionType.Remote21Push:
-					case RemoteControlActionType.Remote23Push:
-					case RemoteControlActionType.Remote25Push:
+					case RemoteControlActionType.KETTLER_S_RightDown:
+					case RemoteControlActionType.Button_Right_LongClick:
+					case RemoteControlActionType.Button_Ketller_Plus:
+					case RemoteControlActionType.KETTLER_S_Plus:
+					case RemoteControlActionType.KETTLER_S_RightUp:
+					case RemoteControlActionType.CyclusRight:
+					case RemoteControlActionType.Button_Right_Click:
 					case RemoteControlActionType.DpadDown:
-					case RemoteControlActionType.SlideOneId:
+					case RemoteControlActionType.CyclusGearUp:
 						WarmUpOrCoolDownResistanceUp();
 						break;
 				}
@@ -317,12 +317,12 @@ namespace EvriNia.Routes.Training
 			{
 				switch (action)
 				{
-					case RemoteControlActionType.GearLeft:
-					case RemoteControlActionType.TopDown:
-					case RemoteControlActionType.DpadLeft:
-					case RemoteControlActionType.SlideOneId:
-					case RemoteControlActionType.Remote23:
-					case RemoteControlActionType.Remote25:
+					case RemoteControlActionType.Button_Left_Click:
+					case RemoteControlActionType.KETTLER_S_Minus:
+					case RemoteControlActionType.Button_Kettler_Minus:
+					case RemoteControlActionType.CyclusGearUp:
+					case RemoteControlActionType.CyclusLeft:
+					case RemoteControlActionType.KETTLER_S_LeftDown:
 						// Past the finish the left buttons restart the loop, but never in race
 						// mode, where a restart would reset the result.
 						if (member.InFinish)
@@ -332,7 +332,7 @@ namespace EvriNia.Routes.Training
 						}
 						else if (member.User.DeviceManager.Trainer.SupportGearing)
 						{
-							if (action == RemoteControlActionType.SlideOneId)
+							if (action == RemoteControlActionType.CyclusGearUp)
 								GearUp();
 							else
 								GearDown();
@@ -343,22 +343,22 @@ namespace EvriNia.Routes.Training
 						}
 						break;
 
-					case RemoteControlActionType.RightDown:
+					case RemoteControlActionType.Button_Middle_LongClick:
 					case RemoteControlActionType.MountainModeId:
 						ChangeViewMode();
 						break;
 
-					case RemoteControlActionType.BrakeDown:
-					case RemoteControlActionType.MenuKey:
-					case RemoteControlActionType.RacerModeId:
+					case RemoteControlActionType.KETTLER_S_OK:
+					case RemoteControlActionType.Button_Middle_Click:
+					case RemoteControlActionType.CyclusOK:
 						PauseOrResume();
 						break;
 
-					case RemoteControlActionType.GearRight:
+					case RemoteControlActionType.KETTLER_S_RightDown:
 					case RemoteControlActionType.DpadDown:
-					case RemoteControlActionType.Remote21:
-					case RemoteControlActionType.Remote21Push:
-					case RemoteControlActionType.Remote23Push:
+					case RemoteControlActionType.CyclusGearDown:
+					case RemoteControlActionType.KETTLER_S_RightUp:
+					case RemoteControlActionType.CyclusRight:
 					case RemoteControlActionType.SlideOneDown:
 						GearDown();
 						break;
@@ -367,14 +367,14 @@ namespace EvriNia.Routes.Training
 						GearUp();
 						break;
 
-					case RemoteControlActionType.Remote24:
+					case RemoteControlActionType.CyclusESC:
 						if (!member.InFinish)
 							ChangeViewMode();
 						else
 							_messenger.PublishOnUIThread(new CoolDownFinishedMessage(true));
 						break;
 
-					case RemoteControlActionType.Remote25Push:
+					case RemoteControlActionType.Button_Right_Click:
 						if (member.InFinish)
 						{
 							if (EvriNia.Properties.RideSettings.Default.CoolDown)
@@ -391,7 +391,7 @@ namespace EvriNia.Routes.Training
 						}
 						break;
 
-					case RemoteControlActionType.TopDown2:
+					case RemoteControlActionType.Button_Right_LongClick:
 						CreateLap();
 						break;
 				}
@@ -400,28 +400,28 @@ namespace EvriNia.Routes.Training
 			{
 				switch (action)
 				{
-					case RemoteControlActionType.GearLeft:
-					case RemoteControlActionType.TopLeft:
-					case RemoteControlActionType.TopDown:
-					case RemoteControlActionType.MenuKey:
-					case RemoteControlActionType.TopPlus:
-					case RemoteControlActionType.DpadLeft:
-					case RemoteControlActionType.SlideOneId:
-					case RemoteControlActionType.Remote23:
-					case RemoteControlActionType.Remote25:
+					case RemoteControlActionType.Button_Left_Click:
+					case RemoteControlActionType.Button_Left_LongClick:
+					case RemoteControlActionType.KETTLER_S_Minus:
+					case RemoteControlActionType.Button_Middle_Click:
+					case RemoteControlActionType.KETTLER_S_LeftUp:
+					case RemoteControlActionType.Button_Kettler_Minus:
+					case RemoteControlActionType.CyclusGearUp:
+					case RemoteControlActionType.CyclusLeft:
+					case RemoteControlActionType.KETTLER_S_LeftDown:
 						_messenger.PublishOnUIThread(new WarmUpFinishedMessage(training.RaceMode));
 						break;
 
-					case RemoteControlActionType.GearRight:
-					case RemoteControlActionType.TopDown2:
+					case RemoteControlActionType.KETTLER_S_RightDown:
+					case RemoteControlActionType.Button_Right_LongClick:
 					case RemoteControlActionType.DpadDown:
 					case RemoteControlActionType.MountainModeId:
-					case RemoteControlActionType.TopPlus2:
-					case RemoteControlActionType.RacerModeId:
-					case RemoteControlActionType.Remote21:
-					case RemoteControlActionType.Remote21Push:
-					case RemoteControlActionType.Remote23Push:
-					case RemoteControlActionType.Remote25Push:
+					case RemoteControlActionType.Button_Ketller_Plus:
+					case RemoteControlActionType.CyclusOK:
+					case RemoteControlActionType.CyclusGearDown:
+					case RemoteControlActionType.KETTLER_S_RightUp:
+					case RemoteControlActionType.CyclusRight:
+					case RemoteControlActionType.Button_Right_Click:
 						// Once the countdown has started a second start request is ignored, so a
 						// repeated press does not restart warm-up.
 						if (!_countDownStarted)
@@ -1137,7 +1137,7 @@ namespace EvriNia.Routes.Training
             Results = ResultsDetail = null;
             
 			TrainingFinished = TrainingPaused = ShowCloseRaceDialog = false;
-			_messenger.PublishOnUIThread(new StartCoolDownMessage(100, _isRace, member.User.DeviceManager.Trainer.ControlType == dravivioDeviceTrainerMode.Automatic));
+			_messenger.PublishOnUIThread(new StartCoolDownMessage(100, _isRace, member.User.DeviceManager.Trainer.ControlType == dravivioDeviceTrainerMode.Controllable));
 			training.StartCoolDown();
 			training.CoolDownResistance = 100;
 		}
@@ -1313,8 +1313,8 @@ namespace EvriNia.Routes.Training
 			// Speed and cadence are only read and sent during warm-up or cool-down.
 			if (!training.WarmUpActive && !training.CoolDownActive)
 				return;
-			double velocity = GetAttributeValue(dravivioAttribute.SPEED);
-			double cadence = GetAttributeValue(dravivioAttribute.CADENCE);
+			double velocity = GetAttributeValue(dravivioAttribute.Speed);
+			double cadence = GetAttributeValue(dravivioAttribute.Cadence);
 			if (training.WarmUpActive)
 				_messenger.PublishOnUIThread(new UpdateWarmUpTimeMessage(training.ElapsedWarmUpTime, velocity, cadence));
 			else if (training.CoolDownActive)
@@ -1352,7 +1352,7 @@ namespace EvriNia.Routes.Training
 				training.WarmpUpResistance = 100;
 				training.StartWarmpUp();
 
-				_messenger.PublishOnUIThread(new StartWarmUpMessage(training.WarmpUpResistance, training.RaceMode, member.User.DeviceManager.Trainer.ControlType == dravivioDeviceTrainerMode.Automatic));
+				_messenger.PublishOnUIThread(new StartWarmUpMessage(training.WarmpUpResistance, training.RaceMode, member.User.DeviceManager.Trainer.ControlType == dravivioDeviceTrainerMode.Controllable));
 			}
 			else
 			{

@@ -178,7 +178,7 @@ namespace EvriNia.Routes.Training
         {
             switch (val.Attribute)
             {
-                case dravivioAttribute.Position:
+                case dravivioAttribute.RouteDest:
                     map.SetPartnerPosition((member as dravivioITrainingProfileMember).RaceNumber, val.Value);
                     break;
             }
@@ -189,7 +189,7 @@ namespace EvriNia.Routes.Training
         {
             switch (val.Attribute)
             {
-                case dravivioAttribute.Distance:
+                case dravivioAttribute.Dest:
                     if (UpdatePosition)
                     {
                         double currentDistance = (member as dravivioITrainingProfileMember).Distance;

@@ -28,8 +28,8 @@ namespace EvriNia.Settings.Bike
 
             foreach (dravivioAttribute attr in new dravivioAttribute[]{
 				dravivioAttribute.HeartRate,
-				dravivioAttribute.WheelSpeed,
-				dravivioAttribute.CrankSpeed,
+				dravivioAttribute.Speed,
+				dravivioAttribute.Cadence,
 				dravivioAttribute.Power}
 				)
             {

@@ -167,7 +167,7 @@ namespace EvriNia.Settings.Bike {
 				return;
 			// A device left unconnected after an abandoned pairing is removed and the owning user
 			// saved.
-			if(this.device != null && this.device.ConnectionStatus != dravivioDeviceConnectionStatus.DP_CSTAT_CONNECTED_OK)
+			if(this.device != null && this.device.ConnectionStatus != dravivioDeviceConnectionStatus.Connected)
 				this.DestroyDevice();
 
 			// The error is shown in another open InfoWindow, not in this dialog, which is closing.
@@ -187,7 +187,7 @@ namespace EvriNia.Settings.Bike {
 
 		private void Device_ConnectionStatusChanged(dravivioDevice device)
 		{
-			if(device.ConnectionStatus == dravivioDeviceConnectionStatus.DP_CSTAT_CONNECTED_OK)
+			if(device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected)
 				this.CloseImmediately();
 		}
 

@@ -223,7 +223,7 @@ namespace EvriNia.Settings.Bike
 
             // Once hot calibration has finished, every power sample puts Erg mode and the resume
             // power back on the trainer, so the rider is held at the workout target.
-            user.User.DeviceManager.Trainer.SetSelectedResistanceMode(dravivioDeviceTrainerControlMode.Erg);
+            user.User.DeviceManager.Trainer.SetSelectedResistanceMode(dravivioDeviceTrainerControlMode.PowerControl);
             user.User.DeviceManager.Trainer.SetPower((int) userTrainingPower);
 
 
@@ -336,7 +336,7 @@ namespace EvriNia.Settings.Bike
 
         public void StartAgain()
         {
-            _trainer.SetSelectedResistanceMode(dravivioDeviceTrainerControlMode.Erg);
+            _trainer.SetSelectedResistanceMode(dravivioDeviceTrainerControlMode.PowerControl);
             _trainer.SetPower(100);
 
             Step = STEP_DEVICE_PREPARE;

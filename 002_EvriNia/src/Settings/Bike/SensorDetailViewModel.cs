@@ -59,8 +59,8 @@ namespace EvriNia.Settings.Bike
             // out of CurrentValues.
             _currentValues = new List<AttributeValueNotify<String>>(4);
             _currentValues.Add(new AttributeValueNotify<String>(dravivioAttribute.HeartRate));
-            _currentValues.Add(new AttributeValueNotify<String>(dravivioAttribute.WheelSpeed));
-            _currentValues.Add(new AttributeValueNotify<String>(dravivioAttribute.CrankSpeed));
+            _currentValues.Add(new AttributeValueNotify<String>(dravivioAttribute.Speed));
+            _currentValues.Add(new AttributeValueNotify<String>(dravivioAttribute.Cadence));
             _currentValues.Add(new AttributeValueNotify<String>(dravivioAttribute.Power));
 
             // Lookup by attribute so incoming values update the matching row; attributes outside
@@ -505,7 +505,7 @@ namespace EvriNia.Settings.Bike
 
             // Invalid readings show "-" followed by the unit, e.g. "- BPM".
             if (!dravivioAttributeValue.IsValidValue(value)) vstr = "-";
-            else if (attr == dravivioAttribute.WheelSpeed)
+            else if (attr == dravivioAttribute.Speed)
             {
                 // Wheel speed arrives in m/s; times 3.6 gives km/h before converting to the
                 // rider's units, e.g. 10 m/s becomes 36 km/h.
@@ -529,8 +529,8 @@ namespace EvriNia.Settings.Bike
             switch (attr)
             {
                 case dravivioAttribute.HeartRate: return "BPM";
-                case dravivioAttribute.WheelSpeed: return UnitHelper.GetUnitSymbol(UnitHelper.Quantity.SpeedKmph, _unitSystem);
-                case dravivioAttribute.CrankSpeed: return "RPM";
+                case dravivioAttribute.Speed: return UnitHelper.GetUnitSymbol(UnitHelper.Quantity.SpeedKmph, _unitSystem);
+                case dravivioAttribute.Cadence: return "RPM";
                 case dravivioAttribute.Power: return "W";
                 // Attributes without a unit get null, so the text ends with a trailing space.
                 default: return null;

@@ -237,8 +237,8 @@ namespace EvriNia.Training.CurrentDataPanel
             // 125. It reads Statistic before the null check below.
             _power.FTP = _power.Current / activity.Statistic.UserFTP * 100;
             _power.Work = activity.Statistic.Work;
-            _power.Max = activity.GetMaxValue(dravivioAttribute.Watts);
-            _power.Avg = activity.GetAverageValue(dravivioAttribute.Watts);
+            _power.Max = activity.GetMaxValue(dravivioAttribute.Power);
+            _power.Avg = activity.GetAverageValue(dravivioAttribute.Power);
 
             // Speed max and average are converted from m/s to km/h like the current value.
             _speed.Max = activity.GetMaxValue(dravivioAttribute.Speed) * CONVERT_SPEED_RATIO;
@@ -247,8 +247,8 @@ namespace EvriNia.Training.CurrentDataPanel
             _cadence.Max = activity.GetMaxValue(dravivioAttribute.Cadence);
             _cadence.Avg = activity.GetAverageValue(dravivioAttribute.Cadence);
 
-            _heartRate.Max = activity.GetMaxValue(dravivioAttribute.Heart);
-            _heartRate.Avg = activity.GetAverageValue(dravivioAttribute.Heart);
+            _heartRate.Max = activity.GetMaxValue(dravivioAttribute.HeartRate);
+            _heartRate.Avg = activity.GetAverageValue(dravivioAttribute.HeartRate);
 
             // Without statistics TSS and IF show zero.
             var statistic = activity.Statistic;
@@ -277,7 +277,7 @@ namespace EvriNia.Training.CurrentDataPanel
             double val = attributeValue.GetValidValue();
             switch (attributeValue.Attribute)
             {
-                case dravivioAttribute.Watts:
+                case dravivioAttribute.Power:
                     _power.SetCurentValue(val);
                     _power.Zone = new ZoneInfo(_trainingUser.GetCurrentZone(attributeValue));
                     break;
@@ -289,14 +289,14 @@ namespace EvriNia.Training.CurrentDataPanel
                         _speed.Current = val * CONVERT_SPEED_RATIO;
                     }
                     break;
-                case dravivioAttribute.Distance:
+                case dravivioAttribute.Dest:
                     // Metres to km: 1500 becomes 1.5.
                     _distance.Distance = val / 1000;
                     break;
                 case dravivioAttribute.Cadence:
                     _cadence.SetCurentValue(val);
                     break;
-                case dravivioAttribute.Heart:
+                case dravivioAttribute.HeartRate:
                     _heartRate.SetCurentValue(val);
                     _heartRate.Zone = new ZoneInfo(_trainingUser.GetCurrentZone(attributeValue));
                     break;

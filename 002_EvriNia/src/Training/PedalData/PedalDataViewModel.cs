@@ -112,7 +112,7 @@ namespace EvriNia.Training.PedalData
 
             // Balance support starts from whether the member already has a balance value;
             // OnValueChanged can switch it on later.
-            PedalBalanceSupported = _member.GetLastActivityValueByAttribute(dravivioAttribute.PedalBalance) != null;
+            PedalBalanceSupported = _member.GetLastActivityValueByAttribute(dravivioAttribute.PowerBalance) != null;
             if (IsLoaded)
             {
                 MemberSubscribe();
@@ -122,7 +122,7 @@ namespace EvriNia.Training.PedalData
         private void OnValueChanged(dravivioITrainingMember member, dravivioAttributeValue attributeValue)
         {
             var attr = attributeValue.Attribute;
-            if (attr == dravivioAttribute.PedalBalance)
+            if (attr == dravivioAttribute.PowerBalance)
             {
                 // Every attribute change redraws the balance from the last balance value seen, so
                 // the display stays in step with other updates.

@@ -167,7 +167,7 @@ namespace EvriNia.Routes.PreTraining.RealPartners
             if (kv == null)
                 return;
 
-            kv.Value = (dev.ConnectionStatus == dravivioDeviceConnectionStatus.CONNECTED);
+            kv.Value = (dev.ConnectionStatus == dravivioDeviceConnectionStatus.Connected);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace EvriNia.Routes.PreTraining.RealPartners
             // are sorted by name. For devices A, T (trainer) and B the order is A, B, T.
             SensorValues = allDevices.OrderBy(
                 (dravivioDevice d) => (d == trainerDevice)).ThenBy(d => d.Name).Select(
-                (dravivioDevice d) => new KeyValueNotify<bool>(d, (d.ConnectionStatus == dravivioDeviceConnectionStatus.CONNECTED))).ToList();
+                (dravivioDevice d) => new KeyValueNotify<bool>(d, (d.ConnectionStatus == dravivioDeviceConnectionStatus.Connected))).ToList();
         }
     }
 }
