@@ -13,7 +13,7 @@ namespace EvriNia
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            _bootstrapper.Start(this);
+            _bootstrapper.Start(this, e.Args);
         }
 
         protected override void OnExit(ExitEventArgs e)

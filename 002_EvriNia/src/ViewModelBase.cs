@@ -53,12 +53,23 @@ namespace EvriNia
             _messenger.PublishOnUIThread(NotificationMessage.Info(content, this));
         }
 
+        public void NotificationWarn(object content)
+        {
+            _messenger.PublishOnUIThread(NotificationMessage.Warn(content, this));
+        }
+
         /// <summary>
         /// Hides this view's notice; a permanent one stays.
         /// </summary>
         protected void NotificationHide()
         {
             _messenger.PublishOnUIThread(NotificationMessage.Hide(this, false));
+        }
+
+        /// <summary>Shows or hides the progress over the main content.</summary>
+        protected void ProgressVisible(bool visible)
+        {
+            _messenger.PublishOnUIThread(visible ? MainProgressMessage.Show : MainProgressMessage.Hide);
         }
     }
 

@@ -23,13 +23,15 @@ using EvriNia.Main;
 using EvriNia.OnlineRaces;
 using EvriNia.Properties;
 using EvriNia.Training;
+using EvriNia.Workouts;
 
 namespace EvriNia.Container
 {
     /// <summary>
     /// Starts the program in order: one running copy, splash, logging and backend settings from
     /// the ini, bindings and maps, the browser engine, the container with the backend, the
-    /// startup tasks, then the main window. Stop undoes it when the program ends.
+    /// startup tasks, the main window, then a workout file given on the command line. Stop
+    /// undoes it when the program ends.
     /// </summary>
     public class AppBootstrapper
     {
@@ -40,7 +42,7 @@ namespace EvriNia.Container
         private dravivioApplicationBackend _backend;
         private IEventAggregator _messenger;
 
-        public void Start(Application app)
+        public void Start(Application app, string[] args)
         {
             _mutex = new AppMutex(MUTEX_NAME);
             if (!_mutex.ChechAndCreate())
@@ -65,6 +67,10 @@ namespace EvriNia.Container
 
             var shell = new MainWindow();
             VTBind.BindModel(shell, IoC.Get<MainWindowViewModel>());
+            // after the shell has shown the logged user's screen
+            var workoutFile = CommandLineParser.GetWorkoutImportFile(args);
+            if (workoutFile != null)
+                shell.Loaded += (s, e) => { if (_backend.LoggedUser != null) IoC.Get<WorkoutImportStarter>().ShowWorkoutImport(workoutFile); };
             app.MainWindow = shell;
             shell.Show();
             splash?.Close();

@@ -35,6 +35,20 @@ namespace EvriNia.Dashboard
             ViewModel.SizeChanged(new Size(ActualWidth, ActualHeight));
         }
 
+        private void Promo_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.OpenPromo((alroVel.Dashboard.dravivioDashboardPromo)((FrameworkElement)sender).DataContext);
+        }
+
+        private void Promos_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e) => ViewModel.AutoPromoStop();
+
+        private void Promos_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e) => ViewModel.AutoPromoStart();
+
+        private void Notification_Click(object sender, RoutedEventArgs e)
+        {
+            ((RightBar.NotificationViewModel)((FrameworkElement)sender).DataContext).Open();
+        }
+
         private void DashboardView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Resizes before DataContext holds a DashboardViewModel are not reported.
