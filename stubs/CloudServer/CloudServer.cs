@@ -101,7 +101,7 @@ namespace CloudServer
         public CloudServer(int port, string dataDir, string seedDir = null)
         {
             Port = port;
-            State = new CloudState(dataDir, seedDir ?? Path.Combine(Path.GetDirectoryName(typeof(CloudServer).Assembly.Location), "data"));
+            State = new CloudState(dataDir, seedDir ?? Path.Combine(Path.GetDirectoryName(new Uri(typeof(CloudServer).Assembly.CodeBase).LocalPath), "data"));
             foreach (MethodInfo m in typeof(CloudServer).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic).Where(m => m.Name.StartsWith("Area") && m.GetParameters().Length == 0))
                 m.Invoke(this, null);
         }

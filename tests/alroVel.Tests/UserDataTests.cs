@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using alroVel.Synchronization;
 using alroVel.User;
 using alroVel.User.Bike;
+using alroVel.User.Friend;
 using alroVel.User.Social;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -109,11 +109,12 @@ namespace alroVel.Tests
                 social.SocialConnectionPhaseChanged += m => { if (m.SocialConnectionPhase == dravivioUserSocialConnectionPhase.WebPhase) done(true); };
                 social.BeginConnectUsingWeb(dravivioUserSocialConnectionType.TrainingPeaks);
             });
-            using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            var browser = (HttpWebRequest)WebRequest.Create(social.SocialConnectionWebURL);
+            browser.AllowAutoRedirect = false;
+            using (var page = (HttpWebResponse)browser.GetResponse())
             {
-                HttpResponseMessage page = browser.GetAsync(social.SocialConnectionWebURL).Result;
                 Assert.Equal(HttpStatusCode.Redirect, page.StatusCode);
-                Assert.True(Finish(social, () => social.SocialWebBrowserUrlChanged(page.Headers.Location)));
+                Assert.True(Finish(social, () => social.SocialWebBrowserUrlChanged(new Uri(page.Headers["Location"]))));
             }
 
             Assert.True(Finish(social, () => social.BeginDisconnect(dravivioUserSocialConnectionType.Strava), disconnect: true));

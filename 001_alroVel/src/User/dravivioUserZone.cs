@@ -11,10 +11,10 @@ namespace alroVel.User
     public class dravivioUserZone : dravivioPropertyChangeNotificator
     {
         /// <summary>
-        /// WPF colour, set directly or through ColorValue. Only ColorValue is serialized, because
-        /// Color carries XmlIgnore.
+        /// The colour as packed ARGB, set through Color or ColorValue. Only ColorValue is serialized,
+        /// because Color carries XmlIgnore. (Kept as an int so the type loads without WPF, as under Mono.)
         /// </summary>
-        Color _color;
+        Int32 _colorValue;
         Int32 _thresholdValue;
         /// <summary>
         /// Int32.MinValue means the id has not been assigned yet. The Id setter relies on this.
@@ -49,29 +49,16 @@ namespace alroVel.User
         [XmlIgnore()]
         public Color Color
         {
-            get { return _color; }
-            set { _color = value; OnPropertyChanged("Color"); }
+            get { var col = System.Drawing.Color.FromArgb(_colorValue); return Color.FromArgb(col.A, col.R, col.G, col.B); }
+            set { _colorValue = System.Drawing.Color.FromArgb(value.A, value.R, value.G, value.B).ToArgb(); OnPropertyChanged("Color"); }
         }
         /// <summary>
-        /// Colour packed as a 32-bit ARGB integer for XML. Setting it raises no property change,
-        /// unlike Color.
+        /// Colour packed as a 32-bit ARGB integer for XML; setting it raises the change of Color.
         /// </summary>
         public Int32 ColorValue
         {
-            get
-            {
-                return System.Drawing.Color.FromArgb(_color.A, Color.R, _color.G, _color.B).ToArgb();
-            }
-            set
-            {
-                // Copies each channel of the unpacked ARGB value into a new WPF colour.
-                var col = System.Drawing.Color.FromArgb(value);
-                _color = new Color();
-                _color.A = col.A;
-                _color.B = col.B;
-                _color.G = col.G;
-                _color.R = col.R;
-            }
+            get { return _colorValue; }
+            set { _colorValue = value; OnPropertyChanged("Color"); }
         }
         
         /// <summary>
