@@ -275,7 +275,7 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.FWService
                 throw new FirmwareUpdateException("GetAllVersionNumbersForDevice empty response");
             }
             var response_vers = response["vers"] as JsonArrayCollection;
-            var versionList = response_vers.ParseList<VersionInfo>(v => new VersionInfo(v));
+            var versionList = dravivioJsonConvertor.ParseList<VersionInfo>(response_vers, v => new VersionInfo(v));
             // A missing "vers" array is reported with the full response included, to help
             // diagnosis.
             if (versionList == null)
