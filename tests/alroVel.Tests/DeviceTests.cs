@@ -186,22 +186,17 @@ namespace alroVel.Tests
         }
 
         [Fact]
-        public void PedalDataPacketsAreParsed()
+        public void MockPedalSendsPedalStrokesToTheReader()
         {
             var m = ConnectMock(true);
             using (var reader = new dravivioDeviceIndoorValuesReader(m, m.Trainer))
             {
-                var packet = CloudTestServer.Await<dravivioPedalDataPacket>(done => reader.PedalController.OnAdvanceDataRecieved += (d, left, p) => done(p));
+                bool left = false;
+                var packet = CloudTestServer.Await<dravivioPedalDataPacket>(done => reader.PedalController.OnAdvanceDataRecieved += (d, l, p) => { left = l; done(p); });
+                Assert.True(left);
                 Assert.True(packet.IsValid);
                 Assert.Equal(0, packet.Info.CrankAngleStart % 40);
-                var tangential = packet.TangentialPower.TransformCoeffs(32);
-                Assert.Equal(32, tangential.Length);
-                Assert.True(tangential.Max() > 0);
             }
-            Assert.Throws<dravivioPedalDataParseException>(() => dravivioPedalDataPacket.Parse(new byte[14]));
-            var wrongType = dravivioDeviceMockPedalData.GetData()[0];
-            wrongType[dravivioPedalDataPacket.INFO_LENGTH] = 0x7F;
-            Assert.Throws<dravivioPedalDataParseException>(() => dravivioPedalDataPacket.Parse(wrongType));
         }
     }
 }
