@@ -110,6 +110,9 @@ namespace alroVel.Api
 
         public async Task Start()
         {
+            // The reply is always handled off the caller's thread (Mono's HttpClient may complete
+            // at once), as the synchronizers expect when they register after starting.
+            await Task.Yield();
             Success = false;
             ErrorCode = 0;
             Error = null;

@@ -27,7 +27,7 @@ namespace alroVel.Category
             public CategoryEntry[] Items { get; set; }
         }
 
-        private readonly object saveLock = new object();
+        private static readonly object saveLock = new object();
         private FileInfo saveFile;
         private TList list;
 

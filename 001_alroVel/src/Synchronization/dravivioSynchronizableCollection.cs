@@ -174,9 +174,12 @@ namespace alroVel.Synchronization {
                 // forced path also ignores SynchronizationDisabled.
                 _synchronizer.PrepeareForceSync();
             }
+            // The lock is held until every child is registered, so an own sync finishing at once
+            // cannot end the round before the children started.
+            lock (syncRunningItems) {
             bool synced = this.SynchronizeSelf();
             if (SubSyncObjects != null) {
-                lock (syncRunningItems) {
+                {
                     foreach (dravivioISynchronizable subSyncObj in SubSyncObjects) {
                         // Children already in the running list are skipped, so one child is never
                         // started twice in a round.
@@ -196,6 +199,7 @@ namespace alroVel.Synchronization {
                 }
             }
             return synced;
+            }
         }
 
         private List<dravivioISynchronizable> syncRunningItems = new List<dravivioISynchronizable>();
@@ -227,12 +231,13 @@ namespace alroVel.Synchronization {
 
         public Boolean Synchronize() {
             Boolean synced = false;
+            lock (syncRunningItems) {
             // Children are still synchronized even when this object is disabled or not yet due.
             if (ShouldSynchroizedSelf() && !SynchronizationDisabled) {
                 synced = SynchronizeSelf();
             }
             if (SubSyncObjects != null) {
-                lock (syncRunningItems) {
+                {
                     foreach (dravivioISynchronizable subSyncObj in SubSyncObjects) {
                         if (subSyncObj != null && !syncRunningItems.Contains(subSyncObj)) {
                             subSyncObj.SynchronizationFinished += subObj_SynchronizationFinished;
@@ -248,6 +253,7 @@ namespace alroVel.Synchronization {
                 }
             }
             return synced;
+            }
         }
 
         /// <summary>
