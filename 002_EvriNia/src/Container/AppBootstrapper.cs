@@ -152,7 +152,7 @@ namespace EvriNia.Container
                 _cefSharp.ShutDown();
                 _backend.Dispose();
                 TrackerService.Instance.Dispose();
-                Settings.Default.Save();
+                Properties.Settings.Default.Save();
             }
             _mutex?.Dispose();
         }
