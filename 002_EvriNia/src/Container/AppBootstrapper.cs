@@ -77,7 +77,8 @@ namespace EvriNia.Container
         }
 
         /// <summary>
-        /// Log files go to the data folder; the backend reads its settings from the ini.
+        /// Log files go to the data folder; the backend and the usage tracker read their settings
+        /// from the ini.
         /// </summary>
         private static void ConfigureBackend()
         {
@@ -89,6 +90,14 @@ namespace EvriNia.Container
             dravivioApplicationBackendConfig.MockDeviceAsReal = EvriNiaIni.MockDeviceAsReal;
             dravivioApplicationBackendConfig.TrainingAutoStopTime = EvriNiaIni.TrainingAutoStopTime;
             dravivioLogger.GetLogger(typeof(AppBootstrapper)).Info("Start, version " + dravivioApplicationBackendConfig.AppVersion);
+
+            // usage tracking only with an account id in the ini (none in the release ini)
+            if (!string.IsNullOrEmpty(EvriNiaIni.GAId))
+            {
+                var tracker = new GATrackerService(new TrackerEnvironment());
+                tracker.Start(EvriNiaIni.GAId, "EvriNia", dravivioApplicationBackendConfig.AppVersion);
+                TrackerService.Instance = tracker;
+            }
         }
 
         /// <summary>

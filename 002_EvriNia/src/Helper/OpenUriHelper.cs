@@ -31,7 +31,21 @@ namespace EvriNia.Helper
         /// <summary>Opens a page of the user's web site, path relative to VTMyWeb.</summary>
         public static void OpenVTMyWeb(string path)
         {
-            Open(new Uri(EvriNiaIni.VTMyWeb, path).ToString());
+            Open(MyWebUrl(path, null));
+        }
+
+        public static string GenerateUrlForBuyOrExtendLicence(string userName, object licenceNumber) => MyWebUrl("licence/" + licenceNumber, userName);
+        public static string GenerateUrlForChallengeDetail(string userName, object id) => MyWebUrl("challenges/" + id, userName);
+        public static string GenerateUrlForCreateOnlineRace(string userName) => MyWebUrl("races/new", userName);
+        public static string GenerateUrlForOnlineRaceDetail(string userName, object id) => MyWebUrl("races/" + id, userName);
+        public static string GenerateUrlForRouteDetail(string userName, object id) => MyWebUrl("routes/" + id, userName);
+        public static string GenerateUrlForWorkoutDetail(string userName, object id) => MyWebUrl("workouts/" + id, userName);
+
+        /// <summary>An address of the user's web site, with the user name as a query parameter.</summary>
+        private static string MyWebUrl(string path, string userName)
+        {
+            var url = new Uri(EvriNiaIni.VTMyWeb, path).ToString();
+            return userName == null ? url : url + "?user=" + Uri.EscapeDataString(userName);
         }
     }
 }
