@@ -63,7 +63,7 @@ namespace EvriNia.Controls
                 new ImageSourceCacheWatchDog(IoC.Get<alroVel.Cache.dravivioURLCache>(), element);
         }
 
-        public static void BindModel(FrameworkElement view, object model)
+        public static void BindModel(this FrameworkElement view, object model)
         {
             view.SetValue(BindModelProperty, model);
             ViewModelBinder.Bind(model, view, null);
@@ -72,9 +72,14 @@ namespace EvriNia.Controls
                 EnsureLoading(view, viewModel);
         }
 
-        public static object GetBindModel(FrameworkElement view)
+        public static object GetBindModel(this FrameworkElement view)
         {
             return view.GetValue(BindModelProperty) ?? view.DataContext;
+        }
+
+        public static T GetBindModel<T>(this FrameworkElement view) where T : class
+        {
+            return GetBindModel(view) as T;
         }
 
         /// <summary>
