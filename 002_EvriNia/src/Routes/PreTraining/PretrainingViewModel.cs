@@ -239,7 +239,7 @@ namespace EvriNia.Routes.PreTraining
             CreateTrainingWindow(Resources.txtWindowTitle + " " + EvriNia.Properties.Resources.txtProfileTrainingWindowTitle, 
                 new ProfileTrainingView(localMember, _pretrainingRouteViewModel.VideoTypeSelection, false, 
                     showDistance: true, using3DSpeedMeter: true, noScreenMembers: noScreenMembers),
-                new TrainingMenuView(),
+                new EvriNia.Routes.Training.TrainingMenuView(),
                 ScreenInfo.SelectedScreen, 
                 true);
         }
@@ -259,7 +259,7 @@ namespace EvriNia.Routes.PreTraining
             // and the screen is null.
             CreateTrainingWindow(Resources.txtWindowTitle + " " + EvriNia.Properties.Resources.txtProfileTrainingWindowTitle,
                                 new ProfileTrainingView(loggedMember, _pretrainingRouteViewModel.VideoTypeSelection, false, true, false, null),
-                                new TrainingMenuView(),
+                                new EvriNia.Routes.Training.TrainingMenuView(),
                                 null, 
                                 true);
         }

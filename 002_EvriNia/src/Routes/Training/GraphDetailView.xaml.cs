@@ -21,5 +21,7 @@ namespace EvriNia.Routes.Training
         /// default range.
         /// </summary>
         private void Graph_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e) => Graph.ResetAllAxes();
+
+        private void Close_Click(object sender, System.Windows.RoutedEventArgs e) => ((GraphDetailViewModel)DataContext).Close();
     }
 }

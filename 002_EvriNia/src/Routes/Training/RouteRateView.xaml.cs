@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace EvriNia.Routes.Training
@@ -11,6 +12,11 @@ namespace EvriNia.Routes.Training
         {
             // Must run first so named layout elements exist before use.
             InitializeComponent();
+        }
+
+        private void Send_Click(object sender, RoutedEventArgs e)
+        {
+            ((RouteRateViewModel)DataContext).SendRating();
         }
     }
 }
