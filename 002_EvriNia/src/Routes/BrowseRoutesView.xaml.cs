@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
 using alroVel.Route;
+using alroVel.Route.RoutePoint;
 using EvriNia.Controls;
 using EvriNia.Helper;
 using EvriNia.Main;

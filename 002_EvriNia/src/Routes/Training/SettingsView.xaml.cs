@@ -11,5 +11,7 @@ namespace EvriNia.Routes.Training
         /// Constructor
         /// </summary>
         public SettingsView() => InitializeComponent();
+
+        private void Close_Click(object sender, System.Windows.RoutedEventArgs e) => ((SettingsViewModel)DataContext).Close();
     }
 }

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using EvriNia.Controls;
 
 namespace EvriNia.Routes.Training
 {

@@ -1,0 +1,21 @@
+using System.Windows.Controls;
+using EvriNia.Controls;
+
+namespace EvriNia.Routes.Training
+{
+    /// <summary>
+    /// Part of the route training window; the training view sets its view model as data context.
+    /// </summary>
+    public partial class StartRaceView : UserControl
+    {
+        public StartRaceView()
+        {
+            InitializeComponent();
+            DataContextChanged += (s, e) =>
+            {
+                if (e.NewValue != null)
+                    this.BindModel(e.NewValue);
+            };
+        }
+    }
+}
