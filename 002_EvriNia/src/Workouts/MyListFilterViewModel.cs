@@ -100,7 +100,7 @@ namespace EvriNia.Workouts
             messanger = IoC.Get<IEventAggregator>();
 
             // Starts at Unknown, while the other criteria keep their default values.
-            _type = dravivioWorkoutType.Unknown;
+            _type = dravivioWorkoutType.All;
         }        
 
         /// <summary>

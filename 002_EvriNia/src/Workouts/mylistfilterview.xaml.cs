@@ -12,6 +12,8 @@ namespace EvriNia.Workouts {
         public MyListFilterView()
         {
             InitializeComponent();
+            Loaded += (s, e) => ((MyListFilterViewModel)EvriNia.Controls.VTBind.GetBindModel(this)).Loaded();
+            Unloaded += (s, e) => ((MyListFilterViewModel)EvriNia.Controls.VTBind.GetBindModel(this)).Unloaded();
         }
     }
 }
