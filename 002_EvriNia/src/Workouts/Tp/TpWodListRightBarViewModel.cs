@@ -1,12 +1,9 @@
 using Caliburn.Micro;
 using alroVel.Activity.Statistic;
-using alroVel.Product.Display;
-using alroVel.Product.Display.Device;
 using alroVel.User;
 using alroVel.Workout;
 using alroVel.Workout.Tp;
 using EvriNia.Settings;
-using EvriNia.Settings.Tp;
 
 namespace EvriNia.Workouts.Tp
 {

@@ -7,7 +7,6 @@ using EvriNia.Controls;
 using EvriNia.Helper;
 using EvriNia.Main;
 using EvriNia.Settings;
-using EvriNia.Settings.Tp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
