@@ -24,5 +24,10 @@ namespace EvriNia.Activities
 
             InitializeComponent();
         }
+
+        private void ShowDetail_Click(object sender, RoutedEventArgs e)
+        {
+            ((ActivitiesViewModel)Controls.VTBind.GetBindModel(this)).ShowDetail((dravivioActivityListItem)((FrameworkElement)sender).DataContext);
+        }
     }
 }

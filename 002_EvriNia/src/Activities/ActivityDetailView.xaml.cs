@@ -26,5 +26,12 @@ namespace EvriNia.Activities
 
             InitializeComponent();
         }
+
+        private void tabControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            var model = (ActivityDetailViewModel)VTBind.GetBindModel(this);
+            model.Loaded();
+            model.TabControlLoaded(tabControl);
+        }
     }
 }

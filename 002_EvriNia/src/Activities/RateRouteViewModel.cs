@@ -6,7 +6,6 @@ using alroVel.Route;
 using alroVel.User;
 using EvriNia.Activities.Messages;
 using EvriNia.Main;
-using EvriNia.Main.Events;
 using EvriNia.Routes;
 using Action = System.Action;
 
