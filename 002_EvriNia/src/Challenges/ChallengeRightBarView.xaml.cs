@@ -13,6 +13,12 @@ namespace EvriNia.Challenges
             // model from the first load.
             DataContext = new ChallengeRightBarViewModel(challenge);
             InitializeComponent();
+            EvriNia.Controls.VTBind.BindModel(this, DataContext);
+        }
+
+        private void Invite_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            ((ChallengeRightBarViewModel)DataContext).Invite((alroVel.Challenge.dravivioChallengeFriendInfo)((System.Windows.FrameworkElement)sender).DataContext);
         }
     }
 }

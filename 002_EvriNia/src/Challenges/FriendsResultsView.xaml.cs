@@ -12,6 +12,7 @@ namespace EvriNia.Challenges
             // resolve against it.
             DataContext = new FriendsResultsViewModel(challenge);
             InitializeComponent();
+            EvriNia.Controls.VTBind.BindModel(this, DataContext);
         }
     }
 }
