@@ -138,7 +138,7 @@ namespace EvriNia.OnlineRaces
             training.AddMember(localMember);
 
             // create traning window and view
-            CreateTrainingWindow(Properties.Resources.txtWindowTitle + " " + Resources.txtTrainingWindowTitle, new ProfileTrainingView(localMember, _pretrainingRouteViewModel.VideoTypeSelection, true, true, false, null), new TrainingMenuView());
+            CreateTrainingWindow(Properties.Resources.txtWindowTitle + " " + Resources.txtTrainingWindowTitle, new ProfileTrainingView(localMember, _pretrainingRouteViewModel.VideoTypeSelection, true, true, false, null), new EvriNia.Routes.Training.TrainingMenuView());
         }
     }
 }
