@@ -95,6 +95,8 @@ namespace CloudServer
         private Thread thread;
 
         public int Port { get; }
+        /// <summary>Where each call is written as "METHOD PATH -> CODE" (null: nowhere).</summary>
+        public TextWriter Log { get; set; }
         public CloudState State { get; }
         public Uri ApiUrl { get { return new Uri("http://127.0.0.1:" + Port + "/"); } }
 
@@ -152,7 +154,7 @@ namespace CloudServer
 
         private void Serve(HttpListenerContext ctx)
         {
-            int status = 200;
+            int status = 200, code = 0;
             object reply;
             try
             {
@@ -178,14 +180,16 @@ namespace CloudServer
             catch (ApiError e)
             {
                 status = e.HttpStatus;
+                code = e.Code;
                 reply = new { code = e.Code, message = e.Message };
             }
             catch (Exception e)
             {
                 Console.Error.WriteLine("CloudServer: " + e);
-                status = 500;
+                status = code = 500;
                 reply = new { code = 500, message = e.Message };
             }
+            Log?.WriteLine(ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath + " -> " + code);
             try
             {
                 byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply));

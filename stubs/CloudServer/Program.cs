@@ -16,7 +16,7 @@ namespace CloudServer
                 Console.Error.WriteLine("usage: CloudServer.exe PORT DATAFOLDER");
                 return 2;
             }
-            using (var server = new CloudServer(port, args[1]))
+            using (var server = new CloudServer(port, args[1]) { Log = Console.Out })
             {
                 server.Start();
                 Console.WriteLine("CloudServer listening on " + server.ApiUrl + ", data in " + args[1]);

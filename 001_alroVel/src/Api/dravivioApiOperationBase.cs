@@ -110,6 +110,9 @@ namespace alroVel.Api
 
         public async Task Start()
         {
+            // Never finishes inside the caller's Start() call, even when the reply is at hand at
+            // once: callers subscribe to completion after starting (the sync containers do).
+            await Task.Yield();
             Success = false;
             ErrorCode = 0;
             Error = null;

@@ -41,7 +41,7 @@ namespace CloudServer
                 c.Remove();
                 return null;
             });
-            Route("POST", "/user/subscription/trialperiod", r => TrialDays(r.Need("token")));
+            Route("POST", "/user/subscription/trialperiod", r => TrialDays(r.Need("token")), false);
             Route("POST", "/user/subscription/voucher", Voucher);
             Route("GET", "/brarelio/licence", r => new JArray(State.Of("licences", r.UserId).Select(l => new JObject { ["product"] = l["product"] })));
             Route("POST", "/brarelio/licence", r => new JObject { ["code"] = "keyInvalid", ["message"] = "licence key " + r.Need("key") + " not accepted for " + r.Need("product") });
