@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using alroVel.Device.Trainer;
 using alroVel.IO;
@@ -153,6 +154,14 @@ namespace alroVel.Tests
             {
                 dravivioApplicationBackendConfig.DataDir = before;
             }
+        }
+
+        [Fact]
+        public void SavesOfOneFileFromSeveralThreadsDoNotClash()
+        {
+            var file = dir.CreateFileInfo("user_1.xml");
+            Parallel.For(0, 40, i => dravivioFileLoader<Note>.SaveToFile(file, new Note { Id = 1, Text = "t" + i }));
+            Assert.Equal(1, dravivioFileLoader<Note>.LoadFromFile(file).Id);
         }
     }
 }

@@ -35,16 +35,26 @@ namespace alroVel
             return dravivioSaveCheckValidator.GetSaveHash(doc.ToString(SaveOptions.DisableFormatting));
         }
 
+        private static readonly object writeLock = new object();
+
+        /// <summary>
+        /// Writes the whole text to a side file, then puts it in place of the file, so a reader
+        /// never sees a half written file; writes from several threads go one after another.
+        /// </summary>
         internal static void WriteAtomic(FileInfo file, string text)
         {
-            if (!file.Directory.Exists)
-                file.Directory.Create();
-            string tmp = file.FullName + ".tmp";
-            File.WriteAllText(tmp, text, Encoding.UTF8);
-            if (File.Exists(file.FullName))
-                File.Delete(file.FullName);
-            File.Move(tmp, file.FullName);
-            file.Refresh();
+            lock (writeLock)
+            {
+                if (!file.Directory.Exists)
+                    file.Directory.Create();
+                string tmp = file.FullName + ".tmp";
+                File.WriteAllText(tmp, text, Encoding.UTF8);
+                if (File.Exists(file.FullName))
+                    File.Replace(tmp, file.FullName, null);
+                else
+                    File.Move(tmp, file.FullName);
+                file.Refresh();
+            }
         }
     }
 
