@@ -55,7 +55,7 @@ namespace alroVel
         public static ILog GetLogger(Type type)
         {
             Configure();
-            return LogManager.GetLogger(type);
+            return LogManager.GetLogger(type.Assembly, type.FullName ?? type.Name);
         }
 
         public static ILog GetLogger(MethodBase method)
