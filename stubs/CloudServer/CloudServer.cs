@@ -148,7 +148,7 @@ namespace CloudServer
                 HttpListenerContext ctx;
                 try { ctx = l.GetContext(); }
                 catch (Exception) { return; }
-                ThreadPool.QueueUserWorkItem(_ => Serve(ctx));
+                new Thread(() => Serve(ctx)) { IsBackground = true }.Start();
             }
         }
 

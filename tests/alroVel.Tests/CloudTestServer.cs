@@ -18,10 +18,27 @@ namespace alroVel.Tests
 
         public CloudTestServer()
         {
+            // The backend's syncs and the tests' waits hold pool threads; start with enough of them.
+            System.Threading.ThreadPool.SetMinThreads(32, 32);
             Server = new CloudServer.CloudServer(CloudServer.CloudServer.FreePort(), Path.Combine(root, "server"));
+            if (Environment.GetEnvironmentVariable("CLOUDTEST_LOG") != null && !logging)
+            {
+                logging = true;
+                var fa = new log4net.Appender.FileAppender { File = Environment.GetEnvironmentVariable("CLOUDTEST_LOG"), Layout = new log4net.Layout.PatternLayout("%date{HH:mm:ss.fff} [%thread] %level %logger - %message%newline") };
+                fa.ActivateOptions();
+                log4net.Config.BasicConfigurator.Configure(fa);
+            }
+            Server.Log = new LogWriter();
             Server.Start();
             dravivioApplicationBackendConfig.ApiUrl = Server.ApiUrl;
             dravivioApplicationBackendConfig.DataDir = new DirectoryInfo(Path.Combine(root, "client"));
+        }
+
+        static bool logging;
+        class LogWriter : TextWriter
+        {
+            public override System.Text.Encoding Encoding => System.Text.Encoding.UTF8;
+            public override void WriteLine(string value) { log4net.LogManager.GetLogger("CloudServer").Info(value); }
         }
 
         public void Dispose()
@@ -34,7 +51,7 @@ namespace alroVel.Tests
         /// Runs start, which hands a callback to the events it subscribes; returns the first value
         /// passed to it, failing after the timeout.
         /// </summary>
-        public static T Await<T>(Action<Action<T>> start, int timeoutMs = 15000)
+        public static T Await<T>(Action<Action<T>> start, int timeoutMs = 45000)
         {
             var done = new TaskCompletionSource<T>();
             start(v => done.TrySetResult(v));

@@ -35,16 +35,22 @@ namespace alroVel
             return dravivioSaveCheckValidator.GetSaveHash(doc.ToString(SaveOptions.DisableFormatting));
         }
 
+        private static readonly object writeLock = new object();
+
+        /// <summary>One write at a time: sync threads save the same object (e.g. the user) at once.</summary>
         internal static void WriteAtomic(FileInfo file, string text)
         {
-            if (!file.Directory.Exists)
-                file.Directory.Create();
-            string tmp = file.FullName + ".tmp";
-            File.WriteAllText(tmp, text, Encoding.UTF8);
-            if (File.Exists(file.FullName))
-                File.Delete(file.FullName);
-            File.Move(tmp, file.FullName);
-            file.Refresh();
+            lock (writeLock)
+            {
+                if (!file.Directory.Exists)
+                    file.Directory.Create();
+                string tmp = file.FullName + ".tmp";
+                File.WriteAllText(tmp, text, Encoding.UTF8);
+                if (File.Exists(file.FullName))
+                    File.Delete(file.FullName);
+                File.Move(tmp, file.FullName);
+                file.Refresh();
+            }
         }
     }
 
