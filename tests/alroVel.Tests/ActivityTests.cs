@@ -132,7 +132,8 @@ namespace alroVel.Tests
             Assert.Equal(300, detail.Statistic.PowerPeaks[0].PeakValue, 0);
             Assert.Equal(7, detail.Statistic.PowerPeaks.Count);
             Assert.Equal(4, detail.Statistic.PowerSurges.Count);
-            Assert.Equal(120, detail.Statistic.PowerZonesStatistic.TimeInZones.Sum());
+            // 100 W falls in the zone up to 105; the sixth zone (300 W) is not among the five the detail gives
+            Assert.Equal(new[] { 0, 0, 0, 60, 0, 0 }, detail.Statistic.PowerZonesStatistic.TimeInZones);
             Assert.Equal(200, detail.GetAverageValue(dravivioAttribute.Power), 0);
 
             // now kept on disk: another manager reads it without the server

@@ -18,7 +18,8 @@ namespace alroVel.Tests
 
         public CloudTestServer()
         {
-            Server = new CloudServer.CloudServer(CloudServer.CloudServer.FreePort(), Path.Combine(root, "server"));
+            // the seeds beside the test assembly (xunit may run a shadow copy of the server elsewhere)
+            Server = new CloudServer.CloudServer(CloudServer.CloudServer.FreePort(), Path.Combine(root, "server"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
             Server.Start();
             dravivioApplicationBackendConfig.ApiUrl = Server.ApiUrl;
             dravivioApplicationBackendConfig.DataDir = new DirectoryInfo(Path.Combine(root, "client"));

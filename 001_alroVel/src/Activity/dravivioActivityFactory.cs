@@ -179,6 +179,7 @@ namespace alroVel.Activity
 			foreach (string str in input)
 			{
 				dravivioActivityPeakValue val = new dravivioActivityPeakValue();
+				val.Attribute = dravivioAttribute.Power;
 				val.PeakValue = Convert.ToDouble(str.Split(' ')[0]);
 				output.Add(val);
 			}
@@ -200,6 +201,7 @@ namespace alroVel.Activity
 				{
 					output.Add(new dravivioActivitySurge()
 						{
+							Attribute = dravivioAttribute.Power,
 							SurgesCount = 0,
 						});
 				}
@@ -211,21 +213,25 @@ namespace alroVel.Activity
 				int value = dravivioJsonConvertor.GetInt(json[0] as JsonObjectCollection, ((JsonObjectCollection)json[0])[0].Name);
 				output.Add(new dravivioActivitySurge()
 					{
+						Attribute = dravivioAttribute.Power,
 						SurgesCount = value,
 					});
 				value = dravivioJsonConvertor.GetInt(json[1] as JsonObjectCollection, ((JsonObjectCollection)json[1])[0].Name);
 				output.Add(new dravivioActivitySurge()
 					{
+						Attribute = dravivioAttribute.Power,
 						SurgesCount = value,
 					});
 				value = dravivioJsonConvertor.GetInt(json[2] as JsonObjectCollection, ((JsonObjectCollection)json[2])[0].Name);
 				output.Add(new dravivioActivitySurge()
 					{
+						Attribute = dravivioAttribute.Power,
 						SurgesCount = value,
 					});
 				value = dravivioJsonConvertor.GetInt(json[3] as JsonObjectCollection, ((JsonObjectCollection)json[3])[0].Name);
 				output.Add(new dravivioActivitySurge()
 					{
+						Attribute = dravivioAttribute.Power,
 						SurgesCount = value,
 					});
 			}

@@ -5,8 +5,11 @@ namespace alroVel
     /// </summary>
     public class dravivioError
     {
-        public int Code { get; private set; }
-        public string Message { get; private set; }
+        public int Code { get; set; }
+        public string Message { get; set; }
+
+        // for the XML files that keep an activity's error
+        public dravivioError() { }
 
         public dravivioError(string message) : this(0, message) { }
 

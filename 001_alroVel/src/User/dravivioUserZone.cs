@@ -14,7 +14,7 @@ namespace alroVel.User
         /// WPF colour, set directly or through ColorValue. Only ColorValue is serialized, because
         /// Color carries XmlIgnore.
         /// </summary>
-        Color _color;
+        Int32 _argb;
         Int32 _thresholdValue;
         /// <summary>
         /// Int32.MinValue means the id has not been assigned yet. The Id setter relies on this.
@@ -49,8 +49,8 @@ namespace alroVel.User
         [XmlIgnore()]
         public Color Color
         {
-            get { return _color; }
-            set { _color = value; OnPropertyChanged("Color"); }
+            get { var c = System.Drawing.Color.FromArgb(_argb); return Color.FromArgb(c.A, c.R, c.G, c.B); }
+            set { _argb = System.Drawing.Color.FromArgb(value.A, value.R, value.G, value.B).ToArgb(); OnPropertyChanged("Color"); }
         }
         /// <summary>
         /// Colour packed as a 32-bit ARGB integer for XML. Setting it raises no property change,
@@ -58,20 +58,9 @@ namespace alroVel.User
         /// </summary>
         public Int32 ColorValue
         {
-            get
-            {
-                return System.Drawing.Color.FromArgb(_color.A, Color.R, _color.G, _color.B).ToArgb();
-            }
-            set
-            {
-                // Copies each channel of the unpacked ARGB value into a new WPF colour.
-                var col = System.Drawing.Color.FromArgb(value);
-                _color = new Color();
-                _color.A = col.A;
-                _color.B = col.B;
-                _color.G = col.G;
-                _color.R = col.R;
-            }
+            get { return _argb; }
+            // kept as the packed value, so the type loads where WPF is missing (Mono)
+            set { _argb = value; }
         }
         
         /// <summary>

@@ -63,7 +63,7 @@ namespace alroVel.User
                 if(userZone != null)
                 {
                     userZone.ThresholdValue = zone.ThresholdValue;
-                    userZone.Color = zone.Color;
+                    userZone.ColorValue = zone.ColorValue;
                 }
                 else {
                     // Adds the downloaded object itself, and throws if its Id is already present.
