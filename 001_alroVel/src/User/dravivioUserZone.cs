@@ -14,11 +14,7 @@ namespace alroVel.User
         /// The colour as packed ARGB, set through Color or ColorValue. Only ColorValue is serialized,
         /// because Color carries XmlIgnore. (Kept as an int so the type loads without WPF, as under Mono.)
         /// </summary>
-<<<<<<< HEAD
-        Int32 _argb;
-=======
         Int32 _colorValue;
->>>>>>> api
         Int32 _thresholdValue;
         /// <summary>
         /// Int32.MinValue means the id has not been assigned yet. The Id setter relies on this.
@@ -53,27 +49,16 @@ namespace alroVel.User
         [XmlIgnore()]
         public Color Color
         {
-<<<<<<< HEAD
-            get { var c = System.Drawing.Color.FromArgb(_argb); return Color.FromArgb(c.A, c.R, c.G, c.B); }
-            set { _argb = System.Drawing.Color.FromArgb(value.A, value.R, value.G, value.B).ToArgb(); OnPropertyChanged("Color"); }
-=======
             get { var col = System.Drawing.Color.FromArgb(_colorValue); return Color.FromArgb(col.A, col.R, col.G, col.B); }
             set { _colorValue = System.Drawing.Color.FromArgb(value.A, value.R, value.G, value.B).ToArgb(); OnPropertyChanged("Color"); }
->>>>>>> api
         }
         /// <summary>
         /// Colour packed as a 32-bit ARGB integer for XML; setting it raises the change of Color.
         /// </summary>
         public Int32 ColorValue
         {
-<<<<<<< HEAD
-            get { return _argb; }
-            // kept as the packed value, so the type loads where WPF is missing (Mono)
-            set { _argb = value; }
-=======
             get { return _colorValue; }
             set { _colorValue = value; OnPropertyChanged("Color"); }
->>>>>>> api
         }
         
         /// <summary>
