@@ -81,7 +81,7 @@ namespace alroVel.Tests
             dravivioDashboard dashboard = backend.DashboardManager.Dashboard;
             Assert.True(CloudTestServer.Sync(dashboard));
             // the promo not meant for the app is left out; an empty panorama image falls back to imgurl
-            Assert.Equal(new[] { dravivioDashboardPromoType.InAppRoute, dravivioDashboardPromoType.InAppWorkout }, dashboard.Promos.Select(p => p.Type));
+            Assert.Equal(new[] { dravivioDashboardPromoType.InAppRoute, dravivioDashboardPromoType.InAppWorkout }, dashboard.Promos.Select(p => p.Type).ToArray());
             Assert.Equal("http://127.0.0.1/promo/1.png", dashboard.Promos[0].ImgUrl);
             Assert.Equal("http://127.0.0.1/promo/2pan.png", dashboard.Promos[1].ImgUrl);
             Assert.Equal(new[] { 1, 2 }, dashboard.ChallengeInfos.Select(c => c.ID).OrderBy(x => x));
@@ -107,11 +107,8 @@ namespace alroVel.Tests
             news.IsReadLocal = true;
             news.Save();
             Assert.True(news.IsReadAny);
-            Assert.True(CloudTestServer.Await<bool>(done =>
-            {
-                list.SynchronizationFinished += (o, ok) => done(ok);
-                Assert.True(list.Synchronize());
-            }));
+            // the list was just fetched, so this round sends the read mark
+            Assert.True(CloudTestServer.Sync(list));
             Assert.True(news.IsRead);
             Assert.False(news.IsReadLocal);
             Assert.Single(cloud.Server.State.Of("notificationreads", user.Id));

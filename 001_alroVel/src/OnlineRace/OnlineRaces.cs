@@ -214,7 +214,8 @@ namespace alroVel.OnlineRace
             // has its route and the id array is empty.
             if (remainingRouteIds.Length >= 0)
             {
-                var downloads = await _routeCache.GetByIds(remainingRouteIds);
+                // the list's cache: the one handed over is still null, since the base constructor makes the synchronizer
+                var downloads = await _onlineRaceList.RouteCache.GetByIds(remainingRouteIds);
                 foreach (var race in downloaded)
                 {
                     // Find returns null when the route could not be downloaded, which leaves that
