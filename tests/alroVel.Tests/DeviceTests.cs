@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using alroVel.Device;
 using alroVel.Device.Contoller;
+using alroVel.Device.IP.Cyclus2;
 using alroVel.Device.Mock;
 using alroVel.Device.PedalData;
 using alroVel.Device.Trainer;
@@ -196,6 +197,42 @@ namespace alroVel.Tests
                 Assert.True(left);
                 Assert.True(packet.IsValid);
                 Assert.Equal(0, packet.Info.CrankAngleStart % 40);
+            }
+        }
+
+        [Fact]
+        public void Cyclus2OnTheNetworkFollowsPowerAndSlopeAndSendsKeys()
+        {
+            using (var cyclus = new Cyclus2.Cyclus2Trainer())
+            {
+                cyclus.Start();
+                var m = ConnectMock(false);
+                var info = dravivioDeviceInfoCyclus2.CreateNewDevice();
+                info.IPAddress = "127.0.0.1";
+                var device = m.CreateTrainer(info, info.RepresentedTrainerInfo);
+                Assert.Same(device, m.Trainer.ResistanceContorollerDevice);
+                Assert.Equal(dravivioTrainerTypeClass.CYCLUS2_GENERAL, m.Trainer.TrainerType.TrainerClass);
+                WaitFor(() => device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected);
+
+                using (var reader = new dravivioDeviceIndoorValuesReader(m, m.Trainer))
+                {
+                    Assert.True(m.Trainer.SetPower(180));
+                    WaitFor(() => cyclus.TargetPower == 180 && cyclus.Control == 1, 15000);
+                    WaitFor(() => reader.GetCurrectValueByAttribute(dravivioAttribute.Power)?.Value == 180);
+                    Assert.Equal(130, reader.GetCurrectValueByAttribute(dravivioAttribute.HeartRate).Value);
+                }
+
+                var key = CloudTestServer.Await<RemoteControlActionType>(done =>
+                {
+                    ((dravivioIDeviceRemoteControl)device).onRemoteControlAction += (r, a) => done(a);
+                    cyclus.PressKey(0x25);
+                });
+                Assert.Equal(RemoteControlActionType.CyclusLeft, key);
+
+                // Slope mode restarts the trainer's set-up; the slope is then ramped to 3 %.
+                Assert.True(m.Trainer.SetSelectedResistanceMode(dravivioDeviceTrainerControlMode.SlopeControl));
+                Assert.True(m.Trainer.SetSlope(3f, null, null));
+                WaitFor(() => Math.Abs(cyclus.TargetSlope - 3) < 0.001, 15000);
             }
         }
     }

@@ -17,6 +17,12 @@ namespace alroVel.Device.WinBLE
         private static readonly log4net.ILog log = dravivioLogger.GetLogger(System.Reflection.MethodBase.GetCurrentMethod());
         private static readonly Regex ServicePath = new Regex(@"\{(?<service>[0-9a-fA-F-]{36})\}_.*_(?<address>[0-9a-fA-F]{12})#", RegexOptions.Compiled);
 
+        /// <summary>
+        /// A scan lasts at least this long, so scans started together on other managers are under
+        /// way before this one reports.
+        /// </summary>
+        public static readonly TimeSpan MIN_SCAN_TIME = TimeSpan.FromSeconds(1);
+
         public static dravivioDeviceWinBleHWController Instance { get; } = new dravivioDeviceWinBleHWController();
 
         public delegate void dravivioDeviceWinBleHWControllerAction(dravivioDeviceWinBleHWController controller);
@@ -50,8 +56,9 @@ namespace alroVel.Device.WinBLE
 
         public void ScanAll()
         {
-            Task.Run(() =>
+            Task.Run(async () =>
             {
+                var scanTime = Task.Delay(MIN_SCAN_TIME);
                 try
                 {
                     bleDevices = Environment.OSVersion.Platform == PlatformID.Win32NT ? FindDevices() : new dravivioDeviceWinBleInfo[0];
@@ -61,6 +68,7 @@ namespace alroVel.Device.WinBLE
                     log.Warn("Windows BLE scan failed", ex);
                     bleDevices = new dravivioDeviceWinBleInfo[0];
                 }
+                await scanTime;
                 bool wasOn = IsTurnedON;
                 IsTurnedON = bleDevices.Length > 0;
                 if (IsTurnedON && !wasOn)
