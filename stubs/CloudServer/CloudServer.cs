@@ -79,8 +79,11 @@ namespace CloudServer
     }
 
     /// <summary>
-    /// The server. Routes come from the area files: every private method named Area* of this partial
-    /// class runs at construction and calls Route(method, path, handler) for its endpoints.
+    /// The server. Routes come from the area files (Areas/*.cs): every private method named Area* of
+    /// this partial class runs at construction and calls Route(method, path, handler) for its endpoints.
+    /// A handler gets the request (parameters, signed-in account) and returns the reply's data (any
+    /// JSON-serializable value, a JToken, or a CloudRedirect); it throws ApiError for an error reply.
+    /// State lives in State's tables (seeded from data/NAME.json); it is saved after every non-GET call.
     /// Replies: {"code":0,"message":"ok","data":...}, errors {"code":N,"message":...} with an HTTP error status.
     /// Signed routes need "Authorization: dravivio token=KEY, timestamp=T, signature=SIG" (see Signature).
     /// </summary>
@@ -98,7 +101,7 @@ namespace CloudServer
         public CloudServer(int port, string dataDir, string seedDir = null)
         {
             Port = port;
-            State = new CloudState(dataDir, seedDir ?? Path.Combine(Path.GetDirectoryName(typeof(CloudServer).Assembly.Location), "data"));
+            State = new CloudState(dataDir, seedDir ?? Path.Combine(Path.GetDirectoryName(new Uri(typeof(CloudServer).Assembly.CodeBase).LocalPath), "data"));
             foreach (MethodInfo m in typeof(CloudServer).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic).Where(m => m.Name.StartsWith("Area") && m.GetParameters().Length == 0))
                 m.Invoke(this, null);
         }

@@ -22,15 +22,7 @@ namespace alroVel.Downloader
         private readonly object sync = new object();
         private bool running;
         private volatile bool canceled;
-<<<<<<< HEAD
-<<<<<<< HEAD
         private volatile bool paused;
-=======
-        private volatile bool pausing;
->>>>>>> api
-=======
-        private volatile bool paused;
->>>>>>> domain
 
         protected dravivioDownloader(string url, long expectedSize)
         {
@@ -68,10 +60,6 @@ namespace alroVel.Downloader
             Start();
         }
 
-<<<<<<< HEAD
-<<<<<<< HEAD
-=======
->>>>>>> domain
         /// <summary>Stops the download quietly; Resume continues it.</summary>
         public void Pause()
         {
@@ -79,18 +67,6 @@ namespace alroVel.Downloader
         }
 
         /// <summary>Stops the download for good; no event is raised for it afterwards.</summary>
-<<<<<<< HEAD
-=======
-        /// <summary>Stops the download where it is; Resume continues it from there.</summary>
-        public void Pause()
-        {
-            pausing = true;
-        }
-
-        /// <summary>Stops the download; no event is raised for it afterwards.</summary>
->>>>>>> api
-=======
->>>>>>> domain
         public void CancelDownload()
         {
             canceled = true;
@@ -131,21 +107,11 @@ namespace alroVel.Downloader
                         int read;
                         while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
-<<<<<<< HEAD
-<<<<<<< HEAD
-=======
->>>>>>> domain
                             if (canceled || paused)
                             {
                                 stopped = true;
                                 return;
                             }
-<<<<<<< HEAD
-=======
-                            if (canceled || pausing) return;
->>>>>>> api
-=======
->>>>>>> domain
                             output.Write(buffer, 0, read);
                             CurrectSize += read;
                             if ((DateTime.Now - lastReport).TotalMilliseconds >= 250)
@@ -156,15 +122,7 @@ namespace alroVel.Downloader
                         }
                     }
                 }
-<<<<<<< HEAD
-<<<<<<< HEAD
                 success = true;
-=======
-                success = !canceled && !pausing;
->>>>>>> api
-=======
-                success = true;
->>>>>>> domain
             }
             catch (Exception ex)
             {
@@ -172,10 +130,6 @@ namespace alroVel.Downloader
             }
             finally
             {
-<<<<<<< HEAD
-<<<<<<< HEAD
-=======
->>>>>>> domain
                 bool quiet;
                 lock (sync)
                 {
@@ -183,15 +137,6 @@ namespace alroVel.Downloader
                     quiet = canceled || stopped;
                 }
                 if (!quiet)
-<<<<<<< HEAD
-=======
-                lock (sync) running = false;
-                if (pausing)
-                    DownloadStatusChanged?.Invoke(this);
-                else if (!canceled)
->>>>>>> api
-=======
->>>>>>> domain
                 {
                     if (success)
                     {
