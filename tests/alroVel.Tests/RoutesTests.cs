@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using alroVel.Route;
+using alroVel.Route.RouteVideo;
+using alroVel.Synchronization;
+using alroVel.User;
+using Xunit;
+
+namespace alroVel.Tests
+{
+    /// <summary>Route jobs of the backend against the CloudServer stand-in.</summary>
+    [Collection("cloud")]
+    public class RoutesTests : IDisposable
+    {
+        private readonly CloudTestServer cloud = new CloudTestServer();
+        private readonly dravivioApplicationBackend backend;
+        private readonly dravivioUser user;
+        private readonly dravivioRouteManager routes;
+
+        /// <summary>
+        /// Signs in through the backend as the client does; automatic sync is off so each test
+        /// runs the syncs it needs.
+        /// </summary>
+        public RoutesTests()
+        {
+            backend = new dravivioApplicationBackend() { AutoSynchronizationEnabled = false };
+            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
+            backend.LoggedUser = user;
+            routes = backend.Routes;
+        }
+
+        public void Dispose()
+        {
+            backend.Dispose();
+            cloud.Dispose();
+        }
+
+        /// <summary>One forced sync round of a manager or list, waited for.</summary>
+        internal static bool Sync(dravivioISynchronizable o)
+        {
+            var done = new TaskCompletionSource<bool>();
+            dravivioSynchronizableFinishAction finished = (s, ok) => done.TrySetResult(ok);
+            o.SynchronizationFinished += finished;
+            if (!o.ForceSynchronize())
+                done.TrySetResult(false);
+            bool ok2 = Wait(done.Task);
+            o.SynchronizationFinished -= finished;
+            return ok2;
+        }
+
+        private static T Wait<T>(Task<T> task)
+        {
+            Assert.True(task.Wait(15000), "no answer");
+            return task.Result;
+        }
+
+        /// <summary>Two rounds: the categories, then their route lists.</summary>
+        private void SyncRoutes()
+        {
+            Assert.True(Sync(routes));
+            Assert.True(Sync(routes));
+        }
+
+        [Fact]
+        public void CategoriesAndTheirListsSyncAndLoadFromDisk()
+        {
+            SyncRoutes();
+            Assert.Equal(new[] { "Popular", "Created", "Favourites", "Mountains" }, routes.Categories.Select(c => c.Name));
+            Assert.Equal(new[] { 1, 2, 3 }, routes.PopularRoutes.Select(r => r.ID).OrderBy(i => i));
+            Assert.Equal(new[] { 1 }, routes.GetRouteOverviewsByCategoryId(2).Select(r => r.ID));
+            Assert.Same(routes.GetRouteOverviewsByCategoryId(4).GetById(1), routes.PopularRoutes.GetById(1));
+
+            var reloaded = new dravivioRouteFileBasedManager(user);
+            Assert.Equal(4, reloaded.Categories.Length);
+            Assert.Equal(new[] { 1, 3 }, reloaded.GetRouteOverviewsByCategoryId(4).Select(r => r.ID).OrderBy(i => i));
+            Assert.Equal("Passo Alpino", reloaded.GetRouteOverviewById(1).Name);
+        }
+
+        [Fact]
+        public void FindWithFiltersAndPremiumOfTheOlderModel()
+        {
+            var result = new TaskCompletionSource<dravivioRouteOverview[]>();
+            dravivioRouteManager.dravivioRouteManagerAction finished = m => result.TrySetResult(m.FindingRoutesResult);
+            routes.FindFinished += finished;
+            Assert.True(routes.BeginFind(new dravivioRouteFindRequest() { HasVideo = true, ClimbFrom = 100 }));
+            Assert.False(routes.BeginFind(new dravivioRouteFindRequest()));
+            dravivioRouteOverview[] found = Wait(result.Task);
+            Assert.Equal(new[] { 1, 3 }, found.Select(r => r.ID).OrderBy(i => i));
+            Assert.True(found.All(r => r.HasVideo && r.HasGps));
+
+            result = new TaskCompletionSource<dravivioRouteOverview[]>();
+            routes.BeginFindRoutes(new dravivioRouteManagerFindRequest() { Premium = true });
+            found = Wait(result.Task);
+            routes.FindFinished -= finished;
+            Assert.Equal(3, found.Single().ID);
+            Assert.True(found[0].Premium);
+        }
+
+        [Fact]
+        public void FavouriteIsToggledOnServerAndInCategoryThree()
+        {
+            SyncRoutes();
+            dravivioRouteOverview lake = routes.PopularRoutes.GetById(2);
+            Assert.True(Wait(routes.FavouriteOperation(dravivioApiOpeationFavouriteRoute.dravivioApiOpeationFavouriteRouteType.Add, lake)));
+            Assert.True(lake.IsFavourite);
+            Assert.Same(lake, routes.FavouriteRoutes.GetById(2));
+            Assert.True(Sync(routes.FavouriteRoutes));
+            Assert.Same(lake, routes.FavouriteRoutes.Single());
+
+            Assert.True(Wait(routes.FavouriteOperation(dravivioApiOpeationFavouriteRoute.dravivioApiOpeationFavouriteRouteType.Remove, lake)));
+            Assert.False(lake.IsFavourite);
+            Assert.Empty(routes.FavouriteRoutes);
+            Assert.True(Sync(routes.FavouriteRoutes));
+            Assert.Empty(routes.FavouriteRoutes);
+        }
+
+        [Fact]
+        public void OverviewsByIdsSkipUnknownIds()
+        {
+            var overviews = Wait(routes.DownloadRouteOverviews(3, 99, 1));
+            Assert.Equal(new[] { 1, 3 }, overviews.Select(o => o.ID).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void DetailIsDownloadedStoredAndReloaded()
+        {
+            dravivioRoute route = Wait(routes.DownloadRoute(1));
+            Assert.Equal(11, route.GeometryPoints.Count);
+            Assert.Equal(6, route.VideoPoints.Count);
+            Assert.Equal(TimeSpan.FromSeconds(1320), route.OverallRecordTime);
+            Assert.Equal(TimeSpan.FromSeconds(1500), route.UserRecordTime);
+            Assert.Same(route, routes.GetDownloadedRouteByID(1));
+
+            var reloaded = new dravivioRouteFileBasedManager(user);
+            Assert.Equal(11, reloaded.GetDownloadedRouteByID(1).GeometryPoints.Count);
+        }
+
+        [Fact]
+        public void RatingIsSentAndAWrongRatingIsRefused()
+        {
+            Assert.True(Wait(routes.AddComment(2, 5, "flat and fast")));
+            Assert.False(Wait(routes.AddComment(2, 9, null)));
+            Assert.Equal(5, Wait(routes.DownloadRouteOverviews(2)).Single().Rating);
+        }
+
+        [Fact]
+        public void SplitResultsAreKeptOnTheRoute()
+        {
+            dravivioRoute route = Wait(routes.DownloadRoute(1));
+            Wait(routes.DownloadRouteSplits(route).ContinueWith(t => true));
+            Assert.Equal(new[] { "Half way", "Top" }, route.Splits.Select(s => s.SplitName));
+            Assert.Equal("riverside", route.Splits[1].UserResults[0].UserName);
+        }
+
+        [Fact]
+        public void VideoIsDownloadedToTheVideoFolder()
+        {
+            dravivioRouteOverview alpino = Wait(routes.DownloadRouteOverviews(1)).Single();
+            var videos = backend.RouteVideos;
+            var result = new TaskCompletionSource<dravivioRouteVideo>();
+            dravivioRouteVideo.dravivioRouteVideoAction finished = x => result.TrySetResult(x);
+            dravivioRouteVideo video = videos.BeginDownloadRoute(alpino, false);
+            video.VideoDownloadFinished += finished;
+            if (video.IsDownloaded)
+                result.TrySetResult(video);
+            Wait(result.Task);
+            video.VideoDownloadFinished -= finished;
+            Assert.True(video.IsDownloaded);
+            Assert.Equal(CloudServer.CloudServer.VideoSize, new FileInfo(video.LocalFilePath).Length);
+            Assert.Equal("1.mp4", Path.GetFileName(video.LocalFilePath));
+            Assert.Same(video, videos.GetVideoInfoForRoute(1));
+            Assert.Null(videos.BeginDownloadRoute(Wait(routes.DownloadRouteOverviews(2)).Single(), false));
+        }
+    }
+}
