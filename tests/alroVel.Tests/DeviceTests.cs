@@ -52,6 +52,7 @@ namespace alroVel.Tests
             dravivioApplicationBackendConfig.MockDeviceAsReal = sensors;
             var user = new dravivioUser();
             var bike = new dravivioBike { Selected = true };
+            bike.Gears.Add(new dravivioGear(50, 15));
             user.Bikes.Add(bike);
             user.SetDeviceManagerEnable(true);
             manager = user.DeviceManager;
