@@ -79,7 +79,8 @@ namespace CloudServer
                 && (r["video"] != "1" || !string.IsNullOrEmpty((string)w["videourl"]))
                 && (r["rating"] == null || ((int?)w["rating"] ?? 0) >= r.Int("rating"))
                 && (r["videopartner"] == null || string.Equals((string)w["videobrand"], r["videopartner"], StringComparison.OrdinalIgnoreCase))
-                && (r["certification"] == null || CertificationLevel((string)w["certification"]) >= CertificationLevel(r["certification"])));
+                && (r["certification"] == null || CertificationLevel((string)w["certification"]) >= CertificationLevel(r["certification"]))
+                && (r["premium"] != "1" || (string)w["certification"] == "premium"));
             if (category == 1)
                 rows = rows.OrderByDescending(w => (int?)w["rating"] ?? 0);
             return new JArray(rows.Take(100).Select(w => WorkoutView(w, r.UserId)));
