@@ -35,16 +35,25 @@ namespace alroVel
             return dravivioSaveCheckValidator.GetSaveHash(doc.ToString(SaveOptions.DisableFormatting));
         }
 
+        private static readonly object writeLock = new object();
+
+        /// <summary>
+        /// Objects are saved from several sync threads at once (a user by its profile and by its
+        /// bikes); the writes go one after the other.
+        /// </summary>
         internal static void WriteAtomic(FileInfo file, string text)
         {
-            if (!file.Directory.Exists)
-                file.Directory.Create();
-            string tmp = file.FullName + ".tmp";
-            File.WriteAllText(tmp, text, Encoding.UTF8);
-            if (File.Exists(file.FullName))
-                File.Delete(file.FullName);
-            File.Move(tmp, file.FullName);
-            file.Refresh();
+            lock (writeLock)
+            {
+                if (!file.Directory.Exists)
+                    file.Directory.Create();
+                string tmp = file.FullName + ".tmp";
+                File.WriteAllText(tmp, text, Encoding.UTF8);
+                if (File.Exists(file.FullName))
+                    File.Delete(file.FullName);
+                File.Move(tmp, file.FullName);
+                file.Refresh();
+            }
         }
     }
 

@@ -187,10 +187,11 @@ namespace alroVel.Synchronization {
                             // Subscribed before starting so a child finishing synchronously still
                             // reports back; unsubscribed if it starts nothing.
                             subSyncObj.SynchronizationFinished += subObj_SynchronizationFinished;
+                            syncRunningItems.Add(subSyncObj);
                             if (subSyncObj.ForceSynchronize()) {
                                 synced = true;
-                                syncRunningItems.Add(subSyncObj);
                             } else {
+                                syncRunningItems.Remove(subSyncObj);
                                 subSyncObj.SynchronizationFinished -=
                                 subObj_SynchronizationFinished;
                             }
@@ -241,10 +242,11 @@ namespace alroVel.Synchronization {
                     foreach (dravivioISynchronizable subSyncObj in SubSyncObjects) {
                         if (subSyncObj != null && !syncRunningItems.Contains(subSyncObj)) {
                             subSyncObj.SynchronizationFinished += subObj_SynchronizationFinished;
+                            syncRunningItems.Add(subSyncObj);
                             if (subSyncObj.Synchronize()) {
                                 synced = true;
-                                syncRunningItems.Add(subSyncObj);
                             } else {
+                                syncRunningItems.Remove(subSyncObj);
                                 subSyncObj.SynchronizationFinished -= 
                                     subObj_SynchronizationFinished;
                             }
@@ -325,14 +327,13 @@ namespace alroVel.Synchronization {
                 Synchronizer.SynchronizationFailed += Synchronizer_SynchronizationFailed;
                 Synchronizer.SynchronizationSuccess += Synchronizer_SynchronizationSuccess;
                 lock (syncRunningItems) {
+                    syncRunningItems.Add(this);
                     if (!_synchronizer.Synchronize()) {
+                        syncRunningItems.Remove(this);
                         Synchronizer.SynchronizationFailed -= Synchronizer_SynchronizationFailed;
                         Synchronizer.SynchronizationSuccess -= Synchronizer_SynchronizationSuccess;
                         return false;
                     }
-                    // Registering self lets the shared finish handler wait for this object's own
-                    // sync alongside its children.
-                    syncRunningItems.Add(this);
                     return true;
                 }
             } 

@@ -180,13 +180,15 @@ namespace alroVel.Synchronization
                             // synchronously is not missed; unsubscribe again if it started
                             // nothing.
                             subObj.SynchronizationFinished += subObj_SynchronizationFinished;
+                            // Listed before the start, so a sub-object finishing at once is counted.
+                            syncRunningItems.Add(subObj);
                             if (subObj.Synchronize())
                             {
                                 workStart = true;
-                                syncRunningItems.Add(subObj);
                             }
                             else
                             {
+                                syncRunningItems.Remove(subObj);
                                 subObj.SynchronizationFinished -= subObj_SynchronizationFinished;
                             }
                         }
@@ -218,12 +220,10 @@ namespace alroVel.Synchronization
                 {
                     // Adding self to the list under the same lock as the start keeps a quick
                     // finish from seeing an empty list first.
-                    if (_synchronizer.Synchronize())
+                    syncRunningItems.Add(this);
+                    if (!_synchronizer.Synchronize())
                     {
-                        syncRunningItems.Add(this);
-                    }
-                    else
-                    {
+                        syncRunningItems.Remove(this);
                         Synchronizer.SynchronizationFailed -= Synchronizer_SynchronizationFailed;
                         Synchronizer.SynchronizationSuccess -= Synchronizer_SynchronizationSuccess;
                         return false;
@@ -258,13 +258,15 @@ namespace alroVel.Synchronization
                         if ((subObj != null) && (!syncRunningItems.Contains(subObj)))
                         {
                             subObj.SynchronizationFinished += subObj_SynchronizationFinished;
+                            // Listed before the start, so a sub-object finishing at once is counted.
+                            syncRunningItems.Add(subObj);
                             if (subObj.ForceSynchronize())
                             {
                                 workStart = true;
-                                syncRunningItems.Add(subObj);
                             }
                             else
                             {
+                                syncRunningItems.Remove(subObj);
                                 subObj.SynchronizationFinished -= subObj_SynchronizationFinished;
                             }
                         }
