@@ -30,8 +30,8 @@ namespace EvriNia.Container
     /// <summary>
     /// Starts the program in order: one running copy, splash, logging and backend settings from
     /// the ini, bindings and maps, the browser engine, the container with the backend, the
-    /// startup tasks, the main window, then a workout file given on the command line. Stop
-    /// undoes it when the program ends.
+    /// startup tasks, the main window, the update check, then a workout file given on the
+    /// command line. Stop undoes it when the program ends.
     /// </summary>
     public class AppBootstrapper
     {
@@ -74,6 +74,9 @@ namespace EvriNia.Container
             app.MainWindow = shell;
             shell.Show();
             splash?.Close();
+
+            if (!EvriNiaIni.UpdaterDisableStartupCheck)
+                new Updater.Updater(Updater.UpdateMode.StartupCheck).CheckForUpdate();
         }
 
         /// <summary>
