@@ -67,6 +67,51 @@ namespace EvriNia {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to A video in HD quality is available for this route. Do you want to download it?.
+        /// </summary>
+        internal static string DialogVideoUpdateHdAvailable {
+            get {
+                return ResourceManager.GetString("DialogVideoUpdateHdAvailable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to HD video available.
+        /// </summary>
+        internal static string DialogVideoUpdateHdAvailableTitle {
+            get {
+                return ResourceManager.GetString("DialogVideoUpdateHdAvailableTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zero offset calibration failed..
+        /// </summary>
+        internal static string ManualZeroFailed {
+            get {
+                return ResourceManager.GetString("ManualZeroFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zero offset calibration finished..
+        /// </summary>
+        internal static string ManualZeroSuccess {
+            get {
+                return ResourceManager.GetString("ManualZeroSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The video download failed..
+        /// </summary>
+        internal static string VideoDownloadFailed {
+            get {
+                return ResourceManager.GetString("VideoDownloadFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Download.
         /// </summary>
         internal static string btnDownload {
@@ -108,24 +153,6 @@ namespace EvriNia {
         internal static string btnStartRace {
             get {
                 return ResourceManager.GetString("btnStartRace", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to A video in HD quality is available for this route. Do you want to download it?.
-        /// </summary>
-        internal static string DialogVideoUpdateHdAvailable {
-            get {
-                return ResourceManager.GetString("DialogVideoUpdateHdAvailable", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to HD video available.
-        /// </summary>
-        internal static string DialogVideoUpdateHdAvailableTitle {
-            get {
-                return ResourceManager.GetString("DialogVideoUpdateHdAvailableTitle", resourceCulture);
             }
         }
         
@@ -364,33 +391,6 @@ namespace EvriNia {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Zero offset calibration failed..
-        /// </summary>
-        internal static string ManualZeroFailed {
-            get {
-                return ResourceManager.GetString("ManualZeroFailed", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Zero offset calibration finished..
-        /// </summary>
-        internal static string ManualZeroSuccess {
-            get {
-                return ResourceManager.GetString("ManualZeroSuccess", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The activity {0} could not be downloaded..
-        /// </summary>
-        internal static string txtActivityDownloadError {
-            get {
-                return ResourceManager.GetString("txtActivityDownloadError", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to The challenge could not be downloaded..
         /// </summary>
         internal static string txtChallengeDownloadFailed {
@@ -405,24 +405,6 @@ namespace EvriNia {
         internal static string txtChallengeRegistrationError {
             get {
                 return ResourceManager.GetString("txtChallengeRegistrationError", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Your comment was added..
-        /// </summary>
-        internal static string txtCommentAdded {
-            get {
-                return ResourceManager.GetString("txtCommentAdded", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Your comment could not be added..
-        /// </summary>
-        internal static string txtCommentError {
-            get {
-                return ResourceManager.GetString("txtCommentError", resourceCulture);
             }
         }
         
@@ -459,33 +441,6 @@ namespace EvriNia {
         internal static string txtDaysMany {
             get {
                 return ResourceManager.GetString("txtDaysMany", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to DNF.
-        /// </summary>
-        internal static string txtDNF {
-            get {
-                return ResourceManager.GetString("txtDNF", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to DNS.
-        /// </summary>
-        internal static string txtDNS {
-            get {
-                return ResourceManager.GetString("txtDNS", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The race could not be downloaded..
-        /// </summary>
-        internal static string txtFailedToDownloadRace {
-            get {
-                return ResourceManager.GetString("txtFailedToDownloadRace", resourceCulture);
             }
         }
         
@@ -670,6 +625,15 @@ namespace EvriNia {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The route {0} could not be synchronized..
+        /// </summary>
+        internal static string txtRouteSyncFailedFmt {
+            get {
+                return ResourceManager.GetString("txtRouteSyncFailedFmt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} routes found..
         /// </summary>
         internal static string txtRoutesFoundFmt {
@@ -684,15 +648,6 @@ namespace EvriNia {
         internal static string txtRoutesFoundWithLimitFmt {
             get {
                 return ResourceManager.GetString("txtRoutesFoundWithLimitFmt", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The route {0} could not be synchronized..
-        /// </summary>
-        internal static string txtRouteSyncFailedFmt {
-            get {
-                return ResourceManager.GetString("txtRouteSyncFailedFmt", resourceCulture);
             }
         }
         
@@ -801,15 +756,6 @@ namespace EvriNia {
         internal static string txtYouHaveFinished {
             get {
                 return ResourceManager.GetString("txtYouHaveFinished", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to The video download failed..
-        /// </summary>
-        internal static string VideoDownloadFailed {
-            get {
-                return ResourceManager.GetString("VideoDownloadFailed", resourceCulture);
             }
         }
     }
