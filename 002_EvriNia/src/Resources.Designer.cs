@@ -85,6 +85,24 @@ namespace EvriNia {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Map.
+        /// </summary>
+        internal static string GoogleMapType_Map {
+            get {
+                return ResourceManager.GetString("GoogleMapType_Map", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Satellite.
+        /// </summary>
+        internal static string GoogleMapType_Satellite {
+            get {
+                return ResourceManager.GetString("GoogleMapType_Satellite", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Zero offset calibration failed..
         /// </summary>
         internal static string ManualZeroFailed {
@@ -693,6 +711,42 @@ namespace EvriNia {
         internal static string txtSocialConnectionRemoveSuccess {
             get {
                 return ResourceManager.GetString("txtSocialConnectionRemoveSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Author.
+        /// </summary>
+        internal static string txtSortByAuthor {
+            get {
+                return ResourceManager.GetString("txtSortByAuthor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Distance.
+        /// </summary>
+        internal static string txtSortByDistance {
+            get {
+                return ResourceManager.GetString("txtSortByDistance", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Name.
+        /// </summary>
+        internal static string txtSortByName {
+            get {
+                return ResourceManager.GetString("txtSortByName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rating.
+        /// </summary>
+        internal static string txtSortByRating {
+            get {
+                return ResourceManager.GetString("txtSortByRating", resourceCulture);
             }
         }
         

@@ -58,24 +58,6 @@ namespace EvriNia.Settings {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to after 1 day.
-        /// </summary>
-        internal static string after1Day {
-            get {
-                return ResourceManager.GetString("after1Day", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to after {0} days.
-        /// </summary>
-        internal static string afterDays {
-            get {
-                return ResourceManager.GetString("afterDays", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Enter the licence key of {0} (in the form {1})..
         /// </summary>
         internal static string BrarelioLicenceDialogText {
@@ -99,6 +81,24 @@ namespace EvriNia.Settings {
         internal static string BrarelioLicenceErrKeyUsed {
             get {
                 return ResourceManager.GetString("BrarelioLicenceErrKeyUsed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to after 1 day.
+        /// </summary>
+        internal static string after1Day {
+            get {
+                return ResourceManager.GetString("after1Day", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to after {0} days.
+        /// </summary>
+        internal static string afterDays {
+            get {
+                return ResourceManager.GetString("afterDays", resourceCulture);
             }
         }
         
@@ -135,6 +135,24 @@ namespace EvriNia.Settings {
         internal static string txtAboutOss {
             get {
                 return ResourceManager.GetString("txtAboutOss", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Distance.
+        /// </summary>
+        internal static string txtDifferenceDistance {
+            get {
+                return ResourceManager.GetString("txtDifferenceDistance", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Time.
+        /// </summary>
+        internal static string txtDifferenceTime {
+            get {
+                return ResourceManager.GetString("txtDifferenceTime", resourceCulture);
             }
         }
         

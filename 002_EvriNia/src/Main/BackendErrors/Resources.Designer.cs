@@ -58,15 +58,6 @@ namespace EvriNia.Main.BackendErrors {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The registration is not allowed..
-        /// </summary>
-        internal static string api4012 {
-            get {
-                return ResourceManager.GetString("api4012", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to The communication with the server failed..
         /// </summary>
         internal static string ServerCommunicationFailed {
@@ -90,6 +81,15 @@ namespace EvriNia.Main.BackendErrors {
         internal static string UseBlueGigaDialogTitle {
             get {
                 return ResourceManager.GetString("UseBlueGigaDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The registration is not allowed..
+        /// </summary>
+        internal static string api4012 {
+            get {
+                return ResourceManager.GetString("api4012", resourceCulture);
             }
         }
     }
