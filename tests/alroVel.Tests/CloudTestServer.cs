@@ -18,10 +18,6 @@ namespace alroVel.Tests
 
         public CloudTestServer()
         {
-<<<<<<< HEAD
-            // the seeds beside the test assembly (xunit may run a shadow copy of the server elsewhere)
-            Server = new CloudServer.CloudServer(CloudServer.CloudServer.FreePort(), Path.Combine(root, "server"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
-=======
             // The backend's syncs and the tests' waits hold pool threads; start with enough of them.
             System.Threading.ThreadPool.SetMinThreads(32, 32);
             Server = new CloudServer.CloudServer(CloudServer.CloudServer.FreePort(), Path.Combine(root, "server"));
@@ -33,7 +29,6 @@ namespace alroVel.Tests
                 log4net.Config.BasicConfigurator.Configure(fa);
             }
             Server.Log = new LogWriter();
->>>>>>> api
             Server.Start();
             dravivioApplicationBackendConfig.ApiUrl = Server.ApiUrl;
             dravivioApplicationBackendConfig.DataDir = new DirectoryInfo(Path.Combine(root, "client"));

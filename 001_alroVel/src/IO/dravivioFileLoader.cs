@@ -37,14 +37,7 @@ namespace alroVel
 
         private static readonly object writeLock = new object();
 
-<<<<<<< HEAD
         /// <summary>One write at a time: sync threads save the same object (e.g. the user) at once.</summary>
-=======
-        /// <summary>
-        /// Objects are saved from several sync threads at once (a user by its profile and by its
-        /// bikes); the writes go one after the other.
-        /// </summary>
->>>>>>> domain2
         internal static void WriteAtomic(FileInfo file, string text)
         {
             lock (writeLock)
