@@ -3,7 +3,7 @@ using System.Configuration;
 namespace EvriNia.OtherRides
 {
     /// <summary>
-    /// Per-user settings of the free ride: its video and the load step.
+    /// Per-user settings of the free ride: how the load changes and the video shown.
     /// </summary>
     internal sealed class FreeRideSettings : ApplicationSettingsBase
     {
@@ -14,25 +14,25 @@ namespace EvriNia.OtherRides
             get { return defaultInstance; }
         }
 
-        [UserScopedSetting]
-        public string VideoPath
+        [UserScopedSetting, DefaultSettingValue("True")]
+        public bool AutoPause
         {
-            get { return (string)this["VideoPath"]; }
-            set { this["VideoPath"] = value; }
+            get { return (bool)this["AutoPause"]; }
+            set { this["AutoPause"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("True")]
+        [UserScopedSetting, DefaultSettingValue("False")]
         public bool AutoRepeat
         {
             get { return (bool)this["AutoRepeat"]; }
             set { this["AutoRepeat"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("True")]
-        public bool AutoPause
+        [UserScopedSetting, DefaultSettingValue("1")]
+        public float ChangeOffset
         {
-            get { return (bool)this["AutoPause"]; }
-            set { this["AutoPause"] = value; }
+            get { return (float)this["ChangeOffset"]; }
+            set { this["ChangeOffset"] = value; }
         }
 
         [UserScopedSetting, DefaultSettingValue("False")]
@@ -42,12 +42,11 @@ namespace EvriNia.OtherRides
             set { this["SlopeMode"] = value; }
         }
 
-        /// <summary>Load step: watts in power mode, percent in slope mode.</summary>
-        [UserScopedSetting, DefaultSettingValue("5")]
-        public float ChangeOffset
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string VideoPath
         {
-            get { return (float)this["ChangeOffset"]; }
-            set { this["ChangeOffset"] = value; }
+            get { return (string)this["VideoPath"]; }
+            set { this["VideoPath"] = value; }
         }
     }
 }
