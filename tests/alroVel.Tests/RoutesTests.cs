@@ -3,6 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using alroVel.Route;
+using alroVel.Route.OldModel;
+using alroVel.Route.RouteRecords;
+using alroVel.Route.Rlv;
+using alroVel.Training.VirtualPartner;
 using alroVel.Route.RouteVideo;
 using alroVel.Synchronization;
 using alroVel.User;
@@ -172,6 +176,68 @@ namespace alroVel.Tests
             Assert.Equal("1.mp4", Path.GetFileName(video.LocalFilePath));
             Assert.Same(video, videos.GetVideoInfoForRoute(1));
             Assert.Null(videos.BeginDownloadRoute(Wait(routes.DownloadRouteOverviews(2)).Single(), false));
+        }
+
+        [Fact]
+        public void RecordsOfTheCurrentFormulaAndVirtualPartnerSearch()
+        {
+            dravivioRoute route = Wait(routes.DownloadRoute(1));
+            Assert.True(Sync(route.RecordsList));
+            Assert.Equal(new[] { "riverside", "demo" }, route.RecordsList.Select(r => r.UserName));
+            Assert.Equal(3.5f, route.RecordsList.First().AverageWattPerKG);
+
+            var partners = new dravivioVirtualPartnerManager(1, user);
+            var filter = new dravivioApiOperationGetRouteRecords.Filter() { SortDuration = false };
+            Assert.Equal(new[] { "demo", "riverside", "climber" }, Wait(partners.SearchAsync(filter, 0, 10)).Select(r => r.UserName));
+            filter.UserName = "rivers";
+            Assert.Equal(TimeSpan.FromSeconds(1380), Wait(partners.SearchAsync(filter, 0, 10)).Single().Duration);
+            Assert.Null(Wait(new dravivioVirtualPartnerManager(99, user).SearchAsync(filter, 0, 10)));
+        }
+
+        [Fact]
+        public void EditorRoutesAreLoadedFromTheEditorFolder()
+        {
+            string dir = Path.Combine(dravivioApplicationBackendConfig.DataDir.FullName, "Editor");
+            var track = new Track() { Name = "Home loop", GID = -1 };
+            for (int i = 0; i <= 4; i++)
+                track.AltitudePoints.Add(new AltitudePoint(i * 250, 300 + i * 5) { Latitude = 50 + i * 0.002, Longitude = 14 });
+            Directory.CreateDirectory(Path.Combine(dir, "loop"));
+            dravivioFileLoader<Track>.SaveToFile(Path.Combine(dir, "loop", Track.TRACK_FILE), track);
+            try
+            {
+                EditorRouteManager.EditorDirectory = dir;
+                backend.RouteVideos.ReloadEditorRoutes();
+                dravivioRoute loop = backend.RouteVideos.EditorRoutes.Single();
+                Assert.Equal("Home loop", loop.OverView.Name);
+                Assert.Equal(1000, loop.OverView.Length);
+                Assert.Equal(5, loop.GeometryPoints.Count);
+                Assert.Same(loop, backend.RouteVideos.GetEditorRoute(loop.Id));
+                Assert.True(loop.Id < 0);
+            }
+            finally
+            {
+                EditorRouteManager.EditorDirectory = null;
+            }
+        }
+
+        [Fact]
+        public void RealLifeVideoXmlRouteIsImportedAndOtherFormatsRefused()
+        {
+            string file = Path.Combine(dravivioApplicationBackendConfig.DataDir.FullName, "ride.xml");
+            File.WriteAllText(file, "<gpx version=\"1.1\"><trk><trkseg>"
+                + "<trkpt lat=\"46.0\" lon=\"11.0\"><ele>500</ele></trkpt>"
+                + "<trkpt lat=\"46.009\" lon=\"11.0\"><ele>560</ele></trkpt>"
+                + "<trkpt lat=\"46.018\" lon=\"11.0\"><ele>540</ele></trkpt></trkseg></trk></gpx>");
+            RlvRoute rlv = RlvLoader.LoadAnyRlv(file);
+            Assert.Equal("ride", rlv.Route.OverView.Name);
+            Assert.InRange(rlv.Route.OverView.Length, 1995, 2005);
+            Assert.Equal(60, rlv.Route.OverView.UpClimb);
+            Assert.True(rlv.Route.OverView.HasGps);
+            Assert.False(rlv.Route.OverView.HasVideo);
+
+            File.WriteAllText(file, "<route/>");
+            Assert.Null(RlvLoader.LoadRlvDeXmlRoute(file));
+            Assert.Null(RlvLoader.LoadAnyRlv(Path.ChangeExtension(file, "pgmf")));
         }
     }
 }

@@ -128,9 +128,15 @@ namespace alroVel
             dravivioFileLoader.WriteAtomic(file, dravivioIOUtils.SaveJsonToString(obj));
         }
 
+        /// <summary>The files are written in UTF-8, so their XML declaration says so.</summary>
+        private class Utf8StringWriter : StringWriter
+        {
+            public override Encoding Encoding { get { return Encoding.UTF8; } }
+        }
+
         private static string Serialize(XmlSerializer serializer, T obj)
         {
-            using (var writer = new StringWriter())
+            using (var writer = new Utf8StringWriter())
             {
                 serializer.Serialize(writer, obj);
                 return writer.ToString();
