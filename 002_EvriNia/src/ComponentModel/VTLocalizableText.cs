@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using System.Resources;
 
@@ -37,16 +35,6 @@ namespace EvriNia.ComponentModel
                 .GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
                 .GetValue(null);
             return manager.GetString(_resourceName) ?? _resourceName;
-        }
-    }
-
-    public static class EnumAttributeExtensions
-    {
-        /// <summary>The attributes of type T on the enum member.</summary>
-        public static IEnumerable<T> GetAttributes<T>(this Enum enumItem) where T : Attribute
-        {
-            var member = enumItem.GetType().GetField(enumItem.ToString());
-            return member == null ? Enumerable.Empty<T>() : member.GetCustomAttributes<T>(false);
         }
     }
 }
