@@ -9,7 +9,8 @@ using System.Windows.Media;
 namespace EvriNia.Helper
 {
     /// <summary>
-    /// Small WPF helpers: theme resources, visibility, tree search and texts with links.
+    /// Small WPF helpers: theme resources, visibility, tree search, detaching an element and texts
+    /// with links.
     /// </summary>
     public static class UIHelper
     {
@@ -30,6 +31,29 @@ namespace EvriNia.Helper
         public static bool IsValueSet(object value)
         {
             return value == null || value == DependencyProperty.UnsetValue;
+        }
+
+        /// <summary>The nearest parent of type T, through the visual, else the logical tree.</summary>
+        public static T TryFindParent<T>(DependencyObject child) where T : DependencyObject
+        {
+            var parent = child == null ? null : (VisualTreeHelper.GetParent(child) ?? LogicalTreeHelper.GetParent(child));
+            return parent == null ? null : parent as T ?? TryFindParent<T>(parent);
+        }
+
+        /// <summary>
+        /// Takes the element out of the panel, content control or decorator that holds it.
+        /// </summary>
+        public static void RemoveFromParent(this FrameworkElement element)
+        {
+            var parent = element.Parent;
+            if (parent is Panel)
+                ((Panel)parent).Children.Remove(element);
+            else if (parent is ContentControl)
+                ((ContentControl)parent).Content = null;
+            else if (parent is ContentPresenter)
+                ((ContentPresenter)parent).Content = null;
+            else if (parent is Decorator)
+                ((Decorator)parent).Child = null;
         }
 
         /// <summary>The nearest visual parent of type T (with the name, when one is given).</summary>
