@@ -30,8 +30,8 @@ namespace EvriNia.Container
     /// <summary>
     /// Starts the program in order: one running copy, splash, logging and backend settings from
     /// the ini, bindings and maps, the browser engine, the container with the backend, the
-    /// startup tasks, the main window, then a workout file given on the command line. Stop
-    /// undoes it when the program ends.
+    /// startup tasks, the main window, the update check, then a workout file given on the
+    /// command line. Stop undoes it when the program ends.
     /// </summary>
     public class AppBootstrapper
     {
@@ -74,10 +74,14 @@ namespace EvriNia.Container
             app.MainWindow = shell;
             shell.Show();
             splash?.Close();
+
+            if (!EvriNiaIni.UpdaterDisableStartupCheck)
+                new Updater.Updater(Updater.UpdateMode.StartupCheck).CheckForUpdate();
         }
 
         /// <summary>
-        /// Log files go to the data folder; the backend reads its settings from the ini.
+        /// Log files go to the data folder; the backend and the usage tracker read their settings
+        /// from the ini.
         /// </summary>
         private static void ConfigureBackend()
         {
@@ -89,6 +93,14 @@ namespace EvriNia.Container
             dravivioApplicationBackendConfig.MockDeviceAsReal = EvriNiaIni.MockDeviceAsReal;
             dravivioApplicationBackendConfig.TrainingAutoStopTime = EvriNiaIni.TrainingAutoStopTime;
             dravivioLogger.GetLogger(typeof(AppBootstrapper)).Info("Start, version " + dravivioApplicationBackendConfig.AppVersion);
+
+            // usage tracking only with an account id in the ini (none in the release ini)
+            if (!string.IsNullOrEmpty(EvriNiaIni.GAId))
+            {
+                var tracker = new GATrackerService(new TrackerEnvironment());
+                tracker.Start(EvriNiaIni.GAId, "EvriNia", dravivioApplicationBackendConfig.AppVersion);
+                TrackerService.Instance = tracker;
+            }
         }
 
         /// <summary>
@@ -152,7 +164,7 @@ namespace EvriNia.Container
                 _cefSharp.ShutDown();
                 _backend.Dispose();
                 TrackerService.Instance.Dispose();
-                Settings.Default.Save();
+                Properties.Settings.Default.Save();
             }
             _mutex?.Dispose();
         }
