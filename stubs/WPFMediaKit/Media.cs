@@ -57,6 +57,7 @@ namespace WPFMediaKit.DirectShow.Controls
         public MediaState UnloadedBehavior { get; set; }
         public bool IsPlaying { get; private set; }
         public Uri Source { get; set; }
+        public double Volume { get; set; } = 1;
 
         protected MediaPlayerBase MediaPlayer
         {

@@ -11,7 +11,7 @@ namespace EvriNia.Controls.Video
     /// <summary>
     /// Implementation of <see cref="MediaUriElement"/> which can use <see cref="TrainingSimpleVideoPlayerBase"/> as a media player implementation.
     /// </summary>
-    public class TrainingSimpleVideoPlayer : MediaUriElement, Caliburn.Micro.IHandle<WorkoutMediaSkipMessage>
+    public class TrainingSimpleVideoElement : MediaUriElement, Caliburn.Micro.IHandle<WorkoutMediaSkipMessage>
     {
         /// <summary>
         /// Messenger.
@@ -55,7 +55,7 @@ namespace EvriNia.Controls.Video
         /// <summary>
         /// Create new instance of TrainingSimpleVideoPlayer.
         /// </summary>
-        public TrainingSimpleVideoPlayer()
+        public TrainingSimpleVideoElement()
         {
             // Subscription waits for Loaded, so a player that is built but never shown does not
             // receive skip messages.

@@ -1,0 +1,23 @@
+using System.Windows.Media;
+using alroVel.User;
+
+namespace EvriNia.Controls
+{
+    /// <summary>
+    /// A training zone as the views show it: its name and colour; no zone gives no colour.
+    /// </summary>
+    public class ZoneInfo
+    {
+        public ZoneInfo(dravivioUserZone zone)
+        {
+            Zone = zone;
+            Brush = zone == null ? Brushes.Transparent : new SolidColorBrush(zone.Color);
+        }
+
+        public dravivioUserZone Zone { get; private set; }
+
+        public Brush Brush { get; private set; }
+
+        public string Name => Zone?.ToString();
+    }
+}
