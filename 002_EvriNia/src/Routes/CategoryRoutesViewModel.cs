@@ -2,7 +2,6 @@ using Caliburn.Micro;
 
 using alroVel;
 using alroVel.Category;
-using alroVel.Model;
 using alroVel.Route;
 using alroVel.Route.Rlv;
 using alroVel.Synchronization;

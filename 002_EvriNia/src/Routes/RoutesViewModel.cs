@@ -4,7 +4,6 @@ using Caliburn.Micro;
 
 using alroVel;
 using alroVel.Category;
-using alroVel.Model;
 using alroVel.Route;
 using alroVel.Synchronization;
 using alroVel.User;

@@ -14,7 +14,7 @@ namespace EvriNia.Training
         public string MemberName => _member?.MemberName;
 
         public bool IsDisconnected => _member != null && _member.User.DeviceManager.Trainer != null
-            && _member.User.DeviceManager.Trainer.ConnectionStatus != dravivioDeviceConnectionStatus.Connected;
+            && !_member.User.DeviceManager.Trainer.IsConnected;
 
         public void SetMember(dravivioTrainingLocalUser member)
         {

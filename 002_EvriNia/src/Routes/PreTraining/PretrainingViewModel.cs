@@ -15,7 +15,6 @@ using EvriNia.Properties;
 using EvriNia.Routes.Messages;
 using EvriNia.Routes.PreTraining.RealPartners;
 using EvriNia.Routes.Training;
-using EvriNia.Services;
 using EvriNia.Training;
 
 namespace EvriNia.Routes.PreTraining

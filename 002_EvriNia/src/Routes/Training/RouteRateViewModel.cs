@@ -1,8 +1,6 @@
 using alroVel.Training.Member;
 using alroVel.Training.Profile;
 using System.Linq.Expressions;
-using EvriNia.Training.Menu;
-using EvriNia.Training.Messages;
 
 namespace EvriNia.Routes.Training
 {
