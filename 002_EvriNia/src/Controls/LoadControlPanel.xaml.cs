@@ -2,8 +2,6 @@ namespace EvriNia.Controls
 {
     using System.Windows;
 
-    public delegate void ChangeLoadRoutedEventHandler(object sender, ChangeLoadRoutedEventArgs e);
-
     public partial class LoadControlPanel
     {
         /// <summary>

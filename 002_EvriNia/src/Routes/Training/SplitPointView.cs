@@ -1,20 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Shapes;
 
 namespace EvriNia.Routes.Training
 {
     /// <summary>
-    /// The 8 by 8 marker of a split point on the altitude chart.
+    /// The 8 by 8 round marker of a split point on the altitude chart.
     /// </summary>
-    public class SplitPointView : Ellipse
+    public class SplitPointView : Border
     {
         public SplitPointView()
         {
             Width = 8;
             Height = 8;
-            Fill = Brushes.White;
-            Stroke = Brushes.Black;
-            StrokeThickness = 1;
+            CornerRadius = new CornerRadius(4);
+            Background = Brushes.White;
+            BorderBrush = Brushes.Black;
+            BorderThickness = new Thickness(1);
         }
     }
 }

@@ -5,15 +5,6 @@ using System.Windows.Controls;
 namespace EvriNia.Routes.Training
 {
     /// <summary>
-    /// Selects which phase the view presents, warm-up or cool-down.
-    /// </summary>
-    public enum WarmUpViewMode
-    {
-        WarmUp,
-        CoolDown,
-    }
-
-    /// <summary>
     /// Interaktionslogik für WarmUpView.xaml
     /// </summary>
     public partial class WarmUpView : UserControl
