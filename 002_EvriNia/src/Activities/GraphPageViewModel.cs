@@ -9,7 +9,7 @@ namespace EvriNia.Activities
     {
         private StaticGraphViewModel _graph;
 
-        public GraphPageViewModel() : base(ActivityDetailViewModel.GRAPH)
+        public GraphPageViewModel() : base("graph")
         {
         }
 

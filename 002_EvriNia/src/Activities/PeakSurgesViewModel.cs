@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using Caliburn.Micro;
 using alroVel;
 using alroVel.Activity;
-using alroVel.Activity.Peaks;
 using EvriNia.Activities.Messages;
 
 namespace EvriNia.Activities {

@@ -12,7 +12,7 @@ namespace EvriNia.Activities
         public PowerWorkView()
         {
             InitializeComponent();
-            VTBind.BindModel(this, new ActivityTabViewModel<SetPowerWorkMessage>(ActivityDetailViewModel.POWER_WORK));
+            VTBind.BindModel(this, new ActivityTabViewModel<SetPowerWorkMessage>("power"));
         }
     }
 }

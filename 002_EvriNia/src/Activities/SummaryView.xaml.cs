@@ -13,7 +13,7 @@ namespace EvriNia.Activities
         public SummaryView()
         {
             InitializeComponent();
-            VTBind.BindModel(this, new ActivityTabViewModel<SetSummaryMessage>(ActivityDetailViewModel.SUMMARY));
+            VTBind.BindModel(this, new ActivityTabViewModel<SetSummaryMessage>("summary"));
         }
 
         private void SaveFtp_Click(object sender, RoutedEventArgs e)

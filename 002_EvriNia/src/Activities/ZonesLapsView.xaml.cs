@@ -12,7 +12,7 @@ namespace EvriNia.Activities
         public ZonesLapsView()
         {
             InitializeComponent();
-            VTBind.BindModel(this, new ActivityTabViewModel<SetZonesLapsMessage>(ActivityDetailViewModel.ZONES_LAPS));
+            VTBind.BindModel(this, new ActivityTabViewModel<SetZonesLapsMessage>("zones"));
         }
     }
 }

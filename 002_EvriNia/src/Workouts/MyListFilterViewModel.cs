@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using EvriNia.Main;
 using alroVel.Device;
-using alroVel.User.Session;
-using alroVel.DataSource;
 using alroVel.Workout;
 using EvriNia.Controls;
 using alroVel;

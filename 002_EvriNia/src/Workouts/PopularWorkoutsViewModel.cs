@@ -1,5 +1,4 @@
 using alroVel.Workout;
-using alroVel.User.Session;
 using Caliburn.Micro;
 using EvriNia.Controls;
 

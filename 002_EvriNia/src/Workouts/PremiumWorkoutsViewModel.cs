@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using alroVel.User.Session;
-using alroVel.DataSource;
 using alroVel.Workout;
 using EvriNia.Controls;
 using alroVel.Device;

@@ -40,7 +40,7 @@ namespace EvriNia.Workouts
             get { return Properties.Settings.Default.DefaultViewMode == DefaultViewMode.Table; }
             set
             {
-                Properties.Settings.Default.DefaultViewMode = value ? DefaultViewMode.Table : DefaultViewMode.Grid;
+                Properties.Settings.Default.DefaultViewMode = value ? DefaultViewMode.Table : DefaultViewMode.Details;
                 Properties.Settings.Default.Save();
                 NotifyOfPropertyChange(() => ViewMode);
             }

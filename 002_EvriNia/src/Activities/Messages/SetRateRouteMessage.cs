@@ -1,6 +1,5 @@
 using System;
 using EvriNia.Routes;
-using EvriNia.Routes.Training.RatedRoute;
 
 namespace EvriNia.Activities.Messages
 {

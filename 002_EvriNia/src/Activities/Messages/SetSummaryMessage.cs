@@ -1,6 +1,5 @@
 using System;
 using alroVel.Activity;
-using alroVel.Misc;
 using alroVel.User;
 
 namespace EvriNia.Activities.Messages

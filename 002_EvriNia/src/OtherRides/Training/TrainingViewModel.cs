@@ -6,7 +6,6 @@ using alroVel.Workout;
 using Caliburn.Micro;
 using EvriNia.Controls;
 using EvriNia.Controls.Video;
-using EvriNia.Device;
 using EvriNia.Properties;
 using EvriNia.Training;
 using EvriNia.Training.CurrentDataPanel;
