@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using alroVel;
 using alroVel.Challenge;
 using alroVel.Synchronization;
 using alroVel.User;
