@@ -110,6 +110,5 @@ namespace EvriNia.Activities {
                 return ResourceManager.GetString("txtFailedToDownloadRace", resourceCulture);
             }
         }
-        
     }
 }
