@@ -110,13 +110,8 @@ namespace alroVel.Api
 
         public async Task Start()
         {
-<<<<<<< HEAD
             // Never finishes inside the caller's Start() call, even when the reply is at hand at
             // once: callers subscribe to completion after starting (the sync containers do).
-=======
-            // The reply is always handled off the caller's thread (Mono's HttpClient may complete
-            // at once), as the synchronizers expect when they register after starting.
->>>>>>> domain2
             await Task.Yield();
             Success = false;
             ErrorCode = 0;
