@@ -103,6 +103,56 @@ namespace alroVel.Tests
                 Assert.Equal(new[] { demoId }, backend.Users.Users.Select(u => u.Id).ToArray());
         }
 
+        /// <summary>Waits until the social sign-in reaches status, after start.</summary>
+        private static void SocialStatus(dravivioUsersManager users, SocialAuthenticationStatusType status, Action start)
+        {
+            CloudTestServer.Await<bool>(done =>
+            {
+                users.UserSocialAuthenticationStatusChanged += (s, e) => { if (users.SocialAuthenticationStatus == status) done(true); };
+                start();
+            });
+        }
+
+        /// <summary>The provider's page of the stand-in, as a browser follows it: gives the redirect target.</summary>
+        private static Uri ProviderRedirect(string url)
+        {
+            var browser = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
+            browser.AllowAutoRedirect = false;
+            using (var page = (System.Net.HttpWebResponse)browser.GetResponse())
+                return new Uri(page.Headers["Location"]);
+        }
+
+        [Fact]
+        public void SocialSignInMakesAnAccountOnceThenLogsIn()
+        {
+            using (var backend = new dravivioApplicationBackend())
+            {
+                var users = backend.Users;
+                SocialStatus(users, SocialAuthenticationStatusType.WebAuthentication, () => users.BeginSocialAuthentication(alroVel.User.Login.dravivioApiLoginSocialType.Twitter));
+                Uri redirect = ProviderRedirect(users.SocialAuthenticationWebURL);
+                SocialStatus(users, SocialAuthenticationStatusType.SignUpUpdate, () => users.SocialWebBrowserUrlChanged(redirect));
+                Assert.Equal("rider", users.SocialSignUpUserName);
+
+                var user = Assert.IsType<dravivioUser>(CloudTestServer.Await<object>(done =>
+                {
+                    users.UserSocialAuthenticationSuccess += u => done(u);
+                    users.UserSocialAuthenticationFailed += (s, e) => done(e);
+                    users.SocialSignUpConfirmation("tweeter", "tweeter@example.org");
+                }));
+                Assert.Equal("tweeter", user.UserName);
+                Assert.Equal("tweeter@example.org", (string)cloud.Server.State.Find("accounts", "userid", user.Id)["email"]);
+
+                SocialStatus(users, SocialAuthenticationStatusType.WebAuthentication, () => users.BeginSocialAuthentication(alroVel.User.Login.dravivioApiLoginSocialType.Twitter));
+                redirect = ProviderRedirect(users.SocialAuthenticationWebURL);
+                var again = Assert.IsType<dravivioUser>(CloudTestServer.Await<object>(done =>
+                {
+                    users.UserSocialAuthenticationSuccess += u => done(u);
+                    users.SocialWebBrowserUrlChanged(redirect);
+                }));
+                Assert.Equal(user.Id, again.Id);
+            }
+        }
+
         [Fact]
         public void ServerTimeGivesTheServerClockOffset()
         {
