@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
 
 namespace EvriNia
 {
@@ -11,13 +8,6 @@ namespace EvriNia
         public static bool HasFlags(Enum value)
         {
             return value.GetType().IsDefined(typeof(FlagsAttribute), false);
-        }
-
-        /// <summary>The attributes of type T on the enum member.</summary>
-        public static IEnumerable<T> GetAttributes<T>(this Enum enumItem) where T : Attribute
-        {
-            var member = enumItem.GetType().GetField(enumItem.ToString());
-            return member == null ? Enumerable.Empty<T>() : member.GetCustomAttributes<T>(false);
         }
     }
 }
