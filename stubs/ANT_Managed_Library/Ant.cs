@@ -1,6 +1,7 @@
 // Stand-in for the ANT_Managed_Library (the ANT USB stick driver), which the registry does not serve.
 // Written from the backend's callers: only the members it calls. No stick is ever present here
-// (ANT_Common.getNumAvailableDevices() is 0), so the ANT device layer idles.
+// unless a test plugs one in through ANT_Simulation, which also plays an ANT+ remote control
+// pressing its buttons on the channel the program opens for it.
 using System;
 
 namespace ANT_Managed_Library
@@ -11,7 +12,33 @@ namespace ANT_Managed_Library
     {
         public static uint getNumAvailableDevices()
         {
-            return 0;
+            return ANT_Simulation.Sticks;
+        }
+    }
+
+    /// <summary>
+    /// Not part of the library: the simulated hardware of this stand-in.
+    /// </summary>
+    public static class ANT_Simulation
+    {
+        /// <summary>Number of USB sticks plugged in.</summary>
+        public static uint Sticks;
+
+        internal static readonly System.Collections.Generic.List<ANT_Channel> OpenChannels = new System.Collections.Generic.List<ANT_Channel>();
+
+        /// <summary>
+        /// A remote control (device type 16) sends a generic command page to the master channel
+        /// opened for it; false while no such channel is open.
+        /// </summary>
+        public static bool PressRemote(ushort command)
+        {
+            ANT_Channel channel;
+            lock (OpenChannels)
+                channel = OpenChannels.Find(c => c.DeviceType == 16);
+            if (channel == null)
+                return false;
+            channel.Receive((byte)ANT_ReferenceLibrary.ANTMessageID.ACKNOWLEDGED_DATA_0x4F, new byte[] { 0x49, 0xFF, 0xFF, 0, 0, 0, (byte)command, (byte)(command >> 8) });
+            return true;
         }
     }
 
@@ -44,6 +71,12 @@ namespace ANT_Managed_Library
             EVENT_RX_FAIL_GO_TO_SEARCH_0x08 = 0x08
         }
 
+        public enum ChannelType : byte
+        {
+            BASE_Slave_Receive_0x00 = 0x00,
+            BASE_Master_Transmit_0x10 = 0x10
+        }
+
         public enum BasicChannelStatusCode : byte
         {
             UNASSIGNED_0x0 = 0,
@@ -62,6 +95,15 @@ namespace ANT_Managed_Library
 
         public event dChannelResponseHandler channelResponse;
 
+        internal byte DeviceType;
+
+        internal void Receive(byte messageId, byte[] payload)
+        {
+            var contents = new byte[9];
+            Array.Copy(payload, 0, contents, 1, 8);
+            channelResponse?.Invoke(new ANT_Response { sender = this, responseID = messageId, messageContents = contents });
+        }
+
         public ANT_ChannelStatus requestStatus(uint responseWaitTime)
         {
             return new ANT_ChannelStatus { BasicStatus = status };
@@ -71,6 +113,8 @@ namespace ANT_Managed_Library
         {
             if (status == ANT_ReferenceLibrary.BasicChannelStatusCode.SEARCHING_0x2 || status == ANT_ReferenceLibrary.BasicChannelStatusCode.TRACKING_0x3)
                 status = ANT_ReferenceLibrary.BasicChannelStatusCode.ASSIGNED_0x1;
+            lock (ANT_Simulation.OpenChannels)
+                ANT_Simulation.OpenChannels.Remove(this);
             channelResponse?.Invoke(new ANT_Response { sender = this, responseID = (byte)ANT_ReferenceLibrary.ANTMessageID.CLOSE_CHANNEL_0x4C });
             return true;
         }
@@ -78,6 +122,45 @@ namespace ANT_Managed_Library
         public void closeChannel()
         {
             closeChannel(0);
+        }
+
+        public bool assignChannel(ANT_ReferenceLibrary.ChannelType channelType, byte networkNumber, uint responseWaitTime)
+        {
+            if (status != ANT_ReferenceLibrary.BasicChannelStatusCode.UNASSIGNED_0x0)
+                return false;
+            status = ANT_ReferenceLibrary.BasicChannelStatusCode.ASSIGNED_0x1;
+            return true;
+        }
+
+        public bool setChannelID(ushort deviceNumber, bool pairingEnabled, byte deviceTypeID, byte transmissionTypeID, uint responseWaitTime)
+        {
+            DeviceType = deviceTypeID;
+            return status != ANT_ReferenceLibrary.BasicChannelStatusCode.UNASSIGNED_0x0;
+        }
+
+        public bool setChannelPeriod(ushort messagePeriod, uint responseWaitTime)
+        {
+            return status != ANT_ReferenceLibrary.BasicChannelStatusCode.UNASSIGNED_0x0;
+        }
+
+        public bool setChannelFreq(byte RFFreqOffset, uint responseWaitTime)
+        {
+            return status != ANT_ReferenceLibrary.BasicChannelStatusCode.UNASSIGNED_0x0;
+        }
+
+        public bool openChannel(uint responseWaitTime)
+        {
+            if (status != ANT_ReferenceLibrary.BasicChannelStatusCode.ASSIGNED_0x1)
+                return false;
+            status = ANT_ReferenceLibrary.BasicChannelStatusCode.SEARCHING_0x2;
+            lock (ANT_Simulation.OpenChannels)
+                ANT_Simulation.OpenChannels.Add(this);
+            return true;
+        }
+
+        public bool sendBroadcastData(byte[] data)
+        {
+            return status == ANT_ReferenceLibrary.BasicChannelStatusCode.SEARCHING_0x2 || status == ANT_ReferenceLibrary.BasicChannelStatusCode.TRACKING_0x3;
         }
 
         public bool unassignChannel(uint responseWaitTime)
