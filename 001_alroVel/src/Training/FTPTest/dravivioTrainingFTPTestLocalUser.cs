@@ -21,6 +21,13 @@ namespace alroVel.Training.FTPTest
         {
         }
 
+        protected override void training_TrainingStarted(dravivioTraining training)
+        {
+            base.training_TrainingStarted(training);
+            if (mainActivity != null && !training.WarmUpActive)
+                mainActivity.TrainingType = dravivioTrainingType.FTPTest;
+        }
+
         protected override void training_TrainingFinished(dravivioTraining training)
         {
             if (mainActivity != null && mainActivity.State == dravivioActivityState.Recording)

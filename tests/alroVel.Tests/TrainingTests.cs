@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using alroVel.Activity;
+using alroVel.Device.Mock;
+using alroVel.Route;
+using alroVel.Route.RoutePoint;
+using alroVel.Training;
+using alroVel.Training.Freeride;
+using alroVel.Training.FTPTest;
+using alroVel.Training.Member;
+using alroVel.Training.Profile;
+using alroVel.Training.Workout;
+using alroVel.User;
+using alroVel.User.Bike;
+using alroVel.Workout;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace alroVel.Tests
+{
+    /// <summary>
+    /// Trainings started through the backend as the client starts them, ridden on the project's own
+    /// Mock trainer (its simulated rider pushes about 150 W).
+    /// </summary>
+    [Collection("cloud")]
+    public class TrainingTests : IDisposable
+    {
+        private readonly CloudTestServer cloud = new CloudTestServer();
+        private readonly dravivioApplicationBackend backend;
+        private readonly dravivioUser user;
+
+        public TrainingTests()
+        {
+            backend = new dravivioApplicationBackend();
+            backend.AutoSynchronizationEnabled = false;
+            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
+            backend.LoggedUser = user;
+        }
+
+        public void Dispose()
+        {
+            backend.RunningTraining?.Cancel();
+            user.SetDeviceManagerEnable(false);
+            dravivioApplicationBackendConfig.MockDeviceAsReal = false;
+            backend.Dispose();
+            cloud.Dispose();
+        }
+
+        private static void WaitFor(Func<bool> condition, int timeoutMs)
+        {
+            var until = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < until, "condition not met within " + timeoutMs + " ms");
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>The Mock trainer as the user's trainer; asReal makes the backend treat it as a real one.</summary>
+        private void ConnectMock(bool asReal)
+        {
+            dravivioApplicationBackendConfig.MockDeviceAsReal = asReal;
+            if (user.Bikes.SelectedBike.Gears.Count == 0)
+                user.Bikes.SelectedBike.Gears.Add(new dravivioGear(50, 15));
+            user.SetDeviceManagerEnable(true);
+            var manager = user.DeviceManager;
+            var mockType = dravivioMockTrainerTypeFactory.CreateTrainerTypes().Single();
+            CloudTestServer.Await<object>(done =>
+            {
+                manager.TrainerDiscoverFinished += m => done(m);
+                Assert.True(manager.ScanForNewTrainers(mockType));
+            });
+            manager.CreateTrainer(manager.DiscoveredTrainers.Single());
+        }
+
+        private static float[] Series(dravivioActivity activity, dravivioAttribute attribute)
+        {
+            var ts = activity.GetTimeseries(attribute);
+            return ts == null ? new float[0] : ts.SerializeValues;
+        }
+
+        [Fact]
+        public void PedallingPausesResumesAndStopsTheRide()
+        {
+            int before = dravivioApplicationBackendConfig.TrainingAutoStopTime;
+            dravivioApplicationBackendConfig.TrainingAutoStopTime = 10;
+            try
+            {
+                var checker = new dravivioPedalingChangeChecker();
+                DateTime t0 = DateTime.Now;
+                Assert.Null(checker.CheckPedaling(t0));
+                Assert.Null(checker.CheckPedaling(t0.AddSeconds(2)));
+                Assert.Equal(dravivioPedalingChangeType.AutoResume, checker.CheckPedaling(t0.AddSeconds(3)).ChangeType);
+                Assert.Null(checker.CheckPedaling(t0.AddSeconds(5)));
+
+                // stopping at 100 s of riding: paused 3 s later, stopped after the auto-stop time
+                Assert.Null(checker.CheckNotPedaling(100));
+                Assert.Null(checker.CheckNotPedaling(102));
+                Assert.Equal(dravivioPedalingChangeType.AutoPause, checker.CheckNotPedaling(103).ChangeType);
+                Assert.Null(checker.CheckNotPedaling(105));
+                Assert.Equal(dravivioPedalingChangeType.AutoStop, checker.CheckNotPedaling(110).ChangeType);
+                Assert.Null(checker.CheckNotPedaling(120));
+                Assert.False(checker.IsPedaling);
+            }
+            finally
+            {
+                dravivioApplicationBackendConfig.TrainingAutoStopTime = before;
+            }
+        }
+
+        [Fact]
+        public void FreeRideIsRecordedAndItsActivityUploaded()
+        {
+            ConnectMock(true);
+            var training = new dravivioTrainingFreeride();
+            var rider = new dravivioTrainingFreerideLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
+            training.AddMember(rider);
+            Assert.True(backend.CreateTraining(training));
+            // one training at a time
+            Assert.False(backend.CreateTraining(new dravivioTrainingFreeride()));
+            rider.ResistancePower = 180;
+            Assert.True(training.Start());
+            Assert.False(training.SlopeMode);
+
+            WaitFor(() => training.ElapsedTime > 32, 45000);
+            Assert.True(rider.IsPedaling);
+            Assert.True(rider.CreateLap() != null || rider.Activity.Laps.Count == 1);
+            Assert.True(training.End());
+            Assert.Null(backend.RunningTraining);
+
+            dravivioActivity activity = rider.Activity;
+            float[] power = Series(activity, dravivioAttribute.Power);
+            Assert.InRange(power.Length, 30, 34);
+            // a second without a valid reading is kept as NaN
+            Assert.InRange(power.Where(v => !float.IsNaN(v)).Average(), 100, 200);
+            Assert.True(activity.Distance > 100);
+            WaitFor(() => activity.State == dravivioActivityState.Finished, 20000);
+            JObject onServer = Assert.Single(cloud.Server.State.Of("activities", user.Id));
+            Assert.Equal(activity.Id, (int)onServer["workoutid"]);
+            Assert.Equal(1, (int)onServer["activitysourcetype"]);
+        }
+
+        [Fact]
+        public void ShortRideOnTheMockTrainerIsNotKept()
+        {
+            ConnectMock(false);
+            var training = new dravivioTrainingFreeride();
+            var rider = new dravivioTrainingFreerideLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
+            training.AddMember(rider);
+            Assert.True(backend.CreateTraining(training));
+            training.Start();
+            WaitFor(() => Series(rider.Activity, dravivioAttribute.Power).Length >= 2, 10000);
+            Assert.True(training.Pause());
+            Assert.True(training.IsPaused);
+            Assert.True(training.Resume());
+            training.End();
+
+            Assert.False(backend.Activities.HasActivity(rider.Activity));
+            Assert.DoesNotContain(rider.Activity.Info, backend.Activities.ActivityInfos.ToArray());
+            Assert.Empty(cloud.Server.State.Of("activities", user.Id));
+        }
+
+        [Fact]
+        public void WorkoutSegmentsSetThePowerAndShowInstructions()
+        {
+            ConnectMock(false);
+            var workout = new dravivioWorkout { Name = "Steps", Type = dravivioWorkoutType.Power };
+            workout.Segments.Add(new dravivioWorkoutSegment { Duration = 2, Value = 120 });
+            workout.Segments.Add(new dravivioWorkoutSegment { Duration = 3, Value = 220, Text = "Hard" });
+            workout.Instructions.Add(new dravivioWorkoutInstruction { TimeFromStart = 1, ShowTimeDuration = 2, Text = "Go" });
+            var training = new dravivioTrainingWorkout(workout);
+            var rider = new dravivioTrainingWorkoutLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
+            training.AddMember(rider);
+            var shown = new List<string>();
+            GenericValueAction<dravivioWorkoutInstruction> onInstruction = i => shown.Add(i.Text);
+            training.ShowInstruction += onInstruction;
+            Assert.True(backend.CreateTraining(training));
+            training.Start();
+
+            // the last segment's end ends the training
+            WaitFor(() => training.IsFinished, 15000);
+            Assert.Equal(new[] { "Go" }, shown);
+            float[] target = Series(rider.Activity, dravivioAttribute.TargetPower);
+            Assert.Equal(120, target.First());
+            Assert.Equal(220, target.Last());
+            Assert.Equal(new[] { "120 W", "Hard" }, rider.Activity.Laps.Select(l => l.Name));
+        }
+
+        [Fact]
+        public void FtpTestEndedBeforeTheMeasuringGivesNoNewFtp()
+        {
+            ConnectMock(true);
+            var training = new dravivioTrainingFTPTest(200, TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(2));
+            var rider = new dravivioTrainingFTPTestLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
+            training.AddMember(rider);
+            Assert.True(backend.CreateTraining(training));
+            training.Start();
+            // warm-up at half the target, then the 20 minutes at 105 %; no pausing there
+            WaitFor(() => training.CurrentSegment == training.Workout.Segments[1], 10000);
+            Assert.False(training.Pause());
+            training.End();
+
+            dravivioActivityFTPResult result = rider.Activity.FTPResult;
+            Assert.NotNull(result);
+            Assert.False(result.Success);
+            Assert.Equal(user.FTP, result.NewValue);
+            Assert.Equal(dravivioTrainingType.FTPTest, rider.Activity.TrainingType);
+        }
+
+        [Fact]
+        public void RouteIsRiddenUpItsSlopeToTheFinishLine()
+        {
+            ConnectMock(false);
+            var route = new dravivioRoute(new dravivioRouteOverview { ID = 1, Name = "Short hill", Length = 60 });
+            route.GeometryPoints.Add(new dravivioRouteGeometryPoint { Distance = 0, Altitude = 100, Latitude = 46.0, Longitude = 11.0 });
+            route.GeometryPoints.Add(new dravivioRouteGeometryPoint { Distance = 30, Altitude = 103, Latitude = 46.0003, Longitude = 11.0 });
+            route.GeometryPoints.Add(new dravivioRouteGeometryPoint { Distance = 60, Altitude = 103, Latitude = 46.0006, Longitude = 11.0 });
+            var training = new dravivioTrainingProfile(route, false);
+            var rider = new dravivioTrainingProfileLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
+            training.AddMember(rider);
+            bool finished = false;
+            dravivioTrainingMemberAction onFinish = m => finished = true;
+            rider.onFinish += onFinish;
+            Assert.True(backend.CreateTraining(training));
+            training.Start();
+
+            WaitFor(() => rider.Distance > 0, 10000);
+            Assert.Equal(10, rider.Slope, 1);
+            WaitFor(() => finished, 30000);
+            Assert.Equal(60, rider.Distance, 1);
+            Assert.Equal(103, rider.Altitude, 1);
+            Assert.Equal(3, rider.Climbed, 1);
+            Assert.Equal(46.0006, rider.Latitude, 4);
+            // the ride's time stops at the line
+            Assert.InRange(rider.Activity.DurationPrecise.TotalSeconds, 3, training.ElapsedTime);
+            training.End();
+            Assert.Equal(dravivioTrainingType.Route, rider.Activity.TrainingType);
+            Assert.Equal(1, rider.Activity.VirtualRouteId);
+        }
+    }
+}
