@@ -9,7 +9,6 @@ using alroVel.Category;
 using alroVel.Route;
 using alroVel.Route.OldModel;
 using alroVel.Route.Rlv;
-using alroVel.Route.Synchronization;
 using alroVel.Brarelio;
 using alroVel.User;
 

@@ -20,7 +20,6 @@ using EvriNia.Activities;
 using EvriNia.Controls;
 using EvriNia.Main;
 using EvriNia.Properties;
-using EvriNia.Training.DataDisplay.Metro;
 using EvriNia.Training.CurrentDataPanel;
 
 

@@ -1,14 +1,11 @@
 using System;
 using alroVel.User;
-using alroVel.Training.Goal;
 using System.Collections.Generic;
 using Caliburn.Micro;
 using System.ComponentModel;
 using EvriNia.Routes.PreTraining.RealPartners;
 using System.Linq;
 using alroVel.Training.Member;
-using alroVel.Split;
-using alroVel.Segment;
 using EvriNia.Helper;
 
 namespace EvriNia.Routes.PreTraining

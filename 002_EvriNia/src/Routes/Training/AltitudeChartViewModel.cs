@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using alroVel;
-using alroVel.Main;
 using System.Collections.Generic;
 using alroVel.Route.RoutePoint;
 using alroVel.Training;

@@ -1,9 +1,6 @@
 using System.Windows.Controls;
-using alroVel.Simulation.Model;
 using System.Windows;
 using AutoMapper;
-using alroVel.Simulation;
-using alroVel.Utils.Extensions;
 
 namespace EvriNia.Routes.Training
 {

@@ -4,6 +4,7 @@ using System.Windows.Threading;
 using Caliburn.Micro;
 using alroVel;
 using alroVel.Route;
+using alroVel.Route.SplitResult;
 using alroVel.Training.Member;
 using alroVel.Training.Profile;
 

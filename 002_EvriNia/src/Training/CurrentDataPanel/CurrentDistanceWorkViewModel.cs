@@ -1,7 +1,6 @@
 namespace EvriNia.Training.CurrentDataPanel
 {
     using alroVel;
-    using alroVel.Converters;
     using alroVel.User;
     using Caliburn.Micro;
 

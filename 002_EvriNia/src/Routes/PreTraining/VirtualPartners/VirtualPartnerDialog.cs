@@ -7,7 +7,6 @@ using System.Windows.Input;
 using EvriNia.Controls;
 using EvriNia.Helper.DataVirtualization;
 using EvriNia.Routes.Messages;
-using alroVel.SystemExtensions;
 
 namespace EvriNia.Routes.PreTraining.VirtualPartners
 {
