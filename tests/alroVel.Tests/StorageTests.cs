@@ -86,6 +86,8 @@ namespace alroVel.Tests
             var loaded = dravivioFileLoader<dravivioGearList>.LoadFromFile(file);
             Assert.Equal(new[] { 34, 50 }, loaded.Select(g => g.FrontCount).ToArray());
             Assert.Equal(28, loaded[0].RearCount);
+            // Readers of the file stream (the editor routes) take the declared encoding.
+            Assert.Equal(2, dravivioIOUtils.LoadXmlFromFileNoException<dravivioGearList>(file.FullName).Count);
             Assert.Null(dravivioFileLoader<dravivioGearList>.LoadFromFile(dir.CreateFileInfo("missing.xml")));
         }
 
