@@ -10,6 +10,8 @@ using alroVel.Training;
 using alroVel.Training.Freeride;
 using alroVel.Training.FTPTest;
 using alroVel.Training.Member;
+using alroVel.Training.NetRace;
+using alroVel.OnlineRace;
 using alroVel.Training.Profile;
 using alroVel.Training.Workout;
 using alroVel.User;
@@ -209,14 +211,54 @@ namespace alroVel.Tests
             Assert.Equal(dravivioTrainingType.FTPTest, rider.Activity.TrainingType);
         }
 
-        [Fact]
-        public void RouteIsRiddenUpItsSlopeToTheFinishLine()
+        /// <summary>60 m: 30 m at 10 %, then flat.</summary>
+        private static dravivioRoute ShortHill()
         {
-            ConnectMock(false);
             var route = new dravivioRoute(new dravivioRouteOverview { ID = 1, Name = "Short hill", Length = 60 });
             route.GeometryPoints.Add(new dravivioRouteGeometryPoint { Distance = 0, Altitude = 100, Latitude = 46.0, Longitude = 11.0 });
             route.GeometryPoints.Add(new dravivioRouteGeometryPoint { Distance = 30, Altitude = 103, Latitude = 46.0003, Longitude = 11.0 });
             route.GeometryPoints.Add(new dravivioRouteGeometryPoint { Distance = 60, Altitude = 103, Latitude = 46.0006, Longitude = 11.0 });
+            return route;
+        }
+
+        [Fact]
+        public void NetRaceJoinsAtTheStartExchangesRidersAndConfirmsTheEnd()
+        {
+            ConnectMock(false);
+            cloud.Server.State.Table("accounts").Add(new JObject { ["userid"] = 2, ["username"] = "pal", ["countryid"] = "de" });
+            dravivioOnlineRaceManager races = backend.OnlineRaceManager;
+            int raceId = cloud.Server.AddRace(1, TimeSpan.FromSeconds(3));
+            races.RegisterToRace(raceId).Wait();
+            var pal = (JObject)cloud.Server.State.Find("races", "id", raceId)["riders"][0].DeepClone();
+            pal["gid"] = 2;
+            pal["username"] = "pal";
+            pal["racenumber"] = 2;
+            ((JArray)cloud.Server.State.Find("races", "id", raceId)["riders"]).Add(pal);
+            dravivioOnlineRace race = races.GetFreshRace(raceId).Result;
+
+            var training = new dravivioTrainingNetRace(races, race, ShortHill(), races.GetServerTimeDiff().Result);
+            var rider = new dravivioTrainingProfileNetLocalRacer(training, user, user.Bikes.SelectedBike, backend.Activities);
+            Assert.True(backend.CreateTraining(training));
+            training.AddMember(rider);
+            // the other rider rides along; before the start the local one warms up
+            Assert.Contains(training.Members, m => m is dravivioTrainingProfileNetRacer && ((dravivioTrainingProfileNetRacer)m).NetRider.UserName == "pal");
+            Assert.False(training.Start());
+            WaitFor(() => training.IsStarted, 10000);
+
+            JObject mine = cloud.Server.State.Find("races", "id", raceId)["riders"].OfType<JObject>().First(r => (int)r["gid"] == user.Id);
+            WaitFor(() => (double)mine["distance"] > 0, 15000);
+            Assert.Equal("running", (string)mine["status"]);
+            training.End();
+            WaitFor(() => training.EndConfirmed, 10000);
+            Assert.Contains((string)mine["status"], new[] { "DNF", "finished" });
+            Assert.Equal(raceId, rider.Activity.NetRaceID);
+        }
+
+        [Fact]
+        public void RouteIsRiddenUpItsSlopeToTheFinishLine()
+        {
+            ConnectMock(false);
+            var route = ShortHill();
             var training = new dravivioTrainingProfile(route, false);
             var rider = new dravivioTrainingProfileLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
             training.AddMember(rider);
