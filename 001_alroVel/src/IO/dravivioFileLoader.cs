@@ -37,14 +37,10 @@ namespace alroVel
 
         private static readonly object writeLock = new object();
 
-<<<<<<< HEAD
-        /// <summary>One write at a time: sync threads save the same object (e.g. the user) at once.</summary>
-=======
         /// <summary>
         /// Writes the whole text to a side file, then puts it in place of the file, so a reader
         /// never sees a half written file; writes from several threads go one after another.
         /// </summary>
->>>>>>> found
         internal static void WriteAtomic(FileInfo file, string text)
         {
             lock (writeLock)
@@ -54,14 +50,9 @@ namespace alroVel
                 string tmp = file.FullName + ".tmp";
                 File.WriteAllText(tmp, text, Encoding.UTF8);
                 if (File.Exists(file.FullName))
-<<<<<<< HEAD
-                    File.Delete(file.FullName);
-                File.Move(tmp, file.FullName);
-=======
                     File.Replace(tmp, file.FullName, null);
                 else
                     File.Move(tmp, file.FullName);
->>>>>>> found
                 file.Refresh();
             }
         }
@@ -138,15 +129,9 @@ namespace alroVel
             dravivioFileLoader.WriteAtomic(file, dravivioIOUtils.SaveJsonToString(obj));
         }
 
-        /// <summary>The files are written in UTF-8, so their XML declaration says so.</summary>
-        private class Utf8StringWriter : StringWriter
-        {
-            public override Encoding Encoding { get { return Encoding.UTF8; } }
-        }
-
         private static string Serialize(XmlSerializer serializer, T obj)
         {
-            using (var writer = new Utf8StringWriter())
+            using (var writer = new StringWriter())
             {
                 serializer.Serialize(writer, obj);
                 return writer.ToString();
