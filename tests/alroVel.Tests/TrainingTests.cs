@@ -13,6 +13,8 @@ using alroVel.Training.Member;
 using alroVel.Training.NetRace;
 using alroVel.OnlineRace;
 using alroVel.Training.Profile;
+using alroVel.Training.VirtualPartner;
+using alroVel.Route.RouteRecords;
 using alroVel.Training.Workout;
 using alroVel.User;
 using alroVel.User.Bike;
@@ -259,17 +261,32 @@ namespace alroVel.Tests
         {
             ConnectMock(false);
             var route = ShortHill();
+            // an earlier ride on the server (5 m a second) comes along as a virtual partner
+            dravivioActivity earlier = ActivityTests.Record(backend.Activities, dravivioTrainingType.Route);
+            var dest = new dravivioActivityTimeseries(dravivioAttribute.Dest);
+            dest.AddValueRange(Enumerable.Range(0, 120).Select(i => 5f * i));
+            earlier.Timeseries.Add(dest);
+            earlier.State = dravivioActivityState.Import;
+            earlier.Save();
+            earlier.ForceSynchronize();
+            WaitFor(() => earlier.State == dravivioActivityState.Finished, 15000);
+
             var training = new dravivioTrainingProfile(route, false);
             var rider = new dravivioTrainingProfileLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
             training.AddMember(rider);
+            Assert.True(backend.CreateTraining(training));
+            var partner = new dravivioTrainingProfileVirtualPartner(training, new dravivioRouteRecord { ActivityID = earlier.Id, UserName = "demo" });
+            training.AddMember(partner);
             bool finished = false;
             dravivioTrainingMemberAction onFinish = m => finished = true;
             rider.onFinish += onFinish;
-            Assert.True(backend.CreateTraining(training));
             training.Start();
 
             WaitFor(() => rider.Distance > 0, 10000);
             Assert.Equal(10, rider.Slope, 1);
+            WaitFor(() => partner.Distance >= 10, 10000);
+            double t = training.ElapsedTime;
+            Assert.InRange(partner.Distance, 5 * (t - 2), 5 * (t + 1));
             WaitFor(() => finished, 30000);
             Assert.Equal(60, rider.Distance, 1);
             Assert.Equal(103, rider.Altitude, 1);
