@@ -204,6 +204,8 @@ namespace alroVel.Tests
             // warm-up at half the target, then the 20 minutes at 105 %; no pausing there
             WaitFor(() => training.CurrentSegment == training.Workout.Segments[1], 10000);
             Assert.False(training.Pause());
+            training.SkipSegment();
+            Assert.Same(training.Workout.Segments[1], training.CurrentSegment);
             training.End();
 
             dravivioActivityFTPResult result = rider.Activity.FTPResult;
