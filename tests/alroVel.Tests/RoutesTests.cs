@@ -181,8 +181,14 @@ namespace alroVel.Tests
         [Fact]
         public void RecordsOfTheCurrentFormulaAndVirtualPartnerSearch()
         {
-            dravivioRoute route = Wait(routes.DownloadRoute(1));
-            Assert.True(Sync(route.RecordsList));
+            // As the route detail view does: the route comes with its records once its sync is done.
+            var downloaded = new TaskCompletionSource<dravivioRoute>();
+            dravivioRouteManager.dravivioRouteManagerAction finished = m => downloaded.TrySetResult(m.DownloadedRoute);
+            routes.RouteDownloadFinished += finished;
+            Assert.True(routes.BeginDownloadRoute(1));
+            dravivioRoute route = Wait(downloaded.Task);
+            routes.RouteDownloadFinished -= finished;
+            Assert.Same(route, routes.GetDownloadedRouteByID(1));
             Assert.Equal(new[] { "riverside", "demo" }, route.RecordsList.Select(r => r.UserName));
             Assert.Equal(3.5f, route.RecordsList.First().AverageWattPerKG);
 
