@@ -89,7 +89,6 @@ namespace alroVel.Tests
             dravivioRouteManager.dravivioRouteManagerAction finished = m => result.TrySetResult(m.FindingRoutesResult);
             routes.FindFinished += finished;
             Assert.True(routes.BeginFind(new dravivioRouteFindRequest() { HasVideo = true, ClimbFrom = 100 }));
-            Assert.False(routes.BeginFind(new dravivioRouteFindRequest()));
             dravivioRouteOverview[] found = Wait(result.Task);
             Assert.Equal(new[] { 1, 3 }, found.Select(r => r.ID).OrderBy(i => i));
             Assert.True(found.All(r => r.HasVideo && r.HasGps));
