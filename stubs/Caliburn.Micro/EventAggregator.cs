@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
 
 namespace Caliburn.Micro
 {
@@ -22,6 +21,8 @@ namespace Caliburn.Micro
         void Subscribe(object subscriber);
         void Unsubscribe(object subscriber);
         void Publish(object message, Action<System.Action> marshal);
+        void PublishOnUIThread(object message);
+        void PublishOnCurrentThread(object message);
     }
 
     /// <summary>
@@ -46,6 +47,17 @@ namespace Caliburn.Micro
         {
             lock (_subscribers)
                 _subscribers.RemoveAll(s => s.Target == subscriber || !s.IsAlive);
+        }
+
+        /// <summary>Delivers on the UI thread, waiting for it when called from another thread.</summary>
+        public void PublishOnUIThread(object message)
+        {
+            Publish(message, Execute.OnUIThread);
+        }
+
+        public void PublishOnCurrentThread(object message)
+        {
+            Publish(message, a => a());
         }
 
         public void Publish(object message, Action<System.Action> marshal)
@@ -74,24 +86,6 @@ namespace Caliburn.Micro
                     }
                 }
             });
-        }
-    }
-
-    public static class EventAggregatorExtensions
-    {
-        public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message)
-        {
-            eventAggregator.Publish(message, Execute.OnUIThread);
-        }
-
-        public static void PublishOnCurrentThread(this IEventAggregator eventAggregator, object message)
-        {
-            eventAggregator.Publish(message, a => a());
-        }
-
-        public static void PublishOnBackgroundThread(this IEventAggregator eventAggregator, object message)
-        {
-            eventAggregator.Publish(message, a => Task.Run(a));
         }
     }
 }

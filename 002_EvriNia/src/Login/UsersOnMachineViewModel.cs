@@ -59,10 +59,10 @@ namespace EvriNia.Login
 
         protected override void DoLoad()
         {
-            var users = _usersManager.Users;
+            IEnumerable<dravivioUser> users = _usersManager.Users;
             // The account that is signed in now is left out, so it can be neither picked nor
             // removed here.
-            var loggedUserId = _usersManager.LoggedUser.GetIdOrNull();
+            var loggedUserId = alroVel.Synchronization.dravivioSynchronizationIdObject.GetIdOrNull(_usersManager.LoggedUser);
             if (loggedUserId.HasValue)
             {
                 users = users.Where(u => u.Id != loggedUserId.Value);
