@@ -12,6 +12,16 @@ namespace alroVel.Properties
 
         public static Settings Default { get { return defaultInstance; } }
 
+        /// <summary>
+        /// Managers save from several threads; Mono's settings file is not written safely by two
+        /// at once.
+        /// </summary>
+        public override void Save()
+        {
+            lock (defaultInstance)
+                base.Save();
+        }
+
         [UserScopedSetting]
         [DefaultSettingValue("")]
         public string EditorLoadDirectory
