@@ -37,7 +37,10 @@ namespace alroVel
 
         private static readonly object writeLock = new object();
 
-        /// <summary>One write at a time: sync threads save the same object (e.g. the user) at once.</summary>
+        /// <summary>
+        /// Writes the whole text to a side file, then puts it in place of the file, so a reader
+        /// never sees a half written file; writes from several threads go one after another.
+        /// </summary>
         internal static void WriteAtomic(FileInfo file, string text)
         {
             lock (writeLock)
@@ -47,8 +50,9 @@ namespace alroVel
                 string tmp = file.FullName + ".tmp";
                 File.WriteAllText(tmp, text, Encoding.UTF8);
                 if (File.Exists(file.FullName))
-                    File.Delete(file.FullName);
-                File.Move(tmp, file.FullName);
+                    File.Replace(tmp, file.FullName, null);
+                else
+                    File.Move(tmp, file.FullName);
                 file.Refresh();
             }
         }
