@@ -812,5 +812,50 @@ namespace EvriNia {
                 return ResourceManager.GetString("txtYouHaveFinished", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You have not created any routes yet..
+        /// </summary>
+        internal static string txtNoCreatedRoutes {
+            get {
+                return ResourceManager.GetString("txtNoCreatedRoutes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You have no favourite routes yet..
+        /// </summary>
+        internal static string txtNoFavouriteRoutes {
+            get {
+                return ResourceManager.GetString("txtNoFavouriteRoutes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to There are no routes in this category..
+        /// </summary>
+        internal static string txtNoRoutes {
+            get {
+                return ResourceManager.GetString("txtNoRoutes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to DNF.
+        /// </summary>
+        internal static string txtDNF {
+            get {
+                return ResourceManager.GetString("txtDNF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to DNS.
+        /// </summary>
+        internal static string txtDNS {
+            get {
+                return ResourceManager.GetString("txtDNS", resourceCulture);
+            }
+        }
     }
 }

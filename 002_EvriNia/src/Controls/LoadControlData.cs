@@ -104,10 +104,10 @@ namespace EvriNia.Controls
 				case dravivioWorkoutType.PowerWeight:
 					return "{0:0.0} W/Kg";
 
-				case dravivioWorkoutType.PercentFtp:
+				case dravivioWorkoutType.FTP:
 					return "{0:0} %";
 
-				case dravivioWorkoutType.PercentMaxSlope:
+				case dravivioWorkoutType.Slope:
 					return "{0:0.0} %";
 
 				default:
@@ -125,10 +125,10 @@ namespace EvriNia.Controls
                 case dravivioWorkoutType.PowerWeight:
                     return 0.3f;
 
-                case dravivioWorkoutType.PercentFtp:
+                case dravivioWorkoutType.FTP:
                     return 3;
 
-				case dravivioWorkoutType.PercentMaxSlope:
+				case dravivioWorkoutType.Slope:
 					return 0;
 
                 default:
@@ -149,10 +149,10 @@ namespace EvriNia.Controls
 			    case dravivioWorkoutType.PowerWeight:
 				    return _DefaultPowerWeightOffset;
 
-			    case dravivioWorkoutType.PercentFtp:
+			    case dravivioWorkoutType.FTP:
 				    return _DefaultFTPOffset;
 
-			    case dravivioWorkoutType.PercentMaxSlope:
+			    case dravivioWorkoutType.Slope:
 				    return _DefaultSlopeOffset;
 
 			    default:

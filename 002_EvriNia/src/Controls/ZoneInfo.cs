@@ -16,6 +16,8 @@ namespace EvriNia.Controls
 
         public dravivioUserZone Zone { get; private set; }
 
+        public int ID => Zone == null ? 0 : Zone.Id;
+
         public Brush Brush { get; private set; }
 
         public string Name => Zone?.ToString();

@@ -3,11 +3,7 @@ using System.Configuration;
 namespace EvriNia.OtherRides
 {
     /// <summary>
-<<<<<<< HEAD
     /// Per-user settings of the free ride: its video and the load step.
-=======
-    /// Per-user settings of the free ride: how the load changes and the video shown.
->>>>>>> domain
     /// </summary>
     internal sealed class FreeRideSettings : ApplicationSettingsBase
     {
@@ -18,7 +14,6 @@ namespace EvriNia.OtherRides
             get { return defaultInstance; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting]
         public string VideoPath
         {
@@ -27,35 +22,17 @@ namespace EvriNia.OtherRides
         }
 
         [UserScopedSetting, DefaultSettingValue("True")]
-=======
-        [UserScopedSetting, DefaultSettingValue("True")]
-        public bool AutoPause
-        {
-            get { return (bool)this["AutoPause"]; }
-            set { this["AutoPause"] = value; }
-        }
-
-        [UserScopedSetting, DefaultSettingValue("False")]
->>>>>>> domain
         public bool AutoRepeat
         {
             get { return (bool)this["AutoRepeat"]; }
             set { this["AutoRepeat"] = value; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting, DefaultSettingValue("True")]
         public bool AutoPause
         {
             get { return (bool)this["AutoPause"]; }
             set { this["AutoPause"] = value; }
-=======
-        [UserScopedSetting, DefaultSettingValue("1")]
-        public float ChangeOffset
-        {
-            get { return (float)this["ChangeOffset"]; }
-            set { this["ChangeOffset"] = value; }
->>>>>>> domain
         }
 
         [UserScopedSetting, DefaultSettingValue("False")]
@@ -65,20 +42,12 @@ namespace EvriNia.OtherRides
             set { this["SlopeMode"] = value; }
         }
 
-<<<<<<< HEAD
         /// <summary>Load step: watts in power mode, percent in slope mode.</summary>
         [UserScopedSetting, DefaultSettingValue("5")]
         public float ChangeOffset
         {
             get { return (float)this["ChangeOffset"]; }
             set { this["ChangeOffset"] = value; }
-=======
-        [UserScopedSetting, DefaultSettingValue("")]
-        public string VideoPath
-        {
-            get { return (string)this["VideoPath"]; }
-            set { this["VideoPath"] = value; }
->>>>>>> domain
         }
     }
 }

@@ -6,11 +6,7 @@ using EvriNia.Training;
 namespace EvriNia.Properties
 {
     /// <summary>
-<<<<<<< HEAD
     /// Per-user settings of the trainings: what the training window shows and how a ride runs.
-=======
-    /// Per-user settings of the training windows (route, workout and free ride).
->>>>>>> routes
     /// </summary>
     internal sealed class RideSettings : ApplicationSettingsBase
     {
@@ -28,33 +24,21 @@ namespace EvriNia.Properties
             set { this["AutoPause"] = value; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting, DefaultSettingValue("True")]
-=======
-        [UserScopedSetting, DefaultSettingValue("False")]
->>>>>>> routes
         public bool CoolDown
         {
             get { return (bool)this["CoolDown"]; }
             set { this["CoolDown"] = value; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting, DefaultSettingValue("False")]
-=======
-        [UserScopedSetting, DefaultSettingValue("True")]
->>>>>>> routes
         public bool DetailAltitudeChart
         {
             get { return (bool)this["DetailAltitudeChart"]; }
             set { this["DetailAltitudeChart"] = value; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting, DefaultSettingValue("True")]
-=======
-        [UserScopedSetting, DefaultSettingValue("False")]
->>>>>>> routes
         public bool DisplayAutoLaps
         {
             get { return (bool)this["DisplayAutoLaps"]; }
@@ -75,11 +59,7 @@ namespace EvriNia.Properties
             set { this["EnableTrainingLoop"] = value; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting, DefaultSettingValue("Video")]
-=======
-        [UserScopedSetting, DefaultSettingValue("Graph")]
->>>>>>> routes
         public TrainingViewMode FreerideViewMode
         {
             get { return (TrainingViewMode)this["FreerideViewMode"]; }
@@ -107,11 +87,7 @@ namespace EvriNia.Properties
             set { this["GraphPanel"] = value; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting, DefaultSettingValue("15")]
-=======
-        [UserScopedSetting, DefaultSettingValue("0")]
->>>>>>> routes
         public double MapDefaultZoom
         {
             get { return (double)this["MapDefaultZoom"]; }
@@ -167,33 +143,21 @@ namespace EvriNia.Properties
             set { this["ShowSecondaryView"] = value; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting, DefaultSettingValue("5")]
-=======
-        [UserScopedSetting, DefaultSettingValue("3")]
->>>>>>> routes
         public int StreetviewRefreshRate
         {
             get { return (int)this["StreetviewRefreshRate"]; }
             set { this["StreetviewRefreshRate"] = value; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting, DefaultSettingValue("True")]
-=======
-        [UserScopedSetting, DefaultSettingValue("False")]
->>>>>>> routes
         public bool WarmUp
         {
             get { return (bool)this["WarmUp"]; }
             set { this["WarmUp"] = value; }
         }
 
-<<<<<<< HEAD
         [UserScopedSetting, DefaultSettingValue("Video")]
-=======
-        [UserScopedSetting, DefaultSettingValue("Graph")]
->>>>>>> routes
         public TrainingViewMode WorkoutViewMode
         {
             get { return (TrainingViewMode)this["WorkoutViewMode"]; }

@@ -32,7 +32,7 @@ namespace EvriNia.Routes
             InitializeComponent();
             // The record count follows the video preview flag: 3 with the preview, 10 without.
             var topCount = showVideoPreview ? 3 : 10;
-            BindModel(this, new RouteDetailViewModel(route, topCount));
+            this.BindModel(new RouteDetailViewModel(route, topCount));
 
             SetPointer(pointer, pointerPosition);
 

@@ -54,7 +54,7 @@ namespace EvriNia.Routes
             }
             set
             {
-                Properties.Settings.Default.DefaultViewMode = value ? DefaultViewMode.Table : DefaultViewMode.Grid;
+                Properties.Settings.Default.DefaultViewMode = value ? DefaultViewMode.Table : DefaultViewMode.Details;
                 Properties.Settings.Default.Save();
                 NotifyOfPropertyChange(() => ViewMode);
             }

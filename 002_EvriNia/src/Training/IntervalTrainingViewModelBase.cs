@@ -327,14 +327,14 @@ namespace EvriNia.Training
 			{
 				case dravivioWorkoutType.Power:
 					return value;
-				case dravivioWorkoutType.WkgPower:
+				case dravivioWorkoutType.PowerWeight:
 					// Power is turned into the unit the load control shows. 250 W at 80 kg gives
 					// 3.125 W/kg, and 250 W with an FTP of 200 gives 125 percent. A zero weight or
 					// FTP makes the double division return infinity.
 					return value / _localTraining.User.Weight;
-				case dravivioWorkoutType.PercentOfFTP:
+				case dravivioWorkoutType.FTP:
 					return value / _localTraining.User.FTP * 100;
-				case dravivioWorkoutType.Speed:
+				case dravivioWorkoutType.Slope:
 					return value;
 				default:
 					// Any load type not listed here throws, so a new dravivioWorkoutType needs a case.
@@ -582,7 +582,7 @@ namespace EvriNia.Training
 			// The gear panel shows only when the trainer supports gearing and the load is speed
 			// based. The remote control buttons test the same pair of conditions to decide between
 			// gear and load actions.
-			_gears.Visible = _localTraining.User.DeviceManager.Trainer.SupportGearing && _loadControl.LoadType == dravivioWorkoutType.Speed;
+			_gears.Visible = _localTraining.User.DeviceManager.Trainer.SupportGearing && _loadControl.LoadType == dravivioWorkoutType.Slope;
 			dravivioGearList gears = _localTraining.Bike.Gears;
 			// This subscription is paired with the unsubscribe in DoAfterStop.
 			gears.SelectedGearChanged += Gears_SelectedGearChanged;
@@ -701,7 +701,7 @@ namespace EvriNia.Training
 					// This gear-or-load test repeats across the remote control actions: gear
 					// changes apply only while the gear panel is shown and the load is speed
 					// based.
-					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
+					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Slope)
 						DecreaseGear();
 					else
 						DecreaseLoad();
@@ -715,23 +715,23 @@ namespace EvriNia.Training
 					IncreaseLoad();
 					break;
 				case RemoteControlActionType.CyclusESC:
-					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
+					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Slope)
 						DecreaseGear();
 					else
 						ChangeViewMode();
 					break;
 				case RemoteControlActionType.Button_Right_LongClick:
-					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
+					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Slope)
 						IncreaseGear();
 					else
 						NextInterval();
 					break;
 				case RemoteControlActionType.RightLeft:
-					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
+					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Slope)
 						DecreaseLoad();
 					break;
 				case RemoteControlActionType.DpadDown:
-					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
+					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Slope)
 						DecreaseLoad();
 					break;
 				case RemoteControlActionType.Button_Middle_Click:
@@ -751,13 +751,13 @@ namespace EvriNia.Training
 				case RemoteControlActionType.MountainModeId:
 				case RemoteControlActionType.Button_Left_LongClick:
 				case RemoteControlActionType.KETTLER_S_LeftUp:
-					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
+					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Slope)
 						DecreaseGear();
 					else
 						ChangeViewMode();
 					break;
 				case RemoteControlActionType.KETTLER_S_RightUp:
-					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
+					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Slope)
 						IncreaseGear();
 					else
 						NextInterval();
@@ -770,22 +770,22 @@ namespace EvriNia.Training
 					break;
 				case RemoteControlActionType.Button_Right_Click:
 				case RemoteControlActionType.CyclusGearUp:
-					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
+					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Slope)
 						IncreaseGear();
 					else
 						IncreaseLoad();
 					break;
 				case RemoteControlActionType.CyclusRight:
-					if (_loadControl.LoadType != dravivioWorkoutType.Speed)
+					if (_loadControl.LoadType != dravivioWorkoutType.Slope)
 						IncreaseLoad();
 					break;
 				case RemoteControlActionType.CyclusLeft:
-					if (_loadControl.LoadType != dravivioWorkoutType.Speed)
+					if (_loadControl.LoadType != dravivioWorkoutType.Slope)
 						DecreaseLoad();
 					break;
 				case RemoteControlActionType.SlideOneUp:
 				case RemoteControlActionType.SlideOneDown:
-					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Speed)
+					if (_gears.Visible && _loadControl.LoadType == dravivioWorkoutType.Slope)
 						IncreaseLoad();
 					else
 						NextInterval();

@@ -11,6 +11,8 @@ namespace EvriNia.Training
     public class TimeShifter : PropertyChangedBase
     {
         private TimeSpan _elapsed;
+        private TimeSpan _visible;
+        private double _ratio = 1;
 
         public TimeSpan Elapsed
         {
@@ -21,6 +23,28 @@ namespace EvriNia.Training
                     return;
                 _elapsed = value;
                 NotifyOfPropertyChange(() => Elapsed);
+            }
+        }
+
+        /// <summary>Length of the time window shown; zero shows the whole ride.</summary>
+        public TimeSpan Visible
+        {
+            get { return _visible; }
+            set
+            {
+                _visible = value;
+                NotifyOfPropertyChange(() => Visible);
+            }
+        }
+
+        /// <summary>Where "now" sits in the visible window, 0 (left) to 1 (right edge).</summary>
+        public double Ratio
+        {
+            get { return _ratio; }
+            set
+            {
+                _ratio = value;
+                NotifyOfPropertyChange(() => Ratio);
             }
         }
     }

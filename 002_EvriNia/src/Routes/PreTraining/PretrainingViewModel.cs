@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using alroVel;
 using alroVel.Activity;
 using alroVel.Route;
@@ -225,7 +226,7 @@ namespace EvriNia.Routes.PreTraining
         {
             CreateTrainingWindow(Resources.txtWindowTitle + " " + EvriNia.Properties.Resources.txtProfileTrainingWindowTitle, 
                 new ProfileTrainingView(realPartner, _pretrainingRouteViewModel.VideoTypeSelection, false, 
-                    showDistance: false, using3DSpeedMeter: true, noScreenMembers: null), 
+                    primaryWindow: false, realPartnersRide: true, realPartnersNoScreen: null), 
                 null, screen, false);
         }
 
@@ -237,7 +238,7 @@ namespace EvriNia.Routes.PreTraining
         {
             CreateTrainingWindow(Resources.txtWindowTitle + " " + EvriNia.Properties.Resources.txtProfileTrainingWindowTitle, 
                 new ProfileTrainingView(localMember, _pretrainingRouteViewModel.VideoTypeSelection, false, 
-                    showDistance: true, using3DSpeedMeter: true, noScreenMembers: noScreenMembers),
+                    primaryWindow: true, realPartnersRide: true, realPartnersNoScreen: noScreenMembers),
                 new EvriNia.Routes.Training.TrainingMenuView(),
                 ScreenInfo.SelectedScreen, 
                 true);

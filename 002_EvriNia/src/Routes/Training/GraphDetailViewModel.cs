@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using alroVel.Activity;
 using EvriNia.Routes.Messages;
 

@@ -373,7 +373,7 @@ namespace EvriNia.Routes.Training
             {
                 case TrainingViewMode.Video:
                     // Video mode falls back to the map only in a secondary window without video.
-                    controlToShow = primaryWindow || hasVideo ? videoPlayerBox : browser;
+                    controlToShow = primaryWindow || hasVideo ? (FrameworkElement)videoPlayerBox : browser;
                     break;
 
                 case TrainingViewMode.Map:

@@ -602,7 +602,7 @@ namespace EvriNia.Routes.Training
 
 			if (HasVideo && ShowVideo)
 			{
-				SetViewMode(_viewMode == TrainingViewMode.Map ? TrainingViewMode.VideoWithMap : TrainingViewMode.Map);
+				SetViewMode(_viewMode == TrainingViewMode.Map ? TrainingViewMode.Video : TrainingViewMode.Map);
 			}
 		}
 

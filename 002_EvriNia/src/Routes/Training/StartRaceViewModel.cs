@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using System;
 using System.Windows.Threading;
 using EvriNia.Routes.Messages;

@@ -230,7 +230,7 @@ namespace EvriNia.Routes.Training
 
         public void ChangeViewMode()
         {
-            currentViewMode = currentViewMode == TrainingViewMode.Map ? TrainingViewMode.Combo : TrainingViewMode.Map;
+            currentViewMode = currentViewMode == TrainingViewMode.Map ? TrainingViewMode.Video : TrainingViewMode.Map;
             UpdateViewMode();
         }
 
@@ -259,7 +259,7 @@ namespace EvriNia.Routes.Training
         }
         public void Handle(MapZoomMessage message)
         {
-            if (message.Zoom == Zoom.In)
+            if (message.Zoom == ZoomType.zoomin)
                 map.ZoomIn();
             else
                 map.ZoomOut();

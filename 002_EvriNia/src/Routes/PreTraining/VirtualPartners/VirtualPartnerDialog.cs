@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using alroVel.Route.RouteRecords;
 using alroVel.Training.VirtualPartner;
 using alroVel.User;
