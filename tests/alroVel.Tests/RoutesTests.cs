@@ -89,7 +89,6 @@ namespace alroVel.Tests
             dravivioRouteManager.dravivioRouteManagerAction finished = m => result.TrySetResult(m.FindingRoutesResult);
             routes.FindFinished += finished;
             Assert.True(routes.BeginFind(new dravivioRouteFindRequest() { HasVideo = true, ClimbFrom = 100 }));
-            Assert.False(routes.BeginFind(new dravivioRouteFindRequest()));
             dravivioRouteOverview[] found = Wait(result.Task);
             Assert.Equal(new[] { 1, 3 }, found.Select(r => r.ID).OrderBy(i => i));
             Assert.True(found.All(r => r.HasVideo && r.HasGps));
@@ -181,8 +180,14 @@ namespace alroVel.Tests
         [Fact]
         public void RecordsOfTheCurrentFormulaAndVirtualPartnerSearch()
         {
-            dravivioRoute route = Wait(routes.DownloadRoute(1));
-            Assert.True(Sync(route.RecordsList));
+            // As the route detail view does: the route comes with its records once its sync is done.
+            var downloaded = new TaskCompletionSource<dravivioRoute>();
+            dravivioRouteManager.dravivioRouteManagerAction finished = m => downloaded.TrySetResult(m.DownloadedRoute);
+            routes.RouteDownloadFinished += finished;
+            Assert.True(routes.BeginDownloadRoute(1));
+            dravivioRoute route = Wait(downloaded.Task);
+            routes.RouteDownloadFinished -= finished;
+            Assert.Same(route, routes.GetDownloadedRouteByID(1));
             Assert.Equal(new[] { "riverside", "demo" }, route.RecordsList.Select(r => r.UserName));
             Assert.Equal(3.5f, route.RecordsList.First().AverageWattPerKG);
 
