@@ -167,6 +167,31 @@ namespace alroVel.Tests
         }
 
         [Fact]
+        public void WarmUpAndCoolDownCountOnlyAfterPedallingIsConfirmed()
+        {
+            ConnectMock(false);
+            var training = new dravivioTrainingFreeride();
+            var rider = new dravivioTrainingFreerideLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
+            training.AddMember(rider);
+            Assert.True(backend.CreateTraining(training));
+            training.WarmpUpResistance = 100;
+            Assert.True(training.StartWarmpUp());
+            Assert.True(training.WarmUpActive);
+            // the first seconds of pedalling only confirm it and are not counted
+            WaitFor(() => training.ElapsedWarmUpTime > 0, 10000);
+            Assert.InRange(training.ElapsedWarmUpTime, 0.01, 1.5);
+            Assert.True(training.Start());
+            Assert.False(training.WarmUpActive);
+            Assert.False(training.StartCoolDown());
+            Assert.True(training.End());
+            Assert.True(training.StartCoolDown());
+            Assert.True(training.CoolDownActive);
+            Assert.False(training.Start());
+            Assert.True(training.End());
+            Assert.False(training.CoolDownActive);
+        }
+
+        [Fact]
         public void WorkoutSegmentsSetThePowerAndShowInstructions()
         {
             ConnectMock(false);
