@@ -6,7 +6,7 @@ using EvriNia.Training;
 namespace EvriNia.Properties
 {
     /// <summary>
-    /// Per-user settings of the trainings: what the training window shows and how a ride runs.
+    /// Per-user settings of the training windows (route, workout and free ride).
     /// </summary>
     internal sealed class RideSettings : ApplicationSettingsBase
     {
@@ -24,21 +24,21 @@ namespace EvriNia.Properties
             set { this["AutoPause"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("True")]
+        [UserScopedSetting, DefaultSettingValue("False")]
         public bool CoolDown
         {
             get { return (bool)this["CoolDown"]; }
             set { this["CoolDown"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("False")]
+        [UserScopedSetting, DefaultSettingValue("True")]
         public bool DetailAltitudeChart
         {
             get { return (bool)this["DetailAltitudeChart"]; }
             set { this["DetailAltitudeChart"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("True")]
+        [UserScopedSetting, DefaultSettingValue("False")]
         public bool DisplayAutoLaps
         {
             get { return (bool)this["DisplayAutoLaps"]; }
@@ -59,7 +59,7 @@ namespace EvriNia.Properties
             set { this["EnableTrainingLoop"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("Video")]
+        [UserScopedSetting, DefaultSettingValue("Graph")]
         public TrainingViewMode FreerideViewMode
         {
             get { return (TrainingViewMode)this["FreerideViewMode"]; }
@@ -87,7 +87,7 @@ namespace EvriNia.Properties
             set { this["GraphPanel"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("15")]
+        [UserScopedSetting, DefaultSettingValue("0")]
         public double MapDefaultZoom
         {
             get { return (double)this["MapDefaultZoom"]; }
@@ -143,21 +143,21 @@ namespace EvriNia.Properties
             set { this["ShowSecondaryView"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("5")]
+        [UserScopedSetting, DefaultSettingValue("3")]
         public int StreetviewRefreshRate
         {
             get { return (int)this["StreetviewRefreshRate"]; }
             set { this["StreetviewRefreshRate"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("True")]
+        [UserScopedSetting, DefaultSettingValue("False")]
         public bool WarmUp
         {
             get { return (bool)this["WarmUp"]; }
             set { this["WarmUp"] = value; }
         }
 
-        [UserScopedSetting, DefaultSettingValue("Video")]
+        [UserScopedSetting, DefaultSettingValue("Graph")]
         public TrainingViewMode WorkoutViewMode
         {
             get { return (TrainingViewMode)this["WorkoutViewMode"]; }
