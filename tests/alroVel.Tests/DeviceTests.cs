@@ -264,5 +264,29 @@ namespace alroVel.Tests
                 ANT_Simulation.Sticks = 0;
             }
         }
+
+        [Fact]
+        public void DeviceSetUpIsSavedWithTheBikeAndRestored()
+        {
+            var m = ConnectMock(true);
+            var config = new dravivioDeviceMainManagerConfiguration();
+            config.Update(m);
+            var xml = new System.Text.StringBuilder();
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(dravivioDeviceMainManagerConfiguration));
+            serializer.Serialize(new StringWriter(xml), config);
+            var loaded = (dravivioDeviceMainManagerConfiguration)serializer.Deserialize(new StringReader(xml.ToString()));
+
+            var restored = new dravivioDeviceMockMainManager(loaded);
+            try
+            {
+                Assert.Equal(m.Devices.Select(d => d.DeviceInfo.DeviceID.IDValue).OrderBy(x => x), restored.Devices.Select(d => d.DeviceInfo.DeviceID.IDValue).OrderBy(x => x));
+                Assert.Equal(dravivioMockTrainerTypeFactory.BRAND_MOCK, restored.Trainer.TrainerType.Brand);
+                Assert.Equal(m.Trainer.ResistanceContorollerDevice.DeviceInfo.DeviceID.IDValue, restored.Trainer.ResistanceContorollerDevice.DeviceInfo.DeviceID.IDValue);
+            }
+            finally
+            {
+                restored.Dispose();
+            }
+        }
     }
 }
