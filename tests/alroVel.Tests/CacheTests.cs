@@ -47,8 +47,6 @@ namespace alroVel.Tests
             {
                 http.Stop();
                 dir.Delete(true);
-                // The cache joins paths with '\\', which off Windows names files beside the folder.
-                foreach (var f in dir.Parent.GetFiles(dir.Name + "\\*")) f.Delete();
             }
         }
     }
