@@ -37,4 +37,14 @@ namespace EvriNia.ComponentModel
             return manager.GetString(_resourceName) ?? _resourceName;
         }
     }
+
+    public static class EnumAttributeExtensions
+    {
+        /// <summary>The attributes of type T on the enum member.</summary>
+        public static T[] GetAttributes<T>(this Enum value) where T : Attribute
+        {
+            var field = value.GetType().GetField(value.ToString());
+            return field == null ? new T[0] : (T[])field.GetCustomAttributes(typeof(T), false);
+        }
+    }
 }
