@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using EvriNia.Helper;
 using EvriNia.Main;
-using EvriNia.MasterData.Language;
 
 namespace EvriNia.Settings
 {

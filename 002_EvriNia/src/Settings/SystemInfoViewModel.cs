@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Management;
-using alroVel.Fitness;
 using alroVel.Device;
 using log4net;
 using Microsoft.Win32;

@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using Caliburn.Micro;
 
 using alroVel.Device;
-using alroVel.Profile;
 using EvriNia.Controls;
 using EvriNia.Main;
 using EvriNia.Helper;
-using EvriNia.Settings.Trainer;
 namespace EvriNia.Settings.Bike
 {
     public partial class BikeEditView : UserControl

@@ -3,11 +3,8 @@ using System.Windows.Controls;
 using Caliburn.Micro;
 
 using alroVel;
-using alroVel.Bikes;
 using EvriNia.Controls;
 using EvriNia.Helper;
-using EvriNia.Settings.Backup;
-using EvriNia.Settings.Profile;
 
 namespace EvriNia.Settings.Bike
 {

@@ -4,7 +4,6 @@ using Caliburn.Micro;
 using System.Windows.Controls;
 using EvriNia.Controls;
 using alroVel.Device.Trainer;
-using alroVel.DataSource;
 using alroVel.Device.IP.Cyclus2;
 using alroVel.Device;
 

@@ -8,7 +8,6 @@ using alroVel.Device.Contoller.DeviceInformation;
 using alroVel.Device.IP;
 using alroVel.Device.Model;
 using alroVel.User;
-using alroVel.User.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +15,6 @@ using EvriNia.Controls;
 using EvriNia.Helper;
 using System.Windows;
 using EvriNia.Settings.BrinedexFWUpdate;
-using EvriNia.Settings.Training.Model;
 
 namespace EvriNia.Settings.Bike
 {

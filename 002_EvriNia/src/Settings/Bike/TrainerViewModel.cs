@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using EvriNia.Controls;
-using EvriNia.Settings.util;
 
 namespace EvriNia.Settings.Bike {
 	/// <summary>
