@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace EvriNia.Settings.BrinedexFWUpdate
+{
+    public partial class BrinedexDeviceFWUpdate : UserControl
+    {
+        public BrinedexDeviceFWUpdate()
+        {
+            InitializeComponent();
+        }
+    }
+}
