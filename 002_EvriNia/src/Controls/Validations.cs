@@ -35,5 +35,10 @@ namespace EvriNia.Controls
         {
             throw new ArgumentException("Enter a number.");
         }
+
+        public static void ThrowWrongFormat()
+        {
+            throw new ArgumentException("Wrong format.");
+        }
     }
 }

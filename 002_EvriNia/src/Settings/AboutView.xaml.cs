@@ -37,17 +37,17 @@ namespace EvriNia.Settings
         /// </summary>
         private void Navigate(object sender, RequestNavigateEventArgs e)
         {
-            OpenUriHelper.Open(e.Uri);
+            OpenUriHelper.Open(e.Uri.AbsoluteUri);
         }
 
         private void NavigateVTWeb(object sender, RequestNavigateEventArgs e)
         {
-            OpenUriHelper.OpenVTWeb(e.Uri);
+            OpenUriHelper.OpenVTWeb(e.Uri.OriginalString);
         }
 
         private void NavigateVTMyWeb(object sender, RequestNavigateEventArgs e)
         {
-            OpenUriHelper.OpenVTMyWeb(e.Uri);
+            OpenUriHelper.OpenVTMyWeb(e.Uri.OriginalString);
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace EvriNia.Settings.Bike
         /// <summary>Blocks until the dialog closes.</summary>
         public static void ShowInDialog(BlePasskeyViewModel model)
         {
-            var window = new InfoWindow { Title = Resources.txtBlePasskey };
+            var window = new InfoWindow { Title = EvriNia.Settings.Bike.Resources.txtBlePasskey };
             var view = new BlePasskeyView();
             view.BindModel(model);
             model.InfoWindow = window;

@@ -12,7 +12,7 @@ namespace EvriNia.Settings.Bike
         public CalibrationDialogView(Window owner)
         {
             InitializeComponent();
-            Title = Resources.txtCalibrationDialogTitle;
+            Title = EvriNia.Settings.Bike.Resources.txtCalibrationDialogTitle;
             Owner = owner ?? (Application.Current == null ? null : Application.Current.MainWindow);
             var model = IoC.Get<CalibrationDialogViewModel>();
             this.BindModel(model);
