@@ -224,7 +224,7 @@ namespace EvriNia.Settings
                     break;
 
                 case SELF_LOOPS:
-                    OpenLoginDialog(dravivioUserSocialConnectionType.SelfLoops);
+                    OpenLoginDialog(dravivioUserSocialConnectionType.Selfloops);
                     break;
             }
         }
@@ -272,7 +272,7 @@ namespace EvriNia.Settings
                     break;
 
                 case SELF_LOOPS:
-                    manager.BeginDisconnect(dravivioUserSocialConnectionType.SelfLoops);
+                    manager.BeginDisconnect(dravivioUserSocialConnectionType.Selfloops);
                     break;
             }
         }
@@ -366,7 +366,7 @@ namespace EvriNia.Settings
                 default:
                     return;
 
-                case dravivioUserSocialConnectionPhase.Idle:
+                case dravivioUserSocialConnectionPhase.None:
 
                     // Idle is the end of a web flow: the browser window is closed and dropped so
                     // the next WebSiteStarted builds a fresh one.
@@ -377,12 +377,12 @@ namespace EvriNia.Settings
                     }
                     break;
 
-                case dravivioUserSocialConnectionPhase.BeginUsingWeb:
+                case dravivioUserSocialConnectionPhase.Initialization:
 
                     this._messenger.PublishOnUIThread(MainProgressMessage.Show);
                     break;
 
-                case dravivioUserSocialConnectionPhase.WebSiteStarted:
+                case dravivioUserSocialConnectionPhase.WebPhase:
 
                     // Throws UriFormatException if the manager has no usable absolute URL for the
                     // service.
@@ -396,7 +396,7 @@ namespace EvriNia.Settings
                     web.ShowDialog(url);
                     break;
 
-                case dravivioUserSocialConnectionPhase.EndUsingWeb:
+                case dravivioUserSocialConnectionPhase.Connecting:
 
                     // Hidden rather than closed: the window is closed only when the manager
                     // returns to Idle.
@@ -406,7 +406,7 @@ namespace EvriNia.Settings
                     this._messenger.PublishOnUIThread(MainProgressMessage.Show);
                     break;
 
-                case dravivioUserSocialConnectionPhase.Done:
+                case dravivioUserSocialConnectionPhase.DisConnecting:
 
                     this._messenger.PublishOnUIThread(MainProgressMessage.Show);
                     break;
@@ -419,7 +419,7 @@ namespace EvriNia.Settings
         /// </summary>
         private void web_OnDialogClosed()
         {
-            if (manager.SocialConnectionPhase == dravivioUserSocialConnectionPhase.WebSiteStarted)
+            if (manager.SocialConnectionPhase == dravivioUserSocialConnectionPhase.WebPhase)
             {
                 this.manager.CancelSocialSiteConnection();
 

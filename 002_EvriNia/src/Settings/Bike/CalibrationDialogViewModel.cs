@@ -314,7 +314,7 @@ namespace EvriNia.Settings.Bike
                     return false;
                 // A roll-down time counts as valid only after the controller has finished and
                 // accepted it.
-                return _controller.Status == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Finished && _controller.IsRollDownValid;
+                return _controller.Status == dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Success && _controller.IsRollDownValid;
             }
         }
 
@@ -446,23 +446,23 @@ namespace EvriNia.Settings.Bike
         {
             switch (status)
             {
-                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.NotSupported:
+                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_NotSupported:
                     return STEP_NOTSUPPORTED;
 
-                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Valid:
+                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_CapabilityTest:
                     return STEP_CHECK;
 
-                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.NotSTarted:
-                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Initializing:
+                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Not_Calibrated:
+                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Init:
                     return STEP_START;
 
-                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Started:
+                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Progress:
                     return STEP_PROGRESS;
 
-                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Stopped:
+                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Coast:
                     return STEP_STOP;
 
-                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Finished:
+                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Success:
                     // A Finished status with a training user present means calibration was done
                     // during a workout. That leads to the wait-for-power step rather than plain
                     // success.
@@ -470,7 +470,7 @@ namespace EvriNia.Settings.Bike
                         return STEP_HOT_CALIBRATION_SUCCESS;
                     return STEP_SUCESS;
 
-                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Failed:
+                case dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus.Calibration_Failed:
                     {
                         // This is a side effect of the mapping. The setter sends no notification;
                         // OnCalibrationChanged raises it after the step is updated.
