@@ -9,7 +9,7 @@ using alroVel;
 
 using EvriNia.Helper;
 
-namespace EvriNia.Controls
+namespace EvriNia.Controls.Converters
 {
     /// <summary>
     /// Maps a sensor attribute to its icon, colour and localized tooltip.

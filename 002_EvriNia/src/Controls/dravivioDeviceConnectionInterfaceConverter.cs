@@ -8,7 +8,7 @@ using alroVel.Device;
 
 using EvriNia.Helper;
 
-namespace EvriNia.Controls
+namespace EvriNia.Controls.Converters
 {
     /// <summary>
     /// Maps a connection interface to the icon, brush and tooltip used to draw it. Works one way
