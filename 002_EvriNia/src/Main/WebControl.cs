@@ -13,6 +13,7 @@ namespace EvriNia.Main
     public class WebControl : VTDialog
     {
         private readonly ChromiumWebBrowser _browser = new ChromiumWebBrowser();
+        private readonly bool _modal;
         private bool _closingByCode;
 
         public event EventHandler<FrameLoadStartEventArgs> Navigating;
@@ -26,15 +27,13 @@ namespace EvriNia.Main
             Content = _browser;
             _browser.FrameLoadStart += (s, e) => Navigating?.Invoke(this, e);
             Closed += (s, e) => { if (!_closingByCode) OnDialogClosed?.Invoke(); };
-            IsModal = modal;
+            _modal = modal;
         }
-
-        public bool IsModal { get; private set; }
 
         public void ShowDialog(Uri url)
         {
             _browser.Address = url.AbsoluteUri;
-            if (IsModal)
+            if (_modal)
                 ShowDialog();
             else
                 Show();
