@@ -14,6 +14,10 @@ namespace EvriNia.Settings.Bike
         public BikeSelectView()
         {
             InitializeComponent();
+            var model = this.GetBindModel<BikeSelectViewModel>();
+            model.SetData(IoC.Get<alroVel.User.dravivioUsersManager>().LoggedUser);
+            Loaded += (s, e) => model.Load();
+            Unloaded += (s, e) => model.Unload();
         }
 
         public void ShowInDialog(bool newBike=false)
