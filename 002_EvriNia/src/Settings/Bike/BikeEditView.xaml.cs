@@ -18,6 +18,8 @@ namespace EvriNia.Settings.Bike
             InitializeComponent();
             _messenger = IoC.Get<IEventAggregator>();
             this.Loaded += UserControl_Loaded;
+            // shown by a template of the bike list: the model given as DataContext is bound here
+            DataContextChanged += (s, e) => { if (e.NewValue is BikeEditViewModel) this.BindModel(e.NewValue); };
         }
 
         BikeEditViewModel ViewModel => (BikeEditViewModel)DataContext;
