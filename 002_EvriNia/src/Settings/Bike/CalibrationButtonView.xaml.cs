@@ -13,6 +13,8 @@ namespace EvriNia.Settings.Bike
         public CalibrationButtonView()
         {
             InitializeComponent();
+            // the model comes as DataContext (a binding of the hosting view): bound by name here
+            DataContextChanged += (s, e) => { if (e.NewValue is CalibrationButtonViewModel) this.BindModel(e.NewValue); };
         }
 
         public void OpenCalibrationDialog( dravivioDeviceTrainer trainer )

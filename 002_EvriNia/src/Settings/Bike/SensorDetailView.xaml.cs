@@ -51,7 +51,10 @@ namespace EvriNia.Settings.Bike
             InfoWindow flyout = new InfoWindow();
             flyout.Title = model.IsTrainer ? EvriNia.Settings.Bike.Resources.txtTrainerDetail : EvriNia.Settings.Bike.Resources.txtSensorDetail;
             flyout.SetIconPath("vt_trainer");
-            flyout.MainContent = new SensorDetailView() { DataContext = model };
+            var view = new SensorDetailView();
+            view.BindModel(model);
+            model.InfoWindow = flyout;
+            flyout.MainContent = view;
             flyout.ShowDialog();
         }
     }
