@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using EvriNia.Controls;
 
 namespace EvriNia.Settings.Bike
 {
@@ -7,6 +9,11 @@ namespace EvriNia.Settings.Bike
         /// <summary>
         /// Caliburn.Micro binds GoBack, Close and lstSensors by name; renaming them breaks binding.
         /// </summary>
-        public SelectSensorsView() => InitializeComponent();
+        public SelectSensorsView()
+        {
+            InitializeComponent();
+            // the dialog window the view is shown in, for the model to close it
+            Loaded += (s, e) => this.GetBindModel<SelectSensorsViewModel>().InfoWindow = Window.GetWindow(this) as IInfoWindow;
+        }
     }
 }

@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
+using alroVel.Device.Trainer;
+using EvriNia.Controls;
 
 namespace EvriNia.Settings.Bike
 {
@@ -13,6 +16,15 @@ namespace EvriNia.Settings.Bike
         public TrainerView()
         {
             InitializeComponent();
+            Loaded += (s, e) => Model.InfoWindow = Window.GetWindow(this) as IInfoWindow;
         }
+
+        private TrainerViewModel Model => this.GetBindModel<TrainerViewModel>();
+
+        private void Brand_SelectionChanged(object sender, SelectionChangedEventArgs e) => Model.SelectBrand(lstBrands.SelectedItem as dravivioTrainerBrand);
+
+        private void Trainer_SelectionChanged(object sender, SelectionChangedEventArgs e) => Model.SelectTrainer(lstTrainers.SelectedItem as dravivioTrainerType);
+
+        private void ResistanceLevel_SelectionChanged(object sender, SelectionChangedEventArgs e) => Model.SelectResistanceLevel(lstResistanceLevels.SelectedItem as dravivioTrainerType);
     }
 }
