@@ -15,5 +15,10 @@ namespace EvriNia.Settings.Bike
             // the dialog window the view is shown in, for the model to close it
             Loaded += (s, e) => this.GetBindModel<SelectTrainerViewModel>().InfoWindow = Window.GetWindow(this) as IInfoWindow;
         }
+
+        private void Trainer_Click(object sender, RoutedEventArgs e)
+        {
+            this.GetBindModel<SelectTrainerViewModel>().Select((alroVel.Device.dravivioDeviceInfo)((FrameworkElement)sender).DataContext);
+        }
     }
 }
