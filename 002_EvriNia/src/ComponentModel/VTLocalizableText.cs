@@ -1,34 +1,40 @@
 using System;
 using System.Reflection;
+using System.Resources;
 
 namespace EvriNia.ComponentModel
 {
     /// <summary>
-    /// A text given as is, or read from a resource class's static property when shown (so it
-    /// follows the current language).
+    /// A text given as it is, or by name in a resource class (one with a static ResourceManager
+    /// property), read in the current language each time it is shown.
     /// </summary>
     public class VTLocalizableText
     {
         private readonly string _staticText;
-        private readonly PropertyInfo _resource;
+        private readonly Type _resourceSource;
+        private readonly string _resourceName;
 
         public VTLocalizableText(string staticText)
         {
-            if (staticText == null)
-                throw new ArgumentNullException(nameof(staticText));
+            if (staticText == null) throw new ArgumentNullException(nameof(staticText));
             _staticText = staticText;
         }
 
         public VTLocalizableText(Type resourceSource, string resourceName)
         {
-            _resource = resourceSource.GetProperty(resourceName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            if (_resource == null)
-                throw new ArgumentException("No resource " + resourceName + " in " + resourceSource, nameof(resourceName));
+            _resourceSource = resourceSource;
+            _resourceName = resourceName;
         }
 
+        /// <summary>The resource's text; its name when the class does not hold it.</summary>
         public override string ToString()
         {
-            return _resource == null ? _staticText : (string)_resource.GetValue(null);
+            if (_staticText != null)
+                return _staticText;
+            var manager = (ResourceManager)_resourceSource
+                .GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+                .GetValue(null);
+            return manager.GetString(_resourceName) ?? _resourceName;
         }
     }
 

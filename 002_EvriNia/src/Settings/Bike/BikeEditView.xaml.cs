@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using Caliburn.Micro;
 
 using alroVel.Device;
-using alroVel.Profile;
 using EvriNia.Controls;
 using EvriNia.Main;
 using EvriNia.Helper;
-using EvriNia.Settings.Trainer;
 namespace EvriNia.Settings.Bike
 {
     public partial class BikeEditView : UserControl
@@ -20,6 +18,8 @@ namespace EvriNia.Settings.Bike
             InitializeComponent();
             _messenger = IoC.Get<IEventAggregator>();
             this.Loaded += UserControl_Loaded;
+            // shown by a template of the bike list: the model given as DataContext is bound here
+            DataContextChanged += (s, e) => { if (e.NewValue is BikeEditViewModel) this.BindModel(e.NewValue); };
         }
 
         BikeEditViewModel ViewModel => (BikeEditViewModel)DataContext;

@@ -3,11 +3,8 @@ using System.Windows.Controls;
 using Caliburn.Micro;
 
 using alroVel;
-using alroVel.Bikes;
 using EvriNia.Controls;
 using EvriNia.Helper;
-using EvriNia.Settings.Backup;
-using EvriNia.Settings.Profile;
 
 namespace EvriNia.Settings.Bike
 {
@@ -17,6 +14,10 @@ namespace EvriNia.Settings.Bike
         public BikeSelectView()
         {
             InitializeComponent();
+            var model = this.GetBindModel<BikeSelectViewModel>();
+            model.SetData(IoC.Get<alroVel.User.dravivioUsersManager>().LoggedUser);
+            Loaded += (s, e) => model.Load();
+            Unloaded += (s, e) => model.Unload();
         }
 
         public void ShowInDialog(bool newBike=false)
