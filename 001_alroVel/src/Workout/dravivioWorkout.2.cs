@@ -9,7 +9,7 @@ namespace alroVel.Workout
         Power = 0,
         PowerWeight = 1,
         FTP = 2,
-        Slope = 3
+        Slope = 3, Test = 4, TypeActiveTreadmill = 5 // read by the client; the factory never gives them (ids 0-3)
     }
     public enum dravivioWorkoutQualityType
     {

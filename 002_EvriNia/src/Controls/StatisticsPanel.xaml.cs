@@ -13,11 +13,11 @@ namespace EvriNia.Controls
         /// Registered without metadata, so Data stays null until it is set from outside.
         /// </summary>
         public static readonly DependencyProperty DataProperty =
-            DependencyProperty.Register(nameof(StatisticsPanel.Data), typeof(StatisticsData), typeof(StatisticsPanel));
+            DependencyProperty.Register(nameof(StatisticsPanel.Data), typeof(StatisticsViewModel), typeof(StatisticsPanel));
 
-        public StatisticsData Data
+        public StatisticsViewModel Data
         {
-            get { return (StatisticsData)GetValue(StatisticsPanel.DataProperty); }
+            get { return (StatisticsViewModel)GetValue(StatisticsPanel.DataProperty); }
             // Bindings bypass this wrapper and call SetValue directly, so keep it free of extra
             // logic.
             set { SetValue(StatisticsPanel.DataProperty, value); }

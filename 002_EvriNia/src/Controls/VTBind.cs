@@ -66,6 +66,8 @@ namespace EvriNia.Controls
         public static void BindModel(this FrameworkElement view, object model)
         {
             view.SetValue(BindModelProperty, model);
+            // called before InitializeComponent: the named elements exist only once the view is initialized
+            if (!view.IsInitialized) { view.Initialized += (s, a) => BindModel(view, model); return; }
             ViewModelBinder.Bind(model, view, null);
             var viewModel = model as ViewModelBase;
             if (viewModel != null)

@@ -91,7 +91,7 @@ namespace EvriNia.Helper
         }
 
         /// <summary>"h:mm:ss", or "m:ss" under an hour.</summary>
-        public static string TimeSpanStr(TimeSpan time)
+        public static string TimeSpanStr(this TimeSpan time)
         {
             return time.TotalHours >= 1
                 ? string.Format("{0}:{1:mm\\:ss}", (int)time.TotalHours, time)

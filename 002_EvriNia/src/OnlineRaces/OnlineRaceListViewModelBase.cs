@@ -6,6 +6,7 @@ using Caliburn.Micro;
 using alroVel;
 using alroVel.User;
 using EvriNia.Main;
+using EvriNia.Extensions;
 
 namespace EvriNia.OnlineRaces
 {
