@@ -50,7 +50,7 @@ namespace EvriNia.Main
 
         public void RoutesSearch()
         {
-            MainNavigate(new BrowseRoutesView());
+            MainNavigate(new BrowseRoutesView(new SearchRoutesMessage(Routes.SortedBy.Name, new alroVel.Route.dravivioRouteFindRequest(), false, true), null));
             // The search view starts with the progress indicator shown. It is published after
             // navigation because the MainContent setter clears progress.
             _messenger.PublishOnUIThread(MainProgressMessage.Show);

@@ -47,6 +47,13 @@ namespace EvriNia.Training
                 NotifyOfPropertyChange(() => Ratio);
             }
         }
+
+        /// <summary>Shows a finished ride of the given length whole.</summary>
+        public void SetAbsoluteMaximum(TimeSpan maximum)
+        {
+            Elapsed = maximum;
+            Visible = TimeSpan.Zero;
+        }
     }
 
     public static class GraphTimerExtensions
