@@ -202,7 +202,7 @@ namespace EvriNia.Training
 			}
 		}
 
-		public IntervalTrainingViewModelBase(TLocalTraining localTraining, bool primaryScreen = true)
+		public IntervalTrainingViewModelBase(TLocalTraining localTraining, bool primaryScreen = true, bool supportResistanceOffset = false)
 			: base(localTraining)
 		{
 			activityManager = IoC.Get<dravivioActivityManager>();
@@ -213,7 +213,7 @@ namespace EvriNia.Training
 			_cadence = new CurrentCadenceViewModel();
 			_heartRate = new CurrentHeartRateViewModel();
 			_gears = new CurrentGearsViewModel();
-			_loadControl = new LoadControlViewModel(false);
+			_loadControl = new LoadControlViewModel(false) { SupportResistanceOffset = supportResistanceOffset };
 			_lapFinished = new LapFinishedViewModel();
             // The statistics are built from the training's current zones and any laps already
             // present. DoCreateStatistics is virtual and called from the constructor, so an

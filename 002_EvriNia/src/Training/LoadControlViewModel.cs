@@ -26,5 +26,24 @@ namespace EvriNia.Training
                 NotifyOfPropertyChange(() => IsVisible);
             }
         }
+
+        private bool _compact;
+        private float _targetOffset;
+
+        /// <summary>Whether the rider may shift the target by an offset (workouts).</summary>
+        public bool SupportResistanceOffset { get; set; }
+
+        /// <summary>Hides the drop-down (shared rides).</summary>
+        public bool Compact
+        {
+            get { return _compact; }
+            set { _compact = value; NotifyOfPropertyChange(() => Compact); }
+        }
+
+        public float TargetOffset
+        {
+            get { return _targetOffset; }
+            set { _targetOffset = value; NotifyOfPropertyChange(() => TargetOffset); }
+        }
     }
 }

@@ -454,7 +454,7 @@ namespace EvriNia.Training
 			if (!_training.WarmUpActive)
 				_training.Pause();
 			
-			var result = dlg.ShowDialogWithResult();
+			var result = dlg.ShowDialog();
 			// Only a true dialog result removes the calibration option; a cancel keeps it for a
 			// retry.
 			if (result != null && (bool)result)
