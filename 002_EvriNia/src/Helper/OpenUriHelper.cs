@@ -41,6 +41,14 @@ namespace EvriNia.Helper
         public static string GenerateUrlForRouteDetail(string userName, object id) => MyWebUrl("routes/" + id, userName);
         public static string GenerateUrlForWorkoutDetail(string userName, object id) => MyWebUrl("workouts/" + id, userName);
 
+        /// <summary>Hex digest of a race password, compared (ignoring case) with the one the race carries.
+        /// SHA-256 of the UTF-8 text is assumed: the server's scheme is not in the code.</summary>
+        public static string GetPasswordControlHash(string password)
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+                return BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(password))).Replace("-", "");
+        }
+
         /// <summary>An address of the user's web site, with the user name as a query parameter.</summary>
         private static string MyWebUrl(string path, string userName)
         {
