@@ -127,18 +127,18 @@ namespace EvriNia
                     web.Visibility = Visibility.Hidden;
                     break;
 
-                case dravivioUserSocialConnectionPhase.ActivateConnectByUserNameAndPasswordPhase:                    
-                case dravivioUserSocialConnectionPhase.ActivateConnectDisconnectOnWebConnectionPhase:
+                case dravivioUserSocialConnectionPhase.Initialization:                    
+                case dravivioUserSocialConnectionPhase.Connecting:
                     lbStatus.Content = "Connecting in progress, please wait";
                     web.Visibility = Visibility.Hidden;
                     break;
 
-                case dravivioUserSocialConnectionPhase.ActivateDisconnectPhase:
+                case dravivioUserSocialConnectionPhase.DisConnecting:
                     lbStatus.Content = "Disconection in progress, please wait";
                     web.Visibility = Visibility.Hidden;
                     break;
 
-                case dravivioUserSocialConnectionPhase.ActivateConnectByWebPagePhase:                    
+                case dravivioUserSocialConnectionPhase.WebPhase:                    
                     // The browser is navigated before being shown so the login page loads while
                     // the status text changes.
                     web.Navigate(new Uri(socialManager.SocialConnectionWebURL));
@@ -162,7 +162,7 @@ namespace EvriNia
         /// Remembers the site chosen in BeginConnect or BeginDisconnect so the Activate button
         /// knows which site the typed credentials belong to.
         /// </summary>
-        dravivioUserSocialConnectionType socialType = dravivioUserSocialConnectionType.STT_ORG;
+        dravivioUserSocialConnectionType socialType = dravivioUserSocialConnectionType.Selfloops;
 
         /// <summary>
         /// Returns false when there is no social manager or the site is already connected; for the
@@ -184,7 +184,7 @@ namespace EvriNia
 
             // These two site types connect with user name and password, so no request is sent
             // until the user presses Activate.
-            if (socialType == dravivioUserSocialConnectionType.STT_COM || socialType == dravivioUserSocialConnectionType.STT_ORG)
+            if (socialType == dravivioUserSocialConnectionType.RideWithGPS || socialType == dravivioUserSocialConnectionType.Selfloops)
             {
                 btnActivate.Visibility = txtPassword.Visibility = txtUserName.Visibility = lbPassword.Visibility = lbUserName.Visibility = Visibility.Visible;
                 lbStatus.Content = "Please fill in user name and password for given social site";
