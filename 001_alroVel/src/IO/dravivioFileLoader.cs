@@ -35,6 +35,11 @@ namespace alroVel
             return dravivioSaveCheckValidator.GetSaveHash(doc.ToString(SaveOptions.DisableFormatting));
         }
 
+        internal class Utf8StringWriter : StringWriter
+        {
+            public override Encoding Encoding { get { return Encoding.UTF8; } }
+        }
+
         private static readonly object writeLock = new object();
 
         /// <summary>
@@ -129,9 +134,10 @@ namespace alroVel
             dravivioFileLoader.WriteAtomic(file, dravivioIOUtils.SaveJsonToString(obj));
         }
 
+        /// <summary>Text of the object, declared as UTF-8, the encoding the file is written in.</summary>
         private static string Serialize(XmlSerializer serializer, T obj)
         {
-            using (var writer = new StringWriter())
+            using (var writer = new dravivioFileLoader.Utf8StringWriter())
             {
                 serializer.Serialize(writer, obj);
                 return writer.ToString();
