@@ -12,26 +12,8 @@ namespace alroVel.Tests
 {
     /// <summary>Activities of the logged user against the CloudServer stand-in.</summary>
     [Collection("cloud")]
-    public class ActivityTests : IDisposable
+    public class ActivityTests : LoggedInTest
     {
-        private readonly CloudTestServer cloud = new CloudTestServer();
-        private readonly dravivioApplicationBackend backend;
-        private readonly dravivioUser user;
-
-        public ActivityTests()
-        {
-            backend = new dravivioApplicationBackend();
-            backend.AutoSynchronizationEnabled = false;
-            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
-            backend.LoggedUser = user;
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-            cloud.Dispose();
-        }
-
         /// <summary>A recorded ride: 60 s at 100 W then 60 s at 300 W, heart rate, speed and one lap.</summary>
         internal static dravivioActivity Record(dravivioActivityManager manager, dravivioTrainingType type = dravivioTrainingType.FreeRide)
         {

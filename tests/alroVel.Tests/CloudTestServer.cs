@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using alroVel.User;
 using Xunit;
 
 namespace alroVel.Tests
@@ -72,5 +73,29 @@ namespace alroVel.Tests
     }
 
     [CollectionDefinition("cloud", DisableParallelization = true)]
+    /// <summary>
+    /// A test signed in through the backend as the client does, as the seeded user, against its own
+    /// CloudServer; automatic sync is off so each test runs the syncs it needs.
+    /// </summary>
+    public abstract class LoggedInTest : IDisposable
+    {
+        protected readonly CloudTestServer cloud = new CloudTestServer();
+        protected readonly dravivioApplicationBackend backend;
+        protected readonly dravivioUser user;
+
+        protected LoggedInTest()
+        {
+            backend = new dravivioApplicationBackend() { AutoSynchronizationEnabled = false };
+            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
+            backend.LoggedUser = user;
+        }
+
+        public virtual void Dispose()
+        {
+            backend.Dispose();
+            cloud.Dispose();
+        }
+    }
+
     public class CloudCollection { }
 }

@@ -16,29 +16,13 @@ namespace alroVel.Tests
 {
     /// <summary>Route jobs of the backend against the CloudServer stand-in.</summary>
     [Collection("cloud")]
-    public class RoutesTests : IDisposable
+    public class RoutesTests : LoggedInTest
     {
-        private readonly CloudTestServer cloud = new CloudTestServer();
-        private readonly dravivioApplicationBackend backend;
-        private readonly dravivioUser user;
         private readonly dravivioRouteManager routes;
 
-        /// <summary>
-        /// Signs in through the backend as the client does; automatic sync is off so each test
-        /// runs the syncs it needs.
-        /// </summary>
         public RoutesTests()
         {
-            backend = new dravivioApplicationBackend() { AutoSynchronizationEnabled = false };
-            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
-            backend.LoggedUser = user;
             routes = backend.Routes;
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-            cloud.Dispose();
         }
 
         /// <summary>One forced sync round of a manager or list, waited for.</summary>

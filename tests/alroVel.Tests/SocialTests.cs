@@ -12,26 +12,8 @@ namespace alroVel.Tests
 {
     /// <summary>Challenges, dashboard, notifications and online races against the CloudServer stand-in.</summary>
     [Collection("cloud")]
-    public class SocialTests : IDisposable
+    public class SocialTests : LoggedInTest
     {
-        private readonly CloudTestServer cloud = new CloudTestServer();
-        private readonly dravivioApplicationBackend backend;
-        private readonly dravivioUser user;
-
-        public SocialTests()
-        {
-            backend = new dravivioApplicationBackend();
-            backend.AutoSynchronizationEnabled = false;
-            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
-            backend.LoggedUser = user;
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-            cloud.Dispose();
-        }
-
         private static int Code(Action action)
         {
             var e = Assert.ThrowsAny<Exception>(action);

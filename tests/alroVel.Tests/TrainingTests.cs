@@ -29,27 +29,14 @@ namespace alroVel.Tests
     /// Mock trainer (its simulated rider pushes about 150 W).
     /// </summary>
     [Collection("cloud")]
-    public class TrainingTests : IDisposable
+    public class TrainingTests : LoggedInTest
     {
-        private readonly CloudTestServer cloud = new CloudTestServer();
-        private readonly dravivioApplicationBackend backend;
-        private readonly dravivioUser user;
-
-        public TrainingTests()
-        {
-            backend = new dravivioApplicationBackend();
-            backend.AutoSynchronizationEnabled = false;
-            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
-            backend.LoggedUser = user;
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             backend.RunningTraining?.Cancel();
             user.SetDeviceManagerEnable(false);
             dravivioApplicationBackendConfig.MockDeviceAsReal = false;
-            backend.Dispose();
-            cloud.Dispose();
+            base.Dispose();
         }
 
         private static void WaitFor(Func<bool> condition, int timeoutMs)

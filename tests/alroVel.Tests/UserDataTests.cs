@@ -13,26 +13,8 @@ namespace alroVel.Tests
 {
     /// <summary>The logged user's data kept in step with the CloudServer stand-in.</summary>
     [Collection("cloud")]
-    public class UserDataTests : IDisposable
+    public class UserDataTests : LoggedInTest
     {
-        private readonly CloudTestServer cloud = new CloudTestServer();
-        private readonly dravivioApplicationBackend backend;
-        private readonly dravivioUser user;
-
-        public UserDataTests()
-        {
-            backend = new dravivioApplicationBackend();
-            backend.AutoSynchronizationEnabled = false;
-            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
-            backend.LoggedUser = user;
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-            cloud.Dispose();
-        }
-
         private JObject Account => cloud.Server.State.Find("accounts", "userid", user.Id);
 
         [Fact]

@@ -13,25 +13,13 @@ namespace alroVel.Tests
 {
     /// <summary>Workout jobs of the backend against the CloudServer stand-in.</summary>
     [Collection("cloud")]
-    public class WorkoutsTests : IDisposable
+    public class WorkoutsTests : LoggedInTest
     {
-        private readonly CloudTestServer cloud = new CloudTestServer();
-        private readonly dravivioApplicationBackend backend;
-        private readonly dravivioUser user;
         private readonly dravivioWorkoutManager workouts;
 
         public WorkoutsTests()
         {
-            backend = new dravivioApplicationBackend() { AutoSynchronizationEnabled = false };
-            user = Assert.IsType<dravivioUser>(SignInTests.LogIn(backend.Users, "demo", "demo1234"));
-            backend.LoggedUser = user;
             workouts = backend.Workouts;
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-            cloud.Dispose();
         }
 
         private static T Wait<T>(Task<T> task)

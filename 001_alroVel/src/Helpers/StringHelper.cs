@@ -12,6 +12,12 @@ namespace alroVel
             return string.IsNullOrEmpty(s) ? null : s;
         }
 
+        /// <summary>Trimmed text; null or blank text gives null.</summary>
+        public static string TrimOrNull(this string s)
+        {
+            return string.IsNullOrWhiteSpace(s) ? null : s.Trim();
+        }
+
         /// <summary>Upper case in the current culture; null stays null.</summary>
         public static string ToUpper(string s)
         {
