@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using alroVel.Route.Rlv;
 using alroVel.Synchronization;
 using alroVel.User;
 using alroVel.User.Bike;
@@ -145,16 +147,22 @@ namespace alroVel.Tests
         }
 
         [Fact]
-        public void BrarelioLicenceKeysAreRefused()
+        public void BrarelioFilmsNeedALicenceWhoseKeysAreRefused()
         {
+            string file = Path.Combine(dravivioApplicationBackendConfig.DataDir.FullName, "brarelio-alps.tts");
+            File.WriteAllBytes(file, new byte[16]);
+            var film = (TtsRoute)RlvLoader.LoadTtsRoute(file).Data;
+            Assert.True(film.ProductRequiresLicence);
+            Assert.Null(RlvLoader.LoadAnyRlv(file));
+
             var licences = backend.BrarelioLicencesManager;
             Assert.True(CloudTestServer.Sync(licences));
-            Assert.False(licences.HasLicence("brarelio-alps"));
+            Assert.False(licences.HasLicence(film.Product));
 
-            var result = licences.AddLicence("brarelio-alps", "AAAA-BBBB").Result;
+            var result = licences.AddLicence(film.Product, "AAAA-BBBB").Result;
             Assert.False(result.IsSuccess);
             Assert.Equal("keyInvalid", result.Code);
-            Assert.False(licences.HasLicence("brarelio-alps"));
+            Assert.False(licences.HasLicence(film.Product));
         }
     }
 }

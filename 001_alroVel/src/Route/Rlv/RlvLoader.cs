@@ -22,7 +22,8 @@ namespace alroVel.Route.Rlv
 
     /// <summary>
     /// Loads real life video routes from files as local routes (negative ids). The XML routes are
-    /// read as track points (Gpx11); a file that cannot be read gives null.
+    /// read as track points (Gpx11); a file that cannot be read gives null. The film (.tts) reader
+    /// is a plain stand-in: the film format is binary and encrypted and no served package reads it.
     /// </summary>
     public static class RlvLoader
     {
@@ -41,13 +42,18 @@ namespace alroVel.Route.Rlv
         }
 
         /// <summary>
-        /// The film format (.tts) is not read here: its files give null, which the client reports
-        /// as a format it cannot read.
+        /// Stand-in for the film reader: a film is a route named after its file, without track,
+        /// whose product (also the file name) is taken to need a licence, so no film is opened
+        /// unlicensed.
         /// </summary>
         public static RlvRoute LoadTtsRoute(string fileName)
         {
-            log.Warn("Film format not readable: " + fileName);
-            return null;
+            if (!File.Exists(fileName))
+                return null;
+            string name = Path.GetFileNameWithoutExtension(fileName);
+            var overview = new dravivioRouteOverview() { ID = Interlocked.Decrement(ref lastId), IsLocal = true, Name = name };
+            var film = new TtsRoute() { Product = name, ProductRequiresLicence = true, VideoDescription = name };
+            return new RlvRoute(new dravivioRoute(overview), film);
         }
 
         public static RlvRoute LoadAnyRlv(string fileName)
@@ -55,7 +61,9 @@ namespace alroVel.Route.Rlv
             switch (Path.GetExtension(fileName).ToLowerInvariant())
             {
                 case ".tts":
-                    return LoadTtsRoute(fileName);
+                    // This path checks no licence, so only films that need none are opened here.
+                    RlvRoute film = LoadTtsRoute(fileName);
+                    return film != null && !((TtsRoute)film.Data).ProductRequiresLicence ? film : null;
                 case ".xml":
                     return LoadXmlRoute(fileName);
                 default:
