@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using alroVel.Device;
 using alroVel.Device.ANT;
@@ -271,6 +272,9 @@ namespace alroVel.Tests
         [Fact]
         public void SwitchingTheBluetoothPathDropsTheOtherPathsDevices()
         {
+            // A program starts with a live dongle controller; an earlier test's backend may have
+            // disposed this process's one at its end.
+            typeof(dravivioBlueGigaHWController).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             var config = new dravivioDeviceMainManagerConfiguration { BlueGigaSwitch = true };
             config.Devices.Add(new dravivioDeviceWinBleInfo { DeviceID = new dravivioDeviceID { IDValue = "0A0B0C0D0E0F" }, DeviceName = "windows" });
             config.Devices.Add(new dravivioDeviceInfoBlueGiga { DeviceID = new dravivioDeviceBlueGigaID(new byte[] { 1, 2, 3, 4, 5, 6 }, 0), DeviceName = "dongle", Services = new List<Guid>() });
