@@ -26,6 +26,9 @@ namespace alroVel
 
         public static Uri ApiUrl { get; set; }
 
+        /// <summary>Address of the firmware service; the service's own address when not set.</summary>
+        public static string FirmwareServiceUrl { get; set; }
+
         public static string AppVersion { get; set; } = "1.0";
 
         /// <summary>Mock trainers pass the checks of a real trainer.</summary>

@@ -55,6 +55,8 @@ namespace CloudServer
         /// <summary>The signed-in account (null on the routes that need no signature).</summary>
         public JObject User { get; internal set; }
         public int UserId { get { return (int)User["userid"]; } }
+        /// <summary>The body of a POST or PUT as sent (the firmware service's is JSON).</summary>
+        public string Body { get; internal set; }
 
         public string this[string name] { get { return Params[name]; } }
 
@@ -214,7 +216,7 @@ namespace CloudServer
                 request.Params = HttpUtility.ParseQueryString(http.Url.Query);
             else
                 using (var reader = new StreamReader(http.InputStream, Encoding.UTF8))
-                    request.Params = HttpUtility.ParseQueryString(reader.ReadToEnd());
+                    request.Params = HttpUtility.ParseQueryString(request.Body = reader.ReadToEnd());
             lock (sync)
             {
                 request.User = Authenticate(http, request, route.Item2);

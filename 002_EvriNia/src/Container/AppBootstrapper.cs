@@ -89,6 +89,7 @@ namespace EvriNia.Container
                 dravivioApplicationBackendConfig.DataDir = new DirectoryInfo(EvriNiaIni.DataDir);
             dravivioLogger.LogDir = dravivioApplicationBackendConfig.DataDir.CreateSubdirectory("Logs").FullName;
             dravivioApplicationBackendConfig.ApiUrl = EvriNiaIni.ApiUrl;
+            dravivioApplicationBackendConfig.FirmwareServiceUrl = EvriNiaIni.FirmwareServiceUrl;
             dravivioApplicationBackendConfig.AppVersion = AssemblyInfoHelper.GetInformationalVersion();
             dravivioApplicationBackendConfig.MockDeviceAsReal = EvriNiaIni.MockDeviceAsReal;
             dravivioApplicationBackendConfig.TrainingAutoStopTime = EvriNiaIni.TrainingAutoStopTime;

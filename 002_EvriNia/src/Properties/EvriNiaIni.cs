@@ -40,6 +40,8 @@ namespace EvriNia.Properties
 
         public static string UpdaterUrl => GetValue();
 
+        public static string FirmwareServiceUrl => GetValue();
+
         public static string GAId => GetValue();
 
         public static bool UpdaterDisableStartupCheck => GetBoolValue();

@@ -147,7 +147,8 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.FWService
         /// <returns>JSON POST result</returns>
         JsonObjectCollection JsonRequestFirmware(JsonObjectCollection requestData)
         {
-            return JsonRequest(requestData, FIRMWARE_URL);
+            string url = dravivioApplicationBackendConfig.FirmwareServiceUrl;
+            return JsonRequest(requestData, string.IsNullOrEmpty(url) ? FIRMWARE_URL : url);
         }
 
         JsonObjectCollection JsonRequest(JsonObjectCollection json, string url)
