@@ -7,7 +7,7 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.IntelHex
     /// <summary>
     /// A firmware image as blocks of contiguous data. Parsed from Intel HEX records: data records
     /// (00) follow each other into one block while their addresses run on; extended segment (02) and
-    /// linear (04) address records move the base; end of file (01) stops.
+    /// linear (04) address records move the base; end of file (01) stops; other lines are skipped.
     /// </summary>
     public class IntelHexData
     {
@@ -43,8 +43,9 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW.IntelHex
             foreach (var line in hexData.Where(l => l.Length > 0))
             {
                 var record = new IntelHexRecord(line);
+                // Lines that are no record (such as a leading version line) leave Data unset.
                 if (record.Data == null)
-                    throw new InvalidOperationException("not an Intel HEX record: " + line);
+                    continue;
                 switch (record.RecordType)
                 {
                     case 0:
