@@ -280,12 +280,13 @@ namespace alroVel.Tests
         }
 
         /// <summary>
-        /// Needs socat, root (the port is /dev/ttyUSB<n>) and stubs/KettlerConsole/ptyshim.so in
-        /// LD_PRELOAD, as .ci/run sets up.
+        /// Needs socat, root (the port is /dev/ttyUSB&lt;n&gt;) and ptyshim.so in LD_PRELOAD (Mono's
+        /// SerialPort cannot open a pty without it), as .ci/run sets up.
         /// </summary>
         [Fact]
         public void KettlerOnASerialPortIsFoundFollowsPowerAndSendsKeys()
         {
+            Assert.True(File.ReadAllText("/proc/self/maps").Contains("ptyshim.so"), "needs LD_PRELOAD=.../stubs/KettlerConsole/bin/ptyshim.so, as .ci/run sets");
             using (var kettler = new KettlerConsole.KettlerTrainer())
             {
                 kettler.Start();
