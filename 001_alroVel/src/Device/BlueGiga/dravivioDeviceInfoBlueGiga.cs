@@ -21,7 +21,7 @@ namespace alroVel.Device.BlueGiga
 
         public override string ToString()
         {
-            return DeviceName ?? DeviceID?.IDValue;
+            return DeviceName;
         }
     }
 }

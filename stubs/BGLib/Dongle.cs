@@ -1,0 +1,205 @@
+// Not part of the library: a BlueGiga dongle for tests (not the maker's firmware), written from the
+// commands the backend sends through this stand-in's BGLib and speaking its packet format. socat makes
+// a pty pair: one end is the dongle's serial port (a link in the temp folder), the other is served
+// here. The dongle sees one trainer, a Kettler BLE trainer: it advertises the Kettler service and the
+// cycling power service, takes connections, answers service and attribute discovery, reads and
+// writes, asks for a passkey when encryption starts unpaired, and notifies its power measurement
+// four times a second; its power follows the watts written to its target power characteristic.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace alroVel.Device.BlueGiga.BLE.Simulation
+{
+    public class Dongle : IDisposable
+    {
+        public static readonly byte[] Address = { 0x0C, 0x1D, 0x2E, 0x3F, 0x40, 0x51 };
+        public const string Name = "KETTLER RACER S";
+        public const uint Passkey = 246810;
+
+        private const byte CONNECTION = 0;
+        private const ushort MEASUREMENT = 1, MEASUREMENT_CONFIG = 2, TARGET_POWER = 3;
+        private static readonly byte[] POWER_SERVICE = { 0x18, 0x18 }, KETTLER_SERVICE = Uuid("638AF000-7BDE-3E25-FFC5-9DE9B2A0197A");
+
+        // (first handle, last handle, service UUID) and (handle, attribute type), UUIDs little-endian as on air.
+        private static readonly Tuple<ushort, ushort, byte[]>[] services =
+        {
+            Tuple.Create((ushort)1, (ushort)2, POWER_SERVICE),
+            Tuple.Create((ushort)3, (ushort)3, KETTLER_SERVICE),
+        };
+        private static readonly Dictionary<ushort, byte[]> attributes = new Dictionary<ushort, byte[]>
+        {
+            { MEASUREMENT, new byte[] { 0x63, 0x2A } },
+            { MEASUREMENT_CONFIG, new byte[] { 0x02, 0x29 } },
+            { TARGET_POWER, Uuid("638A100E-7BDE-3E25-FFC5-9DE9B2A0197A") },
+        };
+
+        private readonly string serverEnd = Path.Combine(Path.GetTempPath(), "bluegiga-" + Guid.NewGuid().ToString("N"));
+        private Process socat;
+        private FileStream input, output;
+        private Timer notifier;
+        private bool connected, notifying;
+
+        /// <summary>The dongle's serial port, as the program would open it.</summary>
+        public string PortName { get; } = Path.Combine(Path.GetTempPath(), "bluegiga-port-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>Watts the trainer brakes at and measures.</summary>
+        public int Power { get; private set; } = 100;
+
+        public bool Bonded { get; private set; }
+
+        private static byte[] Uuid(string text)
+        {
+            var hex = text.Replace("-", "");
+            return Enumerable.Range(0, 16).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).Reverse().ToArray();
+        }
+
+        public void Start()
+        {
+            socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", PortName, serverEnd)) { UseShellExecute = false });
+            for (int wait = 0; wait < 100 && !File.Exists(serverEnd); wait++)
+                Thread.Sleep(50);
+            input = new FileStream(serverEnd, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+            output = new FileStream(serverEnd, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+            new Thread(Serve) { IsBackground = true, Name = "BlueGigaDongle" }.Start();
+            notifier = new Timer(s => { if (connected && notifying) Event(4, 5, CONNECTION, MEASUREMENT, (byte)1, new byte[] { 0, 0, (byte)Power, (byte)(Power >> 8) }); }, null, 250, 250);
+        }
+
+        private void Serve()
+        {
+            var packet = new List<byte>();
+            var buffer = new byte[256];
+            try
+            {
+                int n;
+                while ((n = input.Read(buffer, 0, buffer.Length)) > 0)
+                    for (int i = 0; i < n; i++)
+                    {
+                        packet.Add(buffer[i]);
+                        if (packet.Count >= 4 && packet.Count == 4 + packet[1])
+                        {
+                            Answer(packet[2], packet[3], packet.Skip(4).ToArray());
+                            packet.Clear();
+                        }
+                    }
+            }
+            catch (IOException) { }
+            catch (ObjectDisposedException) { }
+        }
+
+        private static ushort U16(byte[] p, int at)
+        {
+            return (ushort)(p[at] | p[at + 1] << 8);
+        }
+
+        /// <summary>Answers a command (class, id as this stand-in's BGLib numbers them) and raises what follows it.</summary>
+        private void Answer(byte cls, byte id, byte[] p)
+        {
+            Send(0x00, cls, id, cls == 0 && id == 6 ? new object[] { (byte)1 } : new object[] { (ushort)0 });
+            switch (cls * 256 + id)
+            {
+                case 6 * 256 + 2: // gap discover: an advertisement with the services, then a scan response with the name
+                    if (p[0] == 1)
+                    {
+                        Event(6, 0, (byte)0xC4, (byte)0, Address, (byte)0, (byte)0xFF, new byte[] { 2, 0x01, 0x06, 3, 0x03, 0x18, 0x18, 17, 0x07 }.Concat(KETTLER_SERVICE).ToArray());
+                        Event(6, 0, (byte)0xC4, (byte)4, Address, (byte)0, (byte)0xFF, new[] { (byte)(Name.Length + 1), (byte)0x09 }.Concat(Name.Select(c => (byte)c)).ToArray());
+                    }
+                    break;
+                case 6 * 256 + 3: // connect direct
+                    connected = true;
+                    Event(3, 0, CONNECTION, (byte)0x05, Address, (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)(Bonded ? 0 : 0xFF));
+                    break;
+                case 3 * 256 + 0: // disconnect
+                    if (connected)
+                        Event(3, 4, CONNECTION, (ushort)0x0216);
+                    connected = notifying = false;
+                    break;
+                case 4 * 256 + 1: // read by group type: the primary services
+                    foreach (var s in services)
+                        Event(4, 2, CONNECTION, s.Item1, s.Item2, s.Item3);
+                    Event(4, 1, CONNECTION, (ushort)0, services.Last().Item2);
+                    break;
+                case 4 * 256 + 3: // find information
+                    foreach (var a in attributes.Where(a => a.Key >= U16(p, 1) && a.Key <= U16(p, 3)))
+                        Event(4, 4, CONNECTION, a.Key, a.Value);
+                    Event(4, 1, CONNECTION, (ushort)0, U16(p, 1));
+                    break;
+                case 4 * 256 + 4: // read by handle
+                    if (U16(p, 1) == MEASUREMENT)
+                        Event(4, 5, CONNECTION, MEASUREMENT, (byte)0, new byte[] { 0, 0, (byte)Power, (byte)(Power >> 8) });
+                    else
+                        Event(4, 1, CONNECTION, (ushort)0x0401, U16(p, 1));
+                    break;
+                case 4 * 256 + 5: // attribute write, acknowledged
+                case 4 * 256 + 6: // write command
+                    ushort handle = U16(p, 1);
+                    if (handle == MEASUREMENT_CONFIG)
+                        notifying = (p[4] & 1) != 0;
+                    else if (handle == TARGET_POWER)
+                        Power = U16(p, 4);
+                    if (id == 5)
+                        Event(4, 1, CONNECTION, (ushort)(attributes.ContainsKey(handle) ? 0 : 0x0401), handle);
+                    break;
+                case 5 * 256 + 0: // encrypt start: a bonded link is encrypted at once, else the passkey is asked
+                    if (Bonded)
+                        Event(3, 0, CONNECTION, (byte)0x03, Address, (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)0);
+                    else
+                        Event(5, 2, CONNECTION);
+                    break;
+                case 5 * 256 + 2: // delete bonding
+                    Bonded = false;
+                    break;
+                case 5 * 256 + 4: // passkey entry
+                    Bonded = BitConverter.ToUInt32(p, 1) == Passkey;
+                    if (Bonded)
+                        Event(3, 0, CONNECTION, (byte)0x03, Address, (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)0);
+                    else
+                        Event(5, 1, CONNECTION, (ushort)0x0305);
+                    break;
+            }
+        }
+
+        private void Event(byte cls, byte id, params object[] fields)
+        {
+            Send(0x80, cls, id, fields);
+        }
+
+        /// <summary>A packet: header, then bytes, little-endian words and length-prefixed arrays (the 6-byte address as it is).</summary>
+        private void Send(byte type, byte cls, byte id, object[] fields)
+        {
+            var payload = new List<byte>();
+            foreach (var f in fields)
+                if (f is byte) payload.Add((byte)f);
+                else if (f is ushort) payload.AddRange(BitConverter.GetBytes((ushort)f));
+                else if (f == (object)Address) payload.AddRange(Address);
+                else { payload.Add((byte)((byte[])f).Length); payload.AddRange((byte[])f); }
+            var packet = new[] { type, (byte)payload.Count, cls, id }.Concat(payload).ToArray();
+            lock (this)
+                try
+                {
+                    output.Write(packet, 0, packet.Length);
+                    output.Flush();
+                }
+                catch (IOException) { }
+                catch (ObjectDisposedException) { }
+        }
+
+        public void Dispose()
+        {
+            notifier?.Dispose();
+            if (socat != null && !socat.HasExited)
+            {
+                socat.Kill();
+                socat.WaitForExit();
+            }
+            input?.Dispose();
+            lock (this)
+                output?.Dispose();
+            File.Delete(PortName);
+            File.Delete(serverEnd);
+        }
+    }
+}
