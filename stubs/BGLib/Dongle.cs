@@ -1,10 +1,12 @@
 // Not part of the library: a BlueGiga dongle for tests (not the maker's firmware), written from the
 // commands the backend sends through this stand-in's BGLib and speaking its packet format. socat makes
 // a pty pair: one end is the dongle's serial port (a link in the temp folder), the other is served
-// here. The dongle sees one trainer, a Kettler BLE trainer: it advertises the Kettler service and the
-// cycling power service, takes connections, answers service and attribute discovery, reads and
-// writes, asks for a passkey when encryption starts unpaired, and notifies its power measurement
-// four times a second; its power follows the watts written to its target power characteristic.
+// here. The dongle sees one trainer: a Kettler on Bluetooth LE (the Kettler and cycling power services;
+// its power follows the watts written to its target power characteristic) or a Kinetic inRide (its
+// power service and system id; it runs a roll-down when told: the rider passes 33 km/h, then stops
+// pedalling, and the wheel coasts down in 2.5 s). It takes connections, answers service and attribute
+// discovery, reads and writes, asks for a passkey when encryption starts unpaired, and notifies its
+// measurement four times a second.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,31 +19,49 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
     public class Dongle : IDisposable
     {
         public static readonly byte[] Address = { 0x0C, 0x1D, 0x2E, 0x3F, 0x40, 0x51 };
-        public const string Name = "KETTLER RACER S";
         public const uint Passkey = 246810;
 
         private const byte CONNECTION = 0;
-        private const ushort MEASUREMENT = 1, MEASUREMENT_CONFIG = 2, TARGET_POWER = 3;
-        private static readonly byte[] POWER_SERVICE = { 0x18, 0x18 }, KETTLER_SERVICE = Uuid("638AF000-7BDE-3E25-FFC5-9DE9B2A0197A");
+        // The measurement, its client configuration, the control characteristic, the Kinetic's system id.
+        private const ushort MEASUREMENT = 1, MEASUREMENT_CONFIG = 2, CONTROL = 3, SYSTEM_ID = 4;
+        private static readonly byte[] KETTLER_SERVICE = Uuid("638AF000-7BDE-3E25-FFC5-9DE9B2A0197A"), KINETIC_SERVICE = Uuid("E9410100-B434-446B-B5CC-36592FC4C724");
+        private static readonly byte[] systemId = { 0x5A, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77 };
 
+        private readonly bool kinetic;
         // (first handle, last handle, service UUID) and (handle, attribute type), UUIDs little-endian as on air.
-        private static readonly Tuple<ushort, ushort, byte[]>[] services =
-        {
-            Tuple.Create((ushort)1, (ushort)2, POWER_SERVICE),
-            Tuple.Create((ushort)3, (ushort)3, KETTLER_SERVICE),
-        };
-        private static readonly Dictionary<ushort, byte[]> attributes = new Dictionary<ushort, byte[]>
-        {
-            { MEASUREMENT, new byte[] { 0x63, 0x2A } },
-            { MEASUREMENT_CONFIG, new byte[] { 0x02, 0x29 } },
-            { TARGET_POWER, Uuid("638A100E-7BDE-3E25-FFC5-9DE9B2A0197A") },
-        };
-
+        private readonly Tuple<ushort, ushort, byte[]>[] services;
+        private readonly Dictionary<ushort, byte[]> attributes;
+        private readonly byte[] advertised;
+        private byte kineticState, kineticResult;
         private readonly string serverEnd = Path.Combine(Path.GetTempPath(), "bluegiga-" + Guid.NewGuid().ToString("N"));
         private Process socat;
         private FileStream input, output;
         private Timer notifier;
         private bool connected, notifying;
+
+        public Dongle(bool kinetic = false)
+        {
+            this.kinetic = kinetic;
+            Name = kinetic ? "Kinetic inRide 2" : "KETTLER RACER S";
+            services = kinetic
+                ? new[] { Tuple.Create(MEASUREMENT, CONTROL, KINETIC_SERVICE), Tuple.Create(SYSTEM_ID, SYSTEM_ID, new byte[] { 0x0A, 0x18 }) }
+                : new[] { Tuple.Create(MEASUREMENT, MEASUREMENT_CONFIG, new byte[] { 0x18, 0x18 }), Tuple.Create(CONTROL, CONTROL, KETTLER_SERVICE) };
+            attributes = new Dictionary<ushort, byte[]>
+            {
+                { MEASUREMENT, kinetic ? Uuid("E9410101-B434-446B-B5CC-36592FC4C724") : new byte[] { 0x63, 0x2A } },
+                { MEASUREMENT_CONFIG, new byte[] { 0x02, 0x29 } },
+                { CONTROL, Uuid(kinetic ? "E9410102-B434-446B-B5CC-36592FC4C724" : "638A100E-7BDE-3E25-FFC5-9DE9B2A0197A") },
+            };
+            if (kinetic)
+                attributes.Add(SYSTEM_ID, new byte[] { 0x23, 0x2A });
+            advertised = new byte[] { 2, 0x01, 0x06 }.Concat(kinetic ? new byte[0] : new byte[] { 3, 0x03, 0x18, 0x18 })
+                .Concat(new byte[] { 17, 0x07 }).Concat(kinetic ? KINETIC_SERVICE : KETTLER_SERVICE).ToArray();
+        }
+
+        public string Name { get; }
+
+        /// <summary>Speed of the Kinetic's wheel, as the rider drives it.</summary>
+        public double SpeedKph { get; set; } = 25;
 
         /// <summary>The dongle's serial port, as the program would open it.</summary>
         public string PortName { get; } = Path.Combine(Path.GetTempPath(), "bluegiga-port-" + Guid.NewGuid().ToString("N"));
@@ -65,7 +85,29 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
             input = new FileStream(serverEnd, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
             output = new FileStream(serverEnd, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
             new Thread(Serve) { IsBackground = true, Name = "BlueGigaDongle" }.Start();
-            notifier = new Timer(s => { if (connected && notifying) Event(4, 5, CONNECTION, MEASUREMENT, (byte)1, new byte[] { 0, 0, (byte)Power, (byte)(Power >> 8) }); }, null, 250, 250);
+            notifier = new Timer(Tick, null, 250, 250);
+        }
+
+        private void Tick(object state)
+        {
+            if (kineticState == 1 && SpeedKph >= 33)
+                kineticState = 2;
+            else if (kineticState == 2 && SpeedKph == 0)
+            {
+                kineticState = 0;
+                kineticResult = 1;
+            }
+            if (connected && notifying)
+                Event(4, 5, CONNECTION, MEASUREMENT, (byte)1, Measurement());
+        }
+
+        /// <summary>Kettler: cycling power measurement. Kinetic: power, speed, cadence, state, result, last roll-down (ms), XOR-ed with the system id.</summary>
+        private byte[] Measurement()
+        {
+            if (!kinetic)
+                return new byte[] { 0, 0, (byte)Power, (byte)(Power >> 8) };
+            int speed = (int)(SpeedKph * 100), rollDown = kineticResult == 1 ? 2500 : 0;
+            return new[] { Power, Power >> 8, speed, speed >> 8, 90, kineticState, kineticResult, rollDown, rollDown >> 8, 0 }.Select((b, i) => (byte)(b ^ systemId[i % systemId.Length])).ToArray();
         }
 
         private void Serve()
@@ -104,13 +146,13 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                 case 6 * 256 + 2: // gap discover: an advertisement with the services, then a scan response with the name
                     if (p[0] == 1)
                     {
-                        Event(6, 0, (byte)0xC4, (byte)0, Address, (byte)0, (byte)0xFF, new byte[] { 2, 0x01, 0x06, 3, 0x03, 0x18, 0x18, 17, 0x07 }.Concat(KETTLER_SERVICE).ToArray());
+                        Event(6, 0, (byte)0xC4, (byte)0, Address, (byte)0, (byte)0xFF, advertised);
                         Event(6, 0, (byte)0xC4, (byte)4, Address, (byte)0, (byte)0xFF, new[] { (byte)(Name.Length + 1), (byte)0x09 }.Concat(Name.Select(c => (byte)c)).ToArray());
                     }
                     break;
                 case 6 * 256 + 3: // connect direct
                     connected = true;
-                    Event(3, 0, CONNECTION, (byte)0x05, Address, (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)(Bonded ? 0 : 0xFF));
+                    Status(0x05);
                     break;
                 case 3 * 256 + 0: // disconnect
                     if (connected)
@@ -128,8 +170,8 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                     Event(4, 1, CONNECTION, (ushort)0, U16(p, 1));
                     break;
                 case 4 * 256 + 4: // read by handle
-                    if (U16(p, 1) == MEASUREMENT)
-                        Event(4, 5, CONNECTION, MEASUREMENT, (byte)0, new byte[] { 0, 0, (byte)Power, (byte)(Power >> 8) });
+                    if (U16(p, 1) == MEASUREMENT || U16(p, 1) == SYSTEM_ID && kinetic)
+                        Event(4, 5, CONNECTION, U16(p, 1), (byte)0, U16(p, 1) == MEASUREMENT ? Measurement() : systemId);
                     else
                         Event(4, 1, CONNECTION, (ushort)0x0401, U16(p, 1));
                     break;
@@ -138,14 +180,16 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                     ushort handle = U16(p, 1);
                     if (handle == MEASUREMENT_CONFIG)
                         notifying = (p[4] & 1) != 0;
-                    else if (handle == TARGET_POWER)
+                    else if (handle == CONTROL && kinetic)
+                        kineticState = (byte)((p[4] ^ systemId[0]) == 1 ? 1 : 0); // start or stop the roll-down
+                    else if (handle == CONTROL)
                         Power = U16(p, 4);
                     if (id == 5)
                         Event(4, 1, CONNECTION, (ushort)(attributes.ContainsKey(handle) ? 0 : 0x0401), handle);
                     break;
                 case 5 * 256 + 0: // encrypt start: a bonded link is encrypted at once, else the passkey is asked
                     if (Bonded)
-                        Event(3, 0, CONNECTION, (byte)0x03, Address, (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)0);
+                        Status(0x03);
                     else
                         Event(5, 2, CONNECTION);
                     break;
@@ -155,11 +199,17 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                 case 5 * 256 + 4: // passkey entry
                     Bonded = BitConverter.ToUInt32(p, 1) == Passkey;
                     if (Bonded)
-                        Event(3, 0, CONNECTION, (byte)0x03, Address, (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)0);
+                        Status(0x03);
                     else
                         Event(5, 1, CONNECTION, (ushort)0x0305);
                     break;
             }
+        }
+
+        /// <summary>Connection status; flags 0x05: connected, 0x03: connected and encrypted.</summary>
+        private void Status(byte flags)
+        {
+            Event(3, 0, CONNECTION, flags, Address, (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)(Bonded ? 0 : 0xFF));
         }
 
         private void Event(byte cls, byte id, params object[] fields)

@@ -24,6 +24,7 @@ using alroVel.User;
 using alroVel.User.Bike;
 using ANT_Managed_Library;
 using Xunit;
+using RollDownStatus = alroVel.Device.Contoller.dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus;
 
 namespace alroVel.Tests
 {
@@ -330,58 +331,100 @@ namespace alroVel.Tests
         }
 
         /// <summary>
-        /// Needs socat and ptyshim.so in LD_PRELOAD, as .ci/run sets up. The dongle's trainer is a
-        /// Kettler on Bluetooth LE: it asks for a passkey while the program discovers it.
+        /// The user's device manager switched to the BlueGiga dongle, as the program does, with the
+        /// given started dongle; a trainer scan for the type finds the dongle's trainer. Needs socat
+        /// and ptyshim.so in LD_PRELOAD, as .ci/run sets up.
+        /// </summary>
+        private dravivioDeviceInfo FindBlueGigaTrainer(Dongle dongle, dravivioTrainerType type)
+        {
+            Assert.True(File.ReadAllText("/proc/self/maps").Contains("ptyshim.so"), "needs LD_PRELOAD=.../stubs/KettlerConsole/bin/ptyshim.so, as .ci/run sets");
+            // A program starts with a live dongle controller; an earlier test's backend may have disposed this process's one.
+            typeof(dravivioBlueGigaHWController).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            dongle.Start();
+            var m = ConnectMock(false);
+            m.SwitchUseBlueGiga = true;
+            // Mono has no WMI; the test gives the controller the port WMI would name, set up as CreatePort does.
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+            var hw = dravivioBlueGigaHWController.Instance;
+            var port = new SerialPort(dongle.PortName) { Handshake = Handshake.RequestToSend, BaudRate = 115200, DataBits = 8, StopBits = StopBits.One, Parity = Parity.None };
+            port.DataReceived += (SerialDataReceivedEventHandler)typeof(dravivioBlueGigaHWController).GetMethod("serialAPI_DataReceived", hidden).CreateDelegate(typeof(SerialDataReceivedEventHandler), hw);
+            port.ErrorReceived += (SerialErrorReceivedEventHandler)typeof(dravivioBlueGigaHWController).GetMethod("serialAPI_ErrorReceived", hidden).CreateDelegate(typeof(SerialErrorReceivedEventHandler), hw);
+            port.Open();
+            typeof(dravivioBlueGigaHWController).GetField("serialAPI", hidden).SetValue(hw, port);
+            RaiseSerialEvents(() => new[] { port });
+            Assert.True(m.BlueGiga.IsBlueGigaInserted);
+
+            var info = CloudTestServer.Await<dravivioDeviceInfo>(done =>
+            {
+                m.NewTrainerDiscovered += i => done(i);
+                Assert.True(m.ScanForNewTrainers(type));
+            }, 10000);
+            m.StopScanningTrainers();
+            Assert.Equal(dongle.Name, info.ToString());
+            return info;
+        }
+
+        /// <summary>
+        /// The dongle's trainer is a Kettler on Bluetooth LE: it asks for a passkey while the
+        /// program discovers it.
         /// </summary>
         [Fact]
         public void BlueGigaTrainerIsFoundPairedAndFollowsPower()
         {
-            Assert.True(File.ReadAllText("/proc/self/maps").Contains("ptyshim.so"), "needs LD_PRELOAD=.../stubs/KettlerConsole/bin/ptyshim.so, as .ci/run sets");
-            typeof(dravivioBlueGigaHWController).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             using (var dongle = new Dongle())
             using (var backend = new dravivioApplicationBackend { AutoSynchronizationEnabled = false })
             {
-                dongle.Start();
-                var m = ConnectMock(false);
-                m.SwitchUseBlueGiga = true;
-                // Mono has no WMI; the test gives the controller the port WMI would name, set up as CreatePort does.
-                const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
-                var hw = dravivioBlueGigaHWController.Instance;
-                var port = new SerialPort(dongle.PortName) { Handshake = Handshake.RequestToSend, BaudRate = 115200, DataBits = 8, StopBits = StopBits.One, Parity = Parity.None };
-                port.DataReceived += (SerialDataReceivedEventHandler)typeof(dravivioBlueGigaHWController).GetMethod("serialAPI_DataReceived", hidden).CreateDelegate(typeof(SerialDataReceivedEventHandler), hw);
-                port.ErrorReceived += (SerialErrorReceivedEventHandler)typeof(dravivioBlueGigaHWController).GetMethod("serialAPI_ErrorReceived", hidden).CreateDelegate(typeof(SerialErrorReceivedEventHandler), hw);
-                port.Open();
-                typeof(dravivioBlueGigaHWController).GetField("serialAPI", hidden).SetValue(hw, port);
-                RaiseSerialEvents(() => new[] { port });
-                Assert.True(m.BlueGiga.IsBlueGigaInserted);
-
                 var type = new dravivioTrainerType { Id = 81, Brand = "KETTLER", Name = "KETTLER Bluetooth", TrainerClass = dravivioTrainerTypeClass.KETTLER_BLE };
-                var info = CloudTestServer.Await<dravivioDeviceInfo>(done =>
-                {
-                    m.NewTrainerDiscovered += i => done(i);
-                    Assert.True(m.ScanForNewTrainers(type));
-                }, 10000);
-                m.StopScanningTrainers();
-                Assert.Equal(Dongle.Name, info.ToString());
-
+                var info = FindBlueGigaTrainer(dongle, type);
                 var request = CloudTestServer.Await<dravivioDeviceBlePairingPasskeyRequestMessage>(done =>
                 {
                     backend.NewMessage += msg => { if (msg is dravivioDeviceBlePairingPasskeyRequestMessage) done((dravivioDeviceBlePairingPasskeyRequestMessage)msg); };
-                    Assert.IsType<dravivioDeviceBlueGigaKettler>(m.CreateTrainer(info, type));
+                    Assert.IsType<dravivioDeviceBlueGigaKettler>(manager.CreateTrainer(info, type));
                 }, 10000);
                 var device = request.Device;
-                Assert.Same(device, m.Trainer.ResistanceContorollerDevice);
+                Assert.Same(device, manager.Trainer.ResistanceContorollerDevice);
                 WaitFor(() => device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected);
                 Assert.False(device.IsBonded);
                 device.EnterPairingPasskey(Dongle.Passkey);
                 WaitFor(() => device.IsBonded && dongle.Bonded);
 
-                using (var reader = new dravivioDeviceIndoorValuesReader(m, m.Trainer))
+                using (var reader = new dravivioDeviceIndoorValuesReader(manager, manager.Trainer))
                 {
                     WaitFor(() => reader.GetCurrectValueByAttribute(dravivioAttribute.Power)?.Value == 100);
-                    Assert.True(m.Trainer.SetPower(180));
+                    Assert.True(manager.Trainer.SetPower(180));
                     Assert.Equal(180, dongle.Power);
                     WaitFor(() => reader.GetCurrectValueByAttribute(dravivioAttribute.Power)?.Value == 180);
+                }
+            }
+        }
+
+        [Fact]
+        public void KineticInRideOnBlueGigaRunsARollDown()
+        {
+            using (var dongle = new Dongle(kinetic: true))
+            {
+                var type = new dravivioTrainerType { Id = 83, Brand = "Kinetic", Name = "inRide", TrainerClass = dravivioTrainerTypeClass.KINETIC_INRIDE };
+                var info = FindBlueGigaTrainer(dongle, type);
+                var device = manager.CreateTrainer(info, type);
+                Assert.IsType<dravivioDeviceBlueGigaKineticInRide>(device);
+                // Its packets are read once the system id has been read.
+                WaitFor(() => Math.Abs((device.GetCurrectValueByAttribute(dravivioAttribute.Speed)?.Value ?? 0) * 3.6 - 25) < 0.01);
+                var calibration = new dravivioDeviceRollDownCalibrationController(device);
+                Action<RollDownStatus> reached = status => WaitFor(() => calibration.Status == status);
+                try
+                {
+                    Assert.True(calibration.ValidDevice && calibration.BeginStartCalibration());
+                    Assert.Equal(32.2, calibration.RequiredSpeedMin * 3.6, 1);
+                    reached(RollDownStatus.Calibration_Init);
+                    dongle.SpeedKph = 35;
+                    reached(RollDownStatus.Calibration_Coast);
+                    dongle.SpeedKph = 0;
+                    reached(RollDownStatus.Calibration_Success);
+                    Assert.Equal(2.5, calibration.RollDownTime, 3);
+                }
+                finally
+                {
+                    calibration.Dispose();
                 }
             }
         }
