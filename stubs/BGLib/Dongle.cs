@@ -1,12 +1,13 @@
 // Not part of the library: a BlueGiga dongle for tests (not the maker's firmware), written from the
 // commands the backend sends through this stand-in's BGLib and speaking its packet format. socat makes
 // a pty pair: one end is the dongle's serial port (a link in the temp folder), the other is served
-// here. The dongle sees one trainer: a Kettler on Bluetooth LE (the Kettler and cycling power services;
-// its power follows the watts written to its target power characteristic) or a Kinetic inRide (its
-// power service and system id; it runs a roll-down when told: the rider passes 33 km/h, then stops
-// pedalling, and the wheel coasts down in 2.5 s). It takes connections, answers service and attribute
-// discovery, reads and writes, asks for a passkey when encryption starts unpaired, and notifies its
-// measurement four times a second.
+// here. The dongle sees one device: a Kettler trainer on Bluetooth LE (the Kettler and cycling power
+// services; its power follows the watts written to its target power characteristic), a Kinetic inRide
+// (its power service and system id; it runs a roll-down when told: the rider passes 33 km/h, then
+// stops pedalling, and the wheel coasts down in 2.5 s) or a TalroDor power sensor (cycling power,
+// control point, device information, and a bootloader that writes what it is sent into its memory).
+// It takes connections, answers service and attribute discovery, reads and writes, asks for a passkey
+// when encryption starts unpaired, and notifies its measurement four times a second.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -18,20 +19,25 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
 {
     public class Dongle : IDisposable
     {
+        public enum Kind { Kettler, Kinetic, PowerSensor }
+
         public static readonly byte[] Address = { 0x0C, 0x1D, 0x2E, 0x3F, 0x40, 0x51 };
         public const uint Passkey = 246810;
+        public const string FirmwareRevision = "1.2", SerialNumber = "SN42";
 
         private const byte CONNECTION = 0;
-        // The measurement, its client configuration, the control characteristic, the Kinetic's system id.
-        private const ushort MEASUREMENT = 1, MEASUREMENT_CONFIG = 2, CONTROL = 3, SYSTEM_ID = 4;
-        private static readonly byte[] KETTLER_SERVICE = Uuid("638AF000-7BDE-3E25-FFC5-9DE9B2A0197A"), KINETIC_SERVICE = Uuid("E9410100-B434-446B-B5CC-36592FC4C724");
+        // The measurement, its client configuration, the control characteristic (Kettler: target power,
+        // Kinetic: control point, power sensor: TalroDor control point) and the power sensor's bootloader.
+        private const ushort MEASUREMENT = 1, MEASUREMENT_CONFIG = 2, CONTROL = 3, BOOTLOADER = 8;
+        private const string KETTLER_SERVICE = "638AF000-7BDE-3E25-FFC5-9DE9B2A0197A", KINETIC_SERVICE = "E9410100-B434-446B-B5CC-36592FC4C724";
         private static readonly byte[] systemId = { 0x5A, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77 };
 
-        private readonly bool kinetic;
-        // (first handle, last handle, service UUID) and (handle, attribute type), UUIDs little-endian as on air.
-        private readonly Tuple<ushort, ushort, byte[]>[] services;
-        private readonly Dictionary<ushort, byte[]> attributes;
+        private readonly Kind kind;
+        // (first handle, last handle, service UUID), (handle, attribute type) and the values read, UUIDs little-endian as on air.
+        private readonly List<Tuple<ushort, ushort, byte[]>> services = new List<Tuple<ushort, ushort, byte[]>>();
+        private readonly Dictionary<ushort, byte[]> attributes = new Dictionary<ushort, byte[]>(), values = new Dictionary<ushort, byte[]>();
         private readonly byte[] advertised;
+        private readonly MemoryStream flash = new MemoryStream();
         private byte kineticState, kineticResult;
         private readonly string serverEnd = Path.Combine(Path.GetTempPath(), "bluegiga-" + Guid.NewGuid().ToString("N"));
         private Process socat;
@@ -39,29 +45,60 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
         private Timer notifier;
         private bool connected, notifying;
 
-        public Dongle(bool kinetic = false)
+        public Dongle(Kind kind = Kind.Kettler)
         {
-            this.kinetic = kinetic;
-            Name = kinetic ? "Kinetic inRide 2" : "KETTLER RACER S";
-            services = kinetic
-                ? new[] { Tuple.Create(MEASUREMENT, CONTROL, KINETIC_SERVICE), Tuple.Create(SYSTEM_ID, SYSTEM_ID, new byte[] { 0x0A, 0x18 }) }
-                : new[] { Tuple.Create(MEASUREMENT, MEASUREMENT_CONFIG, new byte[] { 0x18, 0x18 }), Tuple.Create(CONTROL, CONTROL, KETTLER_SERVICE) };
-            attributes = new Dictionary<ushort, byte[]>
+            this.kind = kind;
+            switch (kind)
             {
-                { MEASUREMENT, kinetic ? Uuid("E9410101-B434-446B-B5CC-36592FC4C724") : new byte[] { 0x63, 0x2A } },
-                { MEASUREMENT_CONFIG, new byte[] { 0x02, 0x29 } },
-                { CONTROL, Uuid(kinetic ? "E9410102-B434-446B-B5CC-36592FC4C724" : "638A100E-7BDE-3E25-FFC5-9DE9B2A0197A") },
-            };
-            if (kinetic)
-                attributes.Add(SYSTEM_ID, new byte[] { 0x23, 0x2A });
-            advertised = new byte[] { 2, 0x01, 0x06 }.Concat(kinetic ? new byte[0] : new byte[] { 3, 0x03, 0x18, 0x18 })
-                .Concat(new byte[] { 17, 0x07 }).Concat(kinetic ? KINETIC_SERVICE : KETTLER_SERVICE).ToArray();
+                case Kind.Kettler:
+                    Name = "KETTLER RACER S";
+                    Gatt(new[] { "1818", "2A63", "2902" }, new[] { KETTLER_SERVICE, "638A100E-7BDE-3E25-FFC5-9DE9B2A0197A" });
+                    advertised = Advertisement("1818", KETTLER_SERVICE);
+                    break;
+                case Kind.Kinetic:
+                    Name = "Kinetic inRide 2";
+                    Gatt(new[] { KINETIC_SERVICE, "E9410101-B434-446B-B5CC-36592FC4C724", "2902", "E9410102-B434-446B-B5CC-36592FC4C724" }, new[] { "180A", "2A23" });
+                    values[4] = systemId;
+                    advertised = Advertisement(KINETIC_SERVICE);
+                    break;
+                default:
+                    Name = "POWERTAP P2";
+                    Gatt(new[] { "1818", "2A63", "2902", "CA31A533-A858-4DC7-A650-FDEB6DAD4C14", "2902" }, new[] { "180A", "2A26", "2A50", "2A25" },
+                        new[] { "B86A722B-D89E-44FB-B9D8-F4C5C7861A22", "B86A722C-D89E-44FB-B9D8-F4C5C7861A22", "2902" });
+                    values[5] = FirmwareRevision.Select(c => (byte)c).ToArray();
+                    values[6] = new byte[] { 0x01, 0xBB, 0x22, 0x01, 0x00, 0x01, 0x00 }; // PnP id: Brinedex, product (family) 1
+                    values[7] = SerialNumber.Select(c => (byte)c).ToArray();
+                    advertised = Advertisement("1818");
+                    break;
+            }
+        }
+
+        /// <summary>Services, each its UUID then its attributes' types, handles counted from 1.</summary>
+        private void Gatt(params string[][] table)
+        {
+            ushort handle = 1;
+            foreach (var service in table)
+            {
+                var first = handle;
+                foreach (var type in service.Skip(1))
+                    attributes.Add(handle++, Uuid(type));
+                services.Add(Tuple.Create(first, (ushort)(handle - 1), Uuid(service[0])));
+            }
+        }
+
+        /// <summary>Flags, then the complete lists of 16- and 128-bit services.</summary>
+        private static byte[] Advertisement(params string[] uuids)
+        {
+            return new byte[] { 2, 0x01, 0x06 }.Concat(uuids.Select(Uuid).SelectMany(u => new[] { (byte)(u.Length + 1), (byte)(u.Length == 2 ? 0x03 : 0x07) }.Concat(u))).ToArray();
         }
 
         public string Name { get; }
 
         /// <summary>Speed of the Kinetic's wheel, as the rider drives it.</summary>
         public double SpeedKph { get; set; } = 25;
+
+        /// <summary>The power sensor's memory, as its bootloader was written.</summary>
+        public byte[] Flash => flash.ToArray();
 
         /// <summary>The dongle's serial port, as the program would open it.</summary>
         public string PortName { get; } = Path.Combine(Path.GetTempPath(), "bluegiga-port-" + Guid.NewGuid().ToString("N"));
@@ -74,7 +111,7 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
         private static byte[] Uuid(string text)
         {
             var hex = text.Replace("-", "");
-            return Enumerable.Range(0, 16).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).Reverse().ToArray();
+            return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).Reverse().ToArray();
         }
 
         public void Start()
@@ -104,7 +141,7 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
         /// <summary>Kettler: cycling power measurement. Kinetic: power, speed, cadence, state, result, last roll-down (ms), XOR-ed with the system id.</summary>
         private byte[] Measurement()
         {
-            if (!kinetic)
+            if (kind != Kind.Kinetic)
                 return new byte[] { 0, 0, (byte)Power, (byte)(Power >> 8) };
             int speed = (int)(SpeedKph * 100), rollDown = kineticResult == 1 ? 2500 : 0;
             return new[] { Power, Power >> 8, speed, speed >> 8, 90, kineticState, kineticResult, rollDown, rollDown >> 8, 0 }.Select((b, i) => (byte)(b ^ systemId[i % systemId.Length])).ToArray();
@@ -170,8 +207,8 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                     Event(4, 1, CONNECTION, (ushort)0, U16(p, 1));
                     break;
                 case 4 * 256 + 4: // read by handle
-                    if (U16(p, 1) == MEASUREMENT || U16(p, 1) == SYSTEM_ID && kinetic)
-                        Event(4, 5, CONNECTION, U16(p, 1), (byte)0, U16(p, 1) == MEASUREMENT ? Measurement() : systemId);
+                    if (U16(p, 1) == MEASUREMENT || values.ContainsKey(U16(p, 1)))
+                        Event(4, 5, CONNECTION, U16(p, 1), (byte)0, U16(p, 1) == MEASUREMENT ? Measurement() : values[U16(p, 1)]);
                     else
                         Event(4, 1, CONNECTION, (ushort)0x0401, U16(p, 1));
                     break;
@@ -180,10 +217,16 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                     ushort handle = U16(p, 1);
                     if (handle == MEASUREMENT_CONFIG)
                         notifying = (p[4] & 1) != 0;
-                    else if (handle == CONTROL && kinetic)
-                        kineticState = (byte)((p[4] ^ systemId[0]) == 1 ? 1 : 0); // start or stop the roll-down
-                    else if (handle == CONTROL)
+                    else if (handle == CONTROL && kind == Kind.Kettler)
                         Power = U16(p, 4);
+                    else if (handle == CONTROL && kind == Kind.Kinetic)
+                        kineticState = (byte)((p[4] ^ systemId[0]) == 1 ? 1 : 0); // start or stop the roll-down
+                    else if (handle == CONTROL && U16(p, 4) == 0xF9) // get BDA: status, the code, the address reversed
+                        Event(4, 5, CONNECTION, CONTROL, (byte)2, new byte[] { 1, 0, 0xF9, 0 }.Concat(Address.Reverse()).ToArray());
+                    else if (handle == BOOTLOADER && p[3] == 5 && p[4] == 1) // block address
+                        flash.Position = BitConverter.ToUInt32(p, 5);
+                    else if (handle == BOOTLOADER)
+                        flash.Write(p, 4, p[3]);
                     if (id == 5)
                         Event(4, 1, CONNECTION, (ushort)(attributes.ContainsKey(handle) ? 0 : 0x0401), handle);
                     break;

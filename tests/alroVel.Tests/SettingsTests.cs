@@ -5,6 +5,9 @@ using Xunit;
 
 namespace alroVel.Tests
 {
+    // In the cloud collection: its CloudTestServer sets the backend's static settings, and its backend's Dispose
+    // disposes the process's one dongle controller, which the BlueGiga tests are using.
+    [Collection("cloud")]
     public class SettingsTests : IDisposable
     {
         private readonly CloudTestServer cloud = new CloudTestServer();
