@@ -39,12 +39,15 @@ namespace alroVel.Tests
     {
         private readonly CloudTestServer cloud = new CloudTestServer();
         private dravivioDeviceMainManager manager;
+        private dravivioBlueGigaHWController dongleController;
         private volatile bool disposed;
 
         public void Dispose()
         {
             disposed = true;
             manager?.Dispose();
+            // As the program's backend does at its end.
+            dongleController?.Dispose();
             dravivioApplicationBackendConfig.MockDeviceAsReal = false;
             cloud.Dispose();
         }
@@ -346,7 +349,7 @@ namespace alroVel.Tests
             m.SwitchUseBlueGiga = true;
             // Mono has no WMI; the test gives the controller the port WMI would name, set up as CreatePort does.
             const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
-            var hw = dravivioBlueGigaHWController.Instance;
+            var hw = dongleController = dravivioBlueGigaHWController.Instance;
             var port = new SerialPort(dongle.PortName) { Handshake = Handshake.RequestToSend, BaudRate = 115200, DataBits = 8, StopBits = StopBits.One, Parity = Parity.None };
             port.DataReceived += (SerialDataReceivedEventHandler)typeof(dravivioBlueGigaHWController).GetMethod("serialAPI_DataReceived", hidden).CreateDelegate(typeof(SerialDataReceivedEventHandler), hw);
             port.ErrorReceived += (SerialErrorReceivedEventHandler)typeof(dravivioBlueGigaHWController).GetMethod("serialAPI_ErrorReceived", hidden).CreateDelegate(typeof(SerialErrorReceivedEventHandler), hw);
