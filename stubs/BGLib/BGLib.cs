@@ -41,6 +41,15 @@ namespace alroVel.Device.BlueGiga.BLE.Events
 
         private static byte[] Command(byte cls, byte id, params object[] fields)
         {
+            return Packet(0x00, cls, id, fields);
+        }
+
+        /// <summary>
+        /// A packet: header, then bytes, little-endian words, length-prefixed arrays and bytes as
+        /// they are (an address, given as an ArraySegment).
+        /// </summary>
+        internal static byte[] Packet(byte type, byte cls, byte id, object[] fields)
+        {
             var payload = new List<byte>();
             foreach (var f in fields)
             {
@@ -48,8 +57,9 @@ namespace alroVel.Device.BlueGiga.BLE.Events
                 else if (f is ushort) { payload.Add((byte)(ushort)f); payload.Add((byte)((ushort)f >> 8)); }
                 else if (f is uint) payload.AddRange(BitConverter.GetBytes((uint)f));
                 else if (f is byte[]) { payload.Add((byte)((byte[])f).Length); payload.AddRange((byte[])f); }
+                else if (f is ArraySegment<byte>) payload.AddRange((ArraySegment<byte>)f);
             }
-            var packet = new List<byte> { 0x00, (byte)payload.Count, cls, id };
+            var packet = new List<byte> { type, (byte)payload.Count, cls, id };
             packet.AddRange(payload);
             return packet.ToArray();
         }
@@ -71,11 +81,7 @@ namespace alroVel.Device.BlueGiga.BLE.Events
         public byte[] BLECommandGAPDiscover(byte mode) { return Command(CLASS_GAP, 2, mode); }
         public byte[] BLECommandGAPConnectDirect(byte[] address, byte addr_type, ushort conn_interval_min, ushort conn_interval_max, ushort timeout, ushort latency)
         {
-            var packet = Command(CLASS_GAP, 3, addr_type, conn_interval_min, conn_interval_max, timeout, latency);
-            var withAddress = new List<byte>(packet);
-            withAddress.InsertRange(4, address);
-            withAddress[1] = (byte)(withAddress.Count - 4);
-            return withAddress.ToArray();
+            return Command(CLASS_GAP, 3, new ArraySegment<byte>(address), addr_type, conn_interval_min, conn_interval_max, timeout, latency);
         }
         public byte[] BLECommandGAPEndProcedure() { return Command(CLASS_GAP, 4); }
         public byte[] BLECommandGAPSetScanParameters(ushort scan_interval, ushort scan_window, byte active) { return Command(CLASS_GAP, 7, scan_interval, scan_window, active); }

@@ -22,6 +22,7 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
         public enum Kind { Kettler, Kinetic, PowerSensor }
 
         public static readonly byte[] Address = { 0x0C, 0x1D, 0x2E, 0x3F, 0x40, 0x51 };
+        private static readonly ArraySegment<byte> RawAddress = new ArraySegment<byte>(Address);
         public const uint Passkey = 246810;
         public const string FirmwareRevision = "1.2", SerialNumber = "SN42";
 
@@ -183,8 +184,8 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                 case 6 * 256 + 2: // gap discover: an advertisement with the services, then a scan response with the name
                     if (p[0] == 1)
                     {
-                        Event(6, 0, (byte)0xC4, (byte)0, Address, (byte)0, (byte)0xFF, advertised);
-                        Event(6, 0, (byte)0xC4, (byte)4, Address, (byte)0, (byte)0xFF, new[] { (byte)(Name.Length + 1), (byte)0x09 }.Concat(Name.Select(c => (byte)c)).ToArray());
+                        Event(6, 0, (byte)0xC4, (byte)0, RawAddress, (byte)0, (byte)0xFF, advertised);
+                        Event(6, 0, (byte)0xC4, (byte)4, RawAddress, (byte)0, (byte)0xFF, new[] { (byte)(Name.Length + 1), (byte)0x09 }.Concat(Name.Select(c => (byte)c)).ToArray());
                     }
                     break;
                 case 6 * 256 + 3: // connect direct
@@ -252,7 +253,7 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
         /// <summary>Connection status; flags 0x05: connected, 0x03: connected and encrypted.</summary>
         private void Status(byte flags)
         {
-            Event(3, 0, CONNECTION, flags, Address, (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)(Bonded ? 0 : 0xFF));
+            Event(3, 0, CONNECTION, flags, RawAddress, (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)(Bonded ? 0 : 0xFF));
         }
 
         private void Event(byte cls, byte id, params object[] fields)
@@ -260,16 +261,9 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
             Send(0x80, cls, id, fields);
         }
 
-        /// <summary>A packet: header, then bytes, little-endian words and length-prefixed arrays (the 6-byte address as it is).</summary>
         private void Send(byte type, byte cls, byte id, object[] fields)
         {
-            var payload = new List<byte>();
-            foreach (var f in fields)
-                if (f is byte) payload.Add((byte)f);
-                else if (f is ushort) payload.AddRange(BitConverter.GetBytes((ushort)f));
-                else if (f == (object)Address) payload.AddRange(Address);
-                else { payload.Add((byte)((byte[])f).Length); payload.AddRange((byte[])f); }
-            var packet = new[] { type, (byte)payload.Count, cls, id }.Concat(payload).ToArray();
+            var packet = Events.BGLib.Packet(type, cls, id, fields);
             lock (this)
                 try
                 {

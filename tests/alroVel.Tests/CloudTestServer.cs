@@ -60,6 +60,23 @@ namespace alroVel.Tests
             return done.Task.Result;
         }
 
+        public static T Wait<T>(Task<T> task)
+        {
+            Assert.True(task.Wait(15000), "no answer");
+            return task.Result;
+        }
+
+        /// <summary>Polls the condition until it holds, failing after the timeout.</summary>
+        public static void WaitFor(Func<bool> condition, int timeoutMs = 8000)
+        {
+            var until = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < until, "condition not met within " + timeoutMs + " ms");
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+
         /// <summary>Forces a synchronization and waits for its end; true when it succeeded.</summary>
         public static bool Sync(alroVel.Synchronization.dravivioISynchronizable item)
         {

@@ -26,6 +26,7 @@ using alroVel.User;
 using alroVel.User.Bike;
 using ANT_Managed_Library;
 using Xunit;
+using static alroVel.Tests.CloudTestServer;
 using RollDownStatus = alroVel.Device.Contoller.dravivioDeviceRollDownCalibrationController.dravivioDeviceRollDownCalibrationStatus;
 
 namespace alroVel.Tests
@@ -50,16 +51,6 @@ namespace alroVel.Tests
             dongleController?.Dispose();
             dravivioApplicationBackendConfig.MockDeviceAsReal = false;
             cloud.Dispose();
-        }
-
-        private static void WaitFor(Func<bool> condition, int timeoutMs = 8000)
-        {
-            var until = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < until, "condition not met within " + timeoutMs + " ms");
-                Thread.Sleep(50);
-            }
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using alroVel.Route.RouteVideo;
 using alroVel.Synchronization;
 using alroVel.User;
 using Xunit;
+using static alroVel.Tests.CloudTestServer;
 
 namespace alroVel.Tests
 {
@@ -36,12 +37,6 @@ namespace alroVel.Tests
             bool ok2 = Wait(done.Task);
             o.SynchronizationFinished -= finished;
             return ok2;
-        }
-
-        private static T Wait<T>(Task<T> task)
-        {
-            Assert.True(task.Wait(15000), "no answer");
-            return task.Result;
         }
 
         /// <summary>Two rounds: the categories, then their route lists.</summary>

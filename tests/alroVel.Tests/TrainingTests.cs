@@ -21,6 +21,7 @@ using alroVel.User.Bike;
 using alroVel.Workout;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static alroVel.Tests.CloudTestServer;
 
 namespace alroVel.Tests
 {
@@ -37,16 +38,6 @@ namespace alroVel.Tests
             user.SetDeviceManagerEnable(false);
             dravivioApplicationBackendConfig.MockDeviceAsReal = false;
             base.Dispose();
-        }
-
-        private static void WaitFor(Func<bool> condition, int timeoutMs)
-        {
-            var until = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < until, "condition not met within " + timeoutMs + " ms");
-                Thread.Sleep(100);
-            }
         }
 
         /// <summary>The Mock trainer as the user's trainer; asReal makes the backend treat it as a real one.</summary>

@@ -8,6 +8,7 @@ using alroVel.User.Social;
 using alroVel.Workout;
 using alroVel.Workout.Tp;
 using Xunit;
+using static alroVel.Tests.CloudTestServer;
 
 namespace alroVel.Tests
 {
@@ -20,12 +21,6 @@ namespace alroVel.Tests
         public WorkoutsTests()
         {
             workouts = backend.Workouts;
-        }
-
-        private static T Wait<T>(Task<T> task)
-        {
-            Assert.True(task.Wait(15000), "no answer");
-            return task.Result;
         }
 
         private static Exception Fails(Task task)
