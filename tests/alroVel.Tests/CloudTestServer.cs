@@ -4,6 +4,9 @@ using System.Threading.Tasks;
 using alroVel.User;
 using Xunit;
 
+// Mono 6.8 can crash (SIGSEGV in its class loader) when several test classes are first loaded at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace alroVel.Tests
 {
     /// <summary>
