@@ -109,6 +109,7 @@ namespace alroVel.Tests
         public void DetailIsDownloadedStoredAndReloaded()
         {
             dravivioRoute route = Wait(routes.DownloadRoute(1));
+            WaitFor(() => !route.SynchronizationRunning); // the detail sync DownloadRoute starts refills the points
             Assert.Equal(11, route.GeometryPoints.Count);
             Assert.Equal(6, route.VideoPoints.Count);
             Assert.Equal(TimeSpan.FromSeconds(1320), route.OverallRecordTime);
@@ -131,6 +132,9 @@ namespace alroVel.Tests
         public void SplitResultsAreKeptOnTheRoute()
         {
             dravivioRoute route = Wait(routes.DownloadRoute(1));
+            // DownloadRoute also starts the route's detail sync, which replaces the splits with
+            // the detail's (none); the splits are asked for once it has ended.
+            WaitFor(() => !route.SynchronizationRunning);
             Wait(routes.DownloadRouteSplits(route).ContinueWith(t => true));
             Assert.Equal(new[] { "Half way", "Top" }, route.Splits.Select(s => s.SplitName));
             Assert.Equal("riverside", route.Splits[1].UserResults[0].UserName);
