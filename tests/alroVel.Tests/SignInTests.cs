@@ -48,8 +48,11 @@ namespace alroVel.Tests
         {
             using (var backend = new dravivioApplicationBackend())
             {
+                // 4010 to 4012 are the account errors that the client shows as its login failure
                 var args = Assert.IsType<dravivioErrorEventArgs>(LogIn(backend.Users, "demo", "guess"));
                 Assert.Equal(4012, args.Error.Code);
+                args = Assert.IsType<dravivioErrorEventArgs>(LogIn(backend.Users, "nobody", "guess"));
+                Assert.Equal(4010, args.Error.Code);
                 Assert.Empty(backend.Users.Users);
             }
         }
@@ -150,6 +153,33 @@ namespace alroVel.Tests
                     users.SocialWebBrowserUrlChanged(redirect);
                 }));
                 Assert.Equal(user.Id, again.Id);
+            }
+        }
+
+        [Fact]
+        public void SocialSignInTakesTheRedirectAmongTheBrowsersAddressesOnce()
+        {
+            using (var backend = new dravivioApplicationBackend())
+            {
+                var users = backend.Users;
+                var facebook = alroVel.User.Login.dravivioApiLoginSocialType.Facebook;
+                SocialStatus(users, SocialAuthenticationStatusType.WebAuthentication, () => users.BeginSocialAuthentication(facebook));
+                // the login screen hands over every address its browser goes to, the service's page first
+                users.SocialWebBrowserUrlChanged(new Uri(users.SocialAuthenticationWebURL));
+                Assert.Equal(SocialAuthenticationStatusType.WebAuthentication, users.SocialAuthenticationStatus);
+                Uri redirect = ProviderRedirect(users.SocialAuthenticationWebURL);
+                SocialStatus(users, SocialAuthenticationStatusType.SignUpUpdate, () => users.SocialWebBrowserUrlChanged(redirect));
+
+                // started over, as the login screen does; the grant already taken is refused
+                users.CancelSocialAuthentication();
+                SocialStatus(users, SocialAuthenticationStatusType.WebAuthentication, () => users.BeginSocialAuthentication(facebook));
+                var refused = Assert.IsType<dravivioErrorEventArgs>(CloudTestServer.Await<object>(done =>
+                {
+                    users.UserSocialAuthenticationFailed += (s, e) => done(e);
+                    users.SocialWebBrowserUrlChanged(redirect);
+                }));
+                Assert.Equal(4013, refused.Error.Code);
+                Assert.Equal(SocialAuthenticationStatusType.None, users.SocialAuthenticationStatus);
             }
         }
 

@@ -36,9 +36,8 @@ namespace EvriNia.Dashboard
             _usersManager.LoggedUserChanged += UsersManager_LoggedUserChanged;
             _trialInfo.PropertyChanged += TrialInfo_PropertyChanged;
 
-            // Runs the handler once for the user already logged in; the argument order passes that
-            // user as old and null as new.
-            UsersManager_LoggedUserChanged(_usersManager.LoggedUser, null);
+            // Runs the handler once for the user already logged in, passed as the new user.
+            UsersManager_LoggedUserChanged(null, _usersManager.LoggedUser);
 
             // A static event; this handler keeps the instance alive for the life of the process.
             dravivioApiOperation.ApiConnectedChanged += ApiOperation_ApiConnectedChanged;

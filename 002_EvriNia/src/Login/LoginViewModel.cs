@@ -1,6 +1,7 @@
 using System;
 using alroVel;
 using alroVel.User;
+using alroVel.User.Login;
 using Caliburn.Micro;
 using EvriNia.Controls;
 using EvriNia.Main;
@@ -9,8 +10,9 @@ using EvriNia.Main.BackendErrors;
 namespace EvriNia.Login
 {
     /// <summary>
-    /// Sign-in form: name and password checked by the server, or a user saved on this machine.
-    /// The signed-in user goes to LoginAction, which by default makes it the logged user.
+    /// Sign-in form: name and password checked by the server, a user saved on this machine, or an
+    /// outside service whose page shows in the browser window. The signed-in user goes to
+    /// LoginAction, which by default makes it the logged user.
     /// </summary>
     public class LoginViewModel : ViewModelBase
     {
@@ -21,6 +23,7 @@ namespace EvriNia.Login
         private string _password;
         private bool _rememberMe = true;
         private bool _useRememberMe = true;
+        private WebControl _web;
 
         public LoginViewModel(dravivioUsersManager usersManager)
         {
@@ -95,6 +98,30 @@ namespace EvriNia.Login
             _usersManager.BeginUserAuthentication(UserName.Trim(), Password);
         }
 
+        public void btnFacebook()
+        {
+            SocialLogin(dravivioApiLoginSocialType.Facebook);
+        }
+
+        public void btnTwitter()
+        {
+            SocialLogin(dravivioApiLoginSocialType.Twitter);
+        }
+
+        public void btnMapMyRide()
+        {
+            SocialLogin(dravivioApiLoginSocialType.MapMyRide);
+        }
+
+        /// <summary>A flow left unfinished (such as a sign-up form not sent) is dropped first.</summary>
+        private void SocialLogin(dravivioApiLoginSocialType socialType)
+        {
+            log.Info("SocialLogin " + socialType);
+            NotificationHide();
+            _usersManager.CancelSocialAuthentication();
+            _usersManager.BeginSocialAuthentication(socialType);
+        }
+
         /// <summary>Signs in a user saved on this machine, with its stored tokens.</summary>
         public void AutoLogin(dravivioUser user)
         {
@@ -107,6 +134,8 @@ namespace EvriNia.Login
             _usersManager.UserAuthenticationSuccess += Users_UserAuthenticationSuccess;
             _usersManager.UserAuthenticationFailed += Users_UserAuthenticationFailed;
             _usersManager.UserSocialAuthenticationStatusChanged += Users_UserSocialAuthenticationStatusChanged;
+            _usersManager.UserSocialAuthenticationSuccess += Users_UserAuthenticationSuccess;
+            _usersManager.UserSocialAuthenticationFailed += Users_UserAuthenticationFailed;
         }
 
         protected override void DoUnload()
@@ -114,6 +143,8 @@ namespace EvriNia.Login
             _usersManager.UserAuthenticationSuccess -= Users_UserAuthenticationSuccess;
             _usersManager.UserAuthenticationFailed -= Users_UserAuthenticationFailed;
             _usersManager.UserSocialAuthenticationStatusChanged -= Users_UserSocialAuthenticationStatusChanged;
+            _usersManager.UserSocialAuthenticationSuccess -= Users_UserAuthenticationSuccess;
+            _usersManager.UserSocialAuthenticationFailed -= Users_UserAuthenticationFailed;
         }
 
         private void ShowProgress(bool visible)
@@ -144,10 +175,33 @@ namespace EvriNia.Login
             NotificationError(BackendErrors.Translate(e, EvriNia.Resources.errLogin));
         }
 
+        /// <summary>
+        /// The service's page is open only while the user signs in on it; each address the browser
+        /// goes to is handed to the users manager, which waits for the redirect back.
+        /// </summary>
         private void Users_UserSocialAuthenticationStatusChanged(object sender, EventArgs e)
         {
-            if (_usersManager.SocialAuthenticationStatus == SocialAuthenticationStatusType.SignUpUpdate && SocialSignUpAction != null)
-                Execute.OnUIThread(SocialSignUpAction);
+            Execute.OnUIThread(() =>
+            {
+                var status = _usersManager.SocialAuthenticationStatus;
+                if (_web != null && status != SocialAuthenticationStatusType.WebAuthentication)
+                {
+                    _web.CloseDialog();
+                    _web = null;
+                }
+                ShowProgress(status == SocialAuthenticationStatusType.Initialization || status == SocialAuthenticationStatusType.Authentication);
+
+                if (status == SocialAuthenticationStatusType.WebAuthentication)
+                {
+                    _web = new WebControl(false);
+                    _web.Navigating += (s, a) => { if (a.IsMainFrame) _usersManager.SocialWebBrowserUrlChanged(new Uri(a.Url)); };
+                    // closed by the user: the sign-in is given up
+                    _web.OnDialogClosed += () => { _web = null; _usersManager.CancelSocialAuthentication(); };
+                    _web.ShowDialog(new Uri(_usersManager.SocialAuthenticationWebURL));
+                }
+                else if (status == SocialAuthenticationStatusType.SignUpUpdate && SocialSignUpAction != null)
+                    SocialSignUpAction();
+            });
         }
     }
 }

@@ -225,11 +225,12 @@ namespace EvriNia.Main
         /// <summary>
         /// The handler is attached before restoring the saved user, so CheckLoggedUser triggers the
         /// normal after-login flow. When no saved user is restored, the login screen is shown
-        /// directly.
+        /// directly. A change of user reaches the handler on the UI thread, since sign-up, social
+        /// sign-in and a refused token change it on the thread that ends the API call.
         /// </summary>
         public void Loaded()
         {
-            _usersManager.LoggedUserChanged += UserManaged_LoggedUserChanged;
+            _usersManager.LoggedUserChanged += (oldUser, newUser) => Execute.OnUIThread(() => UserManaged_LoggedUserChanged(oldUser, newUser));
 
             CheckLoggedUser();
             if (_usersManager.LoggedUser == null)
