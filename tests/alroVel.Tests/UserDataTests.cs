@@ -85,13 +85,15 @@ namespace alroVel.Tests
             dravivioUserSocialConnectionManager social = backend.Users.LoggedUserSocialManager;
             Assert.False(user.SocialConnections.GetSocialConnectyByType(dravivioUserSocialConnectionType.Strava).Connected);
 
-            Assert.True(Finish(social, () => social.BeginConnectUsingUserNameAndPassword(dravivioUserSocialConnectionType.Strava, "rider", "pw")));
+            Assert.True(Finish(social, () => social.BeginConnectUsingUserNameAndPassword(dravivioUserSocialConnectionType.RideWithGPS, "rider", "pw")));
+            Assert.False(Finish(social, () => social.BeginConnectUsingUserNameAndPassword(dravivioUserSocialConnectionType.Selfloops, "rider", "")));
+            Assert.True(Finish(social, () => social.BeginConnectUsingUserNameAndPassword(dravivioUserSocialConnectionType.Selfloops, "rider", "pw")));
             Assert.True(Finish(social, () => social.BeginConnectUsingWeb(dravivioUserSocialConnectionType.Email)));
 
             CloudTestServer.Await<bool>(done =>
             {
                 social.SocialConnectionPhaseChanged += m => { if (m.SocialConnectionPhase == dravivioUserSocialConnectionPhase.WebPhase) done(true); };
-                social.BeginConnectUsingWeb(dravivioUserSocialConnectionType.TrainingPeaks);
+                social.BeginConnectUsingWeb(dravivioUserSocialConnectionType.Strava);
             });
             var browser = (HttpWebRequest)WebRequest.Create(social.SocialConnectionWebURL);
             browser.AllowAutoRedirect = false;
@@ -104,7 +106,7 @@ namespace alroVel.Tests
             Assert.True(Finish(social, () => social.BeginDisconnect(dravivioUserSocialConnectionType.Strava), disconnect: true));
 
             Assert.True(CloudTestServer.Sync(user.SocialConnections));
-            Assert.Equal(new[] { "Email", "TrainingPeaks" }, user.SocialConnections.Where(c => c.Connected)
+            Assert.Equal(new[] { "Email", "RideWithGPS", "Selfloops" }, user.SocialConnections.Where(c => c.Connected)
                 .Select(c => dravivioUserSocialConnectionFactory.GetConnectionServiceName(c.ConnectionType)).OrderBy(n => n).ToArray());
         }
 

@@ -10,6 +10,7 @@ namespace EvriNia.Settings
 		{
 			this.DataContext = new CloudDialogViewModel(connectionType);
 			InitializeComponent();
+			EvriNia.Controls.VTBind.BindModel(this, DataContext);
 		}
 
 		/// <summary>

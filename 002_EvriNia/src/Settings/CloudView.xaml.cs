@@ -12,6 +12,8 @@ namespace EvriNia.Settings
         public CloudView()
         {
             InitializeComponent();
+            Loaded += (s, e) => this.GetBindModel<CloudViewModel>().Loaded();
+            Unloaded += (s, e) => this.GetBindModel<CloudViewModel>().Unloaded();
         }
 
         private void Connection_Click(object sender, RoutedEventArgs e)

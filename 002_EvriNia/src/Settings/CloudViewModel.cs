@@ -331,14 +331,14 @@ namespace EvriNia.Settings
         /// </summary>
         private void manager_SocialConnectionFailed(dravivioUserSocialConnectionManager manager)
         {
-            CloseDialog();
+            Execute.OnUIThread(CloseDialog);
             this._messenger.PublishOnUIThread(MainProgressMessage.Hide);
             this._messenger.PublishOnUIThread(NotificationMessage.Error(EvriNia.Resources.txtSocialConnectionAddError, null, false));
         }
 
         private void manager_SocialConnectionSucceeed(dravivioUserSocialConnectionManager manager)
         {
-            CloseDialog();
+            Execute.OnUIThread(CloseDialog);
             this._messenger.PublishOnUIThread(MainProgressMessage.Hide);
             this._messenger.PublishOnUIThread(NotificationMessage.Info(EvriNia.Resources.txtSocialConnectionAddSuccess, null, false));
         }
@@ -353,7 +353,16 @@ namespace EvriNia.Settings
                 this.dialog.Close();
         }
 
+        /// <summary>
+        /// The manager reports from the threads its requests finish on; the windows are handled
+        /// on the UI thread.
+        /// </summary>
         private void manager_SocialConnectionPhaseChanged(dravivioUserSocialConnectionManager manager)
+        {
+            Execute.OnUIThread(() => ShowPhase(manager));
+        }
+
+        private void ShowPhase(dravivioUserSocialConnectionManager manager)
         {
             // The progress indicator is hidden on every phase change and shown again only for the
             // phases below that need it, so it never stays up from an earlier phase.
@@ -459,8 +468,7 @@ namespace EvriNia.Settings
                 SocialTrainingPeaks = loggedUser.SocialConnections.GetSocialConnectyByType(dravivioUserSocialConnectionType.TrainingPeaks).Connected;
                 SocialTwitter = loggedUser.SocialConnections.GetSocialConnectyByType(dravivioUserSocialConnectionType.Twitter).Connected;
                 SocialRunKeeper = loggedUser.SocialConnections.GetSocialConnectyByType(dravivioUserSocialConnectionType.RunKeeper).Connected;
-                // SelfLoops is not refreshed here, so SocialSelfLoops keeps whatever value the
-                // toggle last set.
+                SocialSelfLoops = loggedUser.SocialConnections.GetSocialConnectyByType(dravivioUserSocialConnectionType.Selfloops).Connected;
                 SocialRideWithGPS = loggedUser.SocialConnections.GetSocialConnectyByType(dravivioUserSocialConnectionType.RideWithGPS).Connected;
                 SocialMapMyRide = loggedUser.SocialConnections.GetSocialConnectyByType(dravivioUserSocialConnectionType.MapMyRide).Connected;
                 SocialFacebook = loggedUser.SocialConnections.GetSocialConnectyByType(dravivioUserSocialConnectionType.Facebook).Connected;

@@ -199,7 +199,7 @@ namespace alroVel.User.Social
         }
 
         /// <summary>
-        /// Returns false if another flow is running. RideWithGPS and Selfloops are refused here.
+        /// Returns false if another flow is running. RideWithGPS and Selfloops connect this way.
         /// </summary>
         public bool BeginConnectUsingUserNameAndPassword(dravivioUserSocialConnectionType socialType, string userName, string password)
         {
@@ -207,9 +207,6 @@ namespace alroVel.User.Social
             {
                 return false;
             }
-
-            if (socialType == dravivioUserSocialConnectionType.RideWithGPS || socialType == dravivioUserSocialConnectionType.Selfloops)
-                return false;
 
             this.socialType = socialType;
             phase = dravivioUserSocialConnectionPhase.Initialization;
