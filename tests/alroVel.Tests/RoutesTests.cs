@@ -132,10 +132,10 @@ namespace alroVel.Tests
         public void SplitResultsAreKeptOnTheRoute()
         {
             dravivioRoute route = Wait(routes.DownloadRoute(1));
-            // DownloadRoute also starts the route's detail sync, which replaces the splits with
-            // the detail's (none); the splits are asked for once it has ended.
-            WaitFor(() => !route.SynchronizationRunning);
             Wait(routes.DownloadRouteSplits(route).ContinueWith(t => true));
+            // The detail sync DownloadRoute starts, and any later one, keeps them: the detail carries none.
+            WaitFor(() => !route.SynchronizationRunning);
+            Assert.True(Sync(route));
             Assert.Equal(new[] { "Half way", "Top" }, route.Splits.Select(s => s.SplitName));
             Assert.Equal("riverside", route.Splits[1].UserResults[0].UserName);
         }

@@ -229,7 +229,9 @@ namespace alroVel.Route
                     videoPoints.Add(p);
                 }
 
-                Splits = newRoute.Splits;
+                // The detail carries no splits: those DownloadRouteSplits gave are kept.
+                if (newRoute.Splits.Length > 0)
+                    Splits = newRoute.Splits;
                 dravivioUpdateHelper.UpdateFromObject(OverView, newRoute.OverView);
             }            
         }

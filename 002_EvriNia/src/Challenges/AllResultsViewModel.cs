@@ -17,7 +17,6 @@ namespace EvriNia.Challenges
             base.DownloadFinished(challenge);
             if (Challenge == null)
                 return;
-            _results.Clear();
             LoadResults(Challenge.Results);
         }
     }

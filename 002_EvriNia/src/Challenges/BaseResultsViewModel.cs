@@ -93,14 +93,12 @@ namespace EvriNia.Challenges
         }
 
         /// <summary>
-        /// Appends to the existing list without clearing it. It raises a single change notification
-        /// after all items are added.
+        /// Replaces the list with the given results, so a repeated load shows each result once. It
+        /// raises a single change notification after all items are added.
         /// </summary>
         protected void LoadResults(dravivioChallengeResult[] results)
         {
-            foreach (var item in results)
-                _results.Add(CreateResultItem(item));
-            NotifyOfPropertyChange(() => Results);
+            Results = results.Select(CreateResultItem).ToList();
         }
 
         /// <summary>

@@ -10,8 +10,8 @@ namespace EvriNia.Challenges
         }
 
         /// <summary>
-        /// Runs after the first load and after every successful sync. Each run adds the friends'
-        /// results to the list.
+        /// Runs after the first load and after every successful sync. Each run replaces the list
+        /// with the friends' results.
         /// </summary>
         protected override void DownloadFinished(dravivioChallenge challenge)
         {

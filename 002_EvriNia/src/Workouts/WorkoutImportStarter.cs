@@ -5,7 +5,7 @@ using EvriNia.Main;
 namespace EvriNia.Workouts
 {
     /// <summary>
-    /// Opens the workout import screen and imports the given file there.
+    /// Opens the workout import screen on the given file, which it imports once when it loads.
     /// </summary>
     public class WorkoutImportStarter
     {
@@ -20,9 +20,8 @@ namespace EvriNia.Workouts
         {
             var view = new WorkoutImportView();
             var model = (WorkoutImportViewModel)VTBind.GetBindModel(view);
-            _messenger.PublishOnUIThread(new MainNavigateMessage(view));
             model.FileName = file;
-            model.ImportWorkout();
+            _messenger.PublishOnUIThread(new MainNavigateMessage(view));
         }
     }
 }
