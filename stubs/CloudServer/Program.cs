@@ -7,7 +7,7 @@ namespace CloudServer
     public static class Program
     {
         /// <summary>
-        /// CloudServer.exe PORT DATAFOLDER — serves http://127.0.0.1:PORT/ until Ctrl+C (or stdin closes).
+        /// CloudServer.exe PORT DATAFOLDER — serves http://127.0.0.1:PORT/ until Ctrl+C.
         /// </summary>
         public static int Main(string[] args)
         {

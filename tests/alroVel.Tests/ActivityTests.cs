@@ -41,7 +41,7 @@ namespace alroVel.Tests
         }
 
         /// <summary>Uploads as the training does at its end, and waits until the server's answer is in.</summary>
-        private dravivioActivity Upload(dravivioActivity activity)
+        internal static dravivioActivity Upload(dravivioActivity activity)
         {
             activity.State = dravivioActivityState.Import;
             activity.Save();

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using alroVel.Activity;
 using alroVel.Route;
 using alroVel.Route.OldModel;
 using alroVel.Route.RouteRecords;
@@ -9,6 +10,7 @@ using alroVel.Route.Rlv;
 using alroVel.Training.VirtualPartner;
 using alroVel.Route.RouteVideo;
 using alroVel.Synchronization;
+using alroVel.Training;
 using alroVel.User;
 using Xunit;
 using static alroVel.Tests.CloudTestServer;
@@ -113,7 +115,6 @@ namespace alroVel.Tests
             Assert.Equal(11, route.GeometryPoints.Count);
             Assert.Equal(6, route.VideoPoints.Count);
             Assert.Equal(TimeSpan.FromSeconds(1320), route.OverallRecordTime);
-            Assert.Equal(TimeSpan.FromSeconds(1500), route.UserRecordTime);
             Assert.Same(route, routes.GetDownloadedRouteByID(1));
 
             var reloaded = new dravivioRouteFileBasedManager(user);
@@ -163,6 +164,12 @@ namespace alroVel.Tests
         [Fact]
         public void RecordsOfTheCurrentFormulaAndVirtualPartnerSearch()
         {
+            // a ride that reached the route's finish in race mode becomes one of its records
+            dravivioActivity ride = ActivityTests.Record(backend.Activities, dravivioTrainingType.Route);
+            ride.VirtualRouteId = 1;
+            ride.RaceRecord = true;
+            Assert.Equal(dravivioActivityState.Finished, ActivityTests.Upload(ride).State);
+
             // As the route detail view does: the route comes with its records once its sync is done.
             var downloaded = new TaskCompletionSource<dravivioRoute>();
             dravivioRouteManager.dravivioRouteManagerAction finished = m => downloaded.TrySetResult(m.DownloadedRoute);
@@ -171,12 +178,13 @@ namespace alroVel.Tests
             dravivioRoute route = Wait(downloaded.Task);
             routes.RouteDownloadFinished -= finished;
             Assert.Same(route, routes.GetDownloadedRouteByID(1));
-            Assert.Equal(new[] { "riverside", "demo" }, route.RecordsList.Select(r => r.UserName));
-            Assert.Equal(3.5f, route.RecordsList.First().AverageWattPerKG);
+            Assert.Equal(new[] { "demo", "riverside" }, route.RecordsList.Select(r => r.UserName));
+            Assert.Equal(3.5f, route.RecordsList.Last().AverageWattPerKG);
+            Assert.Equal(ride.Duration, route.UserRecordTime);
 
             var partners = new dravivioVirtualPartnerManager(1, user);
             var filter = new dravivioApiOperationGetRouteRecords.Filter() { SortDuration = false };
-            Assert.Equal(new[] { "demo", "riverside", "climber" }, Wait(partners.SearchAsync(filter, 0, 10)).Select(r => r.UserName));
+            Assert.Equal(new[] { "riverside", "climber", "demo" }, Wait(partners.SearchAsync(filter, 0, 10)).Select(r => r.UserName));
             filter.UserName = "rivers";
             Assert.Equal(TimeSpan.FromSeconds(1380), Wait(partners.SearchAsync(filter, 0, 10)).Single().Duration);
             Assert.Null(Wait(new dravivioVirtualPartnerManager(99, user).SearchAsync(filter, 0, 10)));

@@ -4,6 +4,7 @@ using alroVel.Challenge;
 using alroVel.Dashboard;
 using alroVel.Notification;
 using alroVel.OnlineRace;
+using alroVel.Training;
 using alroVel.User;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -67,13 +68,25 @@ namespace alroVel.Tests
             Assert.Equal("http://127.0.0.1/promo/1.png", dashboard.Promos[0].ImgUrl);
             Assert.Equal("http://127.0.0.1/promo/2pan.png", dashboard.Promos[1].ImgUrl);
             Assert.Equal(new[] { 1, 2 }, dashboard.ChallengeInfos.Select(c => c.ID).OrderBy(x => x));
-            Assert.Equal(2, dashboard.CareerTasks.Count);
+            Assert.Equal(6, dashboard.CareerTasks.Count);
             Assert.Equal(new[] { new dravivioNotificationUniqueId(1, 2) }, dashboard.NotificationIds);
             Assert.Contains(backend.Notifications.NotificationList.ToArray(), n => n.Id == 1 && n.Title == "Welcome");
 
             var again = new dravivioDashboardFileBasedManager(user, backend.Notifications.NotificationList);
             Assert.Equal(2, again.Dashboard.Promos.Count);
-            Assert.Equal(2, again.Dashboard.CareerTasks.Count);
+            Assert.Equal(6, again.Dashboard.CareerTasks.Count);
+        }
+
+        [Fact]
+        public void CareerTasksCountTheRidesOfTheirType()
+        {
+            foreach (var type in new[] { dravivioTrainingType.FTPTest, dravivioTrainingType.Route, dravivioTrainingType.Workout, dravivioTrainingType.OnlineRace, dravivioTrainingType.FreeRide })
+                ActivityTests.Upload(ActivityTests.Record(backend.Activities, type));
+            dravivioDashboard dashboard = backend.DashboardManager.Dashboard;
+            Assert.True(CloudTestServer.Sync(dashboard));
+            // FTP test, routes (3), workout, challenge, online race, metres climbed (1000)
+            Assert.Equal(new[] { 1, 1, 1, 0, 1, 0 }, dashboard.CareerTasks.Select(t => t.UserValue));
+            Assert.Equal(new[] { true, false, true, false, true, false }, dashboard.CareerTasks.Select(t => t.IsFinished));
         }
 
         [Fact]
@@ -103,6 +116,8 @@ namespace alroVel.Tests
             dravivioOnlineRaceManager races = backend.OnlineRaceManager;
             int raceId = cloud.Server.AddRace(1, TimeSpan.FromMinutes(10));
             Assert.True(CloudTestServer.Sync(races));
+            // the seeded ones are listed, one of them with a password
+            Assert.Equal(new[] { false, false, true }, new[] { 1, 2, 3 }.Select(id => races.FindRaceById(id).Password != null));
             dravivioOnlineRace race = races.FindRaceById(raceId);
             Assert.Equal(dravivioOnlineRaceStatus.Entering, race.Status);
             Assert.False(race.IsRiderRegistered(user.Id));

@@ -266,21 +266,15 @@ namespace alroVel.Tests
         {
             ConnectMock(false);
             var route = ShortHill();
-            // an earlier ride on the server (5 m a second) comes along as a virtual partner
-            dravivioActivity earlier = ActivityTests.Record(backend.Activities, dravivioTrainingType.Route);
-            var dest = new dravivioActivityTimeseries(dravivioAttribute.Dest);
-            dest.AddValueRange(Enumerable.Range(0, 120).Select(i => 5f * i));
-            earlier.Timeseries.Add(dest);
-            earlier.State = dravivioActivityState.Import;
-            earlier.Save();
-            earlier.ForceSynchronize();
-            WaitFor(() => earlier.State == dravivioActivityState.Finished, 15000);
+            // another rider's record on the route (5000 m in 1380 s) comes along as a virtual partner
+            var filter = new dravivioApiOperationGetRouteRecords.Filter() { UserName = "rivers" };
+            dravivioRouteRecord record = Wait(new dravivioVirtualPartnerManager(1, user).SearchAsync(filter, 0, 10)).Single();
 
             var training = new dravivioTrainingProfile(route, false);
             var rider = new dravivioTrainingProfileLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
             training.AddMember(rider);
             Assert.True(backend.CreateTraining(training));
-            var partner = new dravivioTrainingProfileVirtualPartner(training, new dravivioRouteRecord { ActivityID = earlier.Id, UserName = "demo" });
+            var partner = new dravivioTrainingProfileVirtualPartner(training, record);
             training.AddMember(partner);
             bool finished = false;
             dravivioTrainingMemberAction onFinish = m => finished = true;
@@ -291,7 +285,7 @@ namespace alroVel.Tests
             Assert.Equal(10, rider.Slope, 1);
             WaitFor(() => partner.Distance >= 10, 10000);
             double t = training.ElapsedTime;
-            Assert.InRange(partner.Distance, 5 * (t - 2), 5 * (t + 1));
+            Assert.InRange(partner.Distance, 3.6 * (t - 2), 3.7 * (t + 1));
             WaitFor(() => finished, 30000);
             Assert.Equal(60, rider.Distance, 1);
             Assert.Equal(103, rider.Altitude, 1);

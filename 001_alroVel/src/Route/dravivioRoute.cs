@@ -147,6 +147,8 @@ namespace alroVel.Route
             }
         }
 
+        // Left to UpdateFromObject, which keeps them when the detail carries none.
+        [dravivioSynchronizationMark(false)]
         public dravivioRouteSplitResult[] Splits
         {
             get

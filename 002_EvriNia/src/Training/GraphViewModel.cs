@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using OxyPlot;
 using alroVel.Activity;
 using alroVel.Workout;
 
@@ -8,7 +6,7 @@ namespace EvriNia.Training
 {
     /// <summary>
     /// The graph of a workout or free ride: the time axis spans the whole workout, or (free ride)
-    /// the last ten minutes and at least the first ten; with a workout, its target steps.
+    /// the last ten minutes and at least the first ten.
     /// </summary>
     public class GraphViewModel : GraphViewModelBase
     {
@@ -58,23 +56,6 @@ namespace EvriNia.Training
                 if (_timeAxisWidth == value) return;
                 _timeAxisWidth = value;
                 NotifyOfPropertyChange(() => TimeAxisWidth);
-            }
-        }
-
-        /// <summary>The workout's target value over time, one step per segment.</summary>
-        public IEnumerable<DataPoint> WorkoutData
-        {
-            get
-            {
-                if (_workout == null)
-                    yield break;
-                double time = 0;
-                foreach (var segment in _workout.Segments)
-                {
-                    yield return new DataPoint(time, segment.Value);
-                    time += segment.Duration;
-                    yield return new DataPoint(time, segment.Value);
-                }
             }
         }
 

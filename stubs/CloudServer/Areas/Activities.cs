@@ -1,5 +1,6 @@
 // Stand-in of the remote API (not the product's server): activities (list, detail with time series,
-// import of an uploaded TrainingRecord file as an asynchronous process, delete) and sponsorships.
+// import of an uploaded TrainingRecord file as an asynchronous process, delete), the route records that
+// finished route rides become, and sponsorships. Seeded rides (data/activities.json) are other riders' records.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,9 +33,12 @@ namespace CloudServer
             Route("GET", "/workout/sponsorship", Sponsorship);
         }
 
-        private JObject OwnActivity(CloudRequest r)
+        /// <summary>The account's activity; with records, also a route record's ride (any rider replays it as a partner).</summary>
+        private JObject OwnActivity(CloudRequest r, bool records = false)
         {
-            JObject a = State.Of("activities", r.UserId).FirstOrDefault(x => (int)x["workoutid"] == r.Int("workoutid"));
+            int id = r.Int("workoutid");
+            JObject a = State.Of("activities", r.UserId).FirstOrDefault(x => (int)x["workoutid"] == id)
+                ?? (records && State.Find("routerecords", "workoutid", id) != null ? State.Find("activities", "workoutid", id) : null);
             if (a == null)
                 throw new ApiError(404, "no workout " + r["workoutid"], 404);
             return a;
@@ -104,7 +108,7 @@ namespace CloudServer
 
         private object ActivityDetail(CloudRequest r)
         {
-            JObject a = OwnActivity(r);
+            JObject a = OwnActivity(r, true);
             JObject account = r.User;
             JObject detail = ActivitySummary(a, account);
             detail["currentweight"] = account["weight"];
@@ -141,12 +145,30 @@ namespace CloudServer
             {
                 string json = new JArray(a["series"].OfType<JObject>().Select(s => new JObject
                 {
-                    ["meta"] = new JObject { ["atributeid"] = s["atributeid"], ["interval"] = s["interval"] },
-                    ["data"] = (int)s["atributeid"] == SPEED ? new JArray(s["data"].Select(x => Math.Round((double)x * 3.6, 2))) : s["data"],
+                    ["meta"] = new JObject { ["atributeid"] = s["atributeid"], ["interval"] = Math.Min(1000, (int)s["interval"]) },
+                    ["data"] = new JArray(PerSecond(s).Select(x => (int)s["atributeid"] == SPEED ? Math.Round(x * 3.6, 2) : x)),
                 })).ToString(Formatting.None);
                 detail["timeseries"] = Gzip(json);
             }
             return detail;
+        }
+
+        /// <summary>
+        /// A series as the client replays it, one sample a second: a coarser one (the seeded rides keep a
+        /// sample a minute) is drawn in straight lines between its samples.
+        /// </summary>
+        private static IEnumerable<double> PerSecond(JObject series)
+        {
+            double[] v = series["data"].Select(x => (double)x).ToArray();
+            double step = (int)series["interval"] / 1000.0;
+            if (step <= 1 || v.Length < 2)
+                return v;
+            return Enumerable.Range(0, (int)((v.Length - 1) * step) + 1).Select(t =>
+            {
+                double p = t / step;
+                int i = Math.Min((int)p, v.Length - 2);
+                return v[i] + (v[i + 1] - v[i]) * (p - i);
+            });
         }
 
         private int[] ZoneThresholds(int userId, string type)
@@ -225,6 +247,9 @@ namespace CloudServer
                 activity["pedal_data"] = r["pedal_data"];
                 activity["statisticdata"] = r["statisticdata"];
                 State.Table("activities").Add(activity);
+                // a route ride that reached the finish (it has a race time) becomes one of the route's records
+                if ((int)activity["virtualrouteid"] > 0 && (double)activity["racetime"] > 0)
+                    State.Table("routerecords").Add(RouteRecord(activity, r.User));
                 process["state"] = "Succeeded";
                 process["result"] = new JObject { ["workoutid"] = activity["workoutid"] };
             }
@@ -273,6 +298,8 @@ namespace CloudServer
                 ["intervalid"] = int.Parse(el("workoutid") ?? "0", CultureInfo.InvariantCulture),
                 ["onlineraceid"] = Math.Max(0, int.Parse(el("NetRaceID") ?? "0", CultureInfo.InvariantCulture)),
                 ["devicetype"] = el("device"),
+                ["racetime"] = double.Parse(el("racetime") ?? "0", CultureInfo.InvariantCulture),
+                ["currentformula"] = el("CalcVersion") == "1",
                 ["series"] = series,
                 ["laps"] = new JArray((root.Element("Sections")?.Elements() ?? Enumerable.Empty<XElement>()).Select(s => new JObject
                 {
@@ -282,6 +309,19 @@ namespace CloudServer
                     ["startdist"] = (double?)s.Attribute("diststart") ?? 0,
                     ["enddist"] = (double?)s.Attribute("distend") ?? 0,
                 })),
+            };
+        }
+
+        private static JObject RouteRecord(JObject a, JObject account)
+        {
+            double seconds = (double)a["racetime"];
+            return new JObject
+            {
+                ["routeid"] = a["virtualrouteid"], ["workoutid"] = a["workoutid"], ["userid"] = a["userid"], ["username"] = account["username"],
+                ["date"] = a["starttime"], ["duration"] = (int)Math.Round(seconds * 1000), ["speedavg"] = Math.Round((double)a["distance"] / seconds * 3.6, 1),
+                ["poweravg"] = (int)Math.Round(Series(a, POWER).DefaultIfEmpty().Average()), ["heartavg"] = (int)Math.Round(Series(a, HEARTRATE).DefaultIfEmpty().Average()),
+                ["devicename"] = a["devicetype"], ["useravatar"] = account["avatar"], ["usercountryid"] = account["countryid"],
+                ["careerlevel_name"] = account["careerlevel"]?["name"], ["userweight"] = account["weight"], ["currentformula"] = a["currentformula"],
             };
         }
 

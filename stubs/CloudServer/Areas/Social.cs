@@ -11,6 +11,8 @@ namespace CloudServer
     public partial class CloudServer
     {
         private readonly DateTime started = DateTime.Now;
+        /// <summary>The kind of ride each career task type counts (by the client's dravivioUserCareerTaskType).</summary>
+        private static readonly string[] CareerRides = { null, "ftptest", "route", "workout", null, "onlinerace", null, null, "onlinerace" };
 
         private void AreaSocial()
         {
@@ -59,6 +61,12 @@ namespace CloudServer
                 return null;
             });
             Route("PUT", "/ride/racedata", RaceData);
+            // seeded races start "startsin" minutes after the server's start
+            foreach (JObject race in State.Table("races").OfType<JObject>().Where(x => x["startsin"] != null))
+            {
+                race["starttime"] = Date(started.AddMinutes((double)race["startsin"]));
+                race.Remove("startsin");
+            }
         }
 
         /// <summary>Test call: adds an online race on a route starting in the given time; returns its id.</summary>
@@ -217,8 +225,12 @@ namespace CloudServer
             var activities = State.Of("activities", r.UserId);
             var tasks = new JArray(State.Table("careertasks").OfType<JObject>().Select(t =>
             {
-                // task type 1: number of rides, 2: kilometres ridden
-                int user = (int)t["tasktypeid"] == 1 ? activities.Length : (int)(activities.Sum(a => (double)a["distance"]) / 1000);
+                // task types as the client numbers them: rides of a kind (FTP tests, routes, workouts, online
+                // races), challenges completed (4, 9) or metres climbed (6); the stand-in keeps no points (7)
+                int type = (int)t["tasktypeid"];
+                int user = type == 6 ? (int)activities.Sum(a => (double?)a["ascent"] ?? 0)
+                    : type == 4 || type == 9 ? State.Table("challenges").OfType<JObject>().Count(c => (bool)ChallengeInfo(c, r.UserId)["iscompleted"])
+                    : activities.Count(a => CareerRides.ElementAtOrDefault(type) == SourceTypes[(int)a["activitysourcetype"]]);
                 var task = (JObject)t.DeepClone();
                 task["uservalue"] = user;
                 task["isfinished"] = user >= (int)t["value"];

@@ -15,7 +15,6 @@ namespace alroVel.Device.IP
     {
         private static readonly log4net.ILog log = dravivioLogger.GetLogger(MethodInfo.GetCurrentMethod());
 
-        public const int CONNECT_TIMEOUT_MS = 3000;
         protected int routinePeriod = 50;
 
         private TcpClient client;
