@@ -147,6 +147,8 @@ namespace alroVel.Route
             }
         }
 
+        // Left to UpdateFromObject, which keeps them when the detail carries none.
+        [dravivioSynchronizationMark(false)]
         public dravivioRouteSplitResult[] Splits
         {
             get
@@ -229,7 +231,9 @@ namespace alroVel.Route
                     videoPoints.Add(p);
                 }
 
-                Splits = newRoute.Splits;
+                // The detail carries no splits: those DownloadRouteSplits gave are kept.
+                if (newRoute.Splits.Length > 0)
+                    Splits = newRoute.Splits;
                 dravivioUpdateHelper.UpdateFromObject(OverView, newRoute.OverView);
             }            
         }
