@@ -77,13 +77,13 @@ namespace alroVel.Tests
                 Assert.Equal(dravivioPedalingChangeType.AutoResume, checker.CheckPedaling(t0.AddSeconds(3)).ChangeType);
                 Assert.Null(checker.CheckPedaling(t0.AddSeconds(5)));
 
-                // stopping at 100 s of riding: paused 3 s later, stopped after the auto-stop time
-                Assert.Null(checker.CheckNotPedaling(100));
-                Assert.Null(checker.CheckNotPedaling(102));
-                Assert.Equal(dravivioPedalingChangeType.AutoPause, checker.CheckNotPedaling(103).ChangeType);
-                Assert.Null(checker.CheckNotPedaling(105));
-                Assert.Equal(dravivioPedalingChangeType.AutoStop, checker.CheckNotPedaling(110).ChangeType);
-                Assert.Null(checker.CheckNotPedaling(120));
+                // stopping at 100 s: paused 3 s later, stopped after the auto-stop time
+                Assert.Null(checker.CheckNotPedaling(t0.AddSeconds(100)));
+                Assert.Null(checker.CheckNotPedaling(t0.AddSeconds(102)));
+                Assert.Equal(dravivioPedalingChangeType.AutoPause, checker.CheckNotPedaling(t0.AddSeconds(103)).ChangeType);
+                Assert.Null(checker.CheckNotPedaling(t0.AddSeconds(105)));
+                Assert.Equal(dravivioPedalingChangeType.AutoStop, checker.CheckNotPedaling(t0.AddSeconds(110)).ChangeType);
+                Assert.Null(checker.CheckNotPedaling(t0.AddSeconds(120)));
                 Assert.False(checker.IsPedaling);
             }
             finally
@@ -122,6 +122,44 @@ namespace alroVel.Tests
             JObject onServer = Assert.Single(cloud.Server.State.Of("activities", user.Id));
             Assert.Equal(activity.Id, (int)onServer["workoutid"]);
             Assert.Equal(1, (int)onServer["activitysourcetype"]);
+        }
+
+        [Fact]
+        public void RideLeftPausedStopsAfterTheAutoStopTime()
+        {
+            int before = dravivioApplicationBackendConfig.TrainingAutoStopTime;
+            dravivioApplicationBackendConfig.TrainingAutoStopTime = 5;
+            try
+            {
+                ConnectMock(false);
+                var training = new dravivioTrainingFreeride();
+                var rider = new dravivioTrainingFreerideLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
+                training.AddMember(rider);
+                Assert.True(backend.CreateTraining(training));
+                // auto pause on, as in the client: pedalling stopped pauses the ride
+                DateTime? stopped = null;
+                GenericValueAction<dravivioPedalingChange> onChange = c =>
+                {
+                    if (c.ChangeType == dravivioPedalingChangeType.AutoPause)
+                        training.Pause();
+                    else if (c.ChangeType == dravivioPedalingChangeType.AutoStop)
+                        stopped = DateTime.Now;
+                };
+                rider.PedalingChanged += onChange;
+                training.Start();
+                WaitFor(() => rider.IsPedaling, 10000);
+
+                ((dravivioDeviceMockInfo)user.DeviceManager.Trainer.ResistanceContorollerDevice.DeviceInfo).Power = 0;
+                DateTime left = DateTime.Now;
+                WaitFor(() => stopped != null, 15000);
+                Assert.True(training.IsPaused);
+                Assert.InRange((stopped.Value - left).TotalSeconds, 4.5, 8);
+                GC.KeepAlive(onChange);
+            }
+            finally
+            {
+                dravivioApplicationBackendConfig.TrainingAutoStopTime = before;
+            }
         }
 
         [Fact]
@@ -302,6 +340,30 @@ namespace alroVel.Tests
             training.End();
             Assert.Equal(dravivioTrainingType.Route, rider.Activity.TrainingType);
             Assert.Equal(1, rider.Activity.VirtualRouteId);
+        }
+
+        [Fact]
+        public void RatingGivenDuringARouteRideReachesTheUploadedActivity()
+        {
+            ConnectMock(true);
+            var route = new dravivioRoute(new dravivioRouteOverview { ID = 1, Name = "Flat", Length = 3000 });
+            route.GeometryPoints.Add(new dravivioRouteGeometryPoint { Distance = 0, Altitude = 100, Latitude = 46.0, Longitude = 11.0 });
+            route.GeometryPoints.Add(new dravivioRouteGeometryPoint { Distance = 3000, Altitude = 100, Latitude = 46.027, Longitude = 11.0 });
+            var training = new dravivioTrainingProfile(route, false);
+            var rider = new dravivioTrainingProfileLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
+            training.AddMember(rider);
+            Assert.True(backend.CreateTraining(training));
+            training.Start();
+            WaitFor(() => rider.Activity != null, 10000);
+            // as the route's rating panel sends it
+            rider.Activity.Rating = 4;
+            WaitFor(() => training.ElapsedTime > 31, 45000);
+            training.End();
+
+            WaitFor(() => rider.Activity.State == dravivioActivityState.Finished, 20000);
+            JObject onServer = Assert.Single(cloud.Server.State.Of("activities", user.Id));
+            Assert.Equal(2, (int)onServer["activitysourcetype"]);
+            Assert.Equal(4, (int)onServer["rating"]);
         }
     }
 }

@@ -273,6 +273,7 @@ namespace CloudServer
                 ["intervalid"] = int.Parse(el("workoutid") ?? "0", CultureInfo.InvariantCulture),
                 ["onlineraceid"] = Math.Max(0, int.Parse(el("NetRaceID") ?? "0", CultureInfo.InvariantCulture)),
                 ["devicetype"] = el("device"),
+                ["rating"] = int.Parse(el("trackrate") ?? "0", CultureInfo.InvariantCulture),
                 ["series"] = series,
                 ["laps"] = new JArray((root.Element("Sections")?.Elements() ?? Enumerable.Empty<XElement>()).Select(s => new JObject
                 {

@@ -588,6 +588,8 @@ namespace alroVel.Activity.OldModel
             // Work in kJ from the statistic, rounded to an int.
             rrec.WorkKJ = (int)Math.Round(activity.Statistic.Work);
             rrec.NetRaceID = activity.NetRaceID;
+            // The rating given during a route ride; 0 (not rated) is dropped by the setter.
+            rrec.TrackRating = activity.Rating;
             switch (activity.TrainingType)
             {
                 case Training.dravivioTrainingType.FreeRide:

@@ -10,7 +10,7 @@ namespace alroVel.Training.Member
     {
         private static readonly TimeSpan AUTOPAUSE_TIME = TimeSpan.FromSeconds(3);
 
-        private double notPedalingTrainingTime;
+        private DateTime notPedalingStartTime = DateTime.Now;
         private dravivioPedalingChangeType lastChangeType;
         private DateTime pedalingStartTime = DateTime.Now;
         /// <summary>
@@ -59,17 +59,18 @@ namespace alroVel.Training.Member
         }
 
         /// <summary>
-        /// Measured in training time, not wall time. E.g. stopping at 100 s gives a pause at 103 s
-        /// and a stop at 100 s plus autoStopTime.
+        /// Measured in wall time from when pedalling stopped, so the stop comes while the ride is
+        /// paused too. E.g. stopping at 10:00:00 gives a pause at 10:00:03 and a stop at 10:00:00
+        /// plus autoStopTime.
         /// </summary>
-        public dravivioPedalingChange CheckNotPedaling(double trainingTime)
+        public dravivioPedalingChange CheckNotPedaling(DateTime time)
         {
             //now not pedaling
             if (IsPedaling)
             {
                 IsPedaling = false;
                 lastChangeType = dravivioPedalingChangeType.None;
-                notPedalingTrainingTime = trainingTime;
+                notPedalingStartTime = time;
                 return null;
             }
 
@@ -78,7 +79,7 @@ namespace alroVel.Training.Member
                 return null;
 
             //stop training
-            TimeSpan timeSpan = TimeSpan.FromSeconds(trainingTime - notPedalingTrainingTime);
+            TimeSpan timeSpan = time - notPedalingStartTime;
             // Stop is checked before pause, so a long gap can stop the ride without a pause first.
             if (timeSpan >= autoStopTime)
                 return CreateChange(dravivioPedalingChangeType.AutoStop);

@@ -158,13 +158,12 @@ namespace alroVel.Training.Member
             dravivioPedalingChange pedaling;
             if (isPedaling)
             {
-                // Start of pedalling is stamped with wall-clock time, while stopping uses training
-                // elapsed time, so the checker sees two kinds of input.
                 pedaling = pedalingChecker.CheckPedaling(DateTime.Now);
             }
             else
             {
-                pedaling = pedalingChecker.CheckNotPedaling(this.training.ElapsedAnyTime);
+                // Wall-clock time as for pedalling: the training time stands still while paused.
+                pedaling = pedalingChecker.CheckNotPedaling(DateTime.Now);
             }
 
             // The checker returns null when the pedalling state has not changed, so the event
