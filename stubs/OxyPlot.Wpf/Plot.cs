@@ -1,6 +1,8 @@
 // Stand-in for OxyPlot.Wpf (not the library's code): a plot element whose series and axes elements build an
 // OxyPlot.Core PlotModel. Plain: the model is kept and updated, nothing is drawn.
+using System.Collections;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,7 +14,17 @@ namespace OxyPlot.Wpf
 {
     public abstract class Series : FrameworkElement
     {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            "ItemsSource", typeof(IEnumerable), typeof(Series), new PropertyMetadata(null, AppearanceChanged));
+
         public OxyPlot.Series.Series InternalSeries { get; protected set; }
+
+        /// <summary>The points of the series (DataPoint items).</summary>
+        public IEnumerable ItemsSource
+        {
+            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
 
         public abstract OxyPlot.Series.Series CreateModel();
 
@@ -20,6 +32,9 @@ namespace OxyPlot.Wpf
         {
             series.Title = Name;
             series.IsVisible = Visibility == Visibility.Visible;
+            var items = series as OxyPlot.Series.ItemsSeries;
+            if (items != null)
+                items.ItemsSource = ItemsSource;
         }
 
         protected static void AppearanceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -53,7 +68,36 @@ namespace OxyPlot.Wpf
 
     public abstract class Axis : FrameworkElement
     {
+        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
+            "Minimum", typeof(double), typeof(Axis), new PropertyMetadata(double.NaN, AppearanceChanged));
+
+        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
+            "Maximum", typeof(double), typeof(Axis), new PropertyMetadata(double.NaN, AppearanceChanged));
+
+        public static readonly DependencyProperty PositionProperty = DependencyProperty.Register(
+            "Position", typeof(Axes.AxisPosition), typeof(Axis), new PropertyMetadata(Axes.AxisPosition.Left, AppearanceChanged));
+
         public OxyPlot.Axes.Axis InternalAxis { get; protected set; }
+
+        /// <summary>The lowest value shown; NaN: from the data.</summary>
+        public double Minimum
+        {
+            get { return (double)GetValue(MinimumProperty); }
+            set { SetValue(MinimumProperty, value); }
+        }
+
+        /// <summary>The highest value shown; NaN: from the data.</summary>
+        public double Maximum
+        {
+            get { return (double)GetValue(MaximumProperty); }
+            set { SetValue(MaximumProperty, value); }
+        }
+
+        public Axes.AxisPosition Position
+        {
+            get { return (Axes.AxisPosition)GetValue(PositionProperty); }
+            set { SetValue(PositionProperty, value); }
+        }
 
         public OxyPlot.Axes.Axis CreateModel()
         {
@@ -64,6 +108,9 @@ namespace OxyPlot.Wpf
         protected virtual void SynchronizeProperties()
         {
             InternalAxis.Key = Name;
+            InternalAxis.Minimum = Minimum;
+            InternalAxis.Maximum = Maximum;
+            InternalAxis.Position = Position;
         }
 
         protected static void AppearanceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -83,6 +130,10 @@ namespace OxyPlot.Wpf
 
     public class Plot : Control
     {
+        /// <summary>A view model bumps it to have the plot read its data again.</summary>
+        public static readonly DependencyProperty InvalidateFlagProperty = DependencyProperty.Register(
+            "InvalidateFlag", typeof(int), typeof(Plot), new PropertyMetadata(0, (d, e) => ((Plot)d).InvalidatePlot()));
+
         private readonly PlotController _defaultController = new PlotController();
 
         public Plot()
@@ -90,13 +141,34 @@ namespace OxyPlot.Wpf
             Series = new ObservableCollection<Series>();
             Axes = new ObservableCollection<Axis>();
             ActualModel = new PlotModel();
+            // series and axes are the plot's logical children, so their bindings read its data context
+            Series.CollectionChanged += ElementsChanged;
+            Axes.CollectionChanged += ElementsChanged;
         }
 
-        public ObservableCollection<Series> Series { get; private set; }
-        public ObservableCollection<Axis> Axes { get; private set; }
+        public ObservableCollection<Series> Series { get; }
+        public ObservableCollection<Axis> Axes { get; }
         public PlotModel ActualModel { get; private set; }
         public IPlotController Controller { get; set; }
         public IPlotController ActualController { get { return Controller ?? _defaultController; } }
+
+        public int InvalidateFlag
+        {
+            get { return (int)GetValue(InvalidateFlagProperty); }
+            set { SetValue(InvalidateFlagProperty, value); }
+        }
+
+        protected override IEnumerator LogicalChildren
+        {
+            get { return Series.Cast<object>().Concat(Axes).GetEnumerator(); }
+        }
+
+        private void ElementsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            foreach (var item in e.OldItems ?? new object[0]) RemoveLogicalChild(item);
+            foreach (var item in e.NewItems ?? new object[0]) AddLogicalChild(item);
+            InvalidatePlot();
+        }
 
         /// <summary>Rebuilds the model from the series and axes elements.</summary>
         public void InvalidatePlot(bool updateData = true)

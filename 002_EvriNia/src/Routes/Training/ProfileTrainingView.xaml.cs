@@ -109,6 +109,11 @@ namespace EvriNia.Routes.Training
                 // always hides the secondary view.
                 secondaryView.SetSwappableContent(browser, videoPlayerBox);
             }
+            else
+            {
+                // The map/video switch serves only a ride that has both.
+                ViewSwitch.RemoveFromParent();
+            }
            
 			if (realPartnersRide && primaryWindow)
 			{

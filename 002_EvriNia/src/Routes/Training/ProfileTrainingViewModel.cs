@@ -1310,15 +1310,16 @@ namespace EvriNia.Routes.Training
 		protected override void OnTimeChanged(dravivioTraining training)
 		{
 			base.OnTimeChanged(training);
-			// Speed and cadence are only read and sent during warm-up or cool-down.
+			// Power and heart rate are only read and sent during warm-up or cool-down, for the
+			// warm-up panel's RealPower and HeartRate.
 			if (!training.WarmUpActive && !training.CoolDownActive)
 				return;
-			double velocity = GetAttributeValue(dravivioAttribute.Speed);
-			double cadence = GetAttributeValue(dravivioAttribute.Cadence);
+			double power = GetAttributeValue(dravivioAttribute.Power);
+			double heartRate = GetAttributeValue(dravivioAttribute.HeartRate);
 			if (training.WarmUpActive)
-				_messenger.PublishOnUIThread(new UpdateWarmUpTimeMessage(training.ElapsedWarmUpTime, velocity, cadence));
+				_messenger.PublishOnUIThread(new UpdateWarmUpTimeMessage(training.ElapsedWarmUpTime, power, heartRate));
 			else if (training.CoolDownActive)
-				_messenger.PublishOnUIThread(new UpdateCoolDownTimeMessage(training.ElapsedCoolDown, velocity, cadence));
+				_messenger.PublishOnUIThread(new UpdateCoolDownTimeMessage(training.ElapsedCoolDown, power, heartRate));
 		}
 
 		private double GetAttributeValue(dravivioAttribute attribute)

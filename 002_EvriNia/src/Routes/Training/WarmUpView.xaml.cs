@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
+using EvriNia.Controls;
 
 namespace EvriNia.Routes.Training
 {
@@ -36,6 +37,9 @@ namespace EvriNia.Routes.Training
         public WarmUpView()
         {
             InitializeComponent();
+            // The model takes the messages of this view's mode while the view is in the window.
+            Loaded += (s, e) => this.GetBindModel<WarmUpViewModel>().Subscribe(this);
+            Unloaded += (s, e) => this.GetBindModel<WarmUpViewModel>().Unsubscribe();
         }
         
         #endregion
