@@ -268,12 +268,12 @@ namespace CloudServer
                 ["work"] = int.Parse(el("WorkKJ") ?? "0", CultureInfo.InvariantCulture),
                 ["ascent"] = Math.Round(double.Parse(el("ascent") ?? "0", CultureInfo.InvariantCulture)),
                 ["activitysourcetype"] = source < 0 ? 0 : source,
+                ["rating"] = int.Parse(el("trackrate") ?? "0", CultureInfo.InvariantCulture),
                 ["sportid"] = int.Parse(el("SportID") ?? "0", CultureInfo.InvariantCulture),
                 ["virtualrouteid"] = int.Parse(el("track") ?? "0", CultureInfo.InvariantCulture),
                 ["intervalid"] = int.Parse(el("workoutid") ?? "0", CultureInfo.InvariantCulture),
                 ["onlineraceid"] = Math.Max(0, int.Parse(el("NetRaceID") ?? "0", CultureInfo.InvariantCulture)),
                 ["devicetype"] = el("device"),
-                ["rating"] = int.Parse(el("trackrate") ?? "0", CultureInfo.InvariantCulture),
                 ["series"] = series,
                 ["laps"] = new JArray((root.Element("Sections")?.Elements() ?? Enumerable.Empty<XElement>()).Select(s => new JObject
                 {
