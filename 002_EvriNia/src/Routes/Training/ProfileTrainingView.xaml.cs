@@ -126,6 +126,11 @@ namespace EvriNia.Routes.Training
 				StartTrainingView.DataContext = new StartTrainingViewModel();
 				StartRaceView.DataContext = new StartRaceViewModel();
 			}
+			// A race starts from the countdown panel (an online race from neither), a plain ride from the start panel.
+			if (!model.IsRace || model.HideStartRacePanel)
+				StartRaceView.RemoveFromParent();
+			if (model.IsRace)
+				StartTrainingView.RemoveFromParent();
 
 			PartnersPanel.DataContext = new PartnersPanelViewModel(member, _training);
 
