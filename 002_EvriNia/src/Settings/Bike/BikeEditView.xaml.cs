@@ -60,6 +60,29 @@ namespace EvriNia.Settings.Bike
             ViewModel.AddSensors(list);
         }
 
+        private void TrainerDetail_Click(object sender, RoutedEventArgs e)
+        {
+            // a trainer made of sensors has no device of its own: its sensors open from the list
+            if (ViewModel.Trainer?.ResistanceContorollerDevice != null)
+                ViewModel.TrainerDetail(ViewModel.Trainer.ResistanceContorollerDevice);
+        }
+
+        private void SensorDetail_Click(object sender, RoutedEventArgs e) => ViewModel.SensorDetail((dravivioDevice)((FrameworkElement)sender).DataContext);
+
+        private void DeleteSensor_Click(object sender, RoutedEventArgs e) => ViewModel.DeleteSensor((dravivioDevice)((FrameworkElement)sender).DataContext);
+
+        private void DeleteGear_Click(object sender, RoutedEventArgs e) => ViewModel.DeleteGear((alroVel.User.Bike.dravivioGear)((FrameworkElement)sender).DataContext);
+
+        /// <summary>
+        /// The bike list the editor is shown in deletes the bike, after the rider confirms.
+        /// </summary>
+        private void DeleteBike_Click(object sender, RoutedEventArgs e)
+        {
+            var bikes = UIHelper.TryFindParent<BikeSelectView>(this).GetBindModel<BikeSelectViewModel>();
+            if (bikes.CanDeleteBike(ViewModel) && IoC.Get<DialogService>().ShowYesNoDialog(EvriNia.Settings.Bike.Resources.txtDeleteBikeWarning, EvriNia.Settings.Bike.Resources.txtDeleteBike))
+                bikes.DeleteBike(ViewModel);
+        }
+
         #region UI
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
