@@ -15,6 +15,7 @@ namespace EvriNia.Settings.Bike
             InitializeComponent();
             // the model comes as DataContext (a binding of the hosting view): bound by name here
             DataContextChanged += (s, e) => { if (e.NewValue is CalibrationButtonViewModel) this.BindModel(e.NewValue); };
+            Loaded += (s, e) => this.GetBindModel<CalibrationButtonViewModel>()?.OnLoaded();
         }
 
         public void OpenCalibrationDialog( dravivioDeviceTrainer trainer )
