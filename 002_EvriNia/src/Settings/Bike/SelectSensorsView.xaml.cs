@@ -13,7 +13,13 @@ namespace EvriNia.Settings.Bike
         {
             InitializeComponent();
             // the dialog window the view is shown in, for the model to close it
-            Loaded += (s, e) => this.GetBindModel<SelectSensorsViewModel>().InfoWindow = Window.GetWindow(this) as IInfoWindow;
+            Loaded += (s, e) =>
+            {
+                var model = this.GetBindModel<SelectSensorsViewModel>();
+                model.InfoWindow = Window.GetWindow(this) as IInfoWindow;
+                // only a host that shows this view in place of its own content has somewhere to go back to
+                GoBack.Visibility = model.GoBackAllowed ? Visibility.Visible : Visibility.Collapsed;
+            };
         }
     }
 }

@@ -100,9 +100,9 @@ namespace EvriNia.Settings.Bike
 
         public void Select(dravivioDeviceInfo trainerDeviceInfo)
         {
-            // Counts live BlueGiga devices held by the manager; with three already, a new trainer
-            // is refused. The selected trainer's own type is not checked.
-            if (manager.Devices.Count(x => x is dravivioDeviceBlueGiga) >= 3)
+            // A BlueGiga trainer is refused when the manager already holds three live BlueGiga
+            // devices; a trainer on another connection does not count against that limit.
+            if (trainerDeviceInfo is dravivioDeviceInfoBlueGiga && manager.Devices.Count(x => x is dravivioDeviceBlueGiga) >= 3)
             {
                 NotificationError(Resources.BlueGigaDevicesLimit);
                 return;

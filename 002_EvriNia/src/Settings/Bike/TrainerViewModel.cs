@@ -260,6 +260,8 @@ namespace EvriNia.Settings.Bike {
 				(this.selectViewModel as SelectTrainerViewModel).SetData(manager, trainer);
 			}
 
+			// Back shows this brand and model list again, with no trainer type chosen.
+			((Main.ICanGoBack)this.selectViewModel).GoBackAction = new Main.GoBackAction(this.InfoWindow.MainContent, c => { this.InfoWindow.MainContent = c; this.selectTrainerType = null; });
 			this.InfoWindow.MainContent = userControl;
 			// Set only after the content changes, so ConnectTrainer reads the type that matches
 			// the view now shown.

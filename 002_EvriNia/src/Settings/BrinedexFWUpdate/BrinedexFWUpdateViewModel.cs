@@ -15,7 +15,7 @@ namespace EvriNia.Settings.BrinedexFWUpdate
 
         public int Progress => _updater == null ? 0 : _updater.Progress;
 
-        public string Versions => _updater == null ? null : _updater.CurrentVersion + " -> " + _updater.NewVersion;
+        public string Versions => _updater == null ? null : _updater.CurrentVersion + " -> " + _updater.NewVersion?.Version;
 
         public void SetUpdater(BrinedexDeviceUpdateController updater)
         {
