@@ -432,6 +432,59 @@ namespace alroVel.Tests
             }
         }
 
+        /// <summary>
+        /// A sensor scan through the dongle finds the power sensor's two pedals; they are made the
+        /// bike's sensors and connected, the left pedal first.
+        /// </summary>
+        private dravivioDevice[] ConnectBlueGigaPedals(Dongle dongle)
+        {
+            var m = ConnectDongle(dongle);
+            Assert.True(m.ScanForNewDevices());
+            WaitFor(() => m.BlueGiga.DiscoveredDevices.Length == 2, 10000);
+            m.StopScanningDevices();
+            var pedals = m.BlueGiga.DiscoveredDevices.OrderBy(i => i.ToString()).Select(m.CreateDevice).ToArray();
+            WaitFor(() => pedals.All(d => d.ConnectionStatus == dravivioDeviceConnectionStatus.Connected));
+            return pedals;
+        }
+
+        /// <summary>
+        /// Each pedal is set up as sensor detail does it: its crank length read, set and read back,
+        /// then zeroed unloaded. The rider's forces then give the power and the left/right balance,
+        /// and each pedal's turns reach the pedal data on its side.
+        /// </summary>
+        [Fact]
+        public void BlueGigaPedalsTakeCrankLengthAndZeroAndGiveTheirBalance()
+        {
+            using (var dongle = new Dongle(Dongle.Kind.PowerSensor))
+            {
+                Func<Action<dravivioDevicePowerMeterController.dravivioDevicePowerMeterAction>, bool> succeeds = start => CloudTestServer.Await<bool>(done => start((d, ok, message) => done(ok)));
+                foreach (var pedal in ConnectBlueGigaPedals(dongle))
+                    using (var settings = new dravivioDevicePowerMeterController(pedal))
+                    {
+                        Assert.True(succeeds(finished => { settings.OnCrankLengthGetFinished += finished; settings.StartCrankLegthRequest(); }));
+                        Assert.Equal(170, settings.CrankLength);
+                        Assert.True(settings.SupportCrankLength && settings.SupportManualZero);
+                        Assert.True(succeeds(finished => { settings.OnCrankLengthSetFinished += finished; Assert.True(settings.BeginSetCrankLength(172.5f)); }));
+                        Assert.True(succeeds(finished => { settings.OnCrankLengthGetFinished += finished; settings.StartCrankLegthRequest(); }));
+                        Assert.Equal(172.5, settings.CrankLength);
+                        Assert.True(succeeds(finished => { settings.onManualZeroSetupFinished += finished; Assert.True(settings.BeginSetManualZero()); }));
+                    }
+
+                dongle.PedalForce[0] = 120;
+                dongle.PedalForce[1] = 80;
+                using (var reader = new dravivioDeviceIndoorValuesReader(manager, manager.Trainer))
+                {
+                    var turns = new System.Collections.Concurrent.ConcurrentDictionary<bool, dravivioPedalDataPacket>();
+                    reader.PedalController.OnAdvanceDataRecieved += (d, left, packet) => turns[left] = packet;
+                    // 120 N and 80 N on 172.5 mm cranks at 90 rpm: 195 W and 130 W, the right pedal's 40 %.
+                    WaitFor(() => reader.GetCurrectValueByAttribute(dravivioAttribute.Power)?.Value == 325 && turns.Count == 2);
+                    Assert.Equal(40, reader.GetCurrectValueByAttribute(dravivioAttribute.PowerBalance).Value, 6);
+                    Assert.Equal(120, turns[true].TangentialPower.Coeffs[0]);
+                    Assert.Equal(80, turns[false].TangentialPower.Coeffs[0]);
+                }
+            }
+        }
+
         [Fact]
         public void BlueGigaSensorFirmwareIsUpdatedBlockByBlock()
         {
@@ -440,15 +493,8 @@ namespace alroVel.Tests
             {
                 using (var dongle = new Dongle(Dongle.Kind.PowerSensor))
                 {
-                    var m = ConnectDongle(dongle);
-                    var info = CloudTestServer.Await<dravivioDeviceInfo>(done =>
-                    {
-                        m.NewDeviceDiscovered += i => { if (i is dravivioDeviceInfoBlueGiga) done(i); };
-                        Assert.True(m.ScanForNewDevices());
-                    }, 10000);
-                    m.StopScanningDevices();
-                    var device = m.CreateDevice(info);
-                    WaitFor(() => device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected);
+                    var device = ConnectBlueGigaPedals(dongle)[0];
+                    var m = manager;
 
                     // This server is new: the key the settings keep from an earlier one is not known to it.
                     Assert.True(new FirmwareService().Initialize("demo@example.com", "1.0", true));
