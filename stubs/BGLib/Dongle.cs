@@ -396,10 +396,14 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                 socat.Kill();
                 socat.WaitForExit();
             }
-            // The serving thread's read may have ended on the closed pty and left the handle invalid.
-            try { input?.Dispose(); } catch (IOException) { }
-            lock (this)
-                output?.Dispose();
+            // With socat gone, Mono may find the pty's handles already invalid.
+            try
+            {
+                input?.Dispose();
+                lock (this)
+                    output?.Dispose();
+            }
+            catch (IOException) { }
             File.Delete(PortName);
             File.Delete(serverEnd);
         }
