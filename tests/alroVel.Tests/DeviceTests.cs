@@ -326,6 +326,9 @@ namespace alroVel.Tests
             }
         }
 
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int fcntl(int fd, int cmd, int flags);
+
         /// <summary>
         /// The user's device manager switched to the BlueGiga dongle, as the program does, with the
         /// given dongle started. Needs socat and ptyshim.so in LD_PRELOAD, as .ci/run sets up.
@@ -345,6 +348,11 @@ namespace alroVel.Tests
             port.DataReceived += (SerialDataReceivedEventHandler)typeof(dravivioBlueGigaHWController).GetMethod("serialAPI_DataReceived", hidden).CreateDelegate(typeof(SerialDataReceivedEventHandler), hw);
             port.ErrorReceived += (SerialErrorReceivedEventHandler)typeof(dravivioBlueGigaHWController).GetMethod("serialAPI_ErrorReceived", hidden).CreateDelegate(typeof(SerialErrorReceivedEventHandler), hw);
             port.Open();
+            // Mono opens it non-blocking: a write that meets another thread's write on the tty fails
+            // (EAGAIN, thrown as a TimeoutException, and the controller closes the port), where Windows
+            // queues the two. The controller writes from its timers and event threads; blocking, they queue.
+            var stream = typeof(SerialPort).GetField("stream", hidden).GetValue(port);
+            fcntl((int)stream.GetType().GetField("fd", hidden).GetValue(stream), 4 /* F_SETFL */, 0);
             typeof(dravivioBlueGigaHWController).GetField("serialAPI", hidden).SetValue(hw, port);
             RaiseSerialEvents(() => new[] { port });
             Assert.True(m.BlueGiga.IsBlueGigaInserted);
