@@ -174,7 +174,7 @@ namespace EvriNia.Activities
 
             return new SetSummaryMessage(_activity.StartTime.Date.ToShortDateString(), _activity.StartTime.ToShortTimeString(), _activity.DurationPrecise, _activity.Distance,
                                             (float)_activity.Statistic.Work, _activity.GetAverageValue(dravivioAttribute.Power), _activity.GetAverageValue(dravivioAttribute.Cadence),
-                                            _activity.GetAverageValue(dravivioAttribute.HeartRate), _activity.GetAverageValue(dravivioAttribute.Speed), FTPResult);
+                                            _activity.GetAverageValue(dravivioAttribute.Speed), _activity.GetAverageValue(dravivioAttribute.HeartRate), FTPResult);
         }
 
         private SetPowerWorkMessage CreateActivityPowerWork()

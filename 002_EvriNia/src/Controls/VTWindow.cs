@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using Screen = System.Windows.Forms.Screen;
 
@@ -21,12 +22,16 @@ namespace EvriNia.Controls
             var root = new FrameworkElementFactory(typeof(DockPanel));
             var menu = new FrameworkElementFactory(typeof(ContentPresenter));
             menu.SetValue(DockPanel.DockProperty, Dock.Top);
-            menu.SetValue(ContentPresenter.ContentProperty, _menu);
+            // A template can't hold the control itself (a Visual): each window's menu is bound in.
+            menu.SetBinding(ContentPresenter.ContentProperty, new Binding(nameof(MenuBar)) { RelativeSource = RelativeSource.TemplatedParent });
             root.AppendChild(menu);
             root.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
             Template = new ControlTemplate(typeof(VTWindow)) { VisualTree = root };
             MouseLeftButtonDown += (s, e) => { if (IsWindowDraggable && e.ButtonState == MouseButtonState.Pressed) DragMove(); };
         }
+
+        /// <summary>The menu bar above the content; SetMainMenu fills it.</summary>
+        public ContentControl MenuBar => _menu;
 
         public bool ShowTitleBar
         {

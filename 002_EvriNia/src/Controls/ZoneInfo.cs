@@ -11,7 +11,8 @@ namespace EvriNia.Controls
         public ZoneInfo(dravivioUserZone zone)
         {
             Zone = zone;
-            Brush = zone == null ? Brushes.Transparent : new SolidColorBrush(zone.Color);
+            // Frozen: the zones are made on the device and timer threads, and a bound brush must be usable on the UI thread.
+            Brush = zone == null ? Brushes.Transparent : (Brush)new SolidColorBrush(zone.Color).GetAsFrozen();
         }
 
         public dravivioUserZone Zone { get; private set; }

@@ -239,8 +239,9 @@ namespace EvriNia.Training
 			// ItemAdded fires when a new lap opens, so the lap that just finished is the previous
 			// one.
 			dravivioActivityLap lastLap = _localTraining.PreviousLap;
+			// A workout opens its laps on the timer thread; the statistics' lap list is bound.
 			if (lastLap != null)
-				OnLapFinished(lastLap);
+				Execute.OnUIThread(() => OnLapFinished(lastLap));
 		}
 
 		private void Gears_SelectedGearChanged(dravivioGear value)

@@ -220,7 +220,9 @@ namespace EvriNia.Training
 
 		private void training_TrainingStateChanged(dravivioTraining training)
 		{
-			OnStateChanged(training);
+			// The training's timer (a workout's end) and the devices' pedalling raise these: the
+			// window and the views are the UI thread's.
+			Execute.OnUIThread(() => OnStateChanged(training));
 		}
 
 		private void training_TrainingTimeChanged(dravivioTraining training)

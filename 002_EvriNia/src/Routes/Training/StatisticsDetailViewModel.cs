@@ -152,6 +152,8 @@ namespace EvriNia.Routes.Training
             // The display name is "Z" plus the zone id, e.g. id 3 gives "Z3".
             Name = String.Format("Z{0}", id);
             Value = value;
+            // Made on the timer thread: frozen, so the UI thread may draw it.
+            background.Freeze();
             // White zone brushes are swapped for the VTGrayBrush application resource; the lookup
             // throws if that resource is absent.
             Background = (background.Color == Colors.White) ? (SolidColorBrush)Application.Current.FindResource("VTGrayBrush") : background;
