@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using System.Windows;
 using AutoMapper;
+using EvriNia.Controls;
 
 namespace EvriNia.Routes.Training
 {
@@ -13,6 +14,12 @@ namespace EvriNia.Routes.Training
         {
             // Loads the layout from LapView.xaml; must run before any child element is touched.
             InitializeComponent();
+            // The popup's model hears SetLapViewMessage while the view is loaded; the training
+            // view shows it while a new lap is announced.
+            var model = new LapViewModel();
+            this.BindModel(model);
+            Loaded += (s, e) => model.Subscribe();
+            Unloaded += (s, e) => model.Unsubscribe();
         }
     }
 }

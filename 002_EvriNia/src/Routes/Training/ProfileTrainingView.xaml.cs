@@ -133,6 +133,8 @@ namespace EvriNia.Routes.Training
 				StartTrainingView.RemoveFromParent();
 
 			PartnersPanel.DataContext = new PartnersPanelViewModel(member, _training);
+			// The route is rated during the ride (the rating goes up with the activity).
+			RouteRate.Content = new RouteRateViewModel(member);
 
 
             if (_training.RaceMode)

@@ -28,6 +28,8 @@ namespace EvriNia.Routes.Training
 		IHandle<CurrentRouteResponseMessage>,
 		IHandle<UpdateResistanceMessage>,
 		IHandle<SetViewMessage>,
+		IHandle<GetViewMessage>,
+		IHandle<ViewModeChangeMessage>,
 		IHandle<PauseTrainingMessage>,
 		IHandle<WarmUpFinishedMessage>,
 		IHandle<CoolDownFinishedMessage>
@@ -661,6 +663,8 @@ namespace EvriNia.Routes.Training
 		{
 			base.DoLoad();
 			SetInitialViewMode();
+			// The menu may have asked before this model was subscribed.
+			NotifyOfViewChange();
 		}
 
 		/// <summary>
@@ -703,6 +707,7 @@ namespace EvriNia.Routes.Training
 					return;
 				_showAltChartDetail = value;
 				NotifyOfPropertyChange(() => ShowAltitudeChartDetail);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -728,6 +733,7 @@ namespace EvriNia.Routes.Training
 			{
 				_trainingPaused = value;
 				NotifyOfPropertyChange(() => TrainingPaused);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -741,6 +747,7 @@ namespace EvriNia.Routes.Training
 			{
 				_trainingFinished = value;
 				NotifyOfPropertyChange(() => TrainingFinished);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -754,6 +761,7 @@ namespace EvriNia.Routes.Training
 			{
 				_trainingStarted = value;
 				NotifyOfPropertyChange(() => TrainingStarted);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -784,6 +792,7 @@ namespace EvriNia.Routes.Training
 			{
 				_coolDown = value;
 				NotifyOfPropertyChange(() => CoolDown);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -885,6 +894,7 @@ namespace EvriNia.Routes.Training
 				{
 					_graphMini = value;
 					NotifyOfPropertyChange(() => GraphMini);
+					NotifyOfViewChange();
 				}
 			}
 		}
@@ -985,8 +995,11 @@ namespace EvriNia.Routes.Training
 				// The backing field changes only when the detail panel could be built.
 				if (TryChangeDetail(value))
 				{
+					bool changed = _detail != value;
 					_detail = value;
 					NotifyOfPropertyChange(() => Detail);
+					if (changed)
+						NotifyOfViewChange();
 				}
 			}
 		}
@@ -1163,10 +1176,40 @@ namespace EvriNia.Routes.Training
 
 		public void Handle(SetViewMessage message)
 		{
-			SetViewMode(message.Mode);
+			// Video only where ChangeViewMode would show it.
+			if (message.Mode == TrainingViewMode.Map || HasVideo && ShowVideo)
+				SetViewMode(message.Mode);
 			Detail = message.Detail;
 			SetGraphMiniVisibility(message.ShowMiniGraph);
 			ShowAltitudeChartDetail = message.ShowElevation;
+			// A detail or mini graph that can't be built before the ride keeps the old value: the menu learns it.
+			NotifyOfViewChange();
+		}
+
+		public void Handle(GetViewMessage message)
+		{
+			NotifyOfViewChange();
+		}
+
+		/// <summary>
+		/// The mode is kept from the message, so a change through the map/video switch reaches the menu too.
+		/// </summary>
+		public void Handle(ViewModeChangeMessage message)
+		{
+			if (_viewMode == message.Mode)
+				return;
+			_viewMode = message.Mode;
+			NotifyOfViewChange();
+		}
+
+		/// <summary>
+		/// Announces the view state to the menu; each side sends only real changes, so the two settle.
+		/// Pausing is offered while a ride other than a race runs.
+		/// </summary>
+		private void NotifyOfViewChange()
+		{
+			bool canPause = TrainingStarted && !TrainingPaused && !TrainingFinished && !CoolDown && !IsRace;
+			_messenger.PublishOnUIThread(new ViewChangedMessage(_viewMode, _detail, GraphMini != null, ShowAltitudeChartDetail, canPause));
 		}
 
 		public void Handle(PauseTrainingMessage message)
@@ -1332,10 +1375,12 @@ namespace EvriNia.Routes.Training
 			return value;
 		}
 
+		/// <summary>
+		/// The mode is taken into _viewMode by Handle(ViewModeChangeMessage).
+		/// </summary>
 		public void SetViewMode(TrainingViewMode mode)
 		{
-			_viewMode = mode;
-			_messenger.PublishOnUIThread(new ViewModeChangeMessage(_viewMode));
+			_messenger.PublishOnUIThread(new ViewModeChangeMessage(mode));
 		}
 
 		#endregion Event handlers
