@@ -438,10 +438,12 @@ namespace EvriNia.Routes.Training
 			// No laps while paused or after finishing, so lap times don't include idle time.
 			if (TrainingPaused || TrainingFinished)
 				return;
-			member.CreateLap();
+			// A lap under a second is refused and none is appended (in the ride's first second the
+			// index below would be negative).
+			if (member.CreateLap() == null)
+				return;
 			// Creating a lap appends one, so Count - 1 is the new lap's index and Count - 2 is the
-			// lap just closed. This needs at least two laps after CreateLap or the index is
-			// negative.
+			// lap just closed.
 			_messenger.PublishOnUIThread(new SetLapViewMessage(member.Activity.Laps.Count - 1, member.Activity.Laps[member.Activity.Laps.Count - 2]));
 			LapViewVisible = true;
 		}
