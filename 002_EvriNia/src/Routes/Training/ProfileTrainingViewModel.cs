@@ -749,6 +749,8 @@ namespace EvriNia.Routes.Training
 			{
 				_trainingFinished = value;
 				NotifyOfPropertyChange(() => TrainingFinished);
+				// TrainingPaused reads this flag too.
+				NotifyOfPropertyChange(() => TrainingPaused);
 				NotifyOfViewChange();
 			}
 		}
@@ -1178,8 +1180,9 @@ namespace EvriNia.Routes.Training
 
 		public void Handle(SetViewMessage message)
 		{
-			// Video only where ChangeViewMode would show it.
-			if (message.Mode == TrainingViewMode.Map || HasVideo && ShowVideo)
+			// A route ride shows the map, or the video where ChangeViewMode would show it (the view
+			// has no control for the other modes).
+			if (message.Mode == TrainingViewMode.Map || message.Mode == TrainingViewMode.Video && HasVideo && ShowVideo)
 				SetViewMode(message.Mode);
 			Detail = message.Detail;
 			SetGraphMiniVisibility(message.ShowMiniGraph);
