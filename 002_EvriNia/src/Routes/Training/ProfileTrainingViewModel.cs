@@ -28,6 +28,8 @@ namespace EvriNia.Routes.Training
 		IHandle<CurrentRouteResponseMessage>,
 		IHandle<UpdateResistanceMessage>,
 		IHandle<SetViewMessage>,
+		IHandle<GetViewMessage>,
+		IHandle<ViewModeChangeMessage>,
 		IHandle<PauseTrainingMessage>,
 		IHandle<WarmUpFinishedMessage>,
 		IHandle<CoolDownFinishedMessage>
@@ -436,10 +438,12 @@ namespace EvriNia.Routes.Training
 			// No laps while paused or after finishing, so lap times don't include idle time.
 			if (TrainingPaused || TrainingFinished)
 				return;
-			member.CreateLap();
+			// A lap under a second is refused and none is appended (in the ride's first second the
+			// index below would be negative).
+			if (member.CreateLap() == null)
+				return;
 			// Creating a lap appends one, so Count - 1 is the new lap's index and Count - 2 is the
-			// lap just closed. This needs at least two laps after CreateLap or the index is
-			// negative.
+			// lap just closed.
 			_messenger.PublishOnUIThread(new SetLapViewMessage(member.Activity.Laps.Count - 1, member.Activity.Laps[member.Activity.Laps.Count - 2]));
 			LapViewVisible = true;
 		}
@@ -661,6 +665,8 @@ namespace EvriNia.Routes.Training
 		{
 			base.DoLoad();
 			SetInitialViewMode();
+			// The menu may have asked before this model was subscribed.
+			NotifyOfViewChange();
 		}
 
 		/// <summary>
@@ -703,6 +709,7 @@ namespace EvriNia.Routes.Training
 					return;
 				_showAltChartDetail = value;
 				NotifyOfPropertyChange(() => ShowAltitudeChartDetail);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -728,6 +735,7 @@ namespace EvriNia.Routes.Training
 			{
 				_trainingPaused = value;
 				NotifyOfPropertyChange(() => TrainingPaused);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -741,6 +749,9 @@ namespace EvriNia.Routes.Training
 			{
 				_trainingFinished = value;
 				NotifyOfPropertyChange(() => TrainingFinished);
+				// TrainingPaused reads this flag too.
+				NotifyOfPropertyChange(() => TrainingPaused);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -754,6 +765,7 @@ namespace EvriNia.Routes.Training
 			{
 				_trainingStarted = value;
 				NotifyOfPropertyChange(() => TrainingStarted);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -784,6 +796,7 @@ namespace EvriNia.Routes.Training
 			{
 				_coolDown = value;
 				NotifyOfPropertyChange(() => CoolDown);
+				NotifyOfViewChange();
 			}
 		}
 
@@ -885,6 +898,7 @@ namespace EvriNia.Routes.Training
 				{
 					_graphMini = value;
 					NotifyOfPropertyChange(() => GraphMini);
+					NotifyOfViewChange();
 				}
 			}
 		}
@@ -985,8 +999,11 @@ namespace EvriNia.Routes.Training
 				// The backing field changes only when the detail panel could be built.
 				if (TryChangeDetail(value))
 				{
+					bool changed = _detail != value;
 					_detail = value;
 					NotifyOfPropertyChange(() => Detail);
+					if (changed)
+						NotifyOfViewChange();
 				}
 			}
 		}
@@ -1163,10 +1180,41 @@ namespace EvriNia.Routes.Training
 
 		public void Handle(SetViewMessage message)
 		{
-			SetViewMode(message.Mode);
+			// A route ride shows the map, or the video where ChangeViewMode would show it (the view
+			// has no control for the other modes).
+			if (message.Mode == TrainingViewMode.Map || message.Mode == TrainingViewMode.Video && HasVideo && ShowVideo)
+				SetViewMode(message.Mode);
 			Detail = message.Detail;
 			SetGraphMiniVisibility(message.ShowMiniGraph);
 			ShowAltitudeChartDetail = message.ShowElevation;
+			// A detail or mini graph that can't be built before the ride keeps the old value: the menu learns it.
+			NotifyOfViewChange();
+		}
+
+		public void Handle(GetViewMessage message)
+		{
+			NotifyOfViewChange();
+		}
+
+		/// <summary>
+		/// The mode is kept from the message, so a change through the map/video switch reaches the menu too.
+		/// </summary>
+		public void Handle(ViewModeChangeMessage message)
+		{
+			if (_viewMode == message.Mode)
+				return;
+			_viewMode = message.Mode;
+			NotifyOfViewChange();
+		}
+
+		/// <summary>
+		/// Announces the view state to the menu; each side sends only real changes, so the two settle.
+		/// Pausing is offered while a ride other than a race runs.
+		/// </summary>
+		private void NotifyOfViewChange()
+		{
+			bool canPause = TrainingStarted && !TrainingPaused && !TrainingFinished && !CoolDown && !IsRace;
+			_messenger.PublishOnUIThread(new ViewChangedMessage(_viewMode, _detail, GraphMini != null, ShowAltitudeChartDetail, canPause));
 		}
 
 		public void Handle(PauseTrainingMessage message)
@@ -1332,10 +1380,12 @@ namespace EvriNia.Routes.Training
 			return value;
 		}
 
+		/// <summary>
+		/// The mode is taken into _viewMode by Handle(ViewModeChangeMessage).
+		/// </summary>
 		public void SetViewMode(TrainingViewMode mode)
 		{
-			_viewMode = mode;
-			_messenger.PublishOnUIThread(new ViewModeChangeMessage(_viewMode));
+			_messenger.PublishOnUIThread(new ViewModeChangeMessage(mode));
 		}
 
 		#endregion Event handlers
