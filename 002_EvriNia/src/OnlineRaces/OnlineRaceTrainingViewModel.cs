@@ -77,13 +77,14 @@ namespace EvriNia.OnlineRaces
 			}
 		}
 
-		public SponsorshipView SponsorshipView
+		// not named SponsorshipView: the binder would bind (and blank) the view's element of that name
+		public SponsorshipView SponsorshipViewElement
 		{
 			get { return _sponsorshipView; }
 			set
 			{
 				_sponsorshipView = value;
-				NotifyOfPropertyChange("SponsorshipView");
+				NotifyOfPropertyChange("SponsorshipViewElement");
 			}
 		}
 		#endregion

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using EvriNia.Controls;
 using EvriNia.Login;
@@ -16,9 +17,11 @@ namespace EvriNia.Routes.PreTraining.RealPartners
             // and are only assigned once InitializeComponent has loaded the markup.
             InitializeComponent();
 
-            ((RealPartnersDialogViewModel)VTBind.GetBindModel(this))
-                .BuildUp((UsersOnMachineViewModel)VTBind.GetBindModel(this.UsersOnMachineView),
-                         (LoginViewModel)VTBind.GetBindModel(this.LoginView));
+            var model = (RealPartnersDialogViewModel)VTBind.GetBindModel(this);
+            model.BuildUp((UsersOnMachineViewModel)VTBind.GetBindModel(this.UsersOnMachineView),
+                          (LoginViewModel)VTBind.GetBindModel(this.LoginView));
+            // the login closes the dialog's window with the chosen user
+            Loaded += (s, e) => model.InfoWindow = Window.GetWindow(this) as IInfoWindow;
         }
 
         public ScrollBarConfig ScrollBarConfig

@@ -1,3 +1,6 @@
+using System.Windows;
+using System.Windows.Input;
+using alroVel.Route.RouteRecords;
 using EvriNia.Controls;
 using EvriNia.Login;
 using EvriNia.Main;
@@ -21,7 +24,15 @@ namespace EvriNia.Routes.PreTraining.VirtualPartners
             };
 
             InitializeComponent();
+            // the chosen record closes the dialog's window with it as the result
+            Loaded += (s, e) => Model.InfoWindow = Window.GetWindow(this) as IInfoWindow;
         }
+
+        private VirtualPartnersDialogViewModel Model => this.GetBindModel<VirtualPartnersDialogViewModel>();
+
+        private void FilterUserName_KeyDown(object sender, KeyEventArgs e) => Model.FilterUserNameKeyDowm(e);
+
+        private void PartnerSelected_Click(object sender, RoutedEventArgs e) => Model.PartnerSelected((dravivioRouteRecord)((FrameworkElement)sender).DataContext);
 
         public ScrollBarConfig ScrollBarConfig
         {
