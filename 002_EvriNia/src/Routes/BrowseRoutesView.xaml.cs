@@ -44,12 +44,15 @@ namespace EvriNia.Routes
             mapHost.Content = _browser;
             _map.InitializeGoogleMaps();
 
+            // Subscribed before the model is made: a map search asks for the viewport from its constructor.
+            _messenger.Subscribe(this);
             _model = new BrowseRoutesViewModel(message);
             this.BindModel(_model);
             _model.PropertyChanged += Model_PropertyChanged;
-            _messenger.Subscribe(this);
+            // The view loads again after going back from a route's pre-training, so the browser
+            // (and its loaded map) is kept while the view lives.
             Loaded += (s, e) => { _messenger.Subscribe(this); _model.Subscribe(); };
-            Unloaded += (s, e) => { _messenger.Unsubscribe(this); _model.Unsubscribe(); _browser.Dispose(); };
+            Unloaded += (s, e) => { _messenger.Unsubscribe(this); _model.Unsubscribe(); };
             UpdateViewMode();
         }
 

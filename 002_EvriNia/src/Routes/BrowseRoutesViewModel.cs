@@ -163,6 +163,10 @@ namespace EvriNia.Routes
         public void Subscribe()
         {
             _messenger.Subscribe(this);
+            // Attached once: the constructor attached it for the first search, and Unsubscribe
+            // detached it when the view was left before it loads again.
+            _routeManager.FindFinished -= routeManager_RouteFindFinished;
+            _routeManager.FindFinished += routeManager_RouteFindFinished;
         }
 
         public void Unsubscribe()

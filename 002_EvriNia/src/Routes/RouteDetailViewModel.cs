@@ -434,8 +434,12 @@ namespace EvriNia.Routes
 		/// </summary>
 		private void ShowPretraining()
 		{
-			_messenger.PublishOnUIThread(new MainNavigateMessage(new PretrainingView(_route)));
-			_messenger.PublishOnUIThread(new CloseDetailMessage());
+			// Called from the download and sync ends too, off the UI thread, where WPF refuses the view.
+			Execute.OnUIThread(() =>
+			{
+				_messenger.PublishOnUIThread(new MainNavigateMessage(new PretrainingView(_route)));
+				_messenger.PublishOnUIThread(new CloseDetailMessage());
+			});
 		}
 
 		/// <summary>
