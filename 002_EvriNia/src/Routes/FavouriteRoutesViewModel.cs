@@ -1,3 +1,6 @@
+using alroVel.Synchronization;
+using alroVel.Route;
+
 namespace EvriNia.Routes
 {
     public class FavouriteRoutesViewModel : SynchronizedRoutesViewModel
@@ -5,7 +8,7 @@ namespace EvriNia.Routes
         public FavouriteRoutesViewModel()
         {
             // Shows the manager's favourite list, kept up to date by the synchronized base.
-            _managerList = _routeManager.FavouriteRoutes;
+            _managerList = dravivioSynchronizableCollection<dravivioRouteOverview>.NullToEmpty(_routeManager.FavouriteRoutes);
         }
     }
 }

@@ -1,10 +1,13 @@
+using alroVel.Synchronization;
+using alroVel.Route;
+
 namespace EvriNia.Routes
 {
     public class PopularRoutesViewModel : SynchronizedRoutesViewModel
     {
         public PopularRoutesViewModel()
         {
-            _managerList = _routeManager.PopularRoutes;
+            _managerList = dravivioSynchronizableCollection<dravivioRouteOverview>.NullToEmpty(_routeManager.PopularRoutes);
         }
 
         /// <summary>

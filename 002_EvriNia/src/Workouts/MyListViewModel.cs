@@ -1,3 +1,4 @@
+using alroVel.Synchronization;
 using alroVel.Workout;
 using Caliburn.Micro;
 using EvriNia.Controls;
@@ -9,7 +10,7 @@ namespace EvriNia.Workouts
         public MyListViewModel()
         {
             // Uses the user's own workout list from the shared manager.
-            _managerList = _manager.MyWorkouts;
+            _managerList = dravivioSynchronizableCollection<dravivioWorkout>.NullToEmpty(_manager.MyWorkouts);
         }
 
         protected override void DoLoad()

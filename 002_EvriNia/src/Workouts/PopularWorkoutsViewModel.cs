@@ -1,3 +1,4 @@
+using alroVel.Synchronization;
 using alroVel.Workout;
 using Caliburn.Micro;
 using EvriNia.Controls;
@@ -9,7 +10,7 @@ namespace EvriNia.Workouts
         public PopularWorkoutsViewModel()
         {
             // Uses the popular workouts list from the shared manager.
-            _managerList = _manager.PopularWorkouts;
+            _managerList = dravivioSynchronizableCollection<dravivioWorkout>.NullToEmpty(_manager.PopularWorkouts);
         }
         
         protected override void DoLoad()
