@@ -23,6 +23,11 @@ namespace EvriNia.Activities
             get { return _activity; }
         }
 
+        /// <summary>
+        /// The activity keeps its distance in metres.
+        /// </summary>
+        public float DistanceKm => _activity.Distance / 1000;
+
         public async void Delete()
         {
             if (!IoC.Get<DialogService>().ShowYesNoDialog(_activity.ActivityName, "Delete activity"))
