@@ -17,6 +17,12 @@ namespace OxyPlot.Wpf
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
             "ItemsSource", typeof(IEnumerable), typeof(Series), new PropertyMetadata(null, AppearanceChanged));
 
+        static Series()
+        {
+            // a series shown or hidden (a view's switch) rebuilds the plot's model
+            VisibilityProperty.OverrideMetadata(typeof(Series), new PropertyMetadata(Visibility.Visible, AppearanceChanged));
+        }
+
         public OxyPlot.Series.Series InternalSeries { get; protected set; }
 
         /// <summary>The points of the series (DataPoint items).</summary>

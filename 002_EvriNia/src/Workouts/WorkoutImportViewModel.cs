@@ -141,7 +141,7 @@ namespace EvriNia.Workouts
                 initialDir = null;
             }
 
-            string fileName = _dialogService.OpenFileDialog(Resources.txtWorkoutImportFiles + "|*.mrc;*.erg", initialDir);
+            string fileName = _dialogService.OpenFileDialog(Resources.txtWorkoutImportFiles + "|*.mrc;*.erg", null, initialDir);
             if (fileName == null)
             {
                 return;

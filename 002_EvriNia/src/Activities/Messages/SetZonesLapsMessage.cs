@@ -15,10 +15,10 @@ namespace EvriNia.Activities.Messages
         public dravivioActivityZoneStatistic PowerZoneStatistic { get; private set; }
 
         /// <summary>
-        /// Public mutable field, filled only by the constructor; receivers see laps in the same
-        /// order as the source array.
+        /// Filled only by the constructor; receivers see laps in the same order as the source array.
+        /// A property, so the zones and laps view can bind it.
         /// </summary>
-        public List<dravivioLapValue> Laps = new List<dravivioLapValue>();
+        public List<dravivioLapValue> Laps { get; private set; } = new List<dravivioLapValue>();
 
         public int Duration { get; private set; }
 
