@@ -1,6 +1,7 @@
 // Stand-in for Caliburn.Micro (not the library's code): binds a view to its view model by the names of the view's
 // elements. An element named like a method of the model calls it when clicked (enabled by a Can<Name> property); an
-// element named like a property binds its main property to it, through the ConventionManager hooks.
+// element named like a property binds its main property to it, through the ConventionManager hooks. A view bound again
+// to another model (reused by a template) calls the new one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,14 +15,19 @@ namespace Caliburn.Micro
 {
     public static class ViewModelBinder
     {
+        // the model a view is bound to now (on the view); the view an element's click is hooked for (on the element)
+        private static readonly DependencyProperty TargetProperty = DependencyProperty.RegisterAttached("Target", typeof(object), typeof(ViewModelBinder));
+        private static readonly DependencyProperty HookedProperty = DependencyProperty.RegisterAttached("Hooked", typeof(object), typeof(ViewModelBinder));
+
         public static void Bind(object viewModel, DependencyObject view, object context)
         {
             var element = view as FrameworkElement;
             if (element != null)
             {
                 element.DataContext = viewModel;
+                element.SetValue(TargetProperty, viewModel);
                 foreach (var named in NamedElements(element))
-                    BindElement(viewModel, named);
+                    BindElement(viewModel, element, named);
             }
             var viewAware = viewModel as IViewAware;
             if (viewAware != null)
@@ -42,7 +48,7 @@ namespace Caliburn.Micro
             }
         }
 
-        private static void BindElement(object viewModel, FrameworkElement element)
+        private static void BindElement(object viewModel, FrameworkElement view, FrameworkElement element)
         {
             var type = viewModel.GetType();
             var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
@@ -52,8 +58,11 @@ namespace Caliburn.Micro
                 var guard = type.GetProperty("Can" + element.Name);
                 if (guard != null)
                     element.SetBinding(UIElement.IsEnabledProperty, new Binding(guard.Name));
+                if (element.GetValue(HookedProperty) == view)
+                    return;
+                element.SetValue(HookedProperty, view);
                 RoutedEventHandler invoke = (s, e) =>
-                    method.Invoke(viewModel, method.GetParameters().Length == 0 ? new object[0] : new[] { ((FrameworkElement)e.OriginalSource).DataContext });
+                    method.Invoke(view.GetValue(TargetProperty), method.GetParameters().Length == 0 ? new object[0] : new[] { ((FrameworkElement)e.OriginalSource).DataContext });
                 if (element is MenuItem) ((MenuItem)element).Click += invoke;
                 else if (element is ButtonBase) ((ButtonBase)element).Click += invoke;
                 return;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using Caliburn.Micro;
 
 namespace EvriNia.Controls
@@ -8,7 +9,7 @@ namespace EvriNia.Controls
     /// <summary>
     /// Attaches view models to views. In XAML, VTBind.Model names the view model type, which the
     /// container creates; in code, BindModel attaches a given instance. A ViewModelBase is loaded
-    /// and unloaded with its view.
+    /// and unloaded with its view. A view bound again (reused by a template) takes the next model.
     /// </summary>
     public static class VTBind
     {
@@ -17,6 +18,10 @@ namespace EvriNia.Controls
 
         private static readonly DependencyProperty BindModelProperty = DependencyProperty.RegisterAttached(
             "BindModel", typeof(object), typeof(VTBind));
+
+        // the model the view's names are bound to
+        private static readonly DependencyProperty BoundProperty = DependencyProperty.RegisterAttached(
+            "Bound", typeof(object), typeof(VTBind));
 
         /// <summary>URL of the image an element shows through the URL cache.</summary>
         public static readonly DependencyProperty CachedSourceProperty = DependencyProperty.RegisterAttached(
@@ -68,10 +73,29 @@ namespace EvriNia.Controls
             view.SetValue(BindModelProperty, model);
             // called before InitializeComponent: the named elements exist only once the view is initialized
             if (!view.IsInitialized) { view.Initialized += (s, a) => BindModel(view, model); return; }
+            var previous = view.GetValue(BoundProperty);
+            if (previous == model)
+                return;
+            view.SetValue(BoundProperty, model);
+            // a model handed as DataContext (inherited inside a template, or bound) stays handed, so that the view
+            // follows the next one the template or binding gives it
+            var binding = BindingOperations.GetBindingBase(view, FrameworkElement.DataContextProperty);
+            var handed = view.DataContext == model && (binding != null
+                || DependencyPropertyHelper.GetValueSource(view, FrameworkElement.DataContextProperty).BaseValueSource == BaseValueSource.Inherited);
             ViewModelBinder.Bind(model, view, null);
-            var viewModel = model as ViewModelBase;
-            if (viewModel != null)
-                EnsureLoading(view, viewModel);
+            if (handed && binding != null)
+                view.SetBinding(FrameworkElement.DataContextProperty, binding);
+            else if (handed)
+                view.ClearValue(FrameworkElement.DataContextProperty);
+            if (previous == null)
+                EnsureLoading(view, () => view.GetValue(BoundProperty) as ViewModelBase);
+            else
+            {
+                // the view stays loaded for the next model: the one it showed is unloaded, the new one loaded
+                (previous as ViewModelBase)?.Unload();
+                if (view.IsLoaded)
+                    Load(model as ViewModelBase);
+            }
         }
 
         public static object GetBindModel(this FrameworkElement view)
@@ -90,9 +114,21 @@ namespace EvriNia.Controls
         /// </summary>
         public static void EnsureLoading(FrameworkElement view, ViewModelBase model)
         {
-            view.Loaded += (s, e) => { if (!model.IsLoaded) model.Load(); };
-            view.Unloaded += (s, e) => model.Unload();
-            if (view.IsLoaded && !model.IsLoaded)
+            EnsureLoading(view, () => model);
+        }
+
+        // the model is the one given when the view loads or unloads (a view bound to the next model)
+        private static void EnsureLoading(FrameworkElement view, Func<ViewModelBase> model)
+        {
+            view.Loaded += (s, e) => Load(model());
+            view.Unloaded += (s, e) => model()?.Unload();
+            if (view.IsLoaded)
+                Load(model());
+        }
+
+        private static void Load(ViewModelBase model)
+        {
+            if (model != null && !model.IsLoaded)
                 model.Load();
         }
     }
