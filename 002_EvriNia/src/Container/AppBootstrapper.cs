@@ -150,6 +150,7 @@ namespace EvriNia.Container
             container.Singleton<FirstLoginActionsService>();
             container.Singleton<DialogService>();
             container.Singleton<PretrainingCheckerService>();
+            container.Singleton<Settings.Bike.BleService>();
             return container;
         }
 

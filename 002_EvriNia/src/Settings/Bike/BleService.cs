@@ -9,13 +9,30 @@ using EvriNia.Main.BackendErrors;
 namespace EvriNia.Settings.Bike {
 	/// <summary>
 	/// Reacts to backend Bluetooth messages: offers to enable the dongle and shows the passkey
-	/// dialog.
+	/// dialog. Started with the container; it is a singleton there, since the backend holds its
+	/// message handlers weakly.
 	/// </summary>
-	public class BleService
+	public class BleService : EvriNia.Container.StartupTask
 	{
-		public BleService(DialogService dialogService)
+		public BleService(DialogService dialogService, dravivioApplicationBackend backend)
 		{
 			this._dialogService = dialogService;
+			this._backend = backend;
+		}
+
+		public void Start()
+		{
+			this._backend.NewMessage += this.Backend_NewMessage;
+		}
+
+		// The devices publish on their own threads and wait for no answer (the passkey's bonding
+		// reply comes on the thread that asked): the dialogs open on the UI thread, later.
+		private void Backend_NewMessage(object message)
+		{
+			if(message is dravivioDeviceBlueGigaInsertedMessage)
+				Application.Current.Dispatcher.BeginInvoke(new System.Action(() => this.Handle((dravivioDeviceBlueGigaInsertedMessage)message)));
+			else if(message is dravivioDeviceBlePairingPasskeyRequestMessage)
+				Application.Current.Dispatcher.BeginInvoke(new System.Action(() => this.Handle((dravivioDeviceBlePairingPasskeyRequestMessage)message)));
 		}
 
 		public void Handle(dravivioDeviceBlueGigaInsertedMessage m)
@@ -73,6 +90,7 @@ namespace EvriNia.Settings.Bike {
 
 		private static readonly ILog log = dravivioLogger.GetLogger(System.Reflection.MethodBase.GetCurrentMethod());
 		private readonly DialogService _dialogService;
+		private readonly dravivioApplicationBackend _backend;
 		private bool _passkeyDialogVisible;
 		private object _passkeyDialogLock = new object();
 	}
