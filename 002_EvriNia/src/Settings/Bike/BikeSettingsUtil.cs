@@ -78,8 +78,8 @@ namespace EvriNia.Settings.Bike {
 				return;
 
 			var text = $@"{Settings.Resources.txtWinBleInfo} <a href=""http://winble-info.example/ble"">{Properties.Resources.txtMoreHere}</a>";
-			var textBlock = UIHelper.CreateHtmlTextBlock(text);
-			sender.NotificationWarn(textBlock);
+			// called when a scan ends, on the scan's thread: the text block is made on the UI thread
+			Execute.OnUIThread(() => sender.NotificationWarn(UIHelper.CreateHtmlTextBlock(text)));
 		}
 
 		private static void ShowSmartDeviceDetail(dravivioUser user)
