@@ -51,8 +51,7 @@ namespace Caliburn.Micro
         private static void BindElement(object viewModel, FrameworkElement view, FrameworkElement element)
         {
             var type = viewModel.GetType();
-            var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                .FirstOrDefault(m => m.Name == element.Name && m.GetParameters().Length <= 1 && !m.IsSpecialName);
+            var method = Method(type, element.Name);
             if (method != null)
             {
                 var guard = type.GetProperty("Can" + element.Name);
@@ -62,7 +61,12 @@ namespace Caliburn.Micro
                     return;
                 element.SetValue(HookedProperty, view);
                 RoutedEventHandler invoke = (s, e) =>
-                    method.Invoke(view.GetValue(TargetProperty), method.GetParameters().Length == 0 ? new object[0] : new[] { ((FrameworkElement)e.OriginalSource).DataContext });
+                {
+                    var target = view.GetValue(TargetProperty);
+                    var current = Method(target.GetType(), element.Name);
+                    if (current != null)
+                        current.Invoke(target, current.GetParameters().Length == 0 ? new object[0] : new[] { ((FrameworkElement)e.OriginalSource).DataContext });
+                };
                 if (element is MenuItem) ((MenuItem)element).Click += invoke;
                 else if (element is ButtonBase) ((ButtonBase)element).Click += invoke;
                 return;
@@ -79,6 +83,12 @@ namespace Caliburn.Micro
             ConventionManager.ApplyValidation(binding, type, property);
             ConventionManager.ApplyUpdateSourceTrigger(bindable, element, binding, property);
             element.SetBinding(bindable, binding);
+        }
+
+        private static MethodInfo Method(Type type, string name)
+        {
+            return type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length <= 1 && !m.IsSpecialName);
         }
 
         private static DependencyProperty DefaultProperty(FrameworkElement element)

@@ -89,12 +89,11 @@ namespace EvriNia.Controls
                 view.ClearValue(FrameworkElement.DataContextProperty);
             if (previous == null)
                 EnsureLoading(view, () => view.GetValue(BoundProperty) as ViewModelBase);
-            else
+            else if (view.IsLoaded)
             {
                 // the view stays loaded for the next model: the one it showed is unloaded, the new one loaded
                 (previous as ViewModelBase)?.Unload();
-                if (view.IsLoaded)
-                    Load(model as ViewModelBase);
+                Load(model as ViewModelBase);
             }
         }
 
