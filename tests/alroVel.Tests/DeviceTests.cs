@@ -509,8 +509,11 @@ namespace alroVel.Tests
                     var update = new BrinedexDeviceUpdateController(device, "demo@example.com", "1.0");
                     WaitFor(() => update.Status == BrinedexDeviceUpdateController.UpdateStatus.NewVersionAvailable);
                     Assert.Equal(1.2, update.CurrentVersion);
+                    int shown = 0;
+                    update.onStatusChanged += u => { if (u.Status == BrinedexDeviceUpdateController.UpdateStatus.SendFirmware) shown = u.Progress; };
                     Assert.True(update.StartUpdateFirmware(m));
                     WaitFor(() => update.Status == BrinedexDeviceUpdateController.UpdateStatus.UpdateCompleted, 20000);
+                    Assert.Equal(100, shown);
                     foreach (var block in new FirmwareService().GetFirmwareImage(1, update.NewVersion).Blocks)
                         Assert.Equal(block.Data, dongle.Flash.Skip((int)block.Address).Take(block.Data.Length));
                     var logged = (Newtonsoft.Json.Linq.JObject)Assert.Single(cloud.Server.State.Table("firmwareupdates"));

@@ -258,7 +258,8 @@ namespace EvriNia.Settings.Bike
                 return;
             }
             dravivioDeviceMainManager DeviceManager = _user.DeviceManager;
-            brinedexUpdate.StartUpdateFirmware(DeviceManager);
+            // Nothing starts before the check has found a version this connection can install.
+            if (!brinedexUpdate.StartUpdateFirmware(DeviceManager)) return;
             BrinedexFWUpdateViewModel swm = IoC.Get<EvriNia.Settings.BrinedexFWUpdate.BrinedexFWUpdateViewModel>();
             swm.SetUpdater(brinedexUpdate);
             // The update view model takes over brinedexUpdate, so this view detaches from it and

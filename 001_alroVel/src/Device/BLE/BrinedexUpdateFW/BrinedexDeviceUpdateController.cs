@@ -170,7 +170,11 @@ namespace alroVel.Device.BLE.BrinedexUpdateFW
                         if (!ble.WriteCharacteristicData(BleApi.GUID_CHAR_TALRODOR_BOOTLOADER, data.Skip(pos).Take(WRITE_SIZE).ToArray(), true))
                             throw new FirmwareUpdateException("bootloader write failed");
                         sent += Math.Min(WRITE_SIZE, data.Length - pos);
-                        Progress = total == 0 ? 100 : sent * 100 / total;
+                        int progress = total == 0 ? 100 : sent * 100 / total;
+                        if (progress == Progress) continue;
+                        Progress = progress;
+                        // The update window reads Progress when told through this event.
+                        CallEvent(_onStatusChanged, this);
                     }
                 }
                 status = LogUpdateStatus.Success;
