@@ -26,9 +26,14 @@ namespace alroVel.Tests
             Assert.Equal(55, user.GetPowerZones().Zones[0].ThresholdValue);
 
             user.FTP = 260;
+            // A new picture, as Settings' ChangeAvatar hands it on: the upload reads it from the URL cache.
+            user.AvatarURL = "file:///tmp/me.png";
+            backend.URLCache.UpdateImageDataForUrl(new System.Drawing.Bitmap(3, 2), user.AvatarURL);
+            user.AvatarChanged = true;
             user.Save();
             Assert.True(CloudTestServer.Sync(user));
             Assert.Equal(260, (int)Account["ftp"]);
+            Assert.Equal(3, new System.Drawing.Bitmap(new MemoryStream(Convert.FromBase64String((string)Account["avatardata"]))).Width);
 
             Account["weight"] = 68.5;
             Account["lastupdate"] = (long)Account["lastupdate"] + 100;

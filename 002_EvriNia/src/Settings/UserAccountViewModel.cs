@@ -61,7 +61,20 @@ namespace EvriNia.Settings
             var file = IoC.Get<DialogService>().OpenImageDialog();
             if (string.IsNullOrEmpty(file))
                 return;
-            AvatarURL = new Uri(file).AbsoluteUri;
+            var url = new Uri(file).AbsoluteUri;
+            // The upload reads the picture from the URL cache, as for a bike's picture.
+            try
+            {
+                using (var image = System.Drawing.Image.FromFile(file))
+                    IoC.Get<alroVel.Cache.dravivioURLCache>().UpdateImageDataForUrl(image, url);
+            }
+            catch (Exception ex)
+            {
+                dravivioLogger.GetLogger(this).Warn("Cannot read image file=" + file + " " + ex);
+                NotificationError(Bike.Resources.OpenImageLoadError);
+                return;
+            }
+            AvatarURL = url;
             AvatarChanged = true;
             Save();
         }
