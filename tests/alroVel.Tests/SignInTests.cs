@@ -63,7 +63,7 @@ namespace alroVel.Tests
             {
                 users.UserSignUpSuccess += u => done(u);
                 users.UserSignUpFailed += (s, e) => done(e);
-                users.BeginCreateAccount(name, "secret1", name + "@example.org");
+                users.BeginCreateAccount(name, "abc", name + "@example.org"); // the shortest password the client's sign-up form takes
             });
         }
 
@@ -77,7 +77,7 @@ namespace alroVel.Tests
                 Assert.Equal(4010, Assert.IsType<dravivioErrorEventArgs>(SignUp(backend.Users, "newrider")).Error.Code);
                 backend.Users.KeepUsers(new int[0]);
 
-                var user = Assert.IsType<dravivioUser>(LogIn(backend.Users, "newrider", "secret1"));
+                var user = Assert.IsType<dravivioUser>(LogIn(backend.Users, "newrider", "abc"));
                 Assert.Equal(created.Id, user.Id);
             }
         }

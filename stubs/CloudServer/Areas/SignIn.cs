@@ -54,7 +54,7 @@ namespace CloudServer
                 throw new ApiError(4010, "user name empty or taken");
             if (string.IsNullOrEmpty(email) || !email.Contains("@"))
                 throw new ApiError(4011, "invalid email");
-            if (string.IsNullOrEmpty(password) || password.Length < 4)
+            if (string.IsNullOrEmpty(password) || password.Length < 3) // as the client's sign-up form (SignUpViewModel)
                 throw new ApiError(4012, "password too short");
             if (State.Find("accounts", "email", email) != null)
                 throw new ApiError(4069, "email already registered");
