@@ -53,7 +53,7 @@ namespace EvriNia.Settings {
         public CloudDialogViewModel(dravivioUserSocialConnectionType connectionType)
         {
 			this.connectionType = connectionType;
-			// Connection types other than these two leave CloudName null.
+			// Connection types other than these leave CloudName null.
 			switch (connectionType) 
 			{
 				case dravivioUserSocialConnectionType.TrainingPeaks:
@@ -61,6 +61,9 @@ namespace EvriNia.Settings {
 					break;
 				case dravivioUserSocialConnectionType.RideWithGPS:
 					CloudName = "RideWithGPS";
+					break;
+				case dravivioUserSocialConnectionType.Selfloops:
+					CloudName = "Selfloops";
 					break;
 			}
         }
