@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Documents;
 using System.Windows.Input;
 using Screen = System.Windows.Forms.Screen;
 
@@ -26,7 +27,10 @@ namespace EvriNia.Controls
             menu.SetBinding(ContentPresenter.ContentProperty, new Binding(nameof(MenuBar)) { RelativeSource = RelativeSource.TemplatedParent });
             root.AppendChild(menu);
             root.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
-            Template = new ControlTemplate(typeof(VTWindow)) { VisualTree = root };
+            // the adorner layer a window's own template has: validation texts are drawn in it
+            var adorners = new FrameworkElementFactory(typeof(AdornerDecorator));
+            adorners.AppendChild(root);
+            Template = new ControlTemplate(typeof(VTWindow)) { VisualTree = adorners };
             MouseLeftButtonDown += (s, e) => { if (IsWindowDraggable && e.ButtonState == MouseButtonState.Pressed) DragMove(); };
         }
 
