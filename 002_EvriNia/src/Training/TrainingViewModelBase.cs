@@ -246,7 +246,8 @@ namespace EvriNia.Training
 
 		void localTraining_RemoteControlAction(dravivioITrainingMember member, RemoteControlActionType action)
 		{
-			OnRemoteControlAction(action);
+			// Raised on the device's thread; the actions change the view mode and find the window.
+			Execute.OnUIThread(() => OnRemoteControlAction(action));
 			var local = member as dravivioTrainingLocalUser;
 			if (local != null)
 				local.SetUpDeviceResistanceText();
