@@ -87,6 +87,9 @@ namespace EvriNia.Routes.Training
 
         private void Training_TrainingTimeChanged(dravivioTraining training)
         {
+            // The time runs in the warm-up too, before the ride's activity exists.
+            if (localUser.Activity == null)
+                return;
             var hrZoneValues = new List<dravivioZoneValue>();
             var pwrZoneValues = new List<dravivioZoneValue>();
 
