@@ -295,7 +295,9 @@ namespace alroVel.Tests
             Assert.Equal("running", (string)mine["status"]);
             training.End();
             WaitFor(() => training.EndConfirmed, 10000);
-            Assert.Contains((string)mine["status"], new[] { "DNF", "finished" });
+            // left before the line: DNF with the distance ridden
+            Assert.Equal("DNF", (string)mine["status"]);
+            Assert.Equal(rider.Distance, (double)mine["distance"], 3);
             Assert.Equal(raceId, rider.Activity.NetRaceID);
         }
 

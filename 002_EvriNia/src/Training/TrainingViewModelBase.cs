@@ -377,8 +377,10 @@ namespace EvriNia.Training
 			training.TrainingFinished -= training_TrainingStateChanged;
 			training.TrainingTimeChanged -= training_TrainingTimeChanged;
 
-			// The training is disposed here, so the view model cannot restart it after a stop or
-			// cancel.
+			// Ended before it is disposed (a disposed training has no timer left to end, so its ride
+			// would never be finished and saved; the handlers above are off, so the end does not
+			// stop the view again), and disposed so the view model cannot restart it.
+			training.End();
 			training.Dispose();
 		}
 
