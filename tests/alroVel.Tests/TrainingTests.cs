@@ -108,7 +108,12 @@ namespace alroVel.Tests
 
             WaitFor(() => training.ElapsedTime > 32, 45000);
             Assert.True(rider.IsPedaling);
-            Assert.True(rider.CreateLap() != null || rider.Activity.Laps.Count == 1);
+            // the client shows the lap just closed as PreviousLap when the new one is added
+            dravivioActivityLap previousAtAdd = null;
+            rider.Activity.Laps.ItemAdded += (s, e) => previousAtAdd = rider.PreviousLap;
+            var closed = rider.CreateLap();
+            Assert.True(closed != null || rider.Activity.Laps.Count == 1);
+            Assert.Same(closed, previousAtAdd);
             Assert.True(training.End());
             Assert.Null(backend.RunningTraining);
 

@@ -172,9 +172,9 @@ namespace EvriNia.Activities
                 FTPResult = new FtpTestResultViewModel(_activity.FTPResult);
             }
 
-            return new SetSummaryMessage(_activity.StartTime.Date.ToShortDateString(), _activity.StartTime.ToShortTimeString(), _activity.DurationPrecise, _activity.Distance,
+            return new SetSummaryMessage(_activity.StartTime.Date.ToShortDateString(), _activity.StartTime.ToShortTimeString(), _activity.DurationPrecise, _activity.Distance / 1000.0f,
                                             (float)_activity.Statistic.Work, _activity.GetAverageValue(dravivioAttribute.Power), _activity.GetAverageValue(dravivioAttribute.Cadence),
-                                            _activity.GetAverageValue(dravivioAttribute.Speed), _activity.GetAverageValue(dravivioAttribute.HeartRate), FTPResult);
+                                            _activity.GetAverageValue(dravivioAttribute.Speed) * 3.6f, _activity.GetAverageValue(dravivioAttribute.HeartRate), FTPResult);
         }
 
         private SetPowerWorkMessage CreateActivityPowerWork()

@@ -337,11 +337,11 @@ namespace alroVel.Training.Member
             // phase.
             newLap.Name = String.Format("Lap {0}", RunningActivity.Laps.Count + 1);
 
-
+            // previousLap is set first: the lap list's ItemAdded readers take it as the lap just closed.
+            this.previousLap = this.currentLap;
             RunningActivity.Laps.Add(newLap);
 
             var oldLap = this.currentLap;
-            this.previousLap = this.currentLap;
             this.currentLap = newLap;
 
             // Returns the lap that was just closed, or null when this is the first lap.
