@@ -326,7 +326,8 @@ namespace alroVel
                 if (_deviceManager != null)
                 {
                     // The old manager is disposed before the new one is created, so only one
-                    // exists at a time.
+                    // exists at a time; its devices are first copied into the old bike, as Save does.
+                    UpdateLastSelectedBike();
                     _deviceManager.Dispose();
                     _deviceManager = null;
                 }

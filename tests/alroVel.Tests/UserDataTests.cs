@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using alroVel.Device.Mock;
 using alroVel.Route.Rlv;
 using alroVel.Synchronization;
 using alroVel.User;
@@ -65,6 +66,30 @@ namespace alroVel.Tests
 
             user.Bikes.SelectedBike = road;
             Assert.Same(road, user.Bikes.SelectedBike);
+
+            // The Mock trainer given to the road bike stays with it when another bike is chosen
+            // and it is chosen again, as the bike settings choose them, and after a restart.
+            var m = user.DeviceManager;
+            CloudTestServer.Await<object>(done =>
+            {
+                m.TrainerDiscoverFinished += d => done(d);
+                Assert.True(m.ScanForNewTrainers(dravivioMockTrainerTypeFactory.CreateTrainerTypes().Single()));
+            });
+            m.CreateTrainer(m.DiscoveredTrainers.Single());
+            var city = new dravivioBike { Name = "City" };
+            user.Bikes.Add(city);
+            foreach (var chosen in new[] { city, road })
+            {
+                user.Bikes.SelectedBike = chosen;
+                user.Bikes.SaveWithoutSynchronization();
+            }
+            Assert.Equal(dravivioMockTrainerTypeFactory.BRAND_MOCK, user.DeviceManager.Trainer?.TrainerType.Brand);
+            using (var restarted = new dravivioApplicationBackend { AutoSynchronizationEnabled = false })
+            {
+                restarted.LoggedUser = restarted.Users.GetUserById(user.Id);
+                Assert.Equal(dravivioMockTrainerTypeFactory.BRAND_MOCK, restarted.LoggedUser.DeviceManager.Trainer?.TrainerType.Brand);
+                restarted.LoggedUser = null;
+            }
         }
 
         [Fact]
