@@ -12,7 +12,9 @@
 // crank length (read and set through the control point) at 90 rpm, and each turn it notifies the force
 // over the turn. The dongle takes a connection per device, answers service and attribute discovery,
 // reads and writes, asks for a passkey when encryption starts unpaired, and notifies what a client
-// enabled four times a second.
+// enabled four times a second. The Kettler, which asks for a passkey, keeps its characteristics from
+// an unencrypted link: a read or an acknowledged write of one, its client configuration too, is refused
+// (insufficient authentication) and a write command is dropped, until the right passkey encrypts it.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -49,7 +51,7 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
         // Per connection (a connection for each device, numbered as the devices): the client
         // configuration written to each handle, and each pedal's crank length (half millimetres) and zero.
         private readonly byte[,] configured = new byte[2, 16];
-        private readonly bool[] connected = new bool[2];
+        private readonly bool[] connected = new bool[2], encrypted = new bool[2];
         private readonly int[] crankLength = { 340, 340 };
         private readonly double[] zero = new double[2];
         private readonly MemoryStream flash = new MemoryStream();
@@ -295,6 +297,11 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                     break;
                 case 4 * 256 + 4: // read by handle; a pedal's sensor location is the left (7) or the right pedal (8)
                     ushort read = U16(p, 1);
+                    if (attributes.ContainsKey(read) && Refused(conn))
+                    {
+                        Event(4, 1, conn, (ushort)0x0405, read);
+                        break;
+                    }
                     var value = read == MEASUREMENT ? Measurement(conn) : read == LOCATION && kind == Kind.PowerSensor ? new[] { (byte)(7 + conn) } : values.ContainsKey(read) ? values[read] : null;
                     if (value != null)
                         Event(4, 5, conn, read, (byte)0, value);
@@ -304,6 +311,12 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                 case 4 * 256 + 5: // attribute write, acknowledged
                 case 4 * 256 + 6: // write command
                     ushort handle = U16(p, 1);
+                    if (attributes.ContainsKey(handle) && Refused(conn))
+                    {
+                        if (id == 5)
+                            Event(4, 1, conn, (ushort)0x0405, handle);
+                        break;
+                    }
                     if (attributes.ContainsKey(handle) && attributes[handle].SequenceEqual(ClientConfiguration))
                         configured[conn, handle] = p[4];
                     else if (handle == CONTROL && kind == Kind.Kettler)
@@ -364,9 +377,16 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
             }
         }
 
+        /// <summary>Whether the device refuses its characteristics on the connection: the Kettler's before its link is encrypted.</summary>
+        private bool Refused(byte conn)
+        {
+            return kind == Kind.Kettler && !encrypted[conn];
+        }
+
         /// <summary>Connection status; flags 0x05: connected, 0x03: connected and encrypted.</summary>
         private void Status(byte conn, byte flags)
         {
+            encrypted[conn] = (flags & 0x02) != 0;
             Event(3, 0, conn, flags, AddressOf(conn), (byte)0, (ushort)0x30, (ushort)0x100, (ushort)0, (byte)(Bonded ? 0 : 0xFF));
         }
 

@@ -377,7 +377,7 @@ namespace alroVel.Tests
 
         /// <summary>
         /// The dongle's trainer is a Kettler on Bluetooth LE: it asks for a passkey while the
-        /// program discovers it.
+        /// program discovers it, and keeps its characteristics until the passkey is entered.
         /// </summary>
         [Fact]
         public void BlueGigaTrainerIsFoundPairedAndFollowsPower()
@@ -394,10 +394,12 @@ namespace alroVel.Tests
                 }, 10000);
                 var device = request.Device;
                 Assert.Same(device, manager.Trainer.ResistanceContorollerDevice);
-                WaitFor(() => device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected);
+                // The rider takes a while to type it: meanwhile the unbonded trainer is not connected.
+                Thread.Sleep(1500);
+                Assert.Equal(dravivioDeviceConnectionStatus.Connecting, device.ConnectionStatus);
                 Assert.False(device.IsBonded);
                 device.EnterPairingPasskey(Dongle.Passkey);
-                WaitFor(() => device.IsBonded && dongle.Bonded);
+                WaitFor(() => device.IsBonded && dongle.Bonded && device.ConnectionStatus == dravivioDeviceConnectionStatus.Connected);
 
                 using (var reader = new dravivioDeviceIndoorValuesReader(manager, manager.Trainer))
                 {

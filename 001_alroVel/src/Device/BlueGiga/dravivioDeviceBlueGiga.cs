@@ -452,8 +452,8 @@ namespace alroVel.Device.BlueGiga
          }
 
          // current_attr is the characteristic whose CCCD write was sent last, so this completion
-         // is taken as its acknowledgement, whatever the result code.
-         if (current_attr != null)
+         // is taken as its acknowledgement when it succeeded.
+         if (current_attr != null && e.result == 0)
          {
             current_attr.Subscribed = true;
          }
@@ -468,6 +468,10 @@ namespace alroVel.Device.BlueGiga
             desc.WriteResponse = e.result;
             return;
          }
+
+         // A refused CCCD write (a device that asks for a passkey refuses an unencrypted link)
+         // leaves discovery waiting: the encrypted link's status event writes the CCCDs again.
+         if (current_attr != null && !current_attr.Subscribed) return;
 
          byte[] msg;
 

@@ -161,8 +161,8 @@ namespace EvriNia.Settings.Bike {
 
 		private void CheckStatusAndNotifyError()
 		{
-			// A completed bonding event or an already bonded device counts as handled, even when
-			// that bonding failed, so no error is shown then.
+			// A bonding that succeeded or an already bonded device counts as handled; a failed one (a
+			// wrong passkey) shows the error, as a dialog closed without bonding does.
 			if(this.bondingFinished || this.bondableDevice.IsBonded)
 				return;
 			// A device left unconnected after an abandoned pairing is removed and the owning user
@@ -193,7 +193,7 @@ namespace EvriNia.Settings.Bike {
 
 		private void Device_BondingFinished(dravivioIBleBondableDevice device, bool success)
 		{
-			this.bondingFinished = true;
+			this.bondingFinished = success;
 			// A failed bonding disconnects the device before the dialog closes.
 			if(!success)
 				this.device.Disconnect();
