@@ -96,10 +96,14 @@ namespace EvriNia.OnlineRaces
 			training.MemberAdded += training_MemberAdded;
 
 			HideStartRacePanel = true;
-			// The race may already have started when this view opens, so the lap button and
-			// warm-up state follow the current training state.
-			LapButtonEnabled = training.IsStarted;
+			// The race may already have started when this view opens, so the lap button, the
+			// rating and the warm-up state follow the current training state.
+			TrainingStarted = LapButtonEnabled = training.IsStarted;
 			NetRaceWarmUp = !training.IsStarted;
+			// The backend starts the race's warm-up itself; like a route ride's, it starts at the
+			// panel's 100.
+			if (training.WarmUpActive)
+				training.WarmpUpResistance = 100;
 
 		}
 
@@ -186,9 +190,10 @@ namespace EvriNia.OnlineRaces
 
 		protected override void ShowCoolDown()
 		{
-			// Every other phase flag is cleared before cool-down is shown, so only one phase panel
-			// is visible.
-			CoolDown = WarmUp = NetRaceWarmUp = false;
+			// The warm-up flags are cleared before cool-down is shown, so only one phase panel is
+			// visible; CoolDown stays set (it shows the same panel), so the race's end does not
+			// stop the ride before its cool-down.
+			WarmUp = NetRaceWarmUp = false;
 			NetRaceCoolDown = true;
 			base.ShowCoolDown();
 			
