@@ -71,6 +71,24 @@ namespace alroVel.Tests
         }
 
         [Fact]
+        public void LapRefreshedAsTheRideGoesOnCountsEachSampleOnce()
+        {
+            var activity = backend.Activities.CreateNewActivity();
+            var power = new dravivioActivityTimeseries(dravivioAttribute.Power);
+            activity.Timeseries.Add(power);
+            var lap = new dravivioActivityLap { StartTime = 0, Statistic = new Activity.Statistic.dravivioActivityStatistic(backend.Activities.User) };
+            // As the training refreshes its current lap: after 60 s at 100 W, then after 60 s more at 300 W.
+            foreach (var watts in new[] { 100, 300 })
+            {
+                for (int i = 0; i < 60; i++)
+                    power.AddValue(watts);
+                lap.EndTime = power.Values.Count;
+                lap.Statistic.Refresh(activity, lap);
+            }
+            Assert.Equal(24, lap.Statistic.Work, 1);
+        }
+
+        [Fact]
         public void FinishedActivityIsUploadedAndGetsTheServersId()
         {
             var activity = Upload(Record(backend.Activities));

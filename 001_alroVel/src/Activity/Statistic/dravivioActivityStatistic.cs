@@ -380,8 +380,9 @@ namespace alroVel.Activity.Statistic
                 else
                 {
                     // The series is walked newest first. Skip and Take count from the end of the
-                    // list, and count becomes the lap duration rather than the series length.
-                    timeSeries = ((IEnumerable<float>)powerSeries.Values).Reverse().Skip((int)lap.StartTime).Take((int)lap.Duration);
+                    // list, the slice is turned back to newest first, and count becomes the lap
+                    // duration rather than the series length.
+                    timeSeries = ((IEnumerable<float>)powerSeries.Values).Reverse().Skip((int)lap.StartTime).Take((int)lap.Duration).Reverse();
                     count = (int)lap.Duration;
                 }
             }
@@ -471,7 +472,7 @@ namespace alroVel.Activity.Statistic
                 }
                 else
                 {
-                    speedTimeSeries = ((IEnumerable<float>)speedSeries.Values).Reverse().Skip((int)lap.StartTime).Take((int)lap.Duration);
+                    speedTimeSeries = ((IEnumerable<float>)speedSeries.Values).Reverse().Skip((int)lap.StartTime).Take((int)lap.Duration).Reverse();
                     speedCount = (int)lap.Duration;
                 }
             }
@@ -515,7 +516,7 @@ namespace alroVel.Activity.Statistic
                 }
                 else
                 {
-                    hrTimeSeries = ((IEnumerable<float>)hrSeries.Values).Reverse().Skip((int)lap.StartTime).Take((int)lap.Duration);
+                    hrTimeSeries = ((IEnumerable<float>)hrSeries.Values).Reverse().Skip((int)lap.StartTime).Take((int)lap.Duration).Reverse();
                     hrCount = (int)lap.Duration;
                 }
             }
@@ -588,6 +589,7 @@ namespace alroVel.Activity.Statistic
             // the full series. The zone and attribute accumulators are not reset here.
             _finalized = false;
             _countedTime = 0;
+            _powerSum = 0;
             _powerNormalize = null;
             _powerPeaks.Clear();
             _powerSurges.Clear();
