@@ -180,7 +180,7 @@ namespace alroVel.Activity
 			{
 				dravivioActivityPeakValue val = new dravivioActivityPeakValue();
 				val.Attribute = dravivioAttribute.Power;
-				val.PeakValue = Convert.ToDouble(str.Split(' ')[0]);
+				val.PeakValue = Convert.ToDouble(str.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture);
 				output.Add(val);
 			}
 
