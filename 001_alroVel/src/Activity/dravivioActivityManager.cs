@@ -282,9 +282,10 @@ namespace alroVel.Activity
         #region Api comminication
         private async Task<dravivioActivity> DownloadActivity(int activityId)
         {
-            opGet = new dravivioApiOperationGetActivity(User, activityId);
-            await opGet.Start();
-            return opGet.Result;
+            var op = new dravivioApiOperationGetActivity(User, activityId);
+            opGet = op;
+            await op.Start();
+            return op.Result;
         }
         #endregion
         #endregion
