@@ -278,6 +278,8 @@ namespace alroVel.Device.ANT
 
         void dev_serialError(ANT_Device sender, ANT_Device.serialErrorCode error, bool isCritical)
         {
+            lock (this)
+            {
             // Errors from a stick that was never added or was already removed are ignored.
             if (!devices.Contains(sender))
                 return;
@@ -305,6 +307,7 @@ namespace alroVel.Device.ANT
 
                 // Unsubscribing last means a later error from the same stick is not handled twice.
                 sender.serialError -= new ANT_Device.dSerialErrorHandler(dev_serialError);
+            }
             }
         }
 
