@@ -153,7 +153,15 @@ namespace alroVel.Device.BLE
                     reader.ApplyEnnvironmentSettings(Settings);
                     readers.Add(characteristic, reader);
                 }else
-                { reader = readers[characteristic]; }
+                {
+                    reader = readers[characteristic];
+                    if (characteristic == BleApi.GUID_CHAR_HRM)
+                        source = ReaderSource.HeartRateSensor;
+                    if (characteristic == BleApi.GUID_CHAR_COMBO)
+                        source = ReaderSource.ComboSensor;
+                    if (characteristic == BleApi.GUID_CHAR_POWER)
+                        source = ReaderSource.PowerMeter_general;
+                }
             }
 
 
@@ -193,8 +201,8 @@ namespace alroVel.Device.BLE
 
 
 
-            // Readers stored earlier are reused, but source is recomputed on each call, so a
-            // reused reader falls back to OtherSource unless a location applies.
+            // Readers stored earlier are reused, and source is recomputed from the characteristic
+            // on each call unless a location applies.
             RecordData(reader.RecieveData(data), source);
         }
 
@@ -250,8 +258,8 @@ dravivioDeviceCommandType.SetManualZeroSupport ,
             else
             {
                 
-                // Only the first byte is checked; any reply starting with 0x20 counts as success.
-                if (  ret[0] == 0x20 )                    
+                // A reply counts as success when it starts with 0x20 and its status byte is 1.
+                if (  ret[0] == 0x20 && ret.Length >= 3 && ret[2] == 0x1 )                    
                 {
                     FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
                 }
