@@ -189,7 +189,12 @@ namespace alroVel.Device.BLE
                         // A null parameter returns false without finishing the command.
                         return false;
                     }
-                    resistanceMode = (dravivioDeviceTrainerControlMode)(cmd.Parameter);
+                    // Only a real change clears the confirmation, as for the values below.
+                    if (resistanceMode != (dravivioDeviceTrainerControlMode)(cmd.Parameter))
+                    {
+                        resistanceMode = (dravivioDeviceTrainerControlMode)(cmd.Parameter);
+                        resistanceConfirmed = false;
+                    }
                     FinishCommandWithResult(cmd, new dravivioDeviceCommandResult(true));
                     break;
 
