@@ -84,7 +84,8 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
                     values[10] = FirmwareRevision.Select(c => (byte)c).ToArray();
                     values[11] = new byte[] { 0x01, 0xBB, 0x22, 0x01, 0x00, 0x01, 0x00 }; // PnP id: Brinedex, product (family) 1
                     values[12] = SerialNumber.Select(c => (byte)c).ToArray();
-                    advertised = Advertisement("1818");
+                    // The pedals name the cycling power service by its 32-bit id.
+                    advertised = Advertisement("00001818");
                     names = new[] { Name + " L", Name + " R" };
                     return;
             }
@@ -104,10 +105,10 @@ namespace alroVel.Device.BlueGiga.BLE.Simulation
             }
         }
 
-        /// <summary>Flags, then the complete lists of 16- and 128-bit services.</summary>
+        /// <summary>Flags, then the complete lists of 16-, 32- and 128-bit services.</summary>
         private static byte[] Advertisement(params string[] uuids)
         {
-            return new byte[] { 2, 0x01, 0x06 }.Concat(uuids.Select(Uuid).SelectMany(u => new[] { (byte)(u.Length + 1), (byte)(u.Length == 2 ? 0x03 : 0x07) }.Concat(u))).ToArray();
+            return new byte[] { 2, 0x01, 0x06 }.Concat(uuids.Select(Uuid).SelectMany(u => new[] { (byte)(u.Length + 1), (byte)(u.Length == 2 ? 0x03 : u.Length == 4 ? 0x05 : 0x07) }.Concat(u))).ToArray();
         }
 
         public string Name { get; }

@@ -581,12 +581,12 @@ namespace alroVel.Device.BlueGiga
         public Guid CreateGuidFromBLEID(byte[] id, bool service)
         {
             string strHexId;
-            if (id.Length == 2)
+            if (id.Length == 2 || id.Length == 4)
             {
                 strHexId = ((service) ? BitConverter.ToString(id) : BitConverter.ToString(id.Reverse().ToArray())).Replace("-", "");
-                return Guid.Parse(string.Format("0000{0}-0000-0000-0000-000000000000", strHexId));
+                return Guid.Parse(string.Format("{0}-0000-0000-0000-000000000000", strHexId.PadLeft(8, '0')));
             }
-            // 4 or 16
+            // 16
             List<byte> arr = new List<byte>();
             if (service)
             {
