@@ -756,7 +756,7 @@ namespace alroVel.Device.BlueGiga
                current_attr.ClientWriteConfig = e.chrhandle;
             }
          }
-         else
+         else if (!(e.uuid.Length == 2 && e.uuid[1] == 0x29))
          {
             current_attr = new charactreistic_settings();
             current_attr.Service = current_search_service;
