@@ -47,7 +47,7 @@ namespace alroVel.Device.COM.KETTLER
         private int maximWat = 400;
         /// <summary>
         /// int.MinValue means the trainer has not yet echoed any power value, so the first echo
-        /// always counts as a change.
+        /// is taken as the starting value and replays no button presses.
         /// </summary>
         private int confirmedWat = int.MinValue;
 
@@ -408,7 +408,7 @@ namespace alroVel.Device.COM.KETTLER
 
                                 var hrValue = GetCurrectValueByAttribute(dravivioAttribute.HeartRate);
                                 int hrValueValue = 0;
-                                if (hrValue.IsValid)
+                                if (hrValue != null && hrValue.IsValid)
                                 {
                                     hrValueValue = (int)hrValue.Value;
                                 }
@@ -1145,7 +1145,7 @@ namespace alroVel.Device.COM.KETTLER
                                         // A change in echoed power that was not requested comes
                                         // from the console's own buttons. It is replayed as one
                                         // plus or minus action per 5 W of change.
-                                        if (cnfWat != confirmedWat)
+                                        if (cnfWat != confirmedWat && confirmedWat != int.MinValue)
                                         {
                                             // A jump over 300 W is taken as wrapping past the top
                                             // of the range, and the count of steps is estimated
