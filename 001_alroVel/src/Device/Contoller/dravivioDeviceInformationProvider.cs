@@ -64,7 +64,14 @@ namespace alroVel.Device.Contoller
                 task.Start();
                 if (!task.IsCompleted)
                 {
-                    task.Wait(TimeSpan.FromSeconds(1));
+                    try
+                    {
+                        task.Wait(TimeSpan.FromSeconds(1));
+                    }
+                    catch (AggregateException)
+                    {
+                        // A failed read leaves that item as it was; the pass goes on.
+                    }
                 }
             }
             this.refreshing = false;
