@@ -298,7 +298,8 @@ namespace alroVel.Device.Contoller
         {
             double newTimeToFinish = 0;
             double newRequiredSpeed = 0;
-            if (this.device == null)
+            dravivioDevice dev = this.device;
+            if (dev == null)
             {
                 return;
             }
@@ -306,8 +307,12 @@ namespace alroVel.Device.Contoller
             dravivioDeviceRollDownCalibrationStatus newStatus;
 
             // Locked on the device so the three reads and Dispose do not interleave.
-            lock (this.device)
+            lock (dev)
             {
+                if (this.device == null)
+                {
+                    return;
+                }
                 dravivioDeviceCommand cmd = new dravivioDeviceCommand(dravivioDeviceCommandType.GetRollDownCalibrationTimeToFinish);
                 var res = cmd.StartOnDeviceSynchronously(this.device, TimeSpan.Zero);
                 // Any failed read ends monitoring and tells listeners, who can read the unchanged
