@@ -290,8 +290,13 @@ namespace alroVel.Device.IP.Cyclus2
             {
                 str += r + ",";
             }
-            // Removes the trailing comma. If Gears is empty, str is empty and Substring(0, -1)
-            // throws.
+            // Removes the trailing comma. If Gears is empty, there are no rings to send and the
+            // step is skipped.
+            if (str.Length == 0)
+            {
+                subState++;
+                return;
+            }
             str = str.Substring(0, str.Length - 1);
 
             waitResponse = true;
@@ -330,7 +335,12 @@ namespace alroVel.Device.IP.Cyclus2
             {
                 str += r + ",";
             }
-            // Throws on an empty gear list in the same way as SendBikeRings.
+            // Skips the step on an empty gear list in the same way as SendBikeRings.
+            if (str.Length == 0)
+            {
+                subState++;
+                return;
+            }
             str = str.Substring(0, str.Length - 1);
 
             waitResponse = true;
@@ -413,8 +423,9 @@ namespace alroVel.Device.IP.Cyclus2
                         lastBike.Gears.Add(new dravivioGear(f, r));
                     }
                 }
-                // Throws if the bike had no gears, because Gears is then empty.
-                lastBike.Gears.SelectedGear = lastBike.Gears[0];
+                // A bike with no gears keeps no selected gear.
+                if (lastBike.Gears.Count > 0)
+                    lastBike.Gears.SelectedGear = lastBike.Gears[0];
             }
         }
         protected override void CloseConnectionWithDevice()
