@@ -120,7 +120,7 @@ namespace alroVel.Device.WinBLE
       {
         if (!operation.IsAlive)
         {
-          if (operationType == ServiceOprationType.dataWrite)
+          if (operationType == ServiceOprationType.dataWrite && dataToWrite == dataInWrite)
             dataToWrite = null;
           operation = null;
         }
@@ -128,7 +128,7 @@ namespace alroVel.Device.WinBLE
         {
           operation.Abort();
           operation = null;
-          if (operationType == ServiceOprationType.dataWrite)
+          if (operationType == ServiceOprationType.dataWrite && dataToWrite == dataInWrite)
             dataToWrite = null;
         }
       }
@@ -140,6 +140,7 @@ namespace alroVel.Device.WinBLE
       if (dataToWrite != null)
       {
         operation = new Thread(WriteData);
+        dataInWrite = dataToWrite;
         operationStart = DateTime.Now;
         operationType = ServiceOprationType.dataWrite;
         operation.Start();
@@ -212,8 +213,11 @@ namespace alroVel.Device.WinBLE
 
       // Clearing dataToWrite after the result is stored lets a waiting BeginWriteData read
       // lastWirteResult safely.
-      lastWirteResult = result;
-      dataToWrite = null;
+      if (dataToWrite == dataInWrite)
+      {
+        lastWirteResult = result;
+        dataToWrite = null;
+      }
     }
 
     Dictionary<int, API.BTH_LE_GATT_DESCRIPTOR[]> desctiptorsByChar = new Dictionary<int, API.BTH_LE_GATT_DESCRIPTOR[]>();
@@ -280,13 +284,19 @@ namespace alroVel.Device.WinBLE
       IntPtr hChk = IntPtr.Zero;
       registrationChk.NumCharacteristics = 1;
       registrationChk.Characteristic = chSet;
-      uint hrChk = API.BluetoothGATTRegisterEvent(tst,
+      uint hrChk = 0;
+      if (!registeredEvents.ContainsKey((int)chSet.AttributeHandle))
+      {
+        hrChk = API.BluetoothGATTRegisterEvent(tst,
                                                   API.BLUETOOTH_GATT_EVENT_TYPE.ValueChangedEvent,
                                                   ref registrationChk,
                                                   cDelegate,
-                                                  0,
+                                                  Array.IndexOf(chars, chSet),
                                                   out hChk,
                                                   API.BLUETOOTH_GATT_FLAG_NONE);
+        if (hrChk == API.ERROR_SUCCESS)
+          registeredEvents.Add((int)chSet.AttributeHandle, hChk);
+      }
 
       API.BTH_LE_GATT_DESCRIPTOR[] desc = null;
       ushort attributeValueSizeDR = 0;
@@ -366,7 +376,9 @@ namespace alroVel.Device.WinBLE
     /// </summary>
     private void Init()
     {
+      UnregisterEvents();
       desctiptorsByChar.Clear();
+      charWriteSetup.Clear();
       if (devHandle == null || devHandle.IsClosed || devHandle.IsInvalid)
       {
         if (devHandle != null)
@@ -419,6 +431,8 @@ namespace alroVel.Device.WinBLE
                                                   i,
                                                   out pEvent,
                                                   API.BLUETOOTH_GATT_FLAG_NONE);
+            if (HRR == API.ERROR_SUCCESS)
+              registeredEvents[(int)ch.AttributeHandle] = pEvent;
 
             ushort attributeValueSizeD = 0;
 
@@ -443,6 +457,15 @@ namespace alroVel.Device.WinBLE
     List<API.BTH_LE_GATT_CHARACTERISTIC> dataToRead = new List<API.BTH_LE_GATT_CHARACTERISTIC>();
 
     IntPtr pEvent = IntPtr.Zero;
+
+    Dictionary<int, IntPtr> registeredEvents = new Dictionary<int, IntPtr>();
+
+    private void UnregisterEvents()
+    {
+      foreach (var ev in registeredEvents.Values)
+        API.BluetoothGATTUnregisterEvent(ev, API.BLUETOOTH_GATT_FLAG_NONE);
+      registeredEvents.Clear();
+    }
 
     public dravivioDeviceWinBLEServiceController(dravivioDeviceWinBLEService service)
     {
@@ -474,6 +497,8 @@ namespace alroVel.Device.WinBLE
         if (chSet.CharacteristicUuid.LongUuid.CompareTo(BLE.BleApi.GUID_CHAR_POWERBEAM) == 0)
           continue;
 
+        if (desctiptorsByChar[(int)chSet.AttributeHandle] == null)
+          continue;
         var subs = desctiptorsByChar[(int)chSet.AttributeHandle][0];
         API.BTH_LE_GATT_DESCRIPTOR_VALUE subscribeValue = new API.BTH_LE_GATT_DESCRIPTOR_VALUE();
         var size = Marshal.SizeOf(subscribeValue);
@@ -550,7 +575,7 @@ namespace alroVel.Device.WinBLE
       {
         new Task(() =>
         {
-          API.BluetoothGATTUnregisterEvent(pEvent, API.BLUETOOTH_GATT_FLAG_NONE);
+          UnregisterEvents();
 
           devHandleToDispose.Close();
           devHandleToDispose.Dispose();
@@ -578,6 +603,7 @@ namespace alroVel.Device.WinBLE
     private byte[] dataToWrite = null;
     private bool writeWithResponse = false;
     private uint lastWirteResult = 0;
+    private byte[] dataInWrite = null;
 
     private bool rePairRequested = false;
   }
