@@ -264,7 +264,7 @@ namespace alroVel.Device
             }
             else
             {
-                cadence = resistanceDevice.GetCurrectValueByAttribute(dravivioAttribute.Cadence);
+                if (cadence == null || cadence.IsValid == false) cadence = resistanceDevice.GetCurrectValueByAttribute(dravivioAttribute.Cadence);
                 if (cadence == null || cadence.IsValid == false) return false;
                 speedFL = (float)((cadence.Value / 60.0) * resistanceDevice.Settings.Circumference * resistanceDevice.Settings.GearRatio);
             }
