@@ -660,9 +660,9 @@ namespace alroVel.OnlineRace
         }
 
         /// <summary>
-        /// Estimates the server clock minus the local clock with the network delay removed. For
-        /// example, a server time 2.0 s ahead, a round trip of 0.5 s and 0.1 s of server processing
-        /// give 2.0 - 0.4 = 1.6 s.
+        /// Estimates the server clock minus the local clock. op.Result is already the server time at
+        /// the end of the request; of the local time spent around the request, half is taken to come
+        /// after it and is added back. For example, 2.0 s ahead and 0.4 s around give 2.2 s.
         /// </summary>
         public async Task<TimeSpan> GetServerTimeDiff()
         {
@@ -677,7 +677,7 @@ namespace alroVel.OnlineRace
             // UTC, to get server time.
             TimeSpan diff1 = op.Result - DateTime.Now;
             TimeSpan diff2 = watch.Elapsed - op.ElapsedTime;
-            return diff1 - diff2;
+            return diff1 + TimeSpan.FromTicks(diff2.Ticks / 2);
         }
 
         public void ClearCache()
