@@ -32,9 +32,9 @@ namespace alroVel.Route.OldModel
             }
             set 
             { 
-                // Uses only the time-of-day parts, and the int cast drops the fraction. Example:
-                // 01:02:05.500 gives 3725, and full days are lost. No Change event is raised.
-                videoTime = (int)(
+                // Uses only the time-of-day parts, keeping the fraction. Example:
+                // 01:02:05.500 gives 3725.5, and full days are lost. A Change event is raised.
+                VideoTime = (
                     TimeSpan.FromMilliseconds(value.Millisecond)
                     .Add( TimeSpan.FromSeconds(value.Second) )
                     .Add( TimeSpan.FromMinutes(value.Minute) )
