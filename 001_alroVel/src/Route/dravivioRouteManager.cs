@@ -459,6 +459,8 @@ namespace alroVel.Route
 				return;
 
 			opDownload.onFinish -= opDownload_onFinish;
+			if (downloadedRoute != null)
+				downloadedRoute.SynchronizationFinished -= downloadedRoute_SynchronizationFinished;
 			opDownload = null;
 		}
 
