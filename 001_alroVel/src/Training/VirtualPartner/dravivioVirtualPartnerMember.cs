@@ -80,6 +80,7 @@ namespace alroVel.Training.VirtualPartner
       // picks the sample; e.g. 12.7 s with offset 3 gives index 15.
       timeIndex = (int)(training.ElapsedTime + timeOffset);
 
+      lock (data)
       foreach (dravivioAttribute atr in data.Keys)
       {
         float[] values = data[atr];
@@ -129,6 +130,7 @@ namespace alroVel.Training.VirtualPartner
         return;
 
       _memberWeight = activity.UserWeight;
+      lock (data)
       foreach (dravivioActivityTimeseries timeserie in activity.Timeseries)
       {
         // Each series is stored reversed, so index 0 is assumed to be the start of the ride. Add
