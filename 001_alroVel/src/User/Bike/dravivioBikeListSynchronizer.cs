@@ -117,9 +117,9 @@ namespace alroVel.User.Bike
             // A snapshot is iterated because the field list is modified in the loop at the end of
             // this handler.
             int[] idsToDelete = this.idsToDelete.ToArray();
-            // An empty server list gets a default bike added locally; it is created-locally, so
-            // the loop below queues its upload.
-            if (opGetList.Result.Count <= 0)
+            // An empty server list gets a default bike added locally unless a locally created bike
+            // already waits for upload; it is created-locally, so the loop below queues its upload.
+            if (opGetList.Result.Count <= 0 && !bikeList.Cast<dravivioBike>().Any(b => b.CreatedLocaly))
             {
                 dravivioLogger.GetLogger(this).Error("User has no bike, autocreating a bike, userId:" + bikeList.ListOwner.Id);
                 bikeList.Add(dravivioBikeFactory.CreateDefaultBike());
