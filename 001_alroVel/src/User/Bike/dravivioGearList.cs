@@ -117,8 +117,8 @@ namespace alroVel.User.Bike
 			if (Count == 0) return false;
 			if (SelectedGear == null) return false;
 			int sel = IndexOf(SelectedGear);
-			// Already at the lowest ratio.
-			if (sel == 0) return false;
+			// Already at the lowest ratio, or the selected gear is not in the list.
+			if (sel <= 0) return false;
 			selectedGear = this[sel - 1];
 			CallEvent(_SelectedGearChanged, selectedGear);
 			return true;
