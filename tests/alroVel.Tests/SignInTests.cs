@@ -145,11 +145,14 @@ namespace alroVel.Tests
                 Assert.Equal("tweeter", user.UserName);
                 Assert.Equal("tweeter@example.org", (string)cloud.Server.State.Find("accounts", "userid", user.Id)["email"]);
 
+                // The server has since dropped the first sign-in's token: the stored user takes the new one.
+                cloud.Server.State.Table("tokens").RemoveAll();
                 SocialStatus(users, SocialAuthenticationStatusType.WebAuthentication, () => users.BeginSocialAuthentication(alroVel.User.Login.dravivioApiLoginSocialType.Twitter));
                 redirect = ProviderRedirect(users.SocialAuthenticationWebURL);
                 var again = Assert.IsType<dravivioUser>(CloudTestServer.Await<object>(done =>
                 {
                     users.UserSocialAuthenticationSuccess += u => done(u);
+                    users.UserSocialAuthenticationFailed += (s, e) => done(e);
                     users.SocialWebBrowserUrlChanged(redirect);
                 }));
                 Assert.Equal(user.Id, again.Id);

@@ -507,9 +507,13 @@ namespace alroVel.User
             {
                 dravivioUser usrExist = GetUserById(newOrUpdatedUsr.Id);
 
-                // Unlike the other paths, the tokens are not copied onto an existing user here.
+                // As on the other paths, the tokens are copied onto an existing user here.
                 if (usrExist != null)
+                {
                     usrExist.UpdateFromObject(newOrUpdatedUsr);
+                    usrExist.OAuthTokenKey = newOrUpdatedUsr.OAuthTokenKey;
+                    usrExist.OAuthTokenSecret = newOrUpdatedUsr.OAuthTokenSecret;
+                }
                 else
                 {
                     usrExist = newOrUpdatedUsr;
