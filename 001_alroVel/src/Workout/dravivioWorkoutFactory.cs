@@ -258,12 +258,12 @@ namespace alroVel.Workout
 
             workout.PromoPictureUrl = dravivioJsonConvertor.GetString(json, "promo_picture_url");
             
-            if (dict.ContainsKey("segments"))
+            if (dict.ContainsKey("segments") && dict["segments"] is JsonArrayCollection)
             {
                 var jsonSegments = dict["segments"] as JsonArrayCollection;
                 var segmentsList = new List<segmentWithOrder>();
                 // Each array element is assumed to be an object. A segments key holding a
-                // non-array makes jsonSegments null and the loop throws.
+                // non-array is treated as if no segments were present.
                 foreach (JsonObjectCollection segment in jsonSegments)
                 {
                     var workoutSegment = new dravivioWorkoutSegment();
