@@ -641,11 +641,15 @@ namespace alroVel
                 {
                     if (type == dravivioUserZonesSettings.dravivioUserZonesSettingsType.Power)
                     {
+                        if (result != null)
+                            _zonesSettings.Remove(result);
                         result = dravivioUserFactory.CreateDefaultPowerZones();
                         _zonesSettings.Add(result);
                     }
                     else if (type == dravivioUserZonesSettings.dravivioUserZonesSettingsType.HeartRate)
                     {
+                        if (result != null)
+                            _zonesSettings.Remove(result);
                         result = dravivioUserFactory.CreateDefaultHeartRateZones();
                         _zonesSettings.Add(result);
                     }
