@@ -233,14 +233,18 @@ namespace EvriNia.Activities
 
         public void GoBack()
         {
+            // The content captured in Loaded, when there is one, is restored first, so a
+            // pre-training target is still sent to the Dashboard below.
+            if (content != null)
+            {
+                GoBackAction.GoBackContent = content;
+            }
+
             if (GoBackAction.GoBackContent.GetType() == typeof(Routes.PreTraining.PretrainingView))
             {
                 GoBackAction.GoBackContent = new Dashboard.DashboardView();
             }
 
-            // The content captured in Loaded always replaces the Dashboard assignment above, so
-            // that assignment has no effect on where GoBack goes.
-            GoBackAction.GoBackContent = content;
             GoBackAction.GoBack();
         }
 
