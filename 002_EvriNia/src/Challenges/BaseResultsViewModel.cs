@@ -16,6 +16,7 @@ namespace EvriNia.Challenges
     {
         protected dravivioChallenge _challenge;
         protected readonly dravivioChallengeManager manager;
+        private readonly dravivioChallengeInfo _challengeInfo;
 
         public dravivioChallenge Challenge
         {
@@ -42,6 +43,7 @@ namespace EvriNia.Challenges
         public BaseResultsViewModel(dravivioChallengeInfo challenge)
         {
             manager = IoC.Get<dravivioChallengeManager>();
+            _challengeInfo = challenge;
             // Subscribed before the download starts, so the finished event cannot be missed.
             manager.ChallengeDownloadFinished += new GenericValueAction<dravivioChallenge>(manager_ChallengeDownloadFinished);
 
@@ -60,6 +62,8 @@ namespace EvriNia.Challenges
         /// </summary>
         private void manager_ChallengeDownloadFinished(dravivioChallenge value)
         {
+            if (value != null && value.Id != _challengeInfo.ID)
+                return;
             if(value != null)
                 value.SynchronizationFinished += new dravivioSynchronizableFinishAction(Challenge_SynchronizationFinished);
             DownloadFinished(value);
