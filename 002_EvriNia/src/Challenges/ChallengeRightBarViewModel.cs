@@ -68,7 +68,7 @@ namespace EvriNia.Challenges
 
         private void manager_ChallengeDownloadFinished(dravivioChallenge value)
         {
-            if (value == null)
+            if (value == null || value.Id != _challengeInfo.ID)
                 return;
             _challenge = value;
             // Runs the sync handler right away with success, so Friends is filled from the current
