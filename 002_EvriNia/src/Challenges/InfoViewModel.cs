@@ -265,6 +265,10 @@ namespace EvriNia.Challenges
             {
                 _challenge.SynchronizationFinished -= Challenge_SynchronizationFinished;
             }
+            else
+            {
+                _messenger.PublishOnUIThread(MainProgressMessage.Hide);
+            }
         }
         
         public void OpenRoute(dravivioRouteOverview route)
@@ -367,15 +371,15 @@ namespace EvriNia.Challenges
                     ShowDistance = true;
                     int targetDistance = 0;
                     int currentDistance = 0;
-                    // A route counts fully once its progress is above 0, and otherwise adds
-                    // nothing. For routes of 3000 and 5000 where only the first has progress, the
+                    // A route counts fully once it is completed for the user, and otherwise adds
+                    // nothing. For routes of 3000 and 5000 where only the first is completed, the
                     // result is 8 of 3 km... more precisely a target of 8 km and a current value
                     // of 3 km.
                     foreach(dravivioChallengeSegment s in Challenge.Segments)
                     {
                         int dist = s.Info.TargetValue;
                         targetDistance += dist;
-                        currentDistance += (s.Info.UserProgress <= 0f) ? 0 : dist;
+                        currentDistance += s.Info.IsCompletedForUser ? dist : 0;
                     }
                     TargetValue = targetDistance / 1000.0f;
                     CurrentValue = currentDistance / 1000.0f;                    
