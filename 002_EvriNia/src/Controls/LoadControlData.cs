@@ -27,10 +27,13 @@ namespace EvriNia.Controls
 			{
 				if (_loadType != value)
 				{
-					// Changing the type does not refresh the text or state properties, even though
-					// both depend on it.
+					// Changing the type refreshes the text and state properties, since both
+					// depend on it.
 					_loadType = value;
 					NotifyOfPropertyChange(() => LoadType);
+					NotifyOfPropertyChange(() => TargetLoadText);
+					NotifyOfPropertyChange(() => YourLoadText);
+					NotifyOfPropertyChange(() => LoadState);
 				}
 			}
 		}
