@@ -27,7 +27,10 @@ namespace EvriNia.Controls
         /// </summary>
         private static void OnSegmentsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as ProgressBase)).BuildPanel();
+            var p = d as ProgressBase;
+            if (p.IsLoaded && p.Segments >= 1 && p.ActualWidth != 0 && !double.IsNaN(p.ActualWidth))
+                p.CELL_WIDTH = p.ActualWidth / p.Segments - (p.Segments - 1) * MARGIN / (p.Segments > 1 ? p.Segments - 1 : p.Segments);
+            p.BuildPanel();
         }
         #endregion
 
