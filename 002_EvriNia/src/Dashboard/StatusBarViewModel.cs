@@ -181,8 +181,8 @@ namespace EvriNia.Dashboard
         #region Privates
 
         /// <summary>
-        /// Load swaps the bike list but leaves the device manager to the SelectedBike setter, which
-        /// drops handlers from the old manager.
+        /// Load drops the handlers from the old device manager and swaps the bike list; the
+        /// SelectedBike setter then registers on the new user's manager.
         /// </summary>
         private void UsersManager_LoggedUserChanged(dravivioUser oldUser, dravivioUser newUser)
         {
@@ -284,6 +284,8 @@ namespace EvriNia.Dashboard
             UnregisterBikesEvents();
             _bikes.Clear();
 
+            UnregisterDeviceManagerEvents();
+
             _owner = owner;
             _dravivioBikes = _owner?.Bikes;
             // Assigned directly without handlers; handlers are registered only in the SelectedBike
@@ -304,8 +306,8 @@ namespace EvriNia.Dashboard
             if (_dravivioBikes != null)
             {
                 _bikes.AddRange(_dravivioBikes);
-                LoadSelectedBikeGui();
             }
+            LoadSelectedBikeGui();
         }
 
         /// <summary>
