@@ -36,9 +36,9 @@ namespace EvriNia.Main
                     return;
                 }
 
-                // This checks the current field, not the incoming value, so a null value can still
-                // be stored.
-                if (_scrollBarConfig == null)
+                // This checks the incoming value, so a null value is never
+                // stored.
+                if (value == null)
                 {
                     throw new ArgumentNullException("ScrollBarConfig");
                 }
