@@ -12,7 +12,9 @@ namespace EvriNia.Routes
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var itemsSource = (IList)values[1];
+            var itemsSource = values[1] as IList;
+            if (itemsSource == null)
+                return DependencyProperty.UnsetValue;
             // An item not in the list gives IndexOf -1, which becomes "0. ".
             int index = itemsSource.IndexOf(values[0]) + 1;
             return string.Format("{0}. ", index);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Windows;
 using System.Windows.Data;
 
 namespace EvriNia.Controls.Converters
@@ -13,9 +14,12 @@ namespace EvriNia.Controls.Converters
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
+            var itemsSource = values[1] as IList;
+            if (itemsSource == null)
+                return DependencyProperty.UnsetValue;
             // IndexOf returns -1 when the item is absent, so that case yields "0. ". The third
             // item yields "3. ".
-            int index = ((IList)values[1]).IndexOf(values[0]) + 1;
+            int index = itemsSource.IndexOf(values[0]) + 1;
             return string.Format("{0}. ", index);
         }
 
