@@ -38,6 +38,7 @@ namespace EvriNia.Routes
         {
             base.DoUnload();
             _managerList.SynchronizationFinished -= RouteManager_SynchronizationFinished;
+            _synchronized = false;
         }
 
         protected override void LoadRoutes()
@@ -54,7 +55,7 @@ namespace EvriNia.Routes
 
         private void HideProgressOnSynchronized()
         {
-            // The progress is hidden once per instance; later syncs run without touching it.
+            // The progress is hidden once per load; later syncs run without touching it.
             if (_synchronized) return;
             _synchronized = true;
             ProgressVisible(false);
