@@ -138,6 +138,7 @@ namespace EvriNia.Routes.Training
                 viewModel.PropertyChanged += new PropertyChangedEventHandler(ViewModel_PropertyChanged);
                 _distanceBounds = viewModel.GetDistanceBounds();
                 _altitudeBounds = viewModel.GetAltitudeBounds();
+                SetSizeSnap();
             }
 
             RebuildChart();
