@@ -39,6 +39,7 @@ namespace EvriNia.Routes.Training
         /// the visual tree.
         /// </summary>
         private List<AltitudeChartVirtualChild> _virtualChildren = new List<AltitudeChartVirtualChild>(32);
+        private AltitudeChartDetailViewModel _loadedViewModel;
 
         public AltitudeChartDetailView()
         {
@@ -87,8 +88,8 @@ namespace EvriNia.Routes.Training
             // Left padding puts distance zero under the centre of the icon.
             _chartPadding.Left = _userIcon.Width / 2 + _leftIconOffset;
 
-            Loaded += (s, e) => { if (ViewModel != null) ViewModel.Load(); };
-            Unloaded += (s, e) => { if (ViewModel != null) ViewModel.Unload(); };
+            Loaded += (s, e) => { if (ViewModel != null) { ViewModel.Load(); _loadedViewModel = ViewModel; } };
+            Unloaded += (s, e) => { if (_loadedViewModel != null) { _loadedViewModel.Unload(); _loadedViewModel = null; } };
         }
 
         protected override void OnViewModelChanged(AltitudeChartBaseViewModel oldBaseViewModel, AltitudeChartBaseViewModel baseViewModel)
