@@ -289,13 +289,14 @@ namespace EvriNia.Routes.Training
 
         public void Handle(TrainingMessage message)
         {
-            // On restart only the finished flags are cleared. Finish times and delays stay until
-            // they are overwritten.
+            // On restart the finished flags, finish times and delays are cleared.
             if (message.MessageType == MessageType.RestartTraining)
             {
                 foreach (var p in _partners)
                 {
                     p.Finished = false;
+                    p.FinishTime = TimeSpan.Zero;
+                    p.Delay = TimeSpan.Zero;
                 }
                 NotifyOfPropertyChange("Members");
             }
