@@ -97,11 +97,14 @@ namespace EvriNia.Routes.Training
             // 0.25. At zero elapsed time the division gives NaN or infinity.
             var trainingLen = (float)training.ElapsedTime;
 
-            // The loop length comes from the heart-rate statistic only, so both zone lists and the
-            // power statistic must have at least that many entries or indexing throws.
+            // Each loop length comes from its own statistic, so each zone list must have at least
+            // that many entries or indexing throws.
             for (var i = 0; i < localUser.Activity.Statistic.HeartRateZonesStatistic.TimeInZones.Length; i++)
             {
                 hrZoneValues.Add(new dravivioZoneValue(hrZones[i].Id, localUser.Activity.Statistic.HeartRateZonesStatistic.TimeInZones[i] / trainingLen, new SolidColorBrush(hrZones[i].Color)));
+            }
+            for (var i = 0; i < localUser.Activity.Statistic.PowerZonesStatistic.TimeInZones.Length; i++)
+            {
                 pwrZoneValues.Add(new dravivioZoneValue(pwrZones[i].Id, localUser.Activity.Statistic.PowerZonesStatistic.TimeInZones[i] / trainingLen, new SolidColorBrush(pwrZones[i].Color)));
             }
 
