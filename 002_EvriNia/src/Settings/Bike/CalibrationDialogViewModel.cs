@@ -281,6 +281,7 @@ namespace EvriNia.Settings.Bike
                 {
                     closeDialogTimer.Stop();
                     closeDialogTimer.Elapsed -= CloseDialogTimer_Elapsed;
+                    closeDialogTimer = null;
                 }
             }
 
@@ -381,9 +382,12 @@ namespace EvriNia.Settings.Bike
             {
                 user.Training.HotCalibrationFinished = true;
 
-                closeDialogTimer = new System.Timers.Timer(10 * 1000); // 10 seconds
-                closeDialogTimer.Elapsed += CloseDialogTimer_Elapsed;
-                closeDialogTimer.Start();
+                if (closeDialogTimer == null)
+                {
+                    closeDialogTimer = new System.Timers.Timer(10 * 1000); // 10 seconds
+                    closeDialogTimer.Elapsed += CloseDialogTimer_Elapsed;
+                    closeDialogTimer.Start();
+                }
             }
 
             NotifyOfPropertyChange(() => ShowFailInstruction);
