@@ -162,8 +162,11 @@ namespace EvriNia.Settings.Bike
         {
             // LoadSelectedSensors clears again; this Clear alone runs even when deviceManager is
             // null.
-            Sensors.Clear();
-            LoadSelectedSensors();
+            lock (this)
+            {
+                Sensors.Clear();
+                LoadSelectedSensors();
+            }
 
             // Unsubscribing first stops any earlier scan and keeps handlers from being attached
             // twice when the rider scans again.
@@ -226,7 +229,8 @@ namespace EvriNia.Settings.Bike
         {
             var v = new SelectedSensorViewModel(sensor);
             v.PropertyChanged += SensorViewModel_PropertyChanged;
-            Sensors.Add(v);
+            lock (this)
+                Sensors.Add(v);
         }
 
         public void GoBack()
