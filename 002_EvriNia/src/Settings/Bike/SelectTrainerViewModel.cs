@@ -85,7 +85,8 @@ namespace EvriNia.Settings.Bike
             // double-add trainers.
             ManagerEventsUnsubscribe();
 
-            Trainers.Clear();
+            lock (this)
+                Trainers.Clear();
 
             manager.TrainerDiscoverFinished += Manager_TrainerDiscoverFinished;
             manager.NewTrainerDiscovered += Manager_NewTrainerDiscovered;
@@ -114,7 +115,8 @@ namespace EvriNia.Settings.Bike
 
         private void Manager_NewTrainerDiscovered(dravivioDeviceInfo trainer)
         {
-            Trainers.Add(trainer);
+            lock (this)
+                Trainers.Add(trainer);
         }
 
         public void GoBack()
