@@ -119,7 +119,7 @@ namespace EvriNia.Settings.Bike
         {
             // Strictly more than three, because the newly selected item is already counted:
             // selecting a fourth gives 4 > 3 and is reverted.
-            return Sensors.Count(x => x.Selected && x.DeviceInfo is dravivioDeviceInfoBlueGiga) > 3;
+            return Sensors.Count(x => x.Selected && x.DeviceInfo is dravivioDeviceInfoBlueGiga) > dravivioDeviceBlueGiga.MAXIMUM_BLEUGIGA_CONNECTIONS;
         }
 
         private void SensorViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
