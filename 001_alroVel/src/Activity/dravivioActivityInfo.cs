@@ -112,7 +112,7 @@ namespace alroVel.Activity
 		public bool IsDurationBellowMin()
 		{
 			// Duration is in seconds; workouts shorter than 30 s count as too short.
-			return DurationPrecise < 30;
+			return DurationPrecise < dravivioActivity.MIN_DURATION_IN_SEC;
 		}
 
 		public bool IsAboutSame(dravivioActivityInfo other)

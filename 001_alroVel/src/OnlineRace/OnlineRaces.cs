@@ -635,7 +635,7 @@ namespace alroVel.OnlineRace
             {
                 // Only error code 4061 is raised to the caller; any other failure is dropped
                 // silently and the next refresh tries again.
-                if (op.ErrorCode == 4061)
+                if (op.ErrorCode == dravivioApiOperationPutOnlineRaceData.ERROR_CODE_RACE_FINISHED)
                 {
                     op.ThrowExceptionIfError();
                 }

@@ -69,33 +69,33 @@ namespace alroVel.User
             if (dict.ContainsKey("sportid") && dict["sportid"].GetValue() != null)
                 result.PreferedSportID = int.Parse(dict["sportid"].GetValue().ToString().Replace(",", "."), CultureInfo.InvariantCulture);
             else
-                result.PreferedSportID = 8;
+                result.PreferedSportID = dravivioUser.DEFAULT_SPORTID;
 
             if (dict.ContainsKey("email") && dict["email"].GetValue() != null)
                 result.Email = dict["email"].GetValue().ToString();
             else
                 result.Email = "";
 
-            result.Height = dravivioJsonConvertor.GetInt(json, "height", 180);
+            result.Height = dravivioJsonConvertor.GetInt(json, "height", dravivioUser.DEFAULT_HEIGHT);
 
-            result.Weight = dravivioJsonConvertor.GetFloat(json, "weight", 75);
+            result.Weight = dravivioJsonConvertor.GetFloat(json, "weight", dravivioUser.DEFAULT_WEIGHT);
 
-            result.FTP = dravivioJsonConvertor.GetInt(json, "ftp", 200);
+            result.FTP = dravivioJsonConvertor.GetInt(json, "ftp", dravivioUser.DEFAULT_FTP);
 
             if (dict.ContainsKey("vo2max") && dict["vo2max"].GetValue() != null)
                 result.VO2Max = float.Parse(dict["vo2max"].GetValue().ToString().Replace(",", "."), CultureInfo.InvariantCulture);
             else
-                result.VO2Max = 2.4f;
+                result.VO2Max = dravivioUser.DEFAULT_VO2MAX;
 
             if (dict.ContainsKey("resthr") && dict["resthr"].GetValue() != null)
                 result.RestHR = float.Parse(dict["resthr"].GetValue().ToString().Replace(",", "."), CultureInfo.InvariantCulture);
             else
-                result.RestHR = 60.0f;
+                result.RestHR = dravivioUser.DEFAULT_REST_HEARTRATE;
 
             if (dict.ContainsKey("maxhr") && dict["maxhr"].GetValue() != null)
                 result.MaxHR = float.Parse(dict["maxhr"].GetValue().ToString().Replace(",", "."), CultureInfo.InvariantCulture);
             else
-                result.MaxHR = 200.0f;
+                result.MaxHR = dravivioUser.DEFAULT_MAX_HEARTRATE;
 
             if (dict.ContainsKey("access") && dict["access"].GetValue() != null)
                 result.AccountAccess = (dict["access"].GetValue().ToString() == "public" ? dravivioUser.dravivioUserAccountAccess.PublicAccess : dravivioUser.dravivioUserAccountAccess.PrivateAccess);

@@ -636,13 +636,13 @@ namespace alroVel.Device.BlueGiga
 
          int len = data.Length;
 
-         if (len == 13)
+         if (len == PedalData.dravivioPedalDataPacket.INFO_LENGTH)
          {
             pedalDataReceivedTime = DateTime.Now;
             pedalDataBuffer.Clear();
             pedalDataBuffer.Add(data);
          }
-         else if (len == 20)
+         else if (len == PedalData.dravivioPedalDataPacket.COEFFICIENTS_LENGTH)
          {
             // Coefficient frames that arrive without an info frame are still buffered. With four
             // 20-byte frames the total reaches 80, which is at least 73, so a packet is still

@@ -24,7 +24,7 @@ namespace alroVel.Device.PedalData
 		{
 			// The length is checked before byte 0 is read, so a null or short buffer gives a parse
 			// exception rather than an index error.
-			if (data == null || data.Length != 20)
+			if (data == null || data.Length != dravivioPedalDataPacket.COEFFICIENTS_LENGTH)
 				throw new dravivioPedalDataParseException(String.Format("wrong coefficient packet length: {0}", data?.Length));
 			var result = new dravivioPedalDataCoefficientsPacket();
 			var packetType = (dravivioPedalDataPacketType)data[0];
@@ -106,7 +106,7 @@ namespace alroVel.Device.PedalData
 		/// Each output element is the base transform multiplied by scale. For example, with a scale
 		/// of 0.5, a value of 40 becomes 20.
 		/// </summary>
-		public override double[] TransformCoeffs(int count = 32)
+		public override double[] TransformCoeffs(int count = N_TRANSFORMED)
 		{
 			var raw = base.TransformCoeffs(count);
 			for (int i = 0; i < raw.Length; i++)

@@ -12,7 +12,7 @@ namespace alroVel.Device.PedalData
 		/// </summary>
 		public static dravivioPedalDataInfoPacket Parse(byte[] data)
 		{
-			if (data == null || data.Length != 13)
+			if (data == null || data.Length != dravivioPedalDataPacket.INFO_LENGTH)
 				throw new dravivioPedalDataParseException(String.Format("wrong info packet length: {0}", data?.Length));
 			var result = new dravivioPedalDataInfoPacket();
 			var packetType = (dravivioPedalDataPacketType) data[0];

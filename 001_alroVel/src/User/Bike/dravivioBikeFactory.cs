@@ -48,13 +48,13 @@ namespace alroVel.User.Bike
 			if (dict.ContainsKey("weight") == true && dict["weight"].GetValue() != null)
 				rtnVal.Weight = float.Parse(dict["weight"].GetValue().ToString().Replace(",", "."),  System.Globalization.CultureInfo.InvariantCulture);
 			else
-				rtnVal.Weight = 11.0f;
+				rtnVal.Weight = dravivioBike.DEFAULT_WEIGHT;
 
 			// perimeter
 			if (dict.ContainsKey("perimeter") == true && dict["perimeter"].GetValue() != null)
 				rtnVal.Perimeter = float.Parse(dict["perimeter"].GetValue().ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
 			else
-				rtnVal.Perimeter = 2.1f;
+				rtnVal.Perimeter = dravivioBike.DEFAULT_PERIMETER;
 
 			// avatar
 			if (dict.ContainsKey("avatar") == true && dict["avatar"].GetValue() != null)
@@ -125,7 +125,7 @@ namespace alroVel.User.Bike
 			dravivioBike newBike = new dravivioBike()
 			{
 				Name = "Default bike",
-				Perimeter = 2.1f,
+				Perimeter = dravivioBike.DEFAULT_PERIMETER,
 				Weight = 10,
 				Selected = true,
 				Gears = { new dravivioGear( 53, 11), 
