@@ -17,8 +17,7 @@ namespace alroVel.Api
         public static Dictionary<string, object> JsonToDictionary(JsonObjectCollection json)
         {
             // Duplicate member names make ToDictionary throw ArgumentException.
-            var dictionary = json.ToDictionary(key => key.Name, val => val.GetValue());
-            return dictionary;
+            return json.ToDictionary(key => key.Name, val => val.GetValue());
         }
 
         /// <summary>
@@ -225,8 +224,7 @@ namespace alroVel.Api
         {
             if (text == null)
                 return null;
-            var obj = new JsonTextParser().Parse(text);
-            return obj;
+            return new JsonTextParser().Parse(text);
         }
 
         /// <summary>

@@ -287,7 +287,7 @@ namespace alroVel.Cache
         {
            // Sets the age to 25 hours. That is past the 24-hour refresh limit but far below the
            // 720-hour delete limit, so the entry is refetched and kept.
-           lastChange =DateTime.Now.Subtract( TimeSpan.FromHours((double)dravivioURLCache.CACHE_INVALIDATION_TIME_IN_HOURS+1));
+           lastChange =DateTime.Now.Subtract( TimeSpan.FromHours(dravivioURLCache.CACHE_INVALIDATION_TIME_IN_HOURS+1));
         }
     
         /// <summary>

@@ -70,8 +70,7 @@ namespace EvriNia.Controls.Converters
         {
             // The tooltip is the raw enum member name and is not localized. An undefined value
             // gives null.
-            var name = Enum.GetName(iface.GetType(), iface);
-            return name;
+            return Enum.GetName(iface.GetType(), iface);
         }
         /// <summary>
         /// Sets data, fill, tooltip and style together so a Path drawn in code matches one drawn

@@ -328,8 +328,7 @@ namespace EvriNia.Dashboard
             // Remaining notifications: new-friend ones first, then the newest first.
             var newNotifications = allNotification.OrderByDescending(n => n.Type == dravivioNotificationType.NewFriend).ThenByDescending(n => n.Created);
 
-            var notifications = sortedNotifications.Concat(newNotifications).ToList();
-            return notifications;
+            return sortedNotifications.Concat(newNotifications).ToList();
         }
 
 

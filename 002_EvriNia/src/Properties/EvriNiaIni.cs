@@ -80,8 +80,7 @@ namespace EvriNia.Properties
             // gives null.
             string releaseValue = _confRelease.GetValue(key, null);
             string debugValue = _confDebug.GetValue(key, releaseValue);
-            string value = _conf.GetValue(key, debugValue);
-            return value;
+            return _conf.GetValue(key, debugValue);
         }
 
         private static bool GetBoolValue([CallerMemberName] string key = null)

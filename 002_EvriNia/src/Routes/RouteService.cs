@@ -39,8 +39,7 @@ namespace EvriNia.Routes
         {
             Preconditions.CheckArgumentNotNull(routeOverview, nameof(routeOverview));
 
-            var route = await GetOrDownloadRoute(routeOverview.ID);
-            return route;
+            return await GetOrDownloadRoute(routeOverview.ID);
         }
 
         /// <summary>

@@ -21,8 +21,7 @@ namespace EvriNia.Routes.PreTraining.VirtualPartners
         public async Task<IList<dravivioRouteRecord>> FetchRange(int offset, int pageSize)
         {
             // If no manager is set, the page is null rather than an empty list.
-            var partners = PartnerManager == null ? null : await PartnerManager.SearchAsync(new dravivioApiOperationGetRouteRecords.Filter { UserName = UserName }, offset, pageSize);
-            return partners;
+            return PartnerManager == null ? null : await PartnerManager.SearchAsync(new dravivioApiOperationGetRouteRecords.Filter { UserName = UserName }, offset, pageSize);
         }
     }
 }
