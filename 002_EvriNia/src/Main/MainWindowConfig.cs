@@ -36,8 +36,7 @@ namespace EvriNia.Main
                     return;
                 }
 
-                // This checks the incoming value, so a null value is never
-                // stored.
+                // This checks the incoming value, so a null value is never stored.
                 if (value == null)
                 {
                     throw new ArgumentNullException("ScrollBarConfig");
