@@ -58,7 +58,8 @@ namespace alroVel.Tests
         [Fact]
         public void RecordedActivityGivesItsStatistics()
         {
-            var stat = Record(backend.Activities).Statistic;
+            var activity = Record(backend.Activities);
+            var stat = activity.Statistic;
             Assert.Equal(200, stat.AttributesStatistics.GetStatisticForAttribute(dravivioAttribute.Power).Average, 1);
             Assert.Equal(300, stat.AttributesStatistics.GetStatisticForAttribute(dravivioAttribute.Power).Max, 1);
             Assert.Equal(300, stat.PowerPeaks[0].PeakValue, 1);
@@ -68,6 +69,15 @@ namespace alroVel.Tests
             Assert.Equal(new[] { 1, 0, 0, 0 }, stat.PowerSurges.Select(s => s.SurgesCount).ToArray());
             Assert.Equal(120, stat.PowerZonesStatistic.TimeInZones.Sum());
             Assert.Equal(120, stat.HeartRateZonesStatistic.TimeInZones.Sum());
+
+            // a recount starts every counter again, so nothing is counted twice
+            stat.RecountAllStatistis(activity);
+            Assert.Equal(120, stat.PowerZonesStatistic.TimeInZones.Sum());
+            Assert.Equal(120, stat.HeartRateZonesStatistic.TimeInZones.Sum());
+            Assert.Equal(120, stat.AttributesStatistics.GetStatisticForAttribute(dravivioAttribute.Power).Count);
+
+            // the share of 0 W seconds, from a ride that starts standing
+            Assert.Equal(25, new Activity.Statistic.dravivioActivityNormalizeValue(dravivioAttribute.Power, new float[] { 0, 100, 100, 100 }).ZeroValueTimePercent);
         }
 
         [Fact]

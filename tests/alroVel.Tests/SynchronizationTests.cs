@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using alroVel.Synchronization;
 using Xunit;
 
@@ -78,6 +80,56 @@ namespace alroVel.Tests
             manager.Child.Sync.Finish(true);
             Assert.Equal(1, reports);
             Assert.True(last);
+        }
+
+        private class Records : dravivioSynchronizableCollection<Record>
+        {
+            internal Record Child = new Record();
+            public override dravivioISynchronizable[] SubSyncObjects => new dravivioISynchronizable[] { Child };
+        }
+
+        [Fact]
+        public void WaitingOnAListGivesTheOutcomeOfItsChildren()
+        {
+            var list = new Records();
+            Task<bool> waiting = list.Synchronize(false);
+            // the child is still running, and the list's own sync never started
+            Thread.Sleep(200);
+            list.Child.Sync.Finish(true);
+            Assert.True(waiting.Result);
+        }
+
+        private class StartedRecord : Record
+        {
+            internal Action Starting;
+            protected override bool ShouldSynchronizeSelf()
+            {
+                Starting?.Invoke();
+                return true;
+            }
+        }
+
+        private class StartingManager : dravivioSynchronizationContainer
+        {
+            internal StartedRecord Child = new StartedRecord();
+            public override dravivioISynchronizable[] SubSyncObjects => new dravivioISynchronizable[] { Child };
+        }
+
+        [Fact]
+        public void ChildFinishingWhileItsParentStartsItEndsWithoutDeadlock()
+        {
+            var manager = new StartingManager();
+            Assert.True(manager.Child.Synchronize());
+            Task finishing = null;
+            // the child's own sync ends on another thread while the manager holds its lock to start it
+            manager.Child.Starting = () =>
+            {
+                manager.Child.Starting = null;
+                finishing = Task.Run(() => manager.Child.Sync.Finish(true));
+                Thread.Sleep(300);
+            };
+            Assert.True(Task.Run(() => manager.Synchronize()).Wait(5000));
+            Assert.True(finishing.Wait(5000));
         }
     }
 }

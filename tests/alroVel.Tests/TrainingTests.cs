@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using alroVel.Activity;
+using alroVel.Device;
 using alroVel.Device.Mock;
 using alroVel.Route;
 using alroVel.Route.RoutePoint;
@@ -188,9 +189,39 @@ namespace alroVel.Tests
         }
 
         [Fact]
+        public void ResumedRideGoesOnInItsActivitysOwnStreams()
+        {
+            ConnectMock(false);
+            // a ride saved after 2 s
+            var activity = backend.Activities.CreateNewActivity();
+            var power = new dravivioActivityTimeseries(dravivioAttribute.Power);
+            power.AddValue(150);
+            power.AddValue(150);
+            activity.Timeseries.Add(power);
+            var training = new dravivioTrainingFreeride();
+            var rider = new dravivioTrainingFreerideLocalUser(training, user, user.Bikes.SelectedBike, activity);
+            training.AddMember(rider);
+            Assert.True(backend.CreateTraining(training));
+            training.Start();
+            WaitFor(() => power.Values.Count >= 4, 10000);
+            training.End();
+            Assert.Same(power, Assert.Single(activity.Timeseries, ts => ts.Attribute == dravivioAttribute.Power));
+        }
+
+        [Fact]
         public void WarmUpAndCoolDownCountOnlyAfterPedallingIsConfirmed()
         {
             ConnectMock(false);
+            // the Mock remote control, which presses a button every 1.5 s
+            var manager = user.DeviceManager;
+            dravivioApplicationBackendConfig.MockDeviceAsReal = true;
+            CloudTestServer.Await<object>(done =>
+            {
+                manager.DeviceDiscoverFinished += m => done(m);
+                Assert.True(manager.ScanForNewDevices());
+            });
+            dravivioApplicationBackendConfig.MockDeviceAsReal = false;
+            var remote = (dravivioIDeviceRemoteControl)manager.CreateDevice(manager.DiscoveredDevices.Single(i => i.SupportedAttributes.Count == 0));
             var training = new dravivioTrainingFreeride();
             var rider = new dravivioTrainingFreerideLocalUser(training, user, user.Bikes.SelectedBike, backend.Activities);
             training.AddMember(rider);
@@ -207,6 +238,15 @@ namespace alroVel.Tests
             Assert.True(training.End());
             Assert.True(training.StartCoolDown());
             Assert.True(training.CoolDownActive);
+            // each press reaches the rider once
+            int pressed = 0, reached = 0;
+            dravivioTrainingLocalUser.MemberRemoteControlAction onReach = (m, a) => Interlocked.Increment(ref reached);
+            RemoteControlAction onPress = (r, a) => Interlocked.Increment(ref pressed);
+            rider.RemoteControlAction += onReach;
+            remote.onRemoteControlAction += onPress;
+            WaitFor(() => pressed >= 2, 5000);
+            Thread.Sleep(200);
+            Assert.Equal(pressed, reached);
             Assert.False(training.Start());
             Assert.True(training.End());
             Assert.False(training.CoolDownActive);

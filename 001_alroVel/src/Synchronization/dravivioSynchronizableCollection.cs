@@ -218,16 +218,17 @@ namespace alroVel.Synchronization {
                     return true;
                 }
             }
-            // Polls every 5 ms until this object's own synchronizer stops; a thread-pool thread is
-            // held for the whole wait.
+            // Polls every 5 ms until the round just started, own sync and children, has ended; a
+            // thread-pool thread is held for the whole wait.
             await Task.Run(() => {
-                while (this.SynchronizationRunning) {
+                while (this.SynchronizationRunning || syncRunningItems.Count > 0) {
                     Thread.Sleep(5);
                 }
             });
-            // Only set on the finish path, so it holds the outcome of the most recent completed
-            // sync round, not necessarily the one just started.
-            return lastSyncresult;
+            // Set on the finish path under the lock, so taking it waits until the outcome is in.
+            lock (syncRunningItems) {
+                return lastSyncresult;
+            }
         }
 
         public Boolean Synchronize() {
@@ -285,6 +286,7 @@ namespace alroVel.Synchronization {
             if (!success) {
                 this.waitError = true;
             }
+            bool result;
             lock (syncRunningItems) {
                 // Ignores items that were never registered here or were already handled, so a
                 // duplicate notification cannot fire the event twice.
@@ -308,12 +310,14 @@ namespace alroVel.Synchronization {
                 if (waitError) {
                     waitError = false;
                     lastSyncresult = false;
-                    this.CallEvent(_SynchronizationFinished, this, false);
                 } else {
                     lastSyncresult = true;
-                    this.CallEvent(_SynchronizationFinished, this, success);
                 }
+                result = lastSyncresult;
             }
+            // Raised outside the lock: a parent's handler takes the parent's lock, and a parent
+            // holding it while starting this object must not wait on this one.
+            this.CallEvent(_SynchronizationFinished, this, result);
         }
 
         /// <summary>

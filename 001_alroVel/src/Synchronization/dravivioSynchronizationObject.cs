@@ -306,6 +306,7 @@ namespace alroVel.Synchronization
             if (log.IsDebugEnabled)
                 log.Debug("Sync object finished class:" + syncObject.ToString() + " result:" + success.ToString());
 
+            bool? result = null;
             lock (syncRunningItems)
             {
                 // Finishes for items not started by this object are ignored, so stray or repeated
@@ -321,13 +322,17 @@ namespace alroVel.Synchronization
                         if (waitError)
                         {
                             waitError = false;
-                            CallEvent(_SynchronizationFinished, this, false);
+                            result = false;
                         }
                         else
-                            CallEvent(_SynchronizationFinished, this, true);
+                            result = true;
                     }
                 }
             }
+            // Raised outside the lock: a parent's handler takes the parent's lock, and a parent
+            // holding it while starting this object must not wait on this one.
+            if (result.HasValue)
+                CallEvent(_SynchronizationFinished, this, result.Value);
         }
 
         #endregion

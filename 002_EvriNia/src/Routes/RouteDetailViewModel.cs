@@ -378,6 +378,13 @@ namespace EvriNia.Routes
 		/// <param name="manager">The manager.</param>
 		private void LoadRecords_DownloadFinished(dravivioRouteManager manager)
 		{
+			// Another route's download ended, and this route's could not start while it ran; it
+			// starts now and this handler waits for it.
+			if (manager.GetDownloadedRouteByID(_route.ID) == null && manager.DownloadedRoute != null && manager.DownloadedRoute.Id != _route.ID)
+			{
+				manager.BeginDownloadRoute(_route.ID);
+				return;
+			}
 			// Unsubscribe first because the manager event fires for every download, not only for
 			// this route.
 			manager.RouteDownloadFinished -= LoadRecords_DownloadFinished;
@@ -448,6 +455,12 @@ namespace EvriNia.Routes
 		/// <param name="manager">The manager.</param>
 		private void Start_DownloadFinished(dravivioRouteManager manager)
 		{
+			// As in LoadRecords_DownloadFinished: another route's download ended first.
+			if (manager.GetDownloadedRouteByID(_route.ID) == null && manager.DownloadedRoute != null && manager.DownloadedRoute.Id != _route.ID)
+			{
+				manager.BeginDownloadRoute(_route.ID);
+				return;
+			}
 			manager.RouteDownloadFinished -= Start_DownloadFinished;
 			// The progress overlay shown by Start is hidden in every outcome, success or failure.
 			_messenger.PublishOnUIThread(MainProgressMessage.Hide);

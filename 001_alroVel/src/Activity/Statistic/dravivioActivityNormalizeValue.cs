@@ -74,11 +74,10 @@ namespace alroVel.Activity.Statistic
 		        if (newData[i] <= 0f)
 		        {
 		            zeroTime++;
-		            // The percentage uses the count before this sample, so the first sample being
-		            // zero divides by zero.
-		            _zeroPerc = zeroTime/(float) _countedValues*100;
 		        }
 		        _countedValues++;
+		        // The share of zero samples among all counted so far, this one included.
+		        _zeroPerc = zeroTime/(float) _countedValues*100;
 		    }
 		    // Until one full window is seen the normalized value stays unchanged.
 		    if (_countedValues < _normalizeWindow)

@@ -585,14 +585,19 @@ namespace alroVel.Activity.Statistic
         /// <param name="lap"></param>
         public void RecountAllStatistis(dravivioActivity activity, dravivioActivityLap lap)
         {
-            // Clearing the counters and the surge and peak lists makes Refresh rebuild them from
-            // the full series. The zone and attribute accumulators are not reset here.
+            // Clearing the counters, the surge and peak lists and the zone and attribute
+            // accumulators makes Refresh rebuild them from the full series.
             _finalized = false;
             _countedTime = 0;
             _powerSum = 0;
             _powerNormalize = null;
             _powerPeaks.Clear();
             _powerSurges.Clear();
+            Array.Clear(_powerZoneStat.TimeInZones, 0, _powerZoneStat.TimeInZones.Length);
+            Array.Clear(_powerZoneStat.DistanceInZones, 0, _powerZoneStat.DistanceInZones.Length);
+            Array.Clear(_hrmZoneStat.TimeInZones, 0, _hrmZoneStat.TimeInZones.Length);
+            Array.Clear(_hrmZoneStat.DistanceInZones, 0, _hrmZoneStat.DistanceInZones.Length);
+            _attributesStatistics = new dravivioActivityAtributeStatistic();
             // A recount always finalizes, so later Refresh calls on this instance do nothing.
             Refresh(activity, lap, true);
         }

@@ -492,6 +492,16 @@ namespace alroVel.Training.Member
                 // now below.
                 this.mainActivity = CreateNewActivityWithStatistic();
             }
+            else
+            {
+                // A resumed activity keeps writing into its own streams from its resume point,
+                // which StartTraining has just cleared.
+                foreach (dravivioActivityTimeseries stream in this.mainActivity.Timeseries)
+                {
+                    atributeValues.Add(stream.Attribute, stream);
+                    valuesCount = Math.Max(valuesCount, stream.Values.Count);
+                }
+            }
 
             this.mainActivity.SportId = (int)dravivioSport.IndoorBike;
             this.mainActivity.DeviceType = trainer.TrainerType.GetFullName();
@@ -534,6 +544,8 @@ namespace alroVel.Training.Member
                 dravivioIDeviceRemoteControl dev_with_rem_control = dev as dravivioIDeviceRemoteControl;
                 if (dev_with_rem_control != null)
                 {
+                    // A device that Init already registered is not registered twice.
+                    dev_with_rem_control.onRemoteControlAction -= remControl_onRemoteControlAction;
                     dev_with_rem_control.onRemoteControlAction += new RemoteControlAction(remControl_onRemoteControlAction);
                 }
             }

@@ -356,15 +356,16 @@ namespace EvriNia.Routes.Training
 						PauseOrResume();
 						break;
 
-					case RemoteControlActionType.KETTLER_S_RightDown:
 					case RemoteControlActionType.DpadDown:
 					case RemoteControlActionType.CyclusGearDown:
-					case RemoteControlActionType.KETTLER_S_RightUp:
-					case RemoteControlActionType.CyclusRight:
 					case RemoteControlActionType.SlideOneDown:
 						GearDown();
 						break;
 
+					// The right-hand buttons shift up, as they raise the resistance in warm-up.
+					case RemoteControlActionType.KETTLER_S_RightDown:
+					case RemoteControlActionType.KETTLER_S_RightUp:
+					case RemoteControlActionType.CyclusRight:
 					case RemoteControlActionType.SlideOneUp:
 						GearUp();
 						break;
